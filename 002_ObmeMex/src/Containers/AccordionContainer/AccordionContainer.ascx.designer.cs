@@ -1,0 +1,13 @@
+namespace ObmeMex.Containers.AccordionContainer
+{
+    public partial class AccordionContainer
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl divContainer;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl divHeader;
+
+        protected global::System.Web.UI.WebControls.Literal ltlTitle;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl contentPane;
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObmeMex.Modules.Articles
+{
+    public partial class ArticleRelatedProducts
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl divTitle;
+
+        protected global::System.Web.UI.WebControls.PlaceHolder phRelatedProducts;
+    }
+}

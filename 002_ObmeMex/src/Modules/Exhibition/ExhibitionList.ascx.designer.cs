@@ -1,0 +1,8 @@
+namespace ObmeMex.Modules.Exhibition
+{
+    public partial class ExhibitionList
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl exhibitionListDiv;
+        protected global::ObmeMex.Controls.Pager PagerExhibitionList;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObmeMex.Modules.Header
+{
+    public partial class SubHomes
+    {
+        protected global::System.Web.UI.WebControls.Literal ltlSubHomeMenu;
+    }
+}

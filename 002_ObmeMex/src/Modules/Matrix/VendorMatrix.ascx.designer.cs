@@ -1,0 +1,7 @@
+namespace ObmeMex.Modules.Matrix
+{
+    public partial class VendorMatrix
+    {
+        protected global::System.Web.UI.WebControls.GridView gvVendors;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObmeMex.Modules.ProductDetail
+{
+    public partial class Questionnaire
+    {
+        protected global::System.Web.UI.WebControls.Literal ltlQuestionnaireSection;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Web;
+using System.Xml.Serialization;
+
+namespace ObmeMex.WebServices
+{
+    public class MediaPathInfo
+    {
+        public MediaPathEntry[] MediaItems { get; set; }
+        public int? TotalCount { get; set; }
+    }
+}
