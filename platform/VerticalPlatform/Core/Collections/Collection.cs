@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace VerticalPlatform.Core.Collections
+{
+	/// <summary>
+	/// Base of the platform's typed collections.
+	/// </summary>
+	public class Collection<T> : List<T>
+	{
+		public Collection()
+		{
+		}
+
+		public Collection(IEnumerable<T> items) : base(items)
+		{
+		}
+	}
+}

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Reflection;
+using System.Web.Hosting;
+using Mono.Data.Sqlite;
+
+namespace VerticalPlatform.Core.Data
+{
+	/// <summary>
+	/// Opens the connection named in web.config's connectionStrings, runs parameterised SQL and maps
+	/// rows onto entities by column name.
+	/// </summary>
+	public static class Db
+	{
+		public const string ConnectionName = "VerticalPlatform";
+
+		/// <summary>Overrides the configured connection string (used by programs without a web.config).</summary>
+		public static string ConnectionString { get; set; }
+
+		public static SqliteConnection Open()
+		{
+			string connectionString = ConnectionString;
+			if (connectionString == null)
+			{
+				ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[ConnectionName];
+				if (settings == null)
+				{
+					throw new DataException("Connection string '" + ConnectionName + "' is not configured.");
+				}
+
+				connectionString = settings.ConnectionString;
+				if (connectionString.Contains("|DataDirectory|") && HostingEnvironment.IsHosted)
+				{
+					connectionString = connectionString.Replace("|DataDirectory|", HostingEnvironment.MapPath("~/App_Data"));
+				}
+			}
+
+			var connection = new SqliteConnection(connectionString);
+			connection.Open();
+			return connection;
+		}
+
+		private static SqliteCommand Command(SqliteConnection connection, string sql, object[] args)
+		{
+			var command = new SqliteCommand(sql, connection);
+			for (int i = 0; i + 1 < args.Length; i += 2)
+			{
+				object value = args[i + 1];
+				if (value is Enum)
+				{
+					value = Convert.ToInt32(value);
+				}
+
+				command.Parameters.AddWithValue((string)args[i], value ?? DBNull.Value);
+			}
+
+			return command;
+		}
+
+		/// <summary>Runs a statement; args are name/value pairs ("@id", 5, ...). Returns the rows changed.</summary>
+		public static int Execute(string sql, params object[] args)
+		{
+			using (SqliteConnection connection = Open())
+			using (SqliteCommand command = Command(connection, sql, args))
+			{
+				return command.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>Runs an insert and returns the new row's id.</summary>
+		public static int Insert(string sql, params object[] args)
+		{
+			using (SqliteConnection connection = Open())
+			using (SqliteCommand command = Command(connection, sql + "; SELECT last_insert_rowid();", args))
+			{
+				return Convert.ToInt32(command.ExecuteScalar());
+			}
+		}
+
+		public static object Scalar(string sql, params object[] args)
+		{
+			using (SqliteConnection connection = Open())
+			using (SqliteCommand command = Command(connection, sql, args))
+			{
+				object value = command.ExecuteScalar();
+				return value == DBNull.Value ? null : value;
+			}
+		}
+
+		public static List<T> Query<T>(string sql, params object[] args) where T : new()
+		{
+			var list = new List<T>();
+			using (SqliteConnection connection = Open())
+			using (SqliteCommand command = Command(connection, sql, args))
+			using (SqliteDataReader reader = command.ExecuteReader())
+			{
+				while (reader.Read())
+				{
+					list.Add(Map<T>(reader));
+				}
+			}
+
+			return list;
+		}
+
+		public static T Single<T>(string sql, params object[] args) where T : class, new()
+		{
+			List<T> list = Query<T>(sql, args);
+			return list.Count > 0 ? list[0] : null;
+		}
+
+		/// <summary>Fills a collection type (a List of T) with the rows.</summary>
+		public static TCollection QueryInto<TCollection, T>(string sql, params object[] args)
+			where TCollection : ICollection<T>, new() where T : new()
+		{
+			var collection = new TCollection();
+			foreach (T item in Query<T>(sql, args))
+			{
+				collection.Add(item);
+			}
+
+			return collection;
+		}
+
+		private static T Map<T>(IDataRecord record) where T : new()
+		{
+			Type type = typeof(T);
+			if (type.IsPrimitive || type == typeof(string) || type == typeof(decimal))
+			{
+				return (T)ConvertValue(record.GetValue(0), type);
+			}
+
+			var item = new T();
+			for (int i = 0; i < record.FieldCount; i++)
+			{
+				PropertyInfo property = type.GetProperty(record.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+				if (property != null && property.CanWrite)
+				{
+					property.SetValue(item, ConvertValue(record.GetValue(i), property.PropertyType));
+				}
+			}
+
+			return item;
+		}
+
+		private static object ConvertValue(object value, Type type)
+		{
+			Type target = Nullable.GetUnderlyingType(type) ?? type;
+			if (value == null || value == DBNull.Value)
+			{
+				return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
+			}
+
+			if (target.IsEnum)
+			{
+				return Enum.ToObject(target, Convert.ToInt32(value));
+			}
+
+			if (target == typeof(bool))
+			{
+				return Convert.ToInt64(value) != 0;
+			}
+
+			if (target == typeof(DateTime))
+			{
+				return value is DateTime ? value : DateTime.Parse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+			}
+
+			if (target == typeof(Guid))
+			{
+				return value is Guid ? value : new Guid(value.ToString());
+			}
+
+			return Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
+		}
+	}
+}
