@@ -37,7 +37,7 @@ namespace MelraDex.Web.Api
 			Uri requestUri = context.Request.Url;
 
 			// create uri template
-			UriTemplate template = new UriTemplate(pattern, true);
+			UriTemplate template = new UriTemplate(pattern, false);
 
 			// create uri template match
 			UriTemplateMatch match = template.Match(baseUri, requestUri);

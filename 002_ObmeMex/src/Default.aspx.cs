@@ -20,6 +20,7 @@ using VerticalPlatform.Core.Web;
 using VerticalPlatform.Extensibility;
 using MelraDex.Web;
 using MelraDex.Web.UI;
+using ScriptManager = MelraDex.Web.UI.ScriptManager;
 
 namespace ObmeMex
 {
@@ -155,7 +156,7 @@ namespace ObmeMex
         private void SetShortCutIcon()
         {
             var siteId = SiteContext.Current.Site.Id;
-            if (File.Exists(Server.MapPath("~/Media/") + siteId + "\\Images\\shortcut.ico"))
+            if (System.IO.File.Exists(Server.MapPath("~/Media/") + siteId + "\\Images\\shortcut.ico"))
             {
                 string url = ResolveUrl("~/Media/" + siteId + "/Images/shortcut.ico");
                 phShortcutIcon.Controls.Add(new LiteralControl("<link rel=\"SHORTCUT ICON\" href=\"" + url + "\" type=\"image/ico\" />"));

@@ -63,10 +63,10 @@ namespace ObmeMex
 						// types keep the current site.
 						switch ((ContentType)contentTypeId)
 						{
-							case ContentType.Product:
+							case VerticalPlatform.Core.Data.Entities.ContentType.Product:
 								siteId = ServiceFactory.CreateService<ProductService>().GetProduct(contentId).SiteId;
 								break;
-							case ContentType.Article:
+							case VerticalPlatform.Core.Data.Entities.ContentType.Article:
 								siteId = ServiceFactory.CreateService<ArticleService>().GetArticle(contentId).SiteId;
 								break;
 						}

@@ -101,7 +101,7 @@ namespace ObmeMex
 							Server.ClearError();
 							Response.StatusCode = 404;
 
-							if (File.Exists(Server.MapPath("~/MediaNotFound.jpg")))
+							if (System.IO.File.Exists(Server.MapPath("~/MediaNotFound.jpg")))
 							{
 								Response.ContentType = "image/JPEG";
 								Response.WriteFile("~/MediaNotFound.jpg");
@@ -148,6 +148,7 @@ namespace ObmeMex
 				else
 				{
 					Server.ClearError();
+					Response.StatusCode = httpException.GetHttpCode();
 					Response.Write(HttpUtility.HtmlEncode(httpException.Message));
 					Response.End();
 					isHandled = true;

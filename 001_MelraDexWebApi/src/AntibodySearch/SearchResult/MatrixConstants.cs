@@ -1,4 +1,4 @@
-using MelraDex.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities;
 
 namespace MelraDex.Web.Api.AntibodySearch.SearchResult {
 	/// <summary>

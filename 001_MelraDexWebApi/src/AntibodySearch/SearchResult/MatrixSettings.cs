@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MelraDex.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities;
 
 namespace MelraDex.Web.Api.AntibodySearch.SearchResult {
 	/// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using MelraDex.Core.Data.Collections.ParameterCollections;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Entities.Parameters;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Data.Collections.ParameterCollections;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Services;
 
 namespace MelraDex.Web.Api.AntibodySearch.SearchResult {
 	/// <summary>

@@ -1,7 +1,7 @@
 using System.Linq;
-using MelraDex.Core.Data.CompositeEntities;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
 
 namespace MelraDex.Web.Api.AntibodySearch.SearchResult {
 	/// <summary>

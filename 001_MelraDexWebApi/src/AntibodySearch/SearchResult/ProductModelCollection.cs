@@ -1,4 +1,4 @@
-using MelraDex.Core.Collections;
+using VerticalPlatform.Core.Collections;
 
 namespace MelraDex.Web.Api.AntibodySearch.SearchResult {
 	/// <summary>

@@ -300,20 +300,20 @@ namespace MelraDex.Web.Api.AntibodySearch.V1
                 // A product id of 0 or less counts as not found and gives error 300.
                 if (product.Id > 0)
                 {
-                    Dictionary<int, Core.Data.Collections.SearchOptionCollection> searchOptionDictionary =
+                    Dictionary<int, VerticalPlatform.Core.Data.Collections.SearchOptionCollection> searchOptionDictionary =
                         _productService.GetSearchOptionsByProductIdList(
                             product.Id.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     if (searchOptionDictionary.ContainsKey(product.Id))
                     {
-                        var searchOptionCollection = new Core.Data.Collections.SearchOptionCollection();
+                        var searchOptionCollection = new VerticalPlatform.Core.Data.Collections.SearchOptionCollection();
                         searchOptionCollection.AddRange(
                             searchOptionDictionary[product.Id].Where(x => searchGroups.Contains(x.SearchGroupId)));
                         searchOptions = searchOptionCollection.Select(x => x.Id).ToList();
                     }
 
                     // The product's name specification becomes the search text when it exists.
-                    Core.Data.Entities.Specification productName = _productService.GetSpecification(
-                        Core.Data.Entities.ContentType.Product, product.Id, 10194); //PRODUCT_NAME   
+                    VerticalPlatform.Core.Data.Entities.Specification productName = _productService.GetSpecification(
+                        VerticalPlatform.Core.Data.Entities.ContentType.Product, product.Id, 10194); //PRODUCT_NAME   
                     if (productName != null)
                     {
                         matrixSettings.SearchText = productName.SpecificationValue;

@@ -2,10 +2,10 @@ using System;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using MelraDex.Core.Caching;
-using MelraDex.Core.Util;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Caching;
+using VerticalPlatform.Core.Util;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
 using MelraDex.Web;
 using MelraDex.Web.UI;
 

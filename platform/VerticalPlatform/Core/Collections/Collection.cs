@@ -14,5 +14,11 @@ namespace VerticalPlatform.Core.Collections
 		public Collection(IEnumerable<T> items) : base(items)
 		{
 		}
+
+		/// <summary>The items themselves (as System.Collections.ObjectModel.Collection names them for subclasses).</summary>
+		protected IList<T> Items
+		{
+			get { return this; }
+		}
 	}
 }

@@ -16,12 +16,19 @@ namespace VerticalPlatform.Core.Data
 	{
 		public const string ConnectionName = "VerticalPlatform";
 
-		/// <summary>Overrides the configured connection string (used by programs without a web.config).</summary>
+		/// <summary>Overrides the configured connection string (used by programs without a web.config);
+		/// the environment variable OBMEMEX_DB (a database file), set by ./start, comes next.</summary>
 		public static string ConnectionString { get; set; }
 
 		public static SqliteConnection Open()
 		{
 			string connectionString = ConnectionString;
+			string databaseFile = Environment.GetEnvironmentVariable("OBMEMEX_DB");
+			if (connectionString == null && !string.IsNullOrEmpty(databaseFile))
+			{
+				connectionString = "Data Source=" + databaseFile;
+			}
+
 			if (connectionString == null)
 			{
 				ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[ConnectionName];

@@ -1,0 +1,463 @@
+-- SQLite schema: one table per stored entity; table = entity class name, columns = its properties.
+
+CREATE TABLE Site (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT,
+  Code TEXT,
+  HomepageId INTEGER,
+  MediaUrl TEXT,
+  HeaderImage TEXT,
+  IsHttps INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- Host names a site answers to (Host header without port).
+CREATE TABLE HttpAlias (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  HttpAliasName TEXT NOT NULL,
+  IsPrimary INTEGER NOT NULL DEFAULT 0
+);
+
+-- ParameterType is the ParameterType enum's number.
+CREATE TABLE SiteParameter (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  ParameterType INTEGER NOT NULL,
+  ParameterValue TEXT
+);
+
+-- Url: the page's friendly URL, an absolute path with a leading slash ("/about-us"); the rewriter
+-- matches it (case-insensitive) and UrlProvider generates it. Template: virtual path of the template .ascx.
+CREATE TABLE Page (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Name TEXT NOT NULL,
+  Title TEXT,
+  Url TEXT,
+  Template TEXT,
+  TitlePrefix TEXT,
+  TitleSuffix TEXT,
+  DefaultTitlePrefix TEXT,
+  DescriptionPrefix TEXT,
+  DescriptionSuffix TEXT,
+  LogIntoView INTEGER NOT NULL DEFAULT 0,
+  PredefinedPageId INTEGER,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  ParentPageId INTEGER,
+  NavigationTitle TEXT,
+  Visible INTEGER NOT NULL DEFAULT 1,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE PageParameter (
+  Id INTEGER PRIMARY KEY,
+  PageId INTEGER NOT NULL,
+  ParameterType INTEGER NOT NULL,
+  ParameterValue TEXT
+);
+
+-- A module or container kind; Path: virtual path of its .ascx ("~/Containers/DefaultContainer/DefaultContainer.ascx").
+CREATE TABLE ModuleDefinition (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT NOT NULL,
+  Path TEXT NOT NULL
+);
+
+-- A module or container placed on a page. Top-level instances (ParentId NULL) go into the template's
+-- pane whose ID equals Pane; an instance with ParentId goes into that container instance.
+CREATE TABLE ModuleInstance (
+  Id INTEGER PRIMARY KEY,
+  PageId INTEGER NOT NULL,
+  ModuleDefinitionId INTEGER NOT NULL,
+  ParentId INTEGER,
+  Pane TEXT,
+  Title TEXT,
+  TitleLinkUrl TEXT,
+  CustomCssClass TEXT,
+  SortOrder INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ModuleInstanceSetting (
+  Id INTEGER PRIMARY KEY,
+  ModuleInstanceId INTEGER NOT NULL,
+  Name TEXT NOT NULL,
+  Value TEXT
+);
+
+CREATE TABLE SubHome (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  CategoryId INTEGER,
+  Name TEXT,
+  DisplayName TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- Search-performance messages queued by MessagingService.
+CREATE TABLE SearchPerformance (
+  Id INTEGER PRIMARY KEY,
+  AllProductsQueryTime INTEGER,
+  AllProductsRequestTime INTEGER,
+  FeaturedProductsQueryTime INTEGER,
+  FeaturedProductsRequestTime INTEGER,
+  TotalRenderingTime INTEGER,
+  AllProductsQuery TEXT,
+  FeaturedProductsQuery TEXT,
+  AdditionalParameters TEXT,
+  Timestamp TEXT
+);
+
+-- Lead actions of a site; ActionType is the ActionType enum's number, Name the lead type ("PrimaryLeadForm").
+CREATE TABLE Action (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  ActionType INTEGER NOT NULL,
+  Name TEXT
+);
+
+-- Type: CategoryType enum's number (1 = Trunk); MatrixType: MatrixType enum's number.
+CREATE TABLE Category (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Name TEXT,
+  IsSearchCategory INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Type INTEGER NOT NULL DEFAULT 0,
+  MatrixType INTEGER NOT NULL DEFAULT 0
+);
+
+-- Category hierarchy links: CategoryId is a parent of SubcategoryId.
+CREATE TABLE CategoryParent (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  SubcategoryId INTEGER NOT NULL
+);
+
+CREATE TABLE Vendor (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Name TEXT,
+  KeyWords TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  ParentVendorId INTEGER
+);
+
+-- A vendor taking part in an exhibition.
+CREATE TABLE ExhibitionVendor (
+  Id INTEGER PRIMARY KEY,
+  ExhibitionId INTEGER NOT NULL,
+  VendorId INTEGER NOT NULL
+);
+
+-- A content item's own URL on a site (absolute path, leading slash); ContentType: ContentType enum's
+-- number; PageId: the page that shows the content.
+CREATE TABLE FixedUrl (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Url TEXT NOT NULL,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  PageId INTEGER
+);
+
+-- A site's document file; its bytes are at ~/Media/{site code}/Documents/{FileName}.
+CREATE TABLE File (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  FileName TEXT NOT NULL
+);
+
+-- ContentType/AssociatedContentType are ContentType enum numbers.
+CREATE TABLE ContentToContent (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  AssociatedContentType INTEGER NOT NULL,
+  AssociatedContentId INTEGER NOT NULL,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ContentToContentSetting (
+  Id INTEGER PRIMARY KEY,
+  ContentToContentId INTEGER NOT NULL,
+  SettingName TEXT NOT NULL,
+  SettingValue TEXT
+);
+
+CREATE TABLE EmailTemplate (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT,
+  Body TEXT
+);
+
+-- HtmlTemplateId/TextTemplateId: EmailTemplate rows.
+CREATE TABLE Campaign (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Name TEXT,
+  CampaignTypeId INTEGER NOT NULL DEFAULT 0,
+  CampaignDeployedDate TEXT,
+  HtmlTemplateId INTEGER,
+  TextTemplateId INTEGER
+);
+
+-- Clicks on tracked outbound links (AnalyticsService).
+CREATE TABLE PageClickThrough (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  UrlId INTEGER NOT NULL,
+  VendorId INTEGER,
+  IP TEXT,
+  IPNumeric INTEGER
+);
+
+-- Content page-view messages queued by MessagingService.
+CREATE TABLE ContentPageView (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  ContentTypeId INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  PageId INTEGER NOT NULL DEFAULT 0,
+  VendorId INTEGER,
+  IP TEXT,
+  IPNumeric INTEGER
+);
+
+CREATE TABLE Tag (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  TagName TEXT NOT NULL,
+  UserId INTEGER NOT NULL DEFAULT 0,
+  IsPublicUser INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ContentTag (
+  Id INTEGER PRIMARY KEY,
+  TagId INTEGER NOT NULL,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL
+);
+
+-- A submitted lead; LeadFormId: the form it came through.
+CREATE TABLE Lead (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  UserId INTEGER NOT NULL DEFAULT 0,
+  ContentType INTEGER NOT NULL DEFAULT 0,
+  ContentId INTEGER NOT NULL DEFAULT 0,
+  LeadFormId INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Url (
+  Id INTEGER PRIMARY KEY,
+  UrlText TEXT NOT NULL,
+  NewWindow INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ForumTopic (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Title TEXT
+);
+
+CREATE TABLE ForumThread (
+  Id INTEGER PRIMARY KEY,
+  ForumTopicId INTEGER NOT NULL,
+  Title TEXT
+);
+
+CREATE TABLE ForumThreadPost (
+  Id INTEGER PRIMARY KEY,
+  ForumThreadId INTEGER NOT NULL,
+  Subject TEXT
+);
+
+-- Products (antibody-search API and the product modules). Rank 3 or 4 marks a featured product.
+CREATE TABLE Product (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL DEFAULT 0,
+  Name TEXT,
+  CatalogNumber TEXT,
+  Keywords TEXT,
+  Rank INTEGER NOT NULL DEFAULT 0,
+  SearchRank INTEGER NOT NULL DEFAULT 0,
+  HasImage INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- A vendor making (IsManufacturer) or selling a product.
+CREATE TABLE ProductVendor (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  VendorId INTEGER NOT NULL,
+  IsManufacturer INTEGER NOT NULL DEFAULT 0,
+  IsSeller INTEGER NOT NULL DEFAULT 0,
+  LeadEnabled INTEGER NOT NULL DEFAULT 0,
+  ShowGetQuote INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductCategoryLink (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  CategoryId INTEGER NOT NULL
+);
+
+-- ContentType: ContentType enum's number; DisplayOptions: SpecificationDisplayMode bit flags.
+CREATE TABLE Specification (
+  Id INTEGER PRIMARY KEY,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  SpecificationTypeId INTEGER NOT NULL,
+  SpecificationValue TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  DisplayOptions INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE SpecificationType (
+  Id INTEGER PRIMARY KEY,
+  SpecType TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  IsVisible INTEGER NOT NULL DEFAULT 1,
+  SearchEnabled INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CategorySpecificationType (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  SpecificationTypeId INTEGER NOT NULL,
+  ShowInMatrix INTEGER NOT NULL DEFAULT 1,
+  SpecDisplayLength INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE SearchGroup (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT
+);
+
+CREATE TABLE SearchOption (
+  Id INTEGER PRIMARY KEY,
+  SearchGroupId INTEGER NOT NULL,
+  Name TEXT,
+  SortOrder INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductSearchOption (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  SearchOptionId INTEGER NOT NULL
+);
+
+-- A search group offered by a (search) category.
+CREATE TABLE CategorySearchGroup (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  SearchGroupId INTEGER NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Searchable INTEGER NOT NULL DEFAULT 1,
+  SearchSortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CategorySearchAspect (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  AspectName TEXT
+);
+
+-- A search option that a search aspect filters by.
+CREATE TABLE CategorySearchAspectContent (
+  Id INTEGER PRIMARY KEY,
+  SearchAspectId INTEGER NOT NULL,
+  SearchOptionId INTEGER NOT NULL
+);
+
+CREATE TABLE Country (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT,
+  IsoCode TEXT,
+  Flag1 INTEGER NOT NULL DEFAULT 0,
+  Flag2 INTEGER NOT NULL DEFAULT 0,
+  Flag3 INTEGER NOT NULL DEFAULT 0,
+  Flag4 INTEGER NOT NULL DEFAULT 0
+);
+
+-- A vendor's price of a product in a country.
+CREATE TABLE ProductPrice (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  VendorId INTEGER NOT NULL,
+  CountryId INTEGER NOT NULL,
+  Price NUMERIC NOT NULL,
+  CurrencyId INTEGER NOT NULL DEFAULT 0
+);
+
+-- The URL of an action for one content item (ContentType: ContentType enum's number).
+CREATE TABLE ActionUrl (
+  Id INTEGER PRIMARY KEY,
+  ActionId INTEGER NOT NULL,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  Url TEXT
+);
+
+-- A contact record of an entity (ContactEntityType enum's number, EntityId e.g. the vendor's id).
+CREATE TABLE Contact (
+  Id INTEGER PRIMARY KEY,
+  ContactEntityType INTEGER NOT NULL,
+  EntityId INTEGER NOT NULL
+);
+
+-- ContactType: ContactType enum's number (1 = Website).
+CREATE TABLE Website (
+  Id INTEGER PRIMARY KEY,
+  ContactId INTEGER NOT NULL,
+  UrlId INTEGER,
+  ContactType INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE CategoryParameter (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  ParameterType INTEGER NOT NULL,
+  ParameterValue TEXT
+);
+
+CREATE TABLE ProductParameter (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  ParameterType INTEGER NOT NULL,
+  ParameterValue TEXT
+);
+
+CREATE TABLE VendorParameter (
+  Id INTEGER PRIMARY KEY,
+  VendorId INTEGER NOT NULL,
+  ParameterType INTEGER NOT NULL,
+  ParameterValue TEXT
+);
+
+CREATE TABLE Article (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  ArticleTypeId INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ArticleType (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT
+);
+
+-- MenuActionType: MenuActionType enum number.
+CREATE TABLE MenuAction (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  MenuActionType INTEGER NOT NULL,
+  MenuActionText TEXT,
+  MenuActionCustomCss TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);

@@ -1,0 +1,1 @@
+<%@ Application Inherits="ObmeMex.Global" Language="C#" %>

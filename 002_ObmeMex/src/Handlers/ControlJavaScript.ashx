@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="ObmeMex.Handlers.ControlJavaScript" %>

@@ -1,0 +1,13 @@
+// Namespaces the project's files import but take no type from (an empty namespace exists only in source).
+namespace VerticalPlatform.Extensibility
+{
+}
+namespace VerticalPlatform.Core.Common
+{
+}
+namespace VerticalPlatform.Core.Data.Entities.Pages
+{
+}
+namespace VerticalPlatform.Core.ExceptionHandling
+{
+}

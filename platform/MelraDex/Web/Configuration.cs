@@ -1,0 +1,29 @@
+using System.Configuration;
+
+namespace MelraDex.Web
+{
+	/// <summary>The web layer's settings from web.config's appSettings.</summary>
+	public static class Configuration
+	{
+		/// <summary>Web-analytics code is written only when this is on (and the site's WebAnalyticsEnabled parameter is "True").</summary>
+		public static bool WebAnalyticsEnabled
+		{
+			get { return bool.Parse(ConfigurationManager.AppSettings["WebAnalyticsEnabled"] ?? "false"); }
+		}
+
+		public static bool SearchPerformanceMonitoringEnabled
+		{
+			get
+			{
+				bool enabled;
+				return bool.TryParse(ConfigurationManager.AppSettings["SearchPerformanceMonitoringEnabled"], out enabled) && enabled;
+			}
+		}
+
+		/// <summary>Pattern of the referrer origins ("https://host:port") the API answers with a CORS header.</summary>
+		public static string AllowedApiDomainsRegex
+		{
+			get { return ConfigurationManager.AppSettings["AllowedApiDomainsRegex"]; }
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Web.UI.Articles;
+
+namespace MelraDex.Web
+{
+	/// <summary>The current request's site, page and the data modules share while the page is built.</summary>
+	public class SiteContext
+	{
+		private const string ItemKey = "MelraDex.Web.SiteContext";
+
+		/// <summary>The request's context; null until the rewriter has found the request's site.</summary>
+		public static SiteContext Current
+		{
+			get { return HttpContext.Current == null ? null : HttpContext.Current.Items[ItemKey] as SiteContext; }
+			set { HttpContext.Current.Items[ItemKey] = value; }
+		}
+
+		public Site Site { get; set; }
+		/// <summary>The visitor: location (anywhere until known) and account.</summary>
+		public UserContext CurrentUser { get; set; } = new UserContext();
+		public Page CurrentPage { get; set; }
+		/// <summary>The page's module instances (top level; containers hold their children).</summary>
+		public List<ModuleInformation> CurrentPageModuleInformation { get; set; }
+		public FixedUrl FixedUrl { get; set; }
+		/// <summary>The absolute URL the browser requested.</summary>
+		public string Url { get; set; }
+		public string QueryString { get; set; }
+		public string ParameterizedFixedUrl { get; set; }
+		public string CanonicalTag { get; set; }
+		public Hashtable Properties { get; } = new Hashtable();
+		public Dictionary<string, string> OpenGraphTags { get; set; }
+		/// <summary>Scripts run on document ready, in the order added.</summary>
+		public Dictionary<string, string> PageScripts { get; } = new Dictionary<string, string>();
+		public List<ContentMetadata> ContentMetadataList { get; } = new List<ContentMetadata>();
+		public ArticleFilterParameters ArticleFilter { get; set; }
+		/// <summary>Values for the page's web-analytics code; null until a module or page sets them.</summary>
+		public WebAnalytics WebAnalyticsData { get; set; }
+		public bool IsSearchResultsExist { get; set; }
+		private string _headerTitle;
+		private Providers.Breadcrumb _breadcrumbData;
+
+		/// <summary>The page heading: as set by a title provider, else the current page's title.</summary>
+		public string HeaderTitle
+		{
+			get { return _headerTitle ?? (CurrentPage == null ? null : CurrentPage.Title); }
+			set { _headerTitle = value; }
+		}
+
+		/// <summary>The page's breadcrumb: as set, else that of the first module on the page that provides one; null when none does.</summary>
+		public Providers.Breadcrumb BreadcrumbData
+		{
+			get
+			{
+				if (_breadcrumbData == null && HttpContext.Current.Handler is System.Web.UI.Control)
+				{
+					Providers.IBreadcrumbProvider provider = FindControl<Providers.IBreadcrumbProvider>((System.Web.UI.Control)HttpContext.Current.Handler);
+					_breadcrumbData = provider == null ? null : provider.GetBreadcrumb();
+				}
+
+				return _breadcrumbData;
+			}
+
+			set { _breadcrumbData = value; }
+		}
+
+		private static T FindControl<T>(System.Web.UI.Control control) where T : class
+		{
+			foreach (System.Web.UI.Control child in control.Controls)
+			{
+				T found = child as T ?? FindControl<T>(child);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+
+			return null;
+		}
+
+		/// <summary>OAS ad positions ("&lt;OAS_LISTPOS&gt;") and query ("&lt;OAS_QUERY&gt;") set by the page's ad modules.</summary>
+		public string AdvertisementPositions { get; set; }
+		public string AdvertisementQuery { get; set; }
+
+		/// <summary>Makes the page current and loads its module instances with their definitions and settings.</summary>
+		public void LoadPage(int pageId)
+		{
+			CurrentPage = ServiceFactory.CreateService<PageService>().GetPage(pageId);
+			var moduleService = ServiceFactory.CreateService<ModuleService>();
+			var all = moduleService.GetModuleInstanceByPageId(pageId).Select(i => new ModuleInformation
+			{
+				Instance = i,
+				Definition = moduleService.GetModuleDefinition(i.ModuleDefinitionId),
+				ModuleInstanceSettings = moduleService.GetModuleInstanceSettings(i.Id),
+			}).ToList();
+			foreach (ModuleInformation module in all)
+			{
+				module.Children = all.Where(c => c.Instance.ParentId == module.Instance.Id).ToList();
+			}
+
+			CurrentPageModuleInformation = all.Where(m => m.Instance.ParentId == null).ToList();
+		}
+	}
+}

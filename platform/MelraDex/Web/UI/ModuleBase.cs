@@ -1,0 +1,74 @@
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Entities;
+
+namespace MelraDex.Web.UI
+{
+	/// <summary>Base of the modules: a user control placed on a page by a module instance, reading the instance's settings.</summary>
+	public class ModuleBase : UserControlBase
+	{
+		private string _title;
+		private string _titleLinkUrl;
+
+		public ModuleInformation ModuleInstanceInformation { get; set; }
+
+		public int ModuleInstanceId
+		{
+			get { return ModuleInstanceInformation.Instance.Id; }
+		}
+
+		public string Title
+		{
+			get { return _title ?? ModuleInstanceInformation?.Instance.Title; }
+			set { _title = value; }
+		}
+
+		public string TitleLinkUrl
+		{
+			get { return _titleLinkUrl ?? ModuleInstanceInformation?.Instance.TitleLinkUrl; }
+			set { _titleLinkUrl = value; }
+		}
+
+		/// <summary>True when the module has nothing to show (containers then leave it out).</summary>
+		public virtual bool IsEmpty
+		{
+			get { return false; }
+		}
+
+		/// <summary>The container the module was placed in; null when it sits directly in a pane.</summary>
+		public ContainerBase ParentContainer { get; set; }
+
+		/// <summary>The page the module is on, when it is one of the site's pages.</summary>
+		public PageBase PageBase
+		{
+			get { return Page as PageBase; }
+		}
+
+		public virtual void InjectModuleInfo(ModuleInformation moduleInfo)
+		{
+			ModuleInstanceInformation = moduleInfo;
+		}
+
+		/// <summary>The setting's value; defaultValue when the instance has no such setting.</summary>
+		public string GetSetting(string settingName, string defaultValue)
+		{
+			ModuleInstanceSetting setting = ModuleInstanceInformation?.ModuleInstanceSettings?[settingName];
+			return setting == null ? defaultValue : setting.Value;
+		}
+
+		public string GetSetting(string settingName)
+		{
+			return GetSetting(settingName, null);
+		}
+
+		public string GetSettingValue(string settingName, string defaultValue)
+		{
+			return GetSetting(settingName, defaultValue);
+		}
+
+		public bool GetBooleanSetting(string settingName, bool defaultValue)
+		{
+			bool value;
+			return bool.TryParse(GetSetting(settingName), out value) ? value : defaultValue;
+		}
+	}
+}

@@ -1,0 +1,101 @@
+using System.Collections.Specialized;
+using System.Text;
+using System.Web;
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
+
+namespace MelraDex.Web
+{
+	/// <summary>Builds the URLs of a site's pages (their friendly URL, Page.Url) and content (its FixedUrl row),
+	/// with query parameters appended; null when the page or content has no URL.</summary>
+	public static class UrlProvider
+	{
+		public static string GenerateHomepageUrl()
+		{
+			return "/";
+		}
+
+		public static string GenerateNavigateUrl(string pageName, StringDictionary parameters, int siteId)
+		{
+			Page page = ServiceFactory.CreateService<SiteService>().GetPage(siteId, pageName);
+			return page == null ? null : AppendParametersToUrl(page.Url, parameters);
+		}
+
+		public static string GenerateNavigateUrl(int siteId, string pageName, StringDictionary parameters)
+		{
+			return GenerateNavigateUrl(pageName, parameters, siteId);
+		}
+
+		public static string GenerateNavigateUrl(int siteId, PFCPageNames pageName)
+		{
+			return GenerateNavigateUrl(pageName.ToString(), null, siteId);
+		}
+
+		public static string GenerateNavigateUrl(FixedUrl fixedUrl, int siteId)
+		{
+			return fixedUrl.Url;
+		}
+
+		public static string GenerateNavigateUrl(FixedUrl fixedUrl, StringDictionary parameters, int siteId)
+		{
+			return AppendParametersToUrl(fixedUrl.Url, parameters);
+		}
+
+		public static string GenerateNavigateUrl(ContentType contentType, int contentId, int siteId)
+		{
+			return GenerateNavigateUrl(contentType, contentId, null, siteId);
+		}
+
+		/// <summary>A page's friendly URL, or the content's fixed URL on the site.</summary>
+		public static string GenerateNavigateUrl(ContentType contentType, int contentId, StringDictionary parameters, int siteId)
+		{
+			string url;
+			if (contentType == ContentType.Page)
+			{
+				Page page = ServiceFactory.CreateService<PageService>().GetPage(contentId);
+				url = page == null ? null : page.Url;
+			}
+			else
+			{
+				url = (string)Db.Scalar("SELECT Url FROM FixedUrl WHERE SiteId = @siteId AND ContentType = @type AND ContentId = @id ORDER BY Id LIMIT 1",
+					"@siteId", siteId, "@type", contentType, "@id", contentId);
+			}
+
+			return url == null ? null : AppendParametersToUrl(url, parameters);
+		}
+
+		public static string GenerateNavigateUrlForCurrentSite(ContentType contentType, int contentId, StringDictionary parameters, int siteId)
+		{
+			return GenerateNavigateUrl(contentType, contentId, parameters, siteId);
+		}
+
+		public static string GenerateNavigateUrlFromFixedUrl(string fixedUrl, StringDictionary parameters, int siteId)
+		{
+			return AppendParametersToUrl(fixedUrl, parameters);
+		}
+
+		/// <summary>A sub-home is the home page showing that sub-home (query "shid").</summary>
+		public static string GenerateNavigateUrl(SubHome subHome)
+		{
+			return GenerateHomepageUrl() + "?shid=" + subHome.Id;
+		}
+
+		/// <summary>Appends the parameters as a query string (values URL-encoded), after "?" or "&amp;".</summary>
+		public static string AppendParametersToUrl(string url, StringDictionary parameters)
+		{
+			if (parameters == null || parameters.Count == 0)
+			{
+				return url;
+			}
+
+			var builder = new StringBuilder(url);
+			foreach (string key in parameters.Keys)
+			{
+				builder.Append(builder.ToString().Contains("?") ? "&" : "?").Append(key).Append('=').Append(HttpUtility.UrlEncode(parameters[key]));
+			}
+
+			return builder.ToString();
+		}
+	}
+}

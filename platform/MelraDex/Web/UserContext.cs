@@ -1,0 +1,24 @@
+using VerticalPlatform.Core.Data.Entities;
+
+namespace MelraDex.Web
+{
+	/// <summary>The current visitor as the site sees them.</summary>
+	public class UserContext
+	{
+		public GeoLocation Location { get; set; } = GeoLocation.World;
+		public bool Authenticated
+		{
+			get { return new SecurityManager().IsAuthenticated; }
+		}
+
+		public int UserId
+		{
+			get { return new SecurityManager().UserId; }
+		}
+
+		public bool PartiallyAuthenticated { get; set; }
+		public string DisplayName { get; set; }
+		/// <summary>The visitor's country; Id 0 while unknown.</summary>
+		public Country Country { get; set; } = new Country();
+	}
+}

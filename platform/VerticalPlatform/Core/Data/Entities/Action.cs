@@ -1,0 +1,11 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A lead action (e.g. a referral to the supplier).</summary>
+	public class Action
+	{
+		public int Id { get; set; }
+		public int SiteId { get; set; }
+		public string Name { get; set; }
+		public ActionType ActionType { get; set; }
+	}
+}

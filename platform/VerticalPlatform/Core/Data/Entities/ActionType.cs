@@ -1,0 +1,9 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Kinds of lead actions; the number is what the tables store.</summary>
+	public enum ActionType
+	{
+		Referral = 1,
+		LeadForm = 2,
+	}
+}

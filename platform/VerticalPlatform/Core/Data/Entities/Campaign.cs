@@ -1,0 +1,14 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A bulk e-mail campaign; its HTML and text bodies are EmailTemplate rows.</summary>
+	public class Campaign
+	{
+		public int Id { get; set; }
+		public int SiteId { get; set; }
+		public string Name { get; set; }
+		public int CampaignTypeId { get; set; }
+		public System.DateTime? CampaignDeployedDate { get; set; }
+		public int? HtmlTemplateId { get; set; }
+		public int? TextTemplateId { get; set; }
+	}
+}

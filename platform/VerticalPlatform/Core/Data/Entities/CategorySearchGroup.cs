@@ -1,0 +1,13 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A search group offered by a category.</summary>
+	public class CategorySearchGroup
+	{
+		public int Id { get; set; }
+		public int CategoryId { get; set; }
+		public int SearchGroupId { get; set; }
+		public bool Enabled { get; set; }
+		public bool Searchable { get; set; }
+		public int SearchSortOrder { get; set; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A specification type used by a category.</summary>
+	public class CategorySpecificationType
+	{
+		public int Id { get; set; }
+		public int CategoryId { get; set; }
+		public int SpecificationTypeId { get; set; }
+		public bool ShowInMatrix { get; set; }
+		public int SpecDisplayLength { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Kinds of owners of contact records.</summary>
+	public enum ContactEntityType
+	{
+		Vendor = 1,
+	}
+}

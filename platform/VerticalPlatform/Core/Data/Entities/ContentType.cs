@@ -1,0 +1,24 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Kinds of content; the number is what the tables store.</summary>
+	public enum ContentType
+	{
+		None = 0,
+		Page = 1,
+		Site = 2,
+		Category = 3,
+		Product = 4,
+		Vendor = 5,
+		Manufacturer = 5,
+		Article = 6,
+		ForumTopic = 7,
+		ForumThread = 8,
+		Form = 401,
+		File = 402,
+		Media = 403,
+		Image = 404,
+		CategoryListing = 405,
+		ForumPage = 406,
+		SearchOption = 407,
+	}
+}

@@ -1,0 +1,10 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A switch that may defer to the level above.</summary>
+	public enum DisplayStatus
+	{
+		Off = 0,
+		On = 1,
+		Inherit = 2,
+	}
+}

@@ -1,0 +1,13 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>The URL that reaches a piece of content (a page reached by its friendly URL has ContentType.Page).</summary>
+	public class FixedUrl
+	{
+		public int Id { get; set; }
+		public int SiteId { get; set; }
+		public string Url { get; set; }
+		public ContentType ContentType { get; set; }
+		public int ContentId { get; set; }
+		public int PageId { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	public class HttpAlias
+	{
+		public int Id { get; set; }
+		public int SiteId { get; set; }
+		public string HttpAliasName { get; set; }
+		public bool IsPrimary { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	public enum LeadOriginType
+	{
+		Vendor = 1
+	}
+}

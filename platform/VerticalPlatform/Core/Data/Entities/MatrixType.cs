@@ -1,0 +1,7 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	public enum MatrixType
+	{
+		VendorMatrix = 1
+	}
+}

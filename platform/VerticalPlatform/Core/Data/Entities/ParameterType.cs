@@ -1,0 +1,41 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Kinds of site/page/category parameters; the number is what the tables store.</summary>
+	public enum ParameterType
+	{
+		PageIdentifier = 1,
+		SecuredSite = 2,
+		PageTitlePrefix = 3,
+		PageTitleSuffix = 4,
+		DontAddPageTitleToPageTitle = 5,
+		MetaDescriptionPrefix = 6,
+		MetaDescriptionSuffix = 7,
+		CssInline = 8,
+		DisableCustomStyles = 9,
+		CustomBodyHTML = 10,
+		CustomHeaderHTML = 11,
+		AllowIFrame = 12,
+		WebAnalyticsEnabled = 13,
+		WebAnalyticsCode = 14,
+		PlaceWebAnalyticsCodeAtBottom = 15,
+		WebAnalyticsUsePageParameter = 16,
+		WebAnalyticsBottom = 17,
+		OasAdvertisementCode = 18,
+		IsLoginRegisterPopupActive = 401,
+		SetLogIntoMyViewAsHomepageAfterLoginFlag = 402,
+		ExcludeFromNavigation = 403,
+		URL = 404,
+		OpenURLInNewTab = 405,
+		PrivacyPolicy = 406,
+		ProductIsConsumable = 301,
+		FeaturedRelevanceyScoreLimit = 302,
+		FeaturedItemCount = 303,
+		SiteFeaturedItemCount = 304,
+		ElasticCompletenessMultiplier = 305,
+		ElasticBVMultiplier = 306,
+		EnableMissingProductDisplay = 307,
+		UsAllActionsOff = 308,
+		PrimaryLeadsText = 309,
+		AllActionsDisplayStatus = 310,
+	}
+}

@@ -1,0 +1,9 @@
+namespace VerticalPlatform.Core.Data.Entities.Parameters
+{
+	public class BaseParameter
+	{
+		public int Id { get; set; }
+		public ParameterType ParameterType { get; set; }
+		public string ParameterValue { get; set; }
+	}
+}

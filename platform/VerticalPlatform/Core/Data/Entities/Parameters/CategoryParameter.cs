@@ -1,0 +1,8 @@
+namespace VerticalPlatform.Core.Data.Entities.Parameters
+{
+	/// <summary>A category setting.</summary>
+	public class CategoryParameter : BaseParameter
+	{
+		public int CategoryId { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace VerticalPlatform.Core.Data.Entities.Parameters
+{
+	public class PageParameter : BaseParameter
+	{
+		public int PageId { get; set; }
+	}
+}

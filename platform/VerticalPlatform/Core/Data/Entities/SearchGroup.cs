@@ -1,0 +1,9 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A group of search options (a facet).</summary>
+	public class SearchGroup
+	{
+		public int Id { get; set; }
+		public string Name { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Where a specification is shown (bit flags).</summary>
+	[System.Flags]
+	public enum SpecificationDisplayMode
+	{
+		Matrix = 1,
+		ProductDetail = 2,
+	}
+}

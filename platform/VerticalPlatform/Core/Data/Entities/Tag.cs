@@ -1,0 +1,13 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A tag; ContentTag rows link it to content.</summary>
+	public class Tag
+	{
+		public int Id { get; set; }
+		public int SiteId { get; set; }
+		public string TagName { get; set; }
+		public int UserId { get; set; }
+		public bool IsPublicUser { get; set; }
+		public bool Enabled { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Sizes of content images.</summary>
+	public enum ThumbImagesSize
+	{
+		Medium = 1,
+		_200X150 = 2,
+	}
+}

@@ -1,0 +1,13 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A vendor (manufacturer or seller).</summary>
+	public class Vendor
+	{
+		public int Id { get; set; }
+		public string Name { get; set; }
+		public string KeyWords { get; set; }
+		public int SiteId { get; set; }
+		public bool Enabled { get; set; }
+		public int? ParentVendorId { get; set; }
+	}
+}

@@ -1,0 +1,39 @@
+using System.Text.RegularExpressions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace VerticalPlatform.Core.Helpers
+{
+	public static class StringHelper
+	{
+		public static string RemoveEndingComma(string text)
+		{
+			return string.IsNullOrEmpty(text) ? text : text.TrimEnd(',');
+		}
+
+		/// <summary>Turns text into a URL/anchor-safe slug: each run of other characters becomes "-".</summary>
+		public static string FormatUrl(string text)
+		{
+			return string.IsNullOrEmpty(text) ? string.Empty : Regex.Replace(text.Trim(), "[^a-zA-Z0-9]+", "-");
+		}
+
+		/// <summary>The text cut to at most maxLength characters.</summary>
+		public static string Truncate(string text, int maxLength)
+		{
+			return text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
+		}
+
+		/// <summary>The items joined with commas ("1,2,3").</summary>
+		public static string GetCommaSeparatedString<T>(this IEnumerable<T> items)
+		{
+			return string.Join(",", items);
+		}
+
+		/// <summary>The selected value of each item joined with commas.</summary>
+		public static string GetCommaSeparatedString<T>(this IEnumerable<T> items, Func<T, object> selector)
+		{
+			return string.Join(",", items.Select(selector));
+		}
+	}
+}

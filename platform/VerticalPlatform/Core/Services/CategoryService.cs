@@ -1,0 +1,70 @@
+using VerticalPlatform.Core.Collections;
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Collections.ParameterCollections;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+
+namespace VerticalPlatform.Core.Services
+{
+	public class CategoryService
+	{
+		public Category GetById(int categoryId)
+		{
+			return Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", categoryId);
+		}
+
+		/// <summary>The trunk category above a category (itself when it is a trunk), following its first parent
+		/// link upwards; null when the category is unknown or no trunk is reached.</summary>
+		public Category GetTrunkCategory(int categoryId)
+		{
+			Category category = GetById(categoryId);
+			while (category != null && category.Type != CategoryType.Trunk)
+			{
+				category = Db.Single<Category>("SELECT c.* FROM Category c JOIN CategoryParent p ON p.CategoryId = c.Id WHERE p.SubcategoryId = @id ORDER BY p.Id LIMIT 1", "@id", category.Id);
+			}
+
+			return category;
+		}
+
+		/// <summary>The category's direct parents.</summary>
+		public CategoryCollection GetParentCategories(int categoryId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN CategoryParent p ON p.CategoryId = c.Id WHERE p.SubcategoryId = @id ORDER BY p.Id", "@id", categoryId);
+		}
+
+		/// <summary>The link from parent to child; enabled when the child is; null when they are not linked.</summary>
+		public CategoryBranch GetCategoryBranch(Category parentCategory, Category category)
+		{
+			return Db.Single<CategoryBranch>("SELECT p.Id, p.CategoryId AS ParentCategoryId, p.SubcategoryId AS CategoryId, c.Enabled FROM CategoryParent p JOIN Category c ON c.Id = p.SubcategoryId WHERE p.CategoryId = @parent AND p.SubcategoryId = @child",
+				"@parent", parentCategory.Id, "@child", category.Id);
+		}
+
+		/// <summary>Every parent link above the category, up to the roots, with each parent's type.</summary>
+		public CategoryParentCollection GetAllPathsCategoriesByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<CategoryParentCollection, CategoryParent>("WITH RECURSIVE up(Id, CategoryId, SubcategoryId) AS (SELECT Id, CategoryId, SubcategoryId FROM CategoryParent WHERE SubcategoryId = @id UNION SELECT p.Id, p.CategoryId, p.SubcategoryId FROM CategoryParent p JOIN up ON p.SubcategoryId = up.CategoryId) " +
+				"SELECT up.Id, up.CategoryId, up.SubcategoryId, c.Type AS CategoryType FROM up JOIN Category c ON c.Id = up.CategoryId ORDER BY up.Id", "@id", categoryId);
+		}
+
+		public Collection<SubHome> GetEnabledSubHomesBySiteId(int siteId)
+		{
+			return new Collection<SubHome>(Db.Query<SubHome>("SELECT * FROM SubHome WHERE SiteId = @siteId AND Enabled = 1 ORDER BY Id", "@siteId", siteId));
+		}
+
+		public SubHome GetSubHome(int siteId, int subHomeId)
+		{
+			return Db.Single<SubHome>("SELECT * FROM SubHome WHERE SiteId = @siteId AND Id = @id", "@siteId", siteId, "@id", subHomeId);
+		}
+
+		public Collection<SubHome> GetSubHomesBySiteId(int siteId)
+		{
+			return new Collection<SubHome>(Db.Query<SubHome>("SELECT * FROM SubHome WHERE SiteId = @siteId", "@siteId", siteId));
+		}
+
+		public CategoryParameterCollection GetCategoryParametersByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<CategoryParameterCollection, CategoryParameter>("SELECT * FROM CategoryParameter WHERE CategoryId = @id", "@id", categoryId);
+		}
+	}
+}

@@ -1,0 +1,59 @@
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Entities;
+using System.Collections.Generic;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.CompositeEntities;
+
+namespace VerticalPlatform.Core.Services
+{
+	public class LeadService
+	{
+		/// <summary>Whether the user submitted a lead for the content item; for ContentType.Form, a lead through that form.</summary>
+		public bool IsLeadSubmitted(int userId, ContentType contentType, int contentId)
+		{
+			string match = contentType == ContentType.Form ? "LeadFormId = @cid" : "ContentType = @ct AND ContentId = @cid";
+			return System.Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Lead WHERE UserId = @userId AND " + match, "@userId", userId, "@ct", contentType, "@cid", contentId)) > 0;
+		}
+
+		/// <summary>The site's action of the given type and name; null when there is none.</summary>
+		public Action GetAction(int siteId, ActionType actionType, string name)
+		{
+			return Db.Single<Action>("SELECT * FROM Action WHERE SiteId = @siteId AND ActionType = @type AND Name = @name", "@siteId", siteId, "@type", actionType, "@name", name);
+		}
+
+		/// <summary>The site's action of that type and name with its URL for the first content item (in the
+		/// dictionary's order, most specific first) that has one; null when the site has no such action.</summary>
+		public ActionInformation GetActionInformation(Dictionary<ContentType, int> contents, ActionType actionType, string actionName)
+		{
+			Action action = GetAction(contents[ContentType.Site], actionType, actionName);
+			if (action == null)
+			{
+				return null;
+			}
+
+			var information = new ActionInformation { Action = action };
+			foreach (KeyValuePair<ContentType, int> content in contents)
+			{
+				information.ActionUrl = information.ActionUrl ?? Db.Single<ActionUrl>("SELECT * FROM ActionUrl WHERE ActionId = @action AND ContentType = @type AND ContentId = @id",
+					"@action", action.Id, "@type", content.Key, "@id", content.Value);
+			}
+
+			return information;
+		}
+
+		/// <summary>Every action with a URL for one of the content items, in the dictionary's order.</summary>
+		public ActionInformationCollection GetActionInformationCollection(Dictionary<ContentType, int> contents, GeoLocation location)
+		{
+			var collection = new ActionInformationCollection();
+			foreach (KeyValuePair<ContentType, int> content in contents)
+			{
+				foreach (ActionUrl actionUrl in Db.Query<ActionUrl>("SELECT * FROM ActionUrl WHERE ContentType = @type AND ContentId = @id ORDER BY Id", "@type", content.Key, "@id", content.Value))
+				{
+					collection.Add(new ActionInformation { Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionUrl.ActionId), ActionUrl = actionUrl });
+				}
+			}
+
+			return collection;
+		}
+	}
+}

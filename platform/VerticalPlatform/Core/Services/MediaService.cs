@@ -1,0 +1,41 @@
+using System.Web;
+using System.Web.Hosting;
+using VerticalPlatform.Core.Data.Entities;
+
+namespace VerticalPlatform.Core.Services
+{
+	/// <summary>Paths of the sites' media files, kept under ~/Media/{site}/.</summary>
+	public class MediaService
+	{
+		/// <summary>The URL folder of a site's media of one content type: /Media/{siteId}/{type}s/.</summary>
+		public string GetContentTypeMediaPath(Site site, ContentType contentType)
+		{
+			return VirtualPathUtility.ToAbsolute("~/Media/" + site.Id + "/" + contentType + "s/");
+		}
+
+		/// <summary>The URL of a site's media file of one content type; empty when the file is not there.</summary>
+		public string GetContentImage(Site site, ContentType contentType, string fileName)
+		{
+			string url = GetContentTypeMediaPath(site, contentType) + fileName;
+			return System.IO.File.Exists(HostingEnvironment.MapPath(url)) ? url : string.Empty;
+		}
+
+		/// <summary>The app-relative path of a site's public document; empty when the file is not there.</summary>
+		public string GetAppRelativePublicSiteDocumentPath(string siteCode, string fileName)
+		{
+			string path = "~/Media/" + siteCode + "/Documents/" + fileName;
+			return System.IO.File.Exists(HostingEnvironment.MapPath(path)) ? path : string.Empty;
+		}
+
+		public string GetCountryFlagImage(string isoCode, Site site)
+		{
+			return VirtualPathUtility.ToAbsolute("~/Media/Flags/" + isoCode + ".png");
+		}
+
+		/// <summary>The URL of a content item's image in one size ({id}_{size}.jpg); empty when the file is not there.</summary>
+		public string GetContentImage(Site site, ContentType contentType, int contentId, ThumbImagesSize size)
+		{
+			return GetContentImage(site, contentType, contentId + "_" + size + ".jpg");
+		}
+	}
+}

@@ -1,0 +1,210 @@
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Entities;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Collections.ParameterCollections;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+
+namespace VerticalPlatform.Core.Services
+{
+	public class ProductService : IProductService
+	{
+		public Vendor GetVendor(int vendorId)
+		{
+			return Db.Single<Vendor>("SELECT * FROM Vendor WHERE Id = @id", "@id", vendorId);
+		}
+
+		public Product GetProduct(int productId)
+		{
+			return Db.Single<Product>("SELECT * FROM Product WHERE Id = @id", "@id", productId);
+		}
+
+		/// <summary>The product of that catalog number on the site of that code; a new Product (Id 0) when none.</summary>
+		public Product GetProductByCatalogNumber(string catalogNumber, int siteCode)
+		{
+			return Db.Single<Product>("SELECT p.* FROM Product p JOIN Site s ON s.Id = p.SiteId WHERE p.CatalogNumber = @catalog AND s.Code = @code",
+				"@catalog", catalogNumber, "@code", siteCode.ToString(CultureInfo.InvariantCulture)) ?? new Product();
+		}
+
+		/// <summary>Names of the category's enabled products starting with the prefix, by name.</summary>
+		public List<string> GetProductsByCategoryIdLikeProductName(int categoryId, string prefix, int maxResults)
+		{
+			return Db.Query<Product>("SELECT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 AND p.Name LIKE @prefix || '%' ORDER BY p.Name LIMIT @max",
+				"@cat", categoryId, "@prefix", prefix ?? string.Empty, "@max", maxResults).Select(p => p.Name).ToList();
+		}
+
+		/// <summary>As GetProductsByCategoryIdLikeProductName, limited to products of the listed vendors ("1,2").</summary>
+		public List<string> GetProductsByCategoryIdVendorIdsLikeProductName(int categoryId, string vendorIds, string prefix, int maxResults)
+		{
+			return Db.Query<Product>("SELECT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 AND p.Name LIKE @prefix || '%' AND p.Id IN (SELECT ProductId FROM ProductVendor WHERE Enabled = 1 AND ',' || @vendors || ',' LIKE '%,' || VendorId || ',%') ORDER BY p.Name LIMIT @max",
+				"@cat", categoryId, "@vendors", vendorIds.Replace(" ", string.Empty), "@prefix", prefix ?? string.Empty, "@max", maxResults).Select(p => p.Name).ToList();
+		}
+
+		public VendorCollection GetVendorsByIds(string vendorIds)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT * FROM Vendor WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%'", "@ids", (vendorIds ?? string.Empty).Replace(" ", string.Empty));
+		}
+
+		/// <summary>The product's manufacturer; null when it has none.</summary>
+		public Vendor GetManufacturer(int productId)
+		{
+			return Db.Single<Vendor>("SELECT v.* FROM Vendor v JOIN ProductVendor pv ON pv.VendorId = v.Id WHERE pv.ProductId = @id AND pv.IsManufacturer = 1 ORDER BY pv.Id LIMIT 1", "@id", productId);
+		}
+
+		/// <summary>True when the product's UsAllActionsOff parameter is On.</summary>
+		public bool IsAllActionsDisableProduct(int productId)
+		{
+			return IsOn(Db.Scalar("SELECT ParameterValue FROM ProductParameter WHERE ProductId = @id AND ParameterType = @type", "@id", productId, "@type", ParameterType.UsAllActionsOff));
+		}
+
+		/// <summary>True when the vendor's AllActionsDisplayStatus parameter is On.</summary>
+		public bool IsAllActionsDisable(int vendorId)
+		{
+			return IsOn(Db.Scalar("SELECT ParameterValue FROM VendorParameter WHERE VendorId = @id AND ParameterType = @type", "@id", vendorId, "@type", ParameterType.AllActionsDisplayStatus));
+		}
+
+		private static bool IsOn(object parameterValue)
+		{
+			return parameterValue != null && (DisplayStatus)Enum.Parse(typeof(DisplayStatus), parameterValue.ToString()) == DisplayStatus.On;
+		}
+
+		/// <summary>The product's enabled vendor links with their vendors (prices not loaded).</summary>
+		public ProductVendorInformationCollection GetProductVendorInformationByProductId(int productId)
+		{
+			var collection = new ProductVendorInformationCollection();
+			foreach (ProductVendor productVendor in Db.Query<ProductVendor>("SELECT * FROM ProductVendor WHERE ProductId = @id AND Enabled = 1 ORDER BY Id", "@id", productId))
+			{
+				collection.Add(new ProductVendorInformation { ProductVendor = productVendor, Vendor = GetVendor(productVendor.VendorId) });
+			}
+
+			return collection;
+		}
+
+		/// <summary>Vendor information with prices per product ("1,2"); prices are those of the location's
+		/// country (all prices for GeoLocation.World).</summary>
+		public ProductVendorsInformationCollection GetProductVendorsInformation(string productIds, GeoLocation location)
+		{
+			var collection = new ProductVendorsInformationCollection();
+			foreach (string id in productIds.Split(','))
+			{
+				var information = new ProductVendorsInformation { ProductId = int.Parse(id, CultureInfo.InvariantCulture) };
+				foreach (ProductVendorInformation vendorInformation in GetProductVendorInformationByProductId(information.ProductId))
+				{
+					foreach (ProductPrice price in Db.Query<ProductPrice>(
+						"SELECT pp.* FROM ProductPrice pp JOIN Country c ON c.Id = pp.CountryId WHERE pp.ProductId = @p AND pp.VendorId = @v AND ((@f1 = 0 AND @f2 = 0 AND @f3 = 0 AND @f4 = 0) OR (c.Flag1 = @f1 AND c.Flag2 = @f2 AND c.Flag3 = @f3 AND c.Flag4 = @f4)) ORDER BY pp.Id",
+						"@p", information.ProductId, "@v", vendorInformation.Vendor.Id, "@f1", location.Flag1, "@f2", location.Flag2, "@f3", location.Flag3, "@f4", location.Flag4))
+					{
+						vendorInformation.PriceInformations.Add(new ProductVendorPriceInformation { Price = price, Country = Db.Single<Country>("SELECT * FROM Country WHERE Id = @id", "@id", price.CountryId) });
+					}
+
+					information.VendorInformation.Add(vendorInformation);
+				}
+
+				collection.Add(information);
+			}
+
+			return collection;
+		}
+
+		public Specification GetSpecification(ContentType contentType, int contentId, int specificationTypeId)
+		{
+			return Db.Single<Specification>("SELECT * FROM Specification WHERE ContentType = @type AND ContentId = @id AND SpecificationTypeId = @spec",
+				"@type", contentType, "@id", contentId, "@spec", specificationTypeId);
+		}
+
+		/// <summary>Specifications of the products ("1,2") whose types are listed ("5,9").</summary>
+		public SpecificationCollection GetSpecifications(string productIds, string specificationTypeIds)
+		{
+			return Db.QueryInto<SpecificationCollection, Specification>("SELECT * FROM Specification WHERE ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' AND ',' || @specs || ',' LIKE '%,' || SpecificationTypeId || ',%' ORDER BY Id",
+				"@type", ContentType.Product, "@ids", productIds, "@specs", specificationTypeIds);
+		}
+
+		public SpecificationType GetSpecificationType(int specificationTypeId)
+		{
+			return Db.Single<SpecificationType>("SELECT * FROM SpecificationType WHERE Id = @id", "@id", specificationTypeId);
+		}
+
+		/// <summary>The specification types the category uses, in the category's order.</summary>
+		public SpecificationTypeCollection GetSpecificationTypeByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<SpecificationTypeCollection, SpecificationType>("SELECT t.* FROM SpecificationType t JOIN CategorySpecificationType c ON c.SpecificationTypeId = t.Id WHERE c.CategoryId = @id ORDER BY c.Id", "@id", categoryId);
+		}
+
+		/// <summary>A content item's specifications with their types.</summary>
+		public SpecificationInformationCollection GetSpecificationInformation(ContentType contentType, int contentId)
+		{
+			var collection = new SpecificationInformationCollection();
+			foreach (Specification specification in Db.Query<Specification>("SELECT * FROM Specification WHERE ContentType = @type AND ContentId = @id ORDER BY Id", "@type", contentType, "@id", contentId))
+			{
+				collection.Add(new SpecificationInformation { Specification = specification, SpecificationType = GetSpecificationType(specification.SpecificationTypeId) });
+			}
+
+			return collection;
+		}
+
+		/// <summary>The specification types of the categories with the categories' settings for them.</summary>
+		public SpecificationInformationCollection GetSpecificationInformation(int[] categoryIds)
+		{
+			var collection = new SpecificationInformationCollection();
+			foreach (int categoryId in categoryIds)
+			{
+				foreach (CategorySpecificationType categoryType in Db.Query<CategorySpecificationType>("SELECT * FROM CategorySpecificationType WHERE CategoryId = @id ORDER BY Id", "@id", categoryId))
+				{
+					collection.Add(new SpecificationInformation { CategorySpecificationType = categoryType, SpecificationType = GetSpecificationType(categoryType.SpecificationTypeId) });
+				}
+			}
+
+			return collection;
+		}
+
+		/// <summary>Each listed product's ("1,2") search options; products without options are left out.</summary>
+		public Dictionary<int, SearchOptionCollection> GetSearchOptionsByProductIdList(string productIds)
+		{
+			var dictionary = new Dictionary<int, SearchOptionCollection>();
+			foreach (string id in productIds.Split(','))
+			{
+				int productId = int.Parse(id, CultureInfo.InvariantCulture);
+				SearchOptionCollection options = Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT o.* FROM SearchOption o JOIN ProductSearchOption p ON p.SearchOptionId = o.Id WHERE p.ProductId = @id ORDER BY p.Id", "@id", productId);
+				if (options.Count > 0)
+				{
+					dictionary[productId] = options;
+				}
+			}
+
+			return dictionary;
+		}
+
+		public ProductParameterCollection GetProductParameters(string productIds)
+		{
+			return Db.QueryInto<ProductParameterCollection, ProductParameter>("SELECT * FROM ProductParameter WHERE ',' || @ids || ',' LIKE '%,' || ProductId || ',%'", "@ids", productIds ?? string.Empty);
+		}
+
+		public VendorParameterCollection GetVendorParameters(string vendorIds)
+		{
+			return Db.QueryInto<VendorParameterCollection, VendorParameter>("SELECT * FROM VendorParameter WHERE ',' || @ids || ',' LIKE '%,' || VendorId || ',%'", "@ids", vendorIds ?? string.Empty);
+		}
+
+		/// <summary>One page (offset is 1-based) of the category's products that are not among relevantProductIds
+		/// (the indexed hits), limited to the listed vendors when given; TotalCount counts them all.</summary>
+		public ProductCollection GetMissingProductsForCategory(int categoryId, int? vendorId, int offset, int count, string sortBy, GeoLocation location, string filterVendorIds, int sortBySpecificationTypeId, string relevantProductIds, string sortOrder)
+		{
+			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + MissingProductsSql + " ORDER BY p.Name LIMIT @count OFFSET @offset",
+				"@cat", categoryId, "@vendors", filterVendorIds ?? string.Empty, "@relevant", relevantProductIds ?? string.Empty, "@count", count, "@offset", offset - 1);
+			products.TotalCount = GetMissingProductCountForCategory(categoryId, location, filterVendorIds, relevantProductIds);
+			return products;
+		}
+
+		public int GetMissingProductCountForCategory(int categoryId, GeoLocation location, string filterVendorIds, string relevantProductIds)
+		{
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + MissingProductsSql, "@cat", categoryId, "@vendors", filterVendorIds ?? string.Empty, "@relevant", relevantProductIds ?? string.Empty));
+		}
+
+		private const string MissingProductsSql = "FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 " +
+			"AND ',' || @relevant || ',' NOT LIKE '%,' || p.Id || ',%' " +
+			"AND (@vendors = '' OR p.Id IN (SELECT ProductId FROM ProductVendor WHERE ',' || @vendors || ',' LIKE '%,' || VendorId || ',%'))";
+	}
+}

@@ -1,0 +1,13 @@
+namespace VerticalPlatform.Core.Services.Request
+{
+	/// <summary>A page of a category product search.</summary>
+	public class CategorySearchInformation : CategorySearchCriteria
+	{
+		public int From { get; set; }
+		public string SortBy { get; set; }
+		public string SortOrder { get; set; }
+		public int SortSpecTypeId { get; set; }
+		public bool SortBySearchEnabledSpec { get; set; }
+		public bool IncludeTotalProductData { get; set; }
+	}
+}

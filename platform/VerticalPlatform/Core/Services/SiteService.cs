@@ -1,0 +1,43 @@
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Data.Collections.ParameterCollections;
+
+namespace VerticalPlatform.Core.Services
+{
+	public class SiteService
+	{
+		/// <summary>The site's menu actions (login, logout, create account, profile).</summary>
+		public System.Collections.Generic.List<MenuAction> GetMenuActionListBySiteId(int siteId)
+		{
+			return Db.Query<MenuAction>("SELECT * FROM MenuAction WHERE SiteId = @siteId ORDER BY Id", "@siteId", siteId);
+		}
+
+		public Site GetSite(int siteId)
+		{
+			return Db.Single<Site>("SELECT * FROM Site WHERE Id = @id", "@id", siteId);
+		}
+
+		/// <summary>The site bound to a host name through its HTTP aliases; null when none is.</summary>
+		public Site GetSiteByHttpAlias(string httpAliasName)
+		{
+			return Db.Single<Site>("SELECT s.* FROM Site s JOIN HttpAlias a ON a.SiteId = s.Id WHERE lower(a.HttpAliasName) = lower(@alias)", "@alias", httpAliasName);
+		}
+
+		public SiteParameter GetSiteParameter(int siteId, ParameterType parameterType)
+		{
+			return Db.Single<SiteParameter>("SELECT * FROM SiteParameter WHERE SiteId = @siteId AND ParameterType = @type", "@siteId", siteId, "@type", parameterType);
+		}
+
+		/// <summary>The site's page of the given name; null when there is none.</summary>
+		public Page GetPage(int siteId, string pageName)
+		{
+			return Db.Single<Page>("SELECT * FROM Page WHERE SiteId = @siteId AND Name = @name", "@siteId", siteId, "@name", pageName);
+		}
+
+		public SiteParameterCollection GetSiteParameterListBySiteId(int siteId)
+		{
+			return Db.QueryInto<SiteParameterCollection, SiteParameter>("SELECT * FROM SiteParameter WHERE SiteId = @id", "@id", siteId);
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using System.Text.RegularExpressions;
+using System.Web;
+
+namespace VerticalPlatform.Core.Web.UI
+{
+	public static class HtmlHelper
+	{
+		/// <summary>The text of an HTML fragment: tags removed, entities decoded.</summary>
+		public static string GetPureText(this string html)
+		{
+			return HttpUtility.HtmlDecode(Regex.Replace(html ?? string.Empty, @"<[^>]*>", string.Empty));
+		}
+
+		/// <summary>Whether a URL stays on the site: a path on this host, or an absolute URL to one of the site's host names.</summary>
+		public static bool IsLocalUrl(this string url, int siteId)
+		{
+			System.Uri uri;
+			if (string.IsNullOrEmpty(url) || !System.Uri.TryCreate(url, System.UriKind.RelativeOrAbsolute, out uri))
+			{
+				return false;
+			}
+
+			return uri.IsAbsoluteUri
+				? System.Convert.ToInt32(VerticalPlatform.Core.Data.Db.Scalar("SELECT COUNT(*) FROM HttpAlias WHERE SiteId = @siteId AND lower(HttpAliasName) = lower(@host)", "@siteId", siteId, "@host", uri.Host)) > 0
+				: url.StartsWith("/") && !url.StartsWith("//");
+		}
+
+		/// <summary>The text of an HTML document: head, scripts and styles dropped, breaks and block ends as new lines, tags removed, entities decoded.</summary>
+		public static string ConvertHtmlToPlaintext(string html)
+		{
+			string text = Regex.Replace(html ?? string.Empty, @"<(head|script|style)\b.*?</\1\s*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			text = Regex.Replace(text, @"<br\s*/?>|</(p|div|tr|li|h[1-6])\s*>", "\n", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, @"<[^>]*>", string.Empty);
+			text = Regex.Replace(text, @"[ \t\r]+", " ");
+			text = Regex.Replace(text, @" *\n[ \n]*", "\n");
+			return HttpUtility.HtmlDecode(text).Trim();
+		}
+	}
+}

@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Services.Request;
+
+namespace VerticalPlatform.Elastic.Core
+{
+	/// <summary>Builds the Elasticsearch query JSON of category product searches.</summary>
+	public static class CategoryProductQueryBuilder
+	{
+		/// <summary>One page of products; sorted by score for "Relevancy", else by name.</summary>
+		public static JObject Search(CategorySearchInformation request, IEnumerable<int> vendorIds)
+		{
+			var body = new JObject
+			{
+				["from"] = request.From,
+				["size"] = request.Size,
+				["query"] = Query(request, vendorIds, false),
+				["sort"] = new JArray(request.SortBy == "Relevancy"
+					? new JObject { ["_score"] = new JObject { ["order"] = "desc" } }
+					: new JObject { ["name.raw"] = new JObject { ["order"] = request.SortOrder == "DESC" ? "desc" : "asc" } }),
+				["aggs"] = new JObject()
+			};
+			if (request.IncludeTotalProductData)
+			{
+				body["aggs"]["hit"] = Terms("contentId", 100000);
+			}
+
+			return body;
+		}
+
+		/// <summary>Featured products (rank 3 or 4) scoring at least MinScore.</summary>
+		public static JObject Featured(CategorySearchFeaturedProductInformation request, IEnumerable<int> vendorIds)
+		{
+			return new JObject
+			{
+				["size"] = request.Size,
+				["min_score"] = request.MinScore,
+				["query"] = Query(request, vendorIds, true),
+				["sort"] = new JArray(new JObject { ["_score"] = new JObject { ["order"] = "desc" } })
+			};
+		}
+
+		public static JObject Terms(string field, int size)
+		{
+			return new JObject { ["terms"] = new JObject { ["field"] = field, ["size"] = size } };
+		}
+
+		private static JObject Query(CategorySearchCriteria criteria, IEnumerable<int> vendorIds, bool featured)
+		{
+			var filters = new JArray();
+			if (criteria.Category != null)
+			{
+				filters.Add(TermFilter("term", "categories", criteria.Category.Id));
+			}
+
+			// Options of one group are alternatives; different groups must all match.
+			foreach (var group in criteria.SearchOptions.GroupBy(o => o.SearchGroupId))
+			{
+				filters.Add(TermFilter("terms", "searchOptions", new JArray(group.Select(o => o.Id))));
+			}
+
+			if (criteria.AspectContents.Count > 0)
+			{
+				filters.Add(TermFilter("terms", "searchOptions", new JArray(criteria.AspectContents.Select(a => a.SearchOptionId))));
+			}
+
+			if (!string.IsNullOrEmpty(criteria.FilterVendorIds))
+			{
+				filters.Add(TermFilter("terms", "vendors.contentId", new JArray(criteria.FilterVendorIds.Split(',').Select(v => int.Parse(v.Trim())))));
+			}
+
+			if (vendorIds != null)
+			{
+				filters.Add(TermFilter("terms", "vendors.contentId", new JArray(vendorIds)));
+			}
+
+			if (criteria.Country != null)
+			{
+				// Products sold in the country, or not limited to any country.
+				filters.Add(new JObject
+				{
+					["bool"] = new JObject
+					{
+						["should"] = new JArray(
+							TermFilter("term", "countries", criteria.Country.Id),
+							new JObject { ["bool"] = new JObject { ["must_not"] = new JObject { ["exists"] = new JObject { ["field"] = "countries" } } } })
+					}
+				});
+			}
+
+			if (featured)
+			{
+				filters.Add(TermFilter("terms", "rank", new JArray(3, 4)));
+			}
+
+			JObject text = string.IsNullOrWhiteSpace(criteria.SearchText)
+				? new JObject { ["match_all"] = new JObject() }
+				: new JObject
+				{
+					["multi_match"] = new JObject
+					{
+						["query"] = criteria.SearchText,
+						["type"] = "cross_fields",
+						["operator"] = "and",
+						["fields"] = new JArray("name^3", "catalog^2", "keywords")
+					}
+				};
+
+			return new JObject
+			{
+				["function_score"] = new JObject
+				{
+					["query"] = new JObject { ["bool"] = new JObject { ["must"] = text, ["filter"] = filters } },
+					["functions"] = new JArray(
+						FieldValueFactor("searchRank", criteria.CompletenessMultiplier),
+						FieldValueFactor("rank", criteria.BusinessValueMultiplier)),
+					["score_mode"] = "sum",
+					["boost_mode"] = "sum"
+				}
+			};
+		}
+
+		private static JObject TermFilter(string kind, string field, JToken value)
+		{
+			return new JObject { [kind] = new JObject { [field] = value } };
+		}
+
+		private static JObject FieldValueFactor(string field, double factor)
+		{
+			return new JObject { ["field_value_factor"] = new JObject { ["field"] = field, ["factor"] = factor, ["missing"] = 0 } };
+		}
+	}
+}

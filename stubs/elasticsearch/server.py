@@ -1,0 +1,218 @@
+#!/usr/bin/env python3
+"""Stand-in for the Elasticsearch server that ElasticsearchService (platform) searches.
+
+Serves POST /{index}/_search on the port of the ElasticSearchServerUrl environment variable. The index
+is a site's Code; its documents are built on every request from the site database (env OBMEMEX_DB),
+as the platform's indexer would: one document per enabled product placed in a category of that site.
+Evaluates the part of the query language the service sends: function_score (field_value_factor,
+score_mode/boost_mode sum), bool (must, filter, should, must_not), match_all, multi_match
+(cross_fields, and/or), term, terms, exists; min_score, sort, from/size and terms aggregations.
+"""
+import json
+import math
+import os
+import re
+import sqlite3
+import sys
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import urlparse
+
+PRODUCT = 4  # ContentType.Product
+ARTICLE = 6  # ContentType.Article
+
+
+def rows(db, sql, *args):
+    return db.execute(sql, args).fetchall()
+
+
+def build_documents(index):
+    db = sqlite3.connect(os.environ["OBMEMEX_DB"])
+    db.row_factory = sqlite3.Row
+    try:
+        site = rows(db, "SELECT Id FROM Site WHERE lower(Code) = lower(?)", index)
+        if not site:
+            return None
+        products = rows(db, "SELECT DISTINCT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id "
+                            "JOIN Category c ON c.Id = l.CategoryId WHERE c.SiteId = ? AND p.Enabled = 1", site[0]["Id"])
+        docs = []
+        for p in products:
+            pid = p["Id"]
+            doc = {
+                "contentId": pid, "name": p["Name"], "catalog": p["CatalogNumber"], "keywords": p["Keywords"],
+                "rank": p["Rank"], "searchRank": p["SearchRank"], "hasImage": bool(p["HasImage"]),
+                "categories": [r[0] for r in rows(db, "SELECT CategoryId FROM ProductCategoryLink WHERE ProductId = ?", pid)],
+                "searchOptions": [r[0] for r in rows(db, "SELECT s.SearchOptionId FROM ProductSearchOption s JOIN SearchOption o "
+                                                         "ON o.Id = s.SearchOptionId WHERE s.ProductId = ? AND o.Enabled = 1", pid)],
+                "vendors": [{"contentId": v["Id"], "name": v["Name"], "keywords": v["KeyWords"],
+                             "manufacturer": bool(v["IsManufacturer"]), "leadEnabled": bool(v["LeadEnabled"]),
+                             "showGetQuote": bool(v["ShowGetQuote"])}
+                            for v in rows(db, "SELECT v.*, pv.IsManufacturer, pv.LeadEnabled, pv.ShowGetQuote FROM ProductVendor pv "
+                                              "JOIN Vendor v ON v.Id = pv.VendorId WHERE pv.ProductId = ? AND pv.Enabled = 1 ORDER BY pv.Id", pid)],
+                "articles": [{"id": a[0], "name": a[1], "count": a[2]}
+                             for a in rows(db, "SELECT t.Id, t.Name, COUNT(*) FROM ContentToContent c JOIN Article a ON a.Id = c.ContentId "
+                                               "JOIN ArticleType t ON t.Id = a.ArticleTypeId WHERE c.ContentType = ? AND "
+                                               "c.AssociatedContentType = ? AND c.AssociatedContentId = ? GROUP BY t.Id, t.Name",
+                                               ARTICLE, PRODUCT, pid)],
+                "specifications": {"searchEnabledSpecs": {}, "searchDisabledSpecs": {}},
+            }
+            countries = [r[0] for r in rows(db, "SELECT DISTINCT CountryId FROM ProductPrice WHERE ProductId = ?", pid)]
+            if countries:
+                doc["countries"] = countries
+            for s in rows(db, "SELECT s.*, t.SearchEnabled FROM Specification s JOIN SpecificationType t ON t.Id = s.SpecificationTypeId "
+                              "WHERE s.ContentType = ? AND s.ContentId = ?", PRODUCT, pid):
+                group = "searchEnabledSpecs" if s["SearchEnabled"] else "searchDisabledSpecs"
+                doc["specifications"][group][str(s["SpecificationTypeId"])] = {
+                    "specificationId": s["Id"], "specTypeId": s["SpecificationTypeId"], "value": s["SpecificationValue"],
+                    "enabled": bool(s["Enabled"]), "displayOptions": s["DisplayOptions"]}
+            docs.append(doc)
+        return docs
+    finally:
+        db.close()
+
+
+def values(doc, path):
+    """All values at a dotted path; lists are flattened as Elasticsearch does for object arrays."""
+    current = [doc]
+    for part in re.sub(r"\.(raw|keyword)$", "", path).split("."):
+        nxt = []
+        for item in current:
+            if isinstance(item, dict) and item.get(part) is not None:
+                v = item[part]
+                nxt.extend(v if isinstance(v, list) else [v])
+        current = nxt
+    return current
+
+
+def tokens(text):
+    return re.findall(r"[a-z0-9]+", str(text).lower())
+
+
+def single(clause):
+    (kind, body), = clause.items()
+    return kind, body
+
+
+def evaluate(query, doc):
+    """Returns (matches, score)."""
+    kind, body = single(query)
+    if kind == "match_all":
+        return True, 1.0
+    if kind == "term":
+        (field, value), = body.items()
+        value = value["value"] if isinstance(value, dict) else value
+        return value in values(doc, field), 1.0
+    if kind == "terms":
+        (field, wanted), = body.items()
+        return any(v in wanted for v in values(doc, field)), 1.0
+    if kind == "exists":
+        return len(values(doc, body["field"])) > 0, 1.0
+    if kind == "multi_match":
+        fields = []
+        for f in body["fields"]:
+            name, _, boost = f.partition("^")
+            fields.append((set(t for v in values(doc, name) for t in tokens(v)), float(boost or 1)))
+        score, found = 0.0, []
+        for t in tokens(body["query"]):
+            boosts = [b for words, b in fields if t in words]
+            found.append(bool(boosts))
+            score += max(boosts, default=0)
+        ok = all(found) if body.get("operator", "or") == "and" else any(found)
+        return ok and bool(found), score
+    if kind == "bool":
+        def clauses(name):
+            c = body.get(name, [])
+            return c if isinstance(c, list) else [c]
+        score = 0.0
+        for q in clauses("must"):
+            m, s = evaluate(q, doc)
+            if not m:
+                return False, 0.0
+            score += s
+        for q in clauses("filter"):
+            if not evaluate(q, doc)[0]:
+                return False, 0.0
+        for q in clauses("must_not"):
+            if evaluate(q, doc)[0]:
+                return False, 0.0
+        should = [evaluate(q, doc) for q in clauses("should")]
+        if should and not clauses("must") and not clauses("filter") and not any(m for m, _ in should):
+            return False, 0.0
+        return True, score + sum(s for m, s in should if m)
+    if kind == "function_score":
+        m, s = evaluate(body.get("query", {"match_all": {}}), doc)
+        if not m:
+            return False, 0.0
+        results = []
+        for f in body.get("functions", []):
+            fvf = f["field_value_factor"]
+            vals = values(doc, fvf["field"])
+            results.append(float(vals[0] if vals else fvf.get("missing", 0)) * float(fvf.get("factor", 1)))
+        if not results:
+            return True, s
+        combined = sum(results) if body.get("score_mode", "multiply") == "sum" else math.prod(results)
+        return True, s + combined if body.get("boost_mode", "multiply") == "sum" else s * combined
+    raise ValueError("unsupported query: " + kind)
+
+
+def search(docs, request):
+    hits = []
+    for doc in docs:
+        m, score = evaluate(request.get("query", {"match_all": {}}), doc)
+        if m and score >= float(request.get("min_score", 0) or 0):
+            hits.append((score, doc))
+    sort = request.get("sort", [{"_score": {"order": "desc"}}])
+    for key in reversed(sort):
+        field, order = (key, "asc") if isinstance(key, str) else single(key)
+        order = order.get("order", "asc") if isinstance(order, dict) else order
+        if field == "_score":
+            hits.sort(key=lambda h: h[0], reverse=(order == "desc"))
+        else:
+            hits.sort(key=lambda h: str((values(h[1], field) or [""])[0]).lower(), reverse=(order == "desc"))
+    scored = any((k if isinstance(k, str) else single(k)[0]) == "_score" for k in sort)
+    start, size = int(request.get("from", 0)), int(request.get("size", 10))
+    answer = {"hits": {"total": len(hits), "max_score": max((h[0] for h in hits), default=None) if scored else None,
+                       "hits": [{"_index": "", "_id": str(d["contentId"]), "_score": s if scored else None, "_source": d}
+                                for s, d in hits[start:start + size]]}}
+    aggs = request.get("aggs") or request.get("aggregations") or {}
+    if aggs:
+        answer["aggregations"] = {}
+        for name, agg in aggs.items():
+            terms = agg["terms"]
+            counts = {}
+            for _, d in hits:
+                for v in set(values(d, terms["field"])):
+                    counts[v] = counts.get(v, 0) + 1
+            buckets = sorted(counts.items(), key=lambda kv: (-kv[1], kv[0]))[:int(terms.get("size", 10))]
+            answer["aggregations"][name] = {"buckets": [{"key": k, "doc_count": c} for k, c in buckets]}
+    return answer
+
+
+class Handler(BaseHTTPRequestHandler):
+    def reply(self, status, body):
+        data = json.dumps(body).encode()
+        self.send_response(status)
+        self.send_header("Content-Type", "application/json")
+        self.send_header("Content-Length", str(len(data)))
+        self.end_headers()
+        self.wfile.write(data)
+
+    def do_GET(self):
+        self.reply(200, {"tagline": "You Know, for Search"})
+
+    def do_POST(self):
+        parts = urlparse(self.path).path.strip("/").split("/")
+        request = json.loads(self.rfile.read(int(self.headers.get("Content-Length", 0))) or b"{}")
+        if len(parts) != 2 or parts[1] != "_search":
+            return self.reply(400, {"error": "unsupported path " + self.path})
+        docs = build_documents(parts[0])
+        if docs is None:
+            return self.reply(404, {"error": {"type": "index_not_found_exception", "index": parts[0]}, "status": 404})
+        self.reply(200, search(docs, request))
+
+    def log_message(self, *args):
+        pass
+
+
+if __name__ == "__main__":
+    port = urlparse(os.environ["ElasticSearchServerUrl"]).port or 9200
+    ThreadingHTTPServer(("127.0.0.1", port), Handler).serve_forever()

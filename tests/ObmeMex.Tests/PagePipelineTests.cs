@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using File = System.IO.File;
+using System.Net;
+using System.Text.RegularExpressions;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 2: the CMS page pipeline (rewriter, Default.aspx, template, containers, modules, errors).</summary>
+	[Collection("program")]
+	public class PagePipelineTests
+	{
+		private const string Host = "pipeline.local";
+		private const string Template = "~/Templates/Default.ascx";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public PagePipelineTests(ProgramFixture program)
+		{
+			_program = program;
+			_siteId = (int)(long)(_program.Scalar("SELECT Id FROM Site WHERE Name = @n", "@n", Host) ?? 0L);
+			if (_siteId == 0)
+			{
+				_siteId = _program.Sql("INSERT INTO Site (Name, Code) VALUES (@n, '2')", "@n", Host);
+				_program.Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName, IsPrimary) VALUES (@s, @h, 1)", "@s", _siteId, "@h", Host);
+				int home = AddPage("Home", "/", "Home");
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
+				AddPage("LoginRegister", "/login-register", "Log in");
+				AddPage("PageNotFoundError", "/page-not-found", "Not found");
+			}
+		}
+
+		private int AddPage(string name, string url, string title, bool logIntoView = false)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, LogIntoView) VALUES (@s, @n, @t, @u, @tp, @l)",
+				"@s", _siteId, "@n", name, "@t", title, "@u", url, "@tp", Template, "@l", logIntoView ? 1 : 0);
+		}
+
+		/// <summary>Places a module (or container) on a page; settings are name/value pairs.</summary>
+		private int AddModule(int pageId, string path, int? parentId, string pane, string title, params string[] settings)
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", Path.GetFileNameWithoutExtension(path), "@p", path);
+			int id = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, ParentId, Pane, Title, SortOrder) VALUES (@pg, @d, @pa, @pn, @t, (SELECT COUNT(*) FROM ModuleInstance))",
+				"@pg", pageId, "@d", definition, "@pa", parentId, "@pn", pane, "@t", title);
+			for (int i = 0; i + 1 < settings.Length; i += 2)
+				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", id, "@n", settings[i], "@v", settings[i + 1]);
+			return id;
+		}
+
+		private int AddContainer(int pageId, string name, string pane = "ContentPane", string title = null)
+		{
+			return AddModule(pageId, "~/Containers/" + name + "/" + name + ".ascx", null, pane, title ?? name);
+		}
+
+		private void AddStaticHtml(int pageId, int containerId, string title, string html)
+		{
+			AddModule(pageId, "~/Modules/StaticHtml/StaticHtml.ascx", containerId, null, title, "Html", html);
+		}
+
+		private void SiteParameter(ParameterType type, string value)
+		{
+			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, @v)", "@s", _siteId, "@t", (int)type, "@v", value);
+		}
+
+		private string Body(string path)
+		{
+			var response = _program.Get(path, Host);
+			string body = response.Content.ReadAsStringAsync().Result;
+			Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + ": " + body);
+			return body;
+		}
+
+		[Fact]
+		public void HomePageShowsTitleMetaCanonicalTemplateAndModules()
+		{
+			int home = (int)(long)_program.Scalar("SELECT HomepageId FROM Site WHERE Id = @s", "@s", _siteId);
+			_program.Sql("UPDATE Page SET Title = 'Antibody Home' WHERE Id = @p", "@p", home);
+			SiteParameter(ParameterType.PageTitlePrefix, "TPre");
+			SiteParameter(ParameterType.PageTitleSuffix, "| TSuf");
+			SiteParameter(ParameterType.MetaDescriptionPrefix, "DPre");
+			SiteParameter(ParameterType.MetaDescriptionSuffix, "DSuf");
+			AddStaticHtml(home, AddContainer(home, "DefaultContainer"), "Welcome", "<b>home-html</b>");
+			AddModule(home, "~/Controls/Footer.ascx", AddContainer(home, "DefaultContainer", "FooterPane"), null, "Footer", "FooterText", "<i>footer-text</i>");
+
+			string body = Body("/");
+
+			Assert.Matches(@"<title>\s*TPre Antibody Home \| TSuf\s*</title>", body);
+			Assert.Contains("<meta name=\"description\" content=\"DPre Antibody Home DSuf\" />", body);
+			Assert.Contains("<meta name=\"keywords\" content=\"Antibody, Home\" />", body);
+			Assert.Matches("<link rel=\"canonical\" href=\"http://" + Host + "[^\"]*/\" />", body);
+			Assert.Matches(new Regex("class=\"template\".*class=\"DefaultContainer\".*<b>home-html</b>.*<i>footer-text</i>", RegexOptions.Singleline), body);
+		}
+
+		[Fact]
+		public void FriendlyUrlPageRendersModulesInEachContainer()
+		{
+			int page = AddPage("Containers", "/all-containers", "Containers");
+			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "ProviderContainer", "SliderContainer" })
+				AddStaticHtml(page, AddContainer(page, name), name + " module", "<p>in-" + name + "</p>");
+			int tab = AddContainer(page, "TabContainer");
+			int accordion = AddContainer(page, "AccordionContainer");
+			for (int i = 1; i <= 2; i++)
+			{
+				AddStaticHtml(page, tab, "Tab " + i, "<p>tab-body-" + i + "</p>");
+				AddStaticHtml(page, accordion, "Fold " + i, "<p>fold-body-" + i + "</p>");
+			}
+
+			string body = Body("/all-containers");
+
+			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "ProviderContainer", "SliderContainer" })
+				Assert.Matches(new Regex("class=\"" + name + "\".*<p>in-" + name + "</p>", RegexOptions.Singleline), body);
+			Assert.Matches(new Regex("class=\"TabContainer\".*<li><a id=\"\\d+\" href=\"#[^\"]+\">Tab 1</a></li><li><a id=\"\\d+\" href=\"#[^\"]+\">Tab 2</a></li>.*tab-body-1.*tab-body-2", RegexOptions.Singleline), body);
+			Assert.Matches(new Regex("class=\"AccordionContainer\".*<h3><a>Fold 1</a></h3><div>.*fold-body-1.*</div><h3><a>Fold 2</a></h3><div>.*fold-body-2", RegexOptions.Singleline), body);
+		}
+
+		[Fact]
+		public void LogIntoViewPageRedirectsToLoginRegister()
+		{
+			AddPage("Members", "/members-only", "Members", logIntoView: true);
+
+			var response = _program.Get("/members-only", Host);
+
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Contains("/login-register", response.Headers.Location.ToString());
+		}
+
+		[Fact]
+		public void UnknownPathEndsOnPageNotFoundErrorPage()
+		{
+			var response = _program.Get("/no-such-page", Host);
+
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Contains("/page-not-found", response.Headers.Location.ToString());
+			var notFound = _program.Get(new Uri(new Uri(_program.BaseUrl), response.Headers.Location).PathAndQuery, Host);
+			Assert.Equal(HttpStatusCode.NotFound, notFound.StatusCode);
+			Assert.Matches(@"<title>[^<]*Not found[^<]*</title>", notFound.Content.ReadAsStringAsync().Result);
+		}
+
+		[Fact]
+		public void UnknownHostIsLoggedAsWarningAndErrorPageShowsTheMessage()
+		{
+			string host = "nosite-" + Guid.NewGuid().ToString("N") + ".local";
+
+			var response = _program.Get("/", host);
+			string body = response.Content.ReadAsStringAsync().Result;
+
+			Assert.DoesNotContain("class=\"template\"", body);
+			Assert.Contains("An error occurred", body);
+			Assert.Contains(host, body);
+			Assert.Matches("WARN .*SiteNotFoundException.*" + Regex.Escape(host), File.ReadAllText(_program.LogFile));
+		}
+	}
+}

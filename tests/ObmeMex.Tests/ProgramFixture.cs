@@ -1,0 +1,110 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Mono.Data.Sqlite;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	[CollectionDefinition("program")]
+	public class ProgramCollection : ICollectionFixture<ProgramFixture>
+	{
+	}
+
+	/// <summary>Starts ./start on a free port with a fresh database made from schema.sql; stops it afterwards.</summary>
+	public class ProgramFixture : IDisposable
+	{
+		public static readonly string Root = FindRoot();
+		public string Database { get; }
+		public string BaseUrl { get; }
+		public string LogFile { get; }
+		private readonly Process _process;
+		private readonly HttpClient _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { Timeout = TimeSpan.FromMinutes(3) };
+
+		public ProgramFixture()
+		{
+			Database = Path.Combine(Path.GetTempPath(), "obmemex-test-" + Guid.NewGuid().ToString("N") + ".db");
+			Sql(File.ReadAllText(Path.Combine(Root, "002_ObmeMex/src/App_Data/schema.sql")));
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			BaseUrl = "http://127.0.0.1:" + port;
+			LogFile = Path.Combine(Root, "002_ObmeMex/src/App_Data/obmemex.log");
+
+			// setsid makes ./start the leader of its own process group, so stopping it stops all it started.
+			var info = new ProcessStartInfo("setsid", "./start") { WorkingDirectory = Root, UseShellExecute = false };
+			info.EnvironmentVariables["PORT"] = port.ToString();
+			info.EnvironmentVariables["OBMEMEX_DB"] = Database;
+			_process = Process.Start(info);
+
+			for (DateTime until = DateTime.Now.AddMinutes(3); ; Thread.Sleep(500))
+			{
+				if (_process.HasExited || DateTime.Now > until)
+					throw new Exception("./start did not answer on " + BaseUrl);
+				try
+				{
+					if (Get("/Error.aspx").StatusCode != HttpStatusCode.BadGateway)
+						break;
+				}
+				catch (HttpRequestException)
+				{
+				}
+			}
+		}
+
+		/// <summary>Runs SQL on the program's database with name/value parameter pairs; returns the last insert id.</summary>
+		public int Sql(string sql, params object[] nameValuePairs)
+		{
+			return Convert.ToInt32(Scalar(sql + ";SELECT last_insert_rowid();", nameValuePairs));
+		}
+
+		public object Scalar(string sql, params object[] nameValuePairs)
+		{
+			using (var connection = new SqliteConnection("Data Source=" + Database))
+			using (var command = new SqliteCommand(sql, connection))
+			{
+				connection.Open();
+				for (int i = 0; i + 1 < nameValuePairs.Length; i += 2)
+					command.Parameters.AddWithValue((string)nameValuePairs[i], nameValuePairs[i + 1] ?? DBNull.Value);
+				return command.ExecuteScalar();
+			}
+		}
+
+		public HttpResponseMessage Get(string pathAndQuery, string host = "localhost")
+		{
+			return Send(new HttpRequestMessage(HttpMethod.Get, BaseUrl + pathAndQuery), host);
+		}
+
+		public HttpResponseMessage Post(string pathAndQuery, HttpContent content, string host = "localhost")
+		{
+			return Send(new HttpRequestMessage(HttpMethod.Post, BaseUrl + pathAndQuery) { Content = content }, host);
+		}
+
+		private HttpResponseMessage Send(HttpRequestMessage request, string host)
+		{
+			request.Headers.Host = host;
+			return _client.SendAsync(request).GetAwaiter().GetResult();
+		}
+
+		public void Dispose()
+		{
+			Process.Start("kill", "-TERM -- -" + _process.Id).WaitForExit();
+			if (!_process.WaitForExit(20000))
+				Process.Start("kill", "-KILL -- -" + _process.Id).WaitForExit();
+			File.Delete(Database);
+		}
+
+		private static string FindRoot()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "start")))
+				dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return dir;
+		}
+	}
+}
