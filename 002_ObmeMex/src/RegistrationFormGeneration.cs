@@ -7,6 +7,7 @@ using VerticalPlatform.Core.Services;
 using VerticalPlatform.UI.Forms.Core;
 using MelraDex.Web;
 using Field = VerticalPlatform.UI.Forms.Core.Field;
+using Page = VerticalPlatform.UI.Forms.Core.Page;
 namespace ObmeMex
 {
     /// <summary>

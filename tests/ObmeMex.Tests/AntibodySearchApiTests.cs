@@ -137,6 +137,10 @@ namespace ObmeMex.Tests
 			JObject mono = Api("search?keyword=" + _token + "&options=" + Option(group, "Mono") + "&vendors=" + a);
 			Assert.Equal(new[] { p1 }, mono["b"].Select(p => (int)p["pid"]));
 
+			int aspect = _program.Sql("INSERT INTO CategorySearchAspect (CategoryId, AspectName) VALUES (@c, @n)", "@c", CategoryId, "@n", "Mono " + _token);
+			_program.Sql("INSERT INTO CategorySearchAspectContent (SearchAspectId, SearchOptionId) VALUES (@a, @o)", "@a", aspect, "@o", Option(group, "Mono"));
+			Assert.Equal(new[] { p1, p3 }, Api("search?keyword=" + _token + "&searchAspectId=" + aspect)["b"].Select(p => (int)p["pid"]).OrderBy(i => i));
+
 			JObject compressed = Api("search?keyword=" + _token + "&compressVendors=true&feature=" + b);
 			Assert.Equal(new[] { a + ":2", b + ":1" }, compressed["v"].Select(v => v["id"] + ":" + v["vpc"]));
 			Assert.Equal(p3, (int)compressed["b"][0]["pid"]);
@@ -170,7 +174,7 @@ namespace ObmeMex.Tests
 				Assert.Equal(12.5m, (decimal)doc["pp"]);
 				Assert.Equal("Reactivity " + _token, (string)doc["sg"][group.ToString()]);
 				Assert.Equal("Human", (string)doc["so"][Option(group, "Human").ToString()]);
-				Assert.Equal("Primary", (string)doc["pcsa"]);
+				Assert.Equal(_program.Scalar("SELECT group_concat(AspectName, ',') FROM (SELECT AspectName FROM CategorySearchAspect WHERE CategoryId = @c ORDER BY Id)", "@c", CategoryId), (string)doc["pcsa"]);
 			}
 			finally
 			{

@@ -97,7 +97,8 @@ namespace ObmeMex.Tests
 		public void FriendlyUrlPageRendersModulesInEachContainer()
 		{
 			int page = AddPage("Containers", "/all-containers", "Containers");
-			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "ProviderContainer", "SliderContainer" })
+			_program.Sql("UPDATE Page SET TitlePrefix = 'PagePre' WHERE Id = @p", "@p", page);
+			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "AnchorLinkContainer", "ProviderContainer", "SliderContainer" })
 				AddStaticHtml(page, AddContainer(page, name), name + " module", "<p>in-" + name + "</p>");
 			int tab = AddContainer(page, "TabContainer");
 			int accordion = AddContainer(page, "AccordionContainer");
@@ -109,8 +110,11 @@ namespace ObmeMex.Tests
 
 			string body = Body("/all-containers");
 
-			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "ProviderContainer", "SliderContainer" })
+			Assert.Matches(@"<title>\s*PagePre Containers\b", body);
+
+			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "AnchorLinkContainer", "ProviderContainer", "SliderContainer" })
 				Assert.Matches(new Regex("class=\"" + name + "\".*<p>in-" + name + "</p>", RegexOptions.Singleline), body);
+			Assert.Matches("<li><a id=\"\\d+\" href=\"#[^\"]+\">AnchorLinkContainer module</a></li>", body);
 			Assert.Matches(new Regex("class=\"TabContainer\".*<li><a id=\"\\d+\" href=\"#[^\"]+\">Tab 1</a></li><li><a id=\"\\d+\" href=\"#[^\"]+\">Tab 2</a></li>.*tab-body-1.*tab-body-2", RegexOptions.Singleline), body);
 			Assert.Matches(new Regex("class=\"AccordionContainer\".*<h3><a>Fold 1</a></h3><div>.*fold-body-1.*</div><h3><a>Fold 2</a></h3><div>.*fold-body-2", RegexOptions.Singleline), body);
 		}

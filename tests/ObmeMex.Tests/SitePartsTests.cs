@@ -196,6 +196,202 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void BreadcrumbShowsSubHomeSiteMapChainAndCategoriesFromTheQuery()
+		{
+			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type) VALUES (@s, 'Trunk Sp4', 1)", "@s", _siteId);
+			int child = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Child Sp4')", "@s", _siteId);
+			_program.Sql("INSERT INTO CategoryParent (CategoryId, SubcategoryId) VALUES (@t, @c)", "@t", trunk, "@c", child);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/trunk-sp4', @ct, @t), (@s, '/child-sp4', @ct, @c)", "@s", _siteId, "@ct", (int)ContentType.Category, "@t", trunk, "@c", child);
+			int shop = _program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName) VALUES (@s, 'shop', 'Shop Sp4')", "@s", _siteId);
+			int section = AddPage("Sp4CrumbSection", "/sp4-crumbs", "Crumbs Sp4");
+			int page = AddPage("Sp4Crumb", "/sp4-crumbs/list", "List Sp4", section);
+			AddModule(page, "Breadcrumb");
+			// A module that provides the breadcrumb from the query, as the category modules do.
+			string provider = WebFile("sp4crumb.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
+<%@ Implements Interface=""MelraDex.Web.Providers.IBreadcrumbProvider"" %>
+<script runat=""server"">
+public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
+	var manager = new ObmeMex.BreadCrumb.BreadcrumbManager(Request, Response);
+	manager.PopulateBreadcrumbItemsUsingQueryString();
+	var breadcrumb = new MelraDex.Web.Providers.Breadcrumb();
+	breadcrumb.NavigationLinkList.AddRange(manager.GetNavigationLinks());
+	return breadcrumb;
+}
+</script>");
+			try
+			{
+				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Crumb', '~/sp4crumb.ascx')");
+				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
+
+				string body = Body("/sp4-crumbs/list?catid=" + child + "&pcatid=" + trunk + "&shid=" + shop);
+				Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/\\?shid=" + shop + "\" title=\"Shop Sp4\">Shop Sp4</a></li>"
+					+ "<li><a href=\"/sp4-crumbs\" title=\"Crumbs Sp4\">Crumbs Sp4</a></li><li><a href=\"/sp4-crumbs/list\" title=\"List Sp4\">List Sp4</a></li>"
+					+ "<li><a href=\"/trunk-sp4\" title=\"Trunk Sp4\">Trunk Sp4</a></li><li>Child Sp4</li>\\s*</ul>", body);
+			}
+			finally
+			{
+				File.Delete(provider);
+			}
+		}
+
+		[Fact]
+		public void LoginShowsWelcomeAccountAndSignOutWhenSignedIn()
+		{
+			AddPage("UserProfile", "/sp4-profile", "Profile");
+			int page = AddPage("Sp4SignedIn", "/sp4-signed-in", "Signed in");
+			// Stands in for the sign-in (not part of this issue): the request's user is user 5, from Canada.
+			string signIn = WebFile("sp4signin.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
+<script runat=""server"">
+protected override void OnInit(System.EventArgs e) {
+	base.OnInit(e);
+	Context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(""5""), new string[0]);
+	MelraDex.Web.SiteContext.Current.CurrentUser.DisplayName = ""Ann Sp4"";
+	MelraDex.Web.SiteContext.Current.CurrentUser.Country = new VerticalPlatform.Core.Data.Entities.Country { Id = 1, Name = ""Canada"", IsoCode = ""CA"" };
+}
+</script>");
+			try
+			{
+				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4SignIn', '~/sp4signin.ascx')");
+				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, SortOrder) VALUES (@p, @d, 'HeaderPane', -1)", "@p", page, "@d", definition);
+				AddModule(page, "Login");
+
+				string body = Body("/sp4-signed-in");
+				Assert.Contains("Welcome Ann Sp4<a id=\"lnkFlag\" class=\"countryFlag\" title=\"Canada\">", body);
+				Assert.Matches("<a [^>]*href=\"/sp4-profile\"[^>]*>My Account</a>", body);
+				Assert.Matches("<a [^>]*title=\"Sign Out\"[^>]*>Sign Out</a>", body);
+				Assert.DoesNotContain(">Register</a>", body);
+			}
+			finally
+			{
+				File.Delete(signIn);
+			}
+		}
+
+		[Fact]
+		public void GatedDocumentSendsSignedInUserToLeadFormUntilLeadIsSubmitted()
+		{
+			AddPage("LeadForm", "/sp4-lead-form", "Lead form");
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int file = _program.Sql("INSERT INTO File (SiteId, FileName) VALUES (@s, 'sp4lead.pdf')", "@s", _siteId);
+			int link = _program.Sql("INSERT INTO ContentToContent (SiteId, ContentType, ContentId, AssociatedContentType, AssociatedContentId) VALUES (@s, @f, 88, @fi, @id)",
+				"@s", _siteId, "@f", (int)ContentType.Form, "@fi", (int)ContentType.File, "@id", file);
+			_program.Sql("INSERT INTO ContentToContentSetting (ContentToContentId, SettingName, SettingValue) VALUES (@l, 'IsRequiredToSubmitLeadToDownload', 'True')", "@l", link);
+			string pdf = WebFile("Media/sp4/Documents/sp4lead.pdf", "%PDF lead 3");
+			// Stands in for the sign-in (not part of this issue): runs DocumentHandler for the path as the given user.
+			string handler = WebFile("sp4signeddoc.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4SignedDoc"" %>
+using System.Web;
+public class Sp4SignedDoc : IHttpHandler {
+	public bool IsReusable { get { return false; } }
+	public void ProcessRequest(HttpContext context) {
+		context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(context.Request.QueryString[""user""]), new string[0]);
+		context.RewritePath(context.Request.QueryString[""path""]);
+		new ObmeMex.Handlers.DocumentHandler().ProcessRequest(context);
+	}
+}");
+			try
+			{
+				string path = "/sp4signeddoc.ashx?user=6&path=/Media/sp4/Documents/sp4lead.pdf";
+				HttpResponseMessage response = Get(path);
+				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+				Assert.Equal("/sp4-lead-form?ltid=" + action + "&cids=88", response.Headers.Location.OriginalString);
+
+				_program.Sql("INSERT INTO Lead (SiteId, UserId, LeadFormId) VALUES (@s, 6, 88)", "@s", _siteId);
+				Assert.Equal("%PDF lead 3", Body(path, "application/pdf"));
+			}
+			finally
+			{
+				File.Delete(handler);
+				File.Delete(pdf);
+			}
+		}
+
+		private void Parameter(string table, int id, ParameterType type, string value)
+		{
+			_program.Sql("INSERT INTO " + table + "Parameter (" + table + "Id, ParameterType, ParameterValue) VALUES (@i, @t, @v)", "@i", id, "@t", (int)type, "@v", value);
+		}
+
+		private void SiteAnalytics()
+		{
+			if (_program.Scalar("SELECT Id FROM SiteParameter WHERE SiteId = @s AND ParameterType = @t", "@s", _siteId, "@t", (int)ParameterType.WebAnalyticsEnabled) == null)
+			{
+				Parameter("Site", _siteId, ParameterType.WebAnalyticsEnabled, "True");
+				Parameter("Site", _siteId, ParameterType.WebAnalyticsCode, "<script>var wa='<pagename>|<pageID>|<pagevariables>';</script>");
+				Parameter("Site", _siteId, ParameterType.PlaceWebAnalyticsCodeAtBottom, "True");
+			}
+		}
+
+		[Fact]
+		public void WebAnalyticsAndOasCodeAreFilledAndPlacedOnDefaultPage()
+		{
+			SiteAnalytics();
+			int page = AddPage("Sp4Analytics", "/sp4-analytics", "Analytics Sp4");
+			Parameter("Page", page, ParameterType.WebAnalyticsCode, "pv=7");
+			_program.Sql("UPDATE Page SET PredefinedPageId = 42 WHERE Id = @p", "@p", page);
+			int own = AddPage("Sp4Own", "/sp4-own", "Own Sp4");
+			Parameter("Page", own, ParameterType.WebAnalyticsUsePageParameter, "True");
+			Parameter("Page", own, ParameterType.WebAnalyticsCode, "<script>var own='<pagetitle>|<URL>';</script>");
+
+			string body = Body("/sp4-analytics");
+			Assert.True(body.IndexOf("var wa='Sp4Analytics|42|pv=7';") > body.IndexOf("</form>"), body);
+			// Stands in for the ad modules (not part of this issue), which set the page's ad positions and query.
+			string ads = WebFile("sp4ads.ascx", "<%@ Control Language=\"C#\" Inherits=\"MelraDex.Web.UI.ModuleBase\" %><script runat=\"server\">protected override void OnLoad(System.EventArgs e) { base.OnLoad(e); "
+				+ "MelraDex.Web.SiteContext.Current.AdvertisementPositions = \"Top1,Right1\"; MelraDex.Web.SiteContext.Current.AdvertisementQuery = \"kw=sp4\"; }</script>");
+			try
+			{
+				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Ads', '~/sp4ads.ascx')");
+				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", own, "@d", definition);
+				Parameter("Site", _siteId, ParameterType.OasAdvertisementCode, "<script>oas('<OAS_LISTPOS>', '<OAS_QUERY>');</script>");
+				body = Body("/sp4-own");
+			}
+			finally
+			{
+				File.Delete(ads);
+			}
+
+			Assert.Contains("<script>oas('Top1,Right1', 'kw=sp4');</script>", body);
+			Assert.True(body.IndexOf("var own='Own Sp4|http://" + Host + "/sp4-own';") is int at && at > 0 && at < body.IndexOf("</head>"), body);
+		}
+
+		[Fact]
+		public void DynamicPageRendersModuleWithScriptsAndMergedAnalytics()
+		{
+			SiteAnalytics();
+			int page = AddPage("Sp4Dynamic", "/sp4-dynamic", "Dynamic Sp4");
+			Parameter("Page", page, ParameterType.WebAnalyticsUsePageParameter, "True");
+			Parameter("Page", page, ParameterType.WebAnalyticsCode, "<script>var dyn='<category>|<vendorID>|<ContentID>';</script>");
+			AddModule(page, "Search", "ContentPane");
+			// Calls DynamicPage the way WebServices/LeadPopup.asmx does, with two analytics-providing modules.
+			string handler = WebFile("sp4dynamic.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4Dynamic"" %>
+using System.IO; using System.Web; using MelraDex.Web; using MelraDex.Web.UI; using VerticalPlatform.Core.Web.Providers;
+public class Sp4Dynamic : IHttpHandler {
+	class Provider : ModuleBase, IWebAnalyticsProvider { public WebAnalytics Data; public WebAnalytics GetWebAnalytics() { return Data; } }
+	public bool IsReusable { get { return false; } }
+	public void ProcessRequest(HttpContext context) {
+		SiteContext.Current.LoadPage(int.Parse(context.Request.QueryString[""pid""]));
+		var page = new ObmeMex.DynamicPage(); var form = new VPForm();
+		var info = SiteContext.Current.CurrentPageModuleInformation[0];
+		var module = (ModuleBase)page.LoadControl(info.Definition.Path); module.InjectModuleInfo(info);
+		form.Controls.Add(module);
+		form.Controls.Add(new Provider { Data = new WebAnalytics { CategoryName = ""Sp4 Category"", VendorId = ""1"" } });
+		form.Controls.Add(new Provider { Data = new WebAnalytics { VendorId = ""9"", ContentId = ""33"" } });
+		page.Controls.Add(form);
+		var writer = new StringWriter(); context.Server.Execute(page, writer, true); context.Response.Write(writer.ToString());
+	}
+}");
+			try
+			{
+				string body = Body("/sp4dynamic.ashx?pid=" + page);
+				Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
+				Assert.Contains("<script type=\"text/javascript\">window.truncationLength =30;</script>", body);
+				Assert.Contains("var dyn='Sp4 Category|9|33';", body);
+			}
+			finally
+			{
+				File.Delete(handler);
+			}
+		}
+
+		[Fact]
 		public void MigrationPagesRender()
 		{
 			Assert.Matches("<title>\\s*migrate\\s*</title>", Body("/migrate.aspx"));

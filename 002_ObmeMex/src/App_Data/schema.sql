@@ -114,7 +114,9 @@ CREATE TABLE Action (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
   ActionType INTEGER NOT NULL,
-  Name TEXT
+  Name TEXT,
+  Title TEXT,
+  AlternateLinkText TEXT
 );
 
 -- Type: CategoryType enum's number (1 = Trunk); MatrixType: MatrixType enum's number.
@@ -141,7 +143,8 @@ CREATE TABLE Vendor (
   Name TEXT,
   KeyWords TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1,
-  ParentVendorId INTEGER
+  ParentVendorId INTEGER,
+  HasImage INTEGER NOT NULL DEFAULT 0
 );
 
 -- A vendor taking part in an exhibition.
@@ -383,7 +386,9 @@ CREATE TABLE Country (
   Flag1 INTEGER NOT NULL DEFAULT 0,
   Flag2 INTEGER NOT NULL DEFAULT 0,
   Flag3 INTEGER NOT NULL DEFAULT 0,
-  Flag4 INTEGER NOT NULL DEFAULT 0
+  Flag4 INTEGER NOT NULL DEFAULT 0,
+  CultureName TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 -- A vendor's price of a product in a country.
@@ -402,7 +407,8 @@ CREATE TABLE ActionUrl (
   ActionId INTEGER NOT NULL,
   ContentType INTEGER NOT NULL,
   ContentId INTEGER NOT NULL,
-  Url TEXT
+  Url TEXT,
+  NewWindow INTEGER NOT NULL DEFAULT 0
 );
 
 -- A contact record of an entity (ContactEntityType enum's number, EntityId e.g. the vendor's id).
@@ -460,4 +466,41 @@ CREATE TABLE MenuAction (
   MenuActionText TEXT,
   MenuActionCustomCss TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- An action offered for a content item (ContentType enum's number); IsDefault/IsFeatured pick the item's
+-- default and featured actions.
+CREATE TABLE ActionContent (
+  Id INTEGER PRIMARY KEY,
+  ActionId INTEGER NOT NULL,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  IsDefault INTEGER NOT NULL DEFAULT 0,
+  IsFeatured INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Currency (
+  Id INTEGER PRIMARY KEY,
+  Symbol TEXT
+);
+
+-- A stored form field; FieldType: FieldType enum number.
+CREATE TABLE Field (
+  Id INTEGER PRIMARY KEY,
+  FieldType INTEGER NOT NULL DEFAULT 0,
+  FieldText TEXT,
+  PredefinedFieldId INTEGER
+);
+
+CREATE TABLE FieldOption (
+  Id INTEGER PRIMARY KEY,
+  FieldId INTEGER NOT NULL,
+  FieldOptionValue TEXT,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Salutation (
+  Id INTEGER PRIMARY KEY,
+  Text TEXT
 );

@@ -11,3 +11,9 @@ namespace VerticalPlatform.Core.Data.Entities.Pages
 namespace VerticalPlatform.Core.ExceptionHandling
 {
 }
+namespace VerticalPlatform.Core.Configuration
+{
+}
+namespace MelraDex.Web.Tracking.ECommerce
+{
+}

@@ -34,6 +34,41 @@ namespace MelraDex.Web
 		public Dictionary<int, int> MatrixVendorPosition { get; } = new Dictionary<int, int>();
 		public Dictionary<int, int> NonFeaturedProductMatrixPosition { get; } = new Dictionary<int, int>();
 
+		/// <summary>Takes in another provider's data: its set values replace these, its events, products, models and keyed entries are added.</summary>
+		public void Merge(WebAnalytics other)
+		{
+			if (other == null)
+			{
+				return;
+			}
+
+			foreach (System.Reflection.PropertyInfo property in typeof(WebAnalytics).GetProperties())
+			{
+				object value = property.GetValue(other);
+				if (property.CanWrite && value != null && !"".Equals(value) && !false.Equals(value) && !0.Equals(value))
+				{
+					property.SetValue(this, value);
+				}
+			}
+
+			foreach (string e in other.Events)
+			{
+				if (!Events.Contains(e))
+				{
+					Events.Add(e);
+				}
+			}
+
+			Products.AddRange(other.Products);
+			Models.AddRange(other.Models);
+			foreach (var pair in other.Vendors) Vendors[pair.Key] = pair.Value;
+			foreach (var pair in other.LeadOrigins) LeadOrigins[pair.Key] = pair.Value;
+			foreach (var pair in other.MatrixPosition) MatrixPosition[pair.Key] = pair.Value;
+			foreach (var pair in other.VendorGroupPosition) VendorGroupPosition[pair.Key] = pair.Value;
+			foreach (var pair in other.MatrixVendorPosition) MatrixVendorPosition[pair.Key] = pair.Value;
+			foreach (var pair in other.NonFeaturedProductMatrixPosition) NonFeaturedProductMatrixPosition[pair.Key] = pair.Value;
+		}
+
 		/// <summary>Replaces characters that do not belong in an analytics variable with "-".</summary>
 		public static string FormatWebAnalyticsVariable(string text)
 		{

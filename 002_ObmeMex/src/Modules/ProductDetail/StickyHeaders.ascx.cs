@@ -12,7 +12,7 @@ using VerticalPlatform.Core.Services;
 using VerticalPlatform.Core.Web.UI;
 using MelraDex.Web;
 using MelraDex.Web.Tracking.ECommerce;
-using MelraDex.Web.Api.Entity;
+using ProductVendorPriceInformation = VerticalPlatform.Core.Data.CompositeEntities.ProductVendorPriceInformation;
 using MelraDex.Web.UI;
 using System.Web.UI.WebControls;
 using VerticalPlatform.Core.Helpers;
@@ -505,8 +505,8 @@ namespace ObmeMex.Modules.ProductDetail
                 actionInformation.ActionUrl.Url,
                 alternative,
                 true,
-                leadClass: leadClass,
-                linkId: linkId,
+                linkClass: leadClass,
+                id: linkId,
                 informationLinkPrefix: actionInformation.Action.AlternateLinkText,
                 includeInformationLink: showRequestInformation,
                 product: product,

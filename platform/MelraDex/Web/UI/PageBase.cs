@@ -18,5 +18,27 @@ namespace MelraDex.Web.UI
 		{
 			PageRendered?.Invoke(this, e);
 		}
+
+		private readonly System.Collections.Generic.List<string> _controlJavaScripts = new System.Collections.Generic.List<string>();
+
+		/// <summary>Adds a control's script file (~/...js) to the page's combined control script, once.</summary>
+		public void AddControlJavaScript(string path)
+		{
+			if (!_controlJavaScripts.Contains(path))
+			{
+				_controlJavaScripts.Add(path);
+			}
+		}
+
+		/// <summary>Includes the control scripts added while the page was prepared, combined by the ControlJavaScript handler.</summary>
+		protected override void OnPreRenderComplete(EventArgs e)
+		{
+			base.OnPreRenderComplete(e);
+			if (_controlJavaScripts.Count > 0)
+			{
+				ClientScript.RegisterClientScriptInclude(typeof(PageBase), "ControlJavaScript",
+					ResolveUrl("~/Handlers/ControlJavaScript.ashx") + "?f=" + System.Web.HttpUtility.UrlEncode(string.Join(",", _controlJavaScripts)));
+			}
+		}
 	}
 }

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Web.Providers;
+using MelraDex.Web.Providers;
 
 namespace MelraDex.Web.UI
 {
@@ -9,6 +13,8 @@ namespace MelraDex.Web.UI
 	public class TemplateBase : UserControl
 	{
 		public PageBase PageBase { get; set; }
+
+		private readonly List<ModuleBase> _modules = new List<ModuleBase>();
 
 		protected override void OnInit(EventArgs e)
 		{
@@ -21,6 +27,18 @@ namespace MelraDex.Web.UI
 					pane.Controls.Add(LoadModule(module));
 				}
 			}
+
+			// The page's ad code (OnPreRender) and analytics code (OnPreRenderComplete) read what the loaded modules provide.
+			Page.PreRender += (s, a) => SiteContext.Current.AdvertisementPositions = string.Join(",", _modules.OfType<IAdvertisementProvider>().Select(p => p.GetAdvertisementPositions()).Where(p => !string.IsNullOrEmpty(p)));
+			Page.PreRenderComplete += (s, a) =>
+			{
+				WebAnalytics merged = null;
+				foreach (IWebAnalyticsProvider provider in _modules.OfType<IWebAnalyticsProvider>())
+				{
+					if (merged == null) merged = provider.GetWebAnalytics(); else merged.Merge(provider.GetWebAnalytics());
+				}
+				if (merged != null) SiteContext.Current.WebAnalyticsData = merged;
+			};
 		}
 
 		/// <summary>Loads the instance's .ascx, hands it its instance and, for a container, fills it with its children.</summary>
@@ -28,6 +46,7 @@ namespace MelraDex.Web.UI
 		{
 			var control = (ModuleBase)LoadControl(module.Definition.Path);
 			control.InjectModuleInfo(module);
+			_modules.Add(control);
 			var container = control as ContainerBase;
 			if (container != null)
 			{

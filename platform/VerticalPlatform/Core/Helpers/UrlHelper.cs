@@ -1,4 +1,5 @@
 using System.Text;
+using System;
 
 namespace VerticalPlatform.Core.Helpers
 {
@@ -30,6 +31,13 @@ namespace VerticalPlatform.Core.Helpers
 		public static string GetGuidedBrowseCanonicalUrl(string parameterizedFixedUrl)
 		{
 			return parameterizedFixedUrl;
+		}
+
+		/// <summary>Whether the URL is absolute and points at another host than the current request's.</summary>
+		public static bool IsExternalUrl(string url)
+		{
+			Uri uri;
+			return Uri.TryCreate(url, UriKind.Absolute, out uri) && (System.Web.HttpContext.Current == null || !string.Equals(uri.Host, System.Web.HttpContext.Current.Request.Url.Host, StringComparison.OrdinalIgnoreCase));
 		}
 	}
 }

@@ -66,5 +66,10 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<CategoryParameterCollection, CategoryParameter>("SELECT * FROM CategoryParameter WHERE CategoryId = @id", "@id", categoryId);
 		}
+
+		public CategoryParameter GetCategoryParameter(int categoryId, ParameterType parameterType)
+		{
+			return Db.Single<CategoryParameter>("SELECT * FROM CategoryParameter WHERE CategoryId = @id AND ParameterType = @type", "@id", categoryId, "@type", parameterType);
+		}
 	}
 }

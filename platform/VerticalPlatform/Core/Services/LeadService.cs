@@ -55,5 +55,44 @@ namespace VerticalPlatform.Core.Services
 
 			return collection;
 		}
+
+		/// <summary>The default action of the first content item (most specific first) that has one.</summary>
+		public ActionInformation GetDefaultActionInformation(Dictionary<ContentType, int> contents, GeoLocation location, int productId)
+		{
+			return GetActionContentInformation(contents, "IsDefault");
+		}
+
+		/// <summary>The featured action of the first content item (most specific first) that has one.</summary>
+		public ActionInformation GetFeaturedActionInformation(Dictionary<ContentType, int> contents, GeoLocation location, int productId)
+		{
+			return GetActionContentInformation(contents, "IsFeatured");
+		}
+
+		private static ActionInformation GetActionContentInformation(Dictionary<ContentType, int> contents, string flag)
+		{
+			foreach (KeyValuePair<ContentType, int> content in contents)
+			{
+				ActionContent actionContent = Db.Single<ActionContent>("SELECT * FROM ActionContent WHERE " + flag + " = 1 AND ContentType = @type AND ContentId = @id ORDER BY Id LIMIT 1", "@type", content.Key, "@id", content.Value);
+				if (actionContent != null)
+				{
+					var information = new ActionInformation { ActionContent = actionContent, Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionContent.ActionId) };
+					foreach (KeyValuePair<ContentType, int> urlContent in contents)
+					{
+						information.ActionUrl = information.ActionUrl ?? Db.Single<ActionUrl>("SELECT * FROM ActionUrl WHERE ActionId = @action AND ContentType = @type AND ContentId = @id",
+							"@action", actionContent.ActionId, "@type", urlContent.Key, "@id", urlContent.Value);
+					}
+
+					return information;
+				}
+			}
+
+			return null;
+		}
+
+		/// <summary>The element id that ties a rendered click-through link to its product, action and module instance.</summary>
+		public string CreateClickthroughLinkId(int productId, int actionId, int moduleInstanceId, bool isContactLink, bool isFeatured)
+		{
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "ct_{0}_{1}_{2}{3}{4}", productId, actionId, moduleInstanceId, isContactLink ? "_c" : string.Empty, isFeatured ? "_f" : string.Empty);
+		}
 	}
 }

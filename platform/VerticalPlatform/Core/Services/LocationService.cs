@@ -1,5 +1,6 @@
 using VerticalPlatform.Core.Data.Dao.Implementations;
 using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data;
 
 namespace VerticalPlatform.Core.Services
 {
@@ -8,6 +9,12 @@ namespace VerticalPlatform.Core.Services
 		public Country GetCountryByIsoCode(string isoCode)
 		{
 			return new CountryDao().GetCountryByIsoCode(isoCode);
+		}
+
+		/// <summary>The currency's symbol ("$"); null when the currency is unknown.</summary>
+		public string GetCurrencySymbol(int currencyId, int countryId)
+		{
+			return Db.Scalar("SELECT Symbol FROM Currency WHERE Id = @id", "@id", currencyId) as string;
 		}
 	}
 }

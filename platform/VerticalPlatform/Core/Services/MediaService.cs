@@ -35,7 +35,13 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>The URL of a content item's image in one size ({id}_{size}.jpg); empty when the file is not there.</summary>
 		public string GetContentImage(Site site, ContentType contentType, int contentId, ThumbImagesSize size)
 		{
-			return GetContentImage(site, contentType, contentId + "_" + size + ".jpg");
+			return GetContentImage(site, contentType, GetContentImageFileName(contentId, size));
+		}
+
+		/// <summary>The file name of a content item's image in one size: {id}_{size}.jpg.</summary>
+		public string GetContentImageFileName(int contentId, ThumbImagesSize size)
+		{
+			return contentId + "_" + size + ".jpg";
 		}
 	}
 }

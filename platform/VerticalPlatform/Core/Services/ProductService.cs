@@ -206,5 +206,28 @@ namespace VerticalPlatform.Core.Services
 		private const string MissingProductsSql = "FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 " +
 			"AND ',' || @relevant || ',' NOT LIKE '%,' || p.Id || ',%' " +
 			"AND (@vendors = '' OR p.Id IN (SELECT ProductId FROM ProductVendor WHERE ',' || @vendors || ',' LIKE '%,' || VendorId || ',%'))";
+
+		public ProductVendor GetProductVendor(int productId, int vendorId)
+		{
+			return Db.Single<ProductVendor>("SELECT * FROM ProductVendor WHERE ProductId = @p AND VendorId = @v", "@p", productId, "@v", vendorId);
+		}
+
+		/// <summary>Whether the vendor takes leads for the product (its product-vendor link's LeadEnabled).</summary>
+		public bool LeadEnabled(int vendorId, int productId)
+		{
+			ProductVendor productVendor = GetProductVendor(productId, vendorId);
+			return productVendor != null && productVendor.LeadEnabled;
+		}
+
+		/// <summary>The ShowRequestInformationLink parameter of the product, else the vendor, else the category,
+		/// else the site, is On.</summary>
+		public bool ShowRequestInformationLink(int siteId, int vendorId, int productId, int categoryId)
+		{
+			object value = Db.Scalar("SELECT ParameterValue FROM ProductParameter WHERE ProductId = @p AND ParameterType = @t", "@p", productId, "@t", ParameterType.ShowRequestInformationLink)
+				?? Db.Scalar("SELECT ParameterValue FROM VendorParameter WHERE VendorId = @v AND ParameterType = @t", "@v", vendorId, "@t", ParameterType.ShowRequestInformationLink)
+				?? Db.Scalar("SELECT ParameterValue FROM CategoryParameter WHERE CategoryId = @c AND ParameterType = @t", "@c", categoryId, "@t", ParameterType.ShowRequestInformationLink)
+				?? Db.Scalar("SELECT ParameterValue FROM SiteParameter WHERE SiteId = @s AND ParameterType = @t", "@s", siteId, "@t", ParameterType.ShowRequestInformationLink);
+			return IsOn(value);
+		}
 	}
 }

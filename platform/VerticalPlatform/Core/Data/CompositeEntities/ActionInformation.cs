@@ -7,5 +7,6 @@ namespace VerticalPlatform.Core.Data.CompositeEntities
 	{
 		public Action Action { get; set; }
 		public ActionUrl ActionUrl { get; set; }
+		public ActionContent ActionContent { get; set; }
 	}
 }

@@ -7,5 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SiteId { get; set; }
 		public string Name { get; set; }
 		public ActionType ActionType { get; set; }
+		public string Title { get; set; }
+		public string AlternateLinkText { get; set; }
 	}
 }

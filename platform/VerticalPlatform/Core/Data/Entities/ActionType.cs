@@ -5,5 +5,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		Referral = 1,
 		LeadForm = 2,
+		Lead = 2,
+		ClickThrough = 3,
 	}
 }

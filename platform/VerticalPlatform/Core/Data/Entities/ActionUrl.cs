@@ -8,5 +8,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public ContentType ContentType { get; set; }
 		public int ContentId { get; set; }
 		public string Url { get; set; }
+		public bool NewWindow { get; set; }
 	}
 }

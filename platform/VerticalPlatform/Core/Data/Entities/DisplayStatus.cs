@@ -6,5 +6,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Off = 0,
 		On = 1,
 		Inherit = 2,
+		Enabled = 1,
 	}
 }

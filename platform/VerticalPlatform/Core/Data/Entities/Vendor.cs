@@ -9,5 +9,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SiteId { get; set; }
 		public bool Enabled { get; set; }
 		public int? ParentVendorId { get; set; }
+		public bool HasImage { get; set; }
 	}
 }

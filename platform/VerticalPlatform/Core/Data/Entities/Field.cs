@@ -1,0 +1,11 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A stored form field; PredefinedFieldId marks the built-in user fields (1 salutation, 8 country, 13, 18 password, 20 confirm password...).</summary>
+	public class Field
+	{
+		public int Id { get; set; }
+		public FieldType FieldType { get; set; }
+		public string FieldText { get; set; }
+		public int? PredefinedFieldId { get; set; }
+	}
+}

@@ -1,0 +1,19 @@
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
+
+namespace VerticalPlatform.Core.Services
+{
+	public class FieldService
+	{
+		public Field GetField(int fieldId)
+		{
+			return Db.Single<Field>("SELECT * FROM Field WHERE Id = @id", "@id", fieldId);
+		}
+
+		public FieldOptionCollection GetFieldOptions(int fieldId)
+		{
+			return Db.QueryInto<FieldOptionCollection, FieldOption>("SELECT * FROM FieldOption WHERE FieldId = @id ORDER BY SortOrder, Id", "@id", fieldId);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace VerticalPlatform.UI.Forms.Core
+{
+	/// <summary>A group of form elements, laid out in one or two columns.</summary>
+	public class Panel : FormElement
+	{
+		public bool Collapsible { get; set; }
+		public int Columns { get; set; }
+	}
+}
