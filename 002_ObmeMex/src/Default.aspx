@@ -9,7 +9,10 @@
     <asp:PlaceHolder ID="phMetaKeywords" runat="server" />
     <asp:PlaceHolder ID="phMetaRobots" runat="server" />
     <asp:PlaceHolder ID="openGraphMetaTags" runat="server" />
-    <vp:StyleSheetCombiner ID="VpStyles" runat="server" />
+    <vp:StyleSheetCombiner ID="VpStyles" runat="server"><link rel="stylesheet" type="text/css" href="/Handlers/CommonStyleSheet.ashx" /></vp:StyleSheetCombiner>
+    <script type="text/javascript" src="/Handlers/AllSitesCommonJavaScript.ashx"></script>
+    <script type="text/javascript" src="/Handlers/CommonJavaScript.ashx"></script>
+    <script type="text/javascript" src="/Handlers/SiteSpecificHeaderScript.ashx"></script>
     <asp:PlaceHolder ID="PlaceHolderPageSpecificStyles" runat="server" />
     <asp:PlaceHolder ID="phIESpecific" runat="server" />
     <asp:PlaceHolder ID="phHeaderScript" runat="server" />
@@ -23,6 +26,7 @@
         <asp:PlaceHolder ID="phTemplate" runat="server" />
     </vp:VPForm>
     <asp:PlaceHolder ID="phWebAnalyticsBottom" runat="server" />
+    <script type="text/javascript" src="/Handlers/AllSitesCommonFooterJavaScript.ashx"></script>
     <asp:PlaceHolder ID="phBody" runat="server" />
 </body>
 </html>

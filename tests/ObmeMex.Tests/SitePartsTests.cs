@@ -106,6 +106,9 @@ namespace ObmeMex.Tests
 				string control = Body("/Handlers/ControlJavaScript.ashx?f=~/Scripts/sp4a.js,~/Modules/sp4missing.js", "application/javascript");
 				Assert.Contains("var sp4a = 1;", control);
 				Assert.Contains("not found: ~/Modules/sp4missing.js", control);
+				string home = Body("/");
+				Assert.Contains("href=\"/Handlers/CommonStyleSheet.ashx\"", home);
+				Assert.Contains("src=\"/Handlers/CommonJavaScript.ashx\"", home);
 			}
 			finally
 			{
@@ -334,8 +337,8 @@ public class Sp4SignedDoc : IHttpHandler {
 			string body = Body("/sp4-analytics");
 			Assert.True(body.IndexOf("var wa='Sp4Analytics|42|pv=7';") > body.IndexOf("</form>"), body);
 			// Stands in for the ad modules (not part of this issue), which set the page's ad positions and query.
-			string ads = WebFile("sp4ads.ascx", "<%@ Control Language=\"C#\" Inherits=\"MelraDex.Web.UI.ModuleBase\" %><script runat=\"server\">protected override void OnLoad(System.EventArgs e) { base.OnLoad(e); "
-				+ "MelraDex.Web.SiteContext.Current.AdvertisementPositions = \"Top1,Right1\"; MelraDex.Web.SiteContext.Current.AdvertisementQuery = \"kw=sp4\"; }</script>");
+			string ads = WebFile("sp4ads.ascx", "<%@ Control Language=\"C#\" Inherits=\"MelraDex.Web.UI.ModuleBase\" %><%@ Implements Interface=\"MelraDex.Web.Providers.IAdvertisementProvider\" %><script runat=\"server\">"
+				+ "public string GetAdvertisementPositions() { MelraDex.Web.SiteContext.Current.AdvertisementQuery = \"kw=sp4\"; return \"Top1,Right1\"; }</script>");
 			try
 			{
 				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Ads', '~/sp4ads.ascx')");
