@@ -17,3 +17,9 @@ namespace VerticalPlatform.Core.Configuration
 namespace MelraDex.Web.Tracking.ECommerce
 {
 }
+namespace VerticalPlatform.Core.Caching
+{
+}
+namespace VerticalPlatform.Core.Util
+{
+}

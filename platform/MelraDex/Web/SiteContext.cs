@@ -23,7 +23,7 @@ namespace MelraDex.Web
 
 		public Site Site { get; set; }
 		/// <summary>The visitor: location (anywhere until known) and account.</summary>
-		public UserContext CurrentUser { get; set; } = new UserContext();
+		public User CurrentUser { get; set; } = new User();
 		public Page CurrentPage { get; set; }
 		/// <summary>The page's module instances (top level; containers hold their children).</summary>
 		public List<ModuleInformation> CurrentPageModuleInformation { get; set; }

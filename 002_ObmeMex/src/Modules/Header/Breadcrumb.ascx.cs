@@ -107,7 +107,7 @@ namespace ObmeMex.Modules.Header
                     SubHome subhome = ServiceFactory.CreateService<CategoryService>().GetSubHomesBySiteId(SiteContext.Current.Site.Id).Where(s => s.Id == id).FirstOrDefault();
                     if (subhome != null)
                     {
-                        WriteLinkLi(writer, MelraDex.Web.UrlProvider.GenerateNavigateUrl(subhome), subhome.DisplayName, false);
+                        WriteLinkLi(writer, VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl(subhome), subhome.DisplayName, false);
                     }
                 }
             }
@@ -184,7 +184,7 @@ namespace ObmeMex.Modules.Header
                     VPSiteMapNode vpNode = nodeCollection[i] as VPSiteMapNode;
                     if (vpNode != null)
                     {
-                        urlNavigate = MelraDex.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, vpNode.PageId, SiteContext.Current.Site.Id);
+                        urlNavigate = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, vpNode.PageId, SiteContext.Current.Site.Id);
                     }
                 }
 

@@ -67,7 +67,7 @@ namespace ObmeMex.Modules.Header
         {
             base.OnLoad(e);
 
-            UserContext user = SiteContext.Current.CurrentUser;
+            User user = SiteContext.Current.CurrentUser;
 
             RenderWelcomeNote(user);
 
@@ -82,7 +82,7 @@ namespace ObmeMex.Modules.Header
                 lnkLoginPopup.ToolTip = "Sign Out";
                 int userProfilePageId = ServiceFactory.CreateService<PageService>().GetPageIdForSiteByName(SiteContext.Current.Site.Id, "UserProfile");
 
-                lnkMyAccount.NavigateUrl = MelraDex.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, userProfilePageId, SiteContext.Current.Site.Id);
+                lnkMyAccount.NavigateUrl = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, userProfilePageId, SiteContext.Current.Site.Id);
             }
             else
             {
@@ -90,7 +90,7 @@ namespace ObmeMex.Modules.Header
             }
         }
 
-        private void RenderWelcomeNote(UserContext currentUser)
+        private void RenderWelcomeNote(User currentUser)
         {
             using (var stringWriter = new StringWriter(CultureInfo.InvariantCulture))
             using (HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter))
@@ -132,7 +132,7 @@ namespace ObmeMex.Modules.Header
             {
                 string siteUrl = Request.Url.Scheme + "://" + Request.Url.Authority + "/" + Request.ApplicationPath;
 
-                string passwordResetPageUrl = Request.Url.Scheme + "://" + Request.Url.Authority + MelraDex.Web.UrlProvider.GenerateNavigateUrl("PasswordReset", null, SiteContext.Current.Site.Id);
+                string passwordResetPageUrl = Request.Url.Scheme + "://" + Request.Url.Authority + VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl("PasswordReset", null, SiteContext.Current.Site.Id);
 
                 string currentPageUrl = SiteContext.Current.Url;
                 // On the login page, the page returned to after login is taken from the ru query
@@ -156,14 +156,14 @@ namespace ObmeMex.Modules.Header
                     // "True" or the current page is marked LogIntoView.
                     if ((logIntoMyView != null && !string.IsNullOrEmpty(logIntoMyView.ParameterValue) && logIntoMyView.ParameterValue == true.ToString()) || SiteContext.Current.CurrentPage.LogIntoView)
                     {
-                        currentPageUrl = MelraDex.Web.UrlProvider.GenerateHomepageUrl();
+                        currentPageUrl = VerticalPlatform.Core.Web.UrlProvider.GenerateHomepageUrl();
                     }
                 }
 
                 var profilePageOption = new StringDictionary();
                 profilePageOption.Add("upti", "profile");
-                string userProfilePage = MelraDex.Web.UrlProvider.GenerateNavigateUrl("UserProfile", null, SiteContext.Current.Site.Id);
-                string userProfilePageFromCountryFlag = MelraDex.Web.UrlProvider.GenerateNavigateUrl("UserProfile", profilePageOption, SiteContext.Current.Site.Id);
+                string userProfilePage = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl("UserProfile", null, SiteContext.Current.Site.Id);
+                string userProfilePageFromCountryFlag = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl("UserProfile", profilePageOption, SiteContext.Current.Site.Id);
 
                 var defaultAdminContactEmail = ConfigurationManager.AppSettings["AccountLockedContactEmail"];
 

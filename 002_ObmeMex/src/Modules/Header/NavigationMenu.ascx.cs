@@ -87,7 +87,7 @@ namespace ObmeMex.Modules.Header
                         int pageId = 0;
                         if (Int32.TryParse(pageParameter.ParameterValue, out pageId))
                         {
-                            navigationURL = MelraDex.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, pageId, this.SiteId);
+                            navigationURL = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, pageId, this.SiteId);
                         }
                     }
                     else
@@ -116,7 +116,7 @@ namespace ObmeMex.Modules.Header
                     }
                     else if (node.PageId == SiteContext.Current.Site.HomepageId)
                     {
-                        e.Item.NavigateUrl = MelraDex.Web.UrlProvider.GenerateHomepageUrl();
+                        e.Item.NavigateUrl = VerticalPlatform.Core.Web.UrlProvider.GenerateHomepageUrl();
                     }
                     else
                     {
@@ -124,7 +124,7 @@ namespace ObmeMex.Modules.Header
                         // URL.
                         if (!string.IsNullOrEmpty(Request.QueryString["shid"]))
                         {
-                            e.Item.NavigateUrl = MelraDex.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, node.PageId, SiteContext.Current.Site.Id);
+                            e.Item.NavigateUrl = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, node.PageId, SiteContext.Current.Site.Id);
                         }
                         else
                         {
@@ -181,7 +181,7 @@ namespace ObmeMex.Modules.Header
                     if (_securityManager.IsAuthenticated)
                     {
                         int userProfilePageId = ServiceFactory.CreateService<PageService>().GetPageIdForSiteByName(SiteContext.Current.Site.Id, "UserProfile");
-                        menuItem = GenerateMenuItem(action, "on-click", MelraDex.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, userProfilePageId, SiteContext.Current.Site.Id));
+                        menuItem = GenerateMenuItem(action, "on-click", VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl(ContentType.Page, userProfilePageId, SiteContext.Current.Site.Id));
                     }
 
                     break;

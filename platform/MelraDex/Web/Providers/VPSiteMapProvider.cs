@@ -1,3 +1,4 @@
+using VerticalPlatform.Core.Web;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;

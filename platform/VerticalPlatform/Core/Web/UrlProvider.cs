@@ -4,8 +4,9 @@ using System.Web;
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
+using MelraDex.Web;
 
-namespace MelraDex.Web
+namespace VerticalPlatform.Core.Web
 {
 	/// <summary>Builds the URLs of a site's pages (their friendly URL, Page.Url) and content (its FixedUrl row),
 	/// with query parameters appended; null when the page or content has no URL.</summary>

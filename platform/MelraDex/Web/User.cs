@@ -3,7 +3,7 @@ using VerticalPlatform.Core.Data.Entities;
 namespace MelraDex.Web
 {
 	/// <summary>The current visitor as the site sees them.</summary>
-	public class UserContext
+	public class User
 	{
 		public GeoLocation Location { get; set; } = GeoLocation.World;
 		public bool Authenticated

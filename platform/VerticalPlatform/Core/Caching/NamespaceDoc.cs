@@ -1,7 +1,0 @@
-namespace VerticalPlatform.Core.Caching
-{
-	/// <summary>Makes the namespace, imported by the site's files, exist in the platform assembly.</summary>
-	internal static class NamespaceDoc
-	{
-	}
-}
