@@ -6,14 +6,12 @@ is a site's Code; its documents are built on every request from the site databas
 as the platform's indexer would: one document per enabled product placed in a category of that site.
 Evaluates the part of the query language the service sends: function_score (field_value_factor,
 score_mode/boost_mode sum), bool (must, filter, should, must_not), match_all, multi_match
-(cross_fields, and/or), term, terms, exists; min_score, sort, from/size and terms aggregations.
+(cross_fields, operator and), term, terms, exists; min_score, sort, from/size and terms aggregations.
 """
 import json
-import math
 import os
 import re
 import sqlite3
-import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlparse
 
@@ -29,11 +27,9 @@ def build_documents(index):
     db = sqlite3.connect(os.environ["OBMEMEX_DB"])
     db.row_factory = sqlite3.Row
     try:
-        site = rows(db, "SELECT Id FROM Site WHERE lower(Code) = lower(?)", index)
-        if not site:
-            return None
         products = rows(db, "SELECT DISTINCT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id "
-                            "JOIN Category c ON c.Id = l.CategoryId WHERE c.SiteId = ? AND p.Enabled = 1", site[0]["Id"])
+                            "JOIN Category c ON c.Id = l.CategoryId JOIN Site s ON s.Id = c.SiteId "
+                            "WHERE lower(s.Code) = lower(?) AND p.Enabled = 1", index)
         docs = []
         for p in products:
             pid = p["Id"]
@@ -99,7 +95,6 @@ def evaluate(query, doc):
         return True, 1.0
     if kind == "term":
         (field, value), = body.items()
-        value = value["value"] if isinstance(value, dict) else value
         return value in values(doc, field), 1.0
     if kind == "terms":
         (field, wanted), = body.items()
@@ -116,8 +111,7 @@ def evaluate(query, doc):
             boosts = [b for words, b in fields if t in words]
             found.append(bool(boosts))
             score += max(boosts, default=0)
-        ok = all(found) if body.get("operator", "or") == "and" else any(found)
-        return ok and bool(found), score
+        return all(found) and bool(found), score  # operator "and"
     if kind == "bool":
         def clauses(name):
             c = body.get(name, [])
@@ -138,42 +132,36 @@ def evaluate(query, doc):
         if should and not clauses("must") and not clauses("filter") and not any(m for m, _ in should):
             return False, 0.0
         return True, score + sum(s for m, s in should if m)
-    if kind == "function_score":
-        m, s = evaluate(body.get("query", {"match_all": {}}), doc)
+    if kind == "function_score":  # score_mode and boost_mode "sum"
+        m, s = evaluate(body["query"], doc)
         if not m:
             return False, 0.0
-        results = []
-        for f in body.get("functions", []):
+        for f in body["functions"]:
             fvf = f["field_value_factor"]
             vals = values(doc, fvf["field"])
-            results.append(float(vals[0] if vals else fvf.get("missing", 0)) * float(fvf.get("factor", 1)))
-        if not results:
-            return True, s
-        combined = sum(results) if body.get("score_mode", "multiply") == "sum" else math.prod(results)
-        return True, s + combined if body.get("boost_mode", "multiply") == "sum" else s * combined
-    raise ValueError("unsupported query: " + kind)
+            s += float(vals[0] if vals else fvf["missing"]) * float(fvf["factor"])
+        return True, s
 
 
 def search(docs, request):
     hits = []
     for doc in docs:
-        m, score = evaluate(request.get("query", {"match_all": {}}), doc)
-        if m and score >= float(request.get("min_score", 0) or 0):
+        m, score = evaluate(request["query"], doc)
+        if m and score >= request.get("min_score", 0):
             hits.append((score, doc))
-    sort = request.get("sort", [{"_score": {"order": "desc"}}])
+    sort = request["sort"]
     for key in reversed(sort):
-        field, order = (key, "asc") if isinstance(key, str) else single(key)
-        order = order.get("order", "asc") if isinstance(order, dict) else order
+        field, spec = single(key)
         if field == "_score":
-            hits.sort(key=lambda h: h[0], reverse=(order == "desc"))
+            hits.sort(key=lambda h: h[0], reverse=(spec["order"] == "desc"))
         else:
-            hits.sort(key=lambda h: str((values(h[1], field) or [""])[0]).lower(), reverse=(order == "desc"))
-    scored = any((k if isinstance(k, str) else single(k)[0]) == "_score" for k in sort)
-    start, size = int(request.get("from", 0)), int(request.get("size", 10))
+            hits.sort(key=lambda h: str((values(h[1], field) or [""])[0]).lower(), reverse=(spec["order"] == "desc"))
+    scored = any(single(k)[0] == "_score" for k in sort)
+    start, size = request.get("from", 0), request["size"]
     answer = {"hits": {"total": len(hits), "max_score": max((h[0] for h in hits), default=None) if scored else None,
-                       "hits": [{"_index": "", "_id": str(d["contentId"]), "_score": s if scored else None, "_source": d}
+                       "hits": [{"_id": str(d["contentId"]), "_score": s if scored else None, "_source": d}
                                 for s, d in hits[start:start + size]]}}
-    aggs = request.get("aggs") or request.get("aggregations") or {}
+    aggs = request.get("aggs")
     if aggs:
         answer["aggregations"] = {}
         for name, agg in aggs.items():
@@ -182,32 +170,21 @@ def search(docs, request):
             for _, d in hits:
                 for v in set(values(d, terms["field"])):
                     counts[v] = counts.get(v, 0) + 1
-            buckets = sorted(counts.items(), key=lambda kv: (-kv[1], kv[0]))[:int(terms.get("size", 10))]
+            buckets = sorted(counts.items(), key=lambda kv: (-kv[1], kv[0]))[:terms["size"]]
             answer["aggregations"][name] = {"buckets": [{"key": k, "doc_count": c} for k, c in buckets]}
     return answer
 
 
 class Handler(BaseHTTPRequestHandler):
-    def reply(self, status, body):
-        data = json.dumps(body).encode()
-        self.send_response(status)
+    def do_POST(self):
+        index = urlparse(self.path).path.strip("/").split("/")[0]
+        request = json.loads(self.rfile.read(int(self.headers["Content-Length"])))
+        data = json.dumps(search(build_documents(index), request)).encode()
+        self.send_response(200)
         self.send_header("Content-Type", "application/json")
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         self.wfile.write(data)
-
-    def do_GET(self):
-        self.reply(200, {"tagline": "You Know, for Search"})
-
-    def do_POST(self):
-        parts = urlparse(self.path).path.strip("/").split("/")
-        request = json.loads(self.rfile.read(int(self.headers.get("Content-Length", 0))) or b"{}")
-        if len(parts) != 2 or parts[1] != "_search":
-            return self.reply(400, {"error": "unsupported path " + self.path})
-        docs = build_documents(parts[0])
-        if docs is None:
-            return self.reply(404, {"error": {"type": "index_not_found_exception", "index": parts[0]}, "status": 404})
-        self.reply(200, search(docs, request))
 
     def log_message(self, *args):
         pass

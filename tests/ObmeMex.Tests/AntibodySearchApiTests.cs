@@ -30,7 +30,7 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO SpecificationType (Id, SpecType) VALUES (10194, 'Product Name')");
 				int host = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Host')");
 				_program.Sql("INSERT INTO CategorySpecificationType (CategoryId, SpecificationTypeId) VALUES (@c, @t)", "@c", CategoryId, "@t", host);
-				int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, 1, 'SupplierPage')", "@s", _siteId);
+				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, 1, 'SupplierPage')", "@s", _siteId);
 				_program.Sql("INSERT INTO CategorySearchAspect (CategoryId, AspectName) VALUES (@c, 'Primary')", "@c", CategoryId);
 			}
 		}
@@ -125,6 +125,8 @@ namespace ObmeMex.Tests
 			int p3 = Product("Anti " + _token + " three", b, "Mouse", Option(group, "Mono"));
 			Product("Other product", b, "Mouse", Option(group, "Mono"));
 			_program.Sql("INSERT INTO ActionUrl (ActionId, ContentType, ContentId, Url) VALUES ((SELECT Id FROM Action WHERE SiteId = @s), 4, @p, 'http://supplier.example/p1')", "@s", _siteId, "@p", p1);
+			_program.Sql("UPDATE Product SET Rank = 3 WHERE Id = @p", "@p", p2); // featured rank; the category shows 1 featured item (303)
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, 303, '1')", "@c", CategoryId);
 
 			JObject all = Api("search?keyword=anti%20" + _token);
 			Assert.Equal("3", (string)all["h"]["pc"]);
@@ -133,6 +135,7 @@ namespace ObmeMex.Tests
 			Assert.Equal("Rabbit", (string)one["specs"].Single(s => (string)s["n"] == "Host")["v"]);
 			Assert.Equal("http://supplier.example/p1", (string)one["surl"]);
 			Assert.Equal("A " + _token, (string)one["vendor"]);
+			Assert.Equal(new[] { p2 }, all["b"].Where(p => (bool)p["featured"]).Select(p => (int)p["pid"]));
 
 			JObject mono = Api("search?keyword=" + _token + "&options=" + Option(group, "Mono") + "&vendors=" + a);
 			Assert.Equal(new[] { p1 }, mono["b"].Select(p => (int)p["pid"]));

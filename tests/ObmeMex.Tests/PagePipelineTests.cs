@@ -79,7 +79,7 @@ namespace ObmeMex.Tests
 			_program.Sql("UPDATE Page SET Title = 'Antibody Home' WHERE Id = @p", "@p", home);
 			SiteParameter(ParameterType.PageTitlePrefix, "TPre");
 			SiteParameter(ParameterType.PageTitleSuffix, "| TSuf");
-			SiteParameter(ParameterType.MetaDescriptionPrefix, "DPre");
+			SiteParameter(ParameterType.MetaDescriptionPrefix, "DPre $context.FilteredProductCount");
 			SiteParameter(ParameterType.MetaDescriptionSuffix, "DSuf");
 			AddStaticHtml(home, AddContainer(home, "DefaultContainer"), "Welcome", "<b>home-html</b>");
 			AddModule(home, "~/Controls/Footer.ascx", AddContainer(home, "DefaultContainer", "FooterPane"), null, "Footer", "FooterText", "<i>footer-text</i>");
@@ -87,7 +87,7 @@ namespace ObmeMex.Tests
 			string body = Body("/");
 
 			Assert.Matches(@"<title>\s*TPre Antibody Home \| TSuf\s*</title>", body);
-			Assert.Contains("<meta name=\"description\" content=\"DPre Antibody Home DSuf\" />", body);
+			Assert.Contains("<meta name=\"description\" content=\"DPre 0 Antibody Home DSuf\" />", body);
 			Assert.Contains("<meta name=\"keywords\" content=\"Antibody, Home\" />", body);
 			Assert.Matches("<link rel=\"canonical\" href=\"http://" + Host + "[^\"]*/\" />", body);
 			Assert.Matches(new Regex("class=\"template\".*class=\"DefaultContainer\".*<b>home-html</b>.*<i>footer-text</i>", RegexOptions.Singleline), body);

@@ -34,7 +34,7 @@ namespace ObmeMex.Tests
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 			BaseUrl = "http://127.0.0.1:" + port;
-			LogFile = Path.Combine(Root, "002_ObmeMex/src/App_Data/obmemex.log");
+			LogFile = Path.ChangeExtension(Database, ".log");
 
 			// setsid makes ./start the leader of its own process group, so stopping it stops all it started.
 			var info = new ProcessStartInfo("setsid", "./start") { WorkingDirectory = Root, UseShellExecute = false };
@@ -42,18 +42,26 @@ namespace ObmeMex.Tests
 			info.EnvironmentVariables["OBMEMEX_DB"] = Database;
 			_process = Process.Start(info);
 
-			for (DateTime until = DateTime.Now.AddMinutes(3); ; Thread.Sleep(500))
+			try
 			{
-				if (_process.HasExited || DateTime.Now > until)
-					throw new Exception("./start did not answer on " + BaseUrl);
-				try
+				for (DateTime until = DateTime.Now.AddMinutes(3); ; Thread.Sleep(500))
 				{
-					if (Get("/Error.aspx").StatusCode != HttpStatusCode.BadGateway)
-						break;
+					if (_process.HasExited || DateTime.Now > until)
+						throw new Exception("./start did not answer on " + BaseUrl);
+					try
+					{
+						if (Get("/Error.aspx").StatusCode != HttpStatusCode.BadGateway)
+							break;
+					}
+					catch (HttpRequestException)
+					{
+					}
 				}
-				catch (HttpRequestException)
-				{
-				}
+			}
+			catch
+			{
+				Dispose();
+				throw;
 			}
 		}
 
@@ -97,6 +105,7 @@ namespace ObmeMex.Tests
 			if (!_process.WaitForExit(20000))
 				Process.Start("kill", "-KILL -- -" + _process.Id).WaitForExit();
 			File.Delete(Database);
+			File.Delete(LogFile);
 		}
 
 		private static string FindRoot()

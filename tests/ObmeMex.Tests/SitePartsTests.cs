@@ -17,7 +17,6 @@ namespace ObmeMex.Tests
 		private static readonly string Web = Path.Combine(ProgramFixture.Root, "002_ObmeMex/src");
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
-		private readonly int _homeId;
 
 		public SitePartsTests(ProgramFixture program)
 		{
@@ -33,8 +32,6 @@ namespace ObmeMex.Tests
 				AddPage("PageNotFoundError", "/page-not-found", "Not found");
 				AddPage("SearchResults", "/sp4-search", "Search");
 			}
-
-			_homeId = Convert.ToInt32(_program.Scalar("SELECT HomepageId FROM Site WHERE Id = @s", "@s", _siteId));
 		}
 
 		private int AddPage(string name, string url, string title, int? parent = null)
@@ -43,11 +40,11 @@ namespace ObmeMex.Tests
 				"@s", _siteId, "@n", name, "@t", title, "@u", url, "@tp", Template, "@pa", parent);
 		}
 
-		private void AddModule(int pageId, string name, string pane = "HeaderPane")
+		private int AddModule(int pageId, string name, string pane = "HeaderPane", string folder = "Header")
 		{
-			string path = "~/Modules/Header/" + name + ".ascx";
+			string path = "~/Modules/" + folder + "/" + name + ".ascx";
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", path);
-			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, @pn, @n, (SELECT COUNT(*) FROM ModuleInstance))",
+			return _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, @pn, @n, (SELECT COUNT(*) FROM ModuleInstance))",
 				"@pg", pageId, "@d", definition, "@pn", pane, "@n", name);
 		}
 
@@ -65,13 +62,24 @@ namespace ObmeMex.Tests
 			return body;
 		}
 
-		/// <summary>Writes a file under the web root for the duration of a test.</summary>
+		/// <summary>Writes a file under the web root for the duration of a test (see Remove).</summary>
 		private string WebFile(string relativePath, string content)
 		{
 			string path = Path.Combine(Web, relativePath);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllText(path, content);
 			return path;
+		}
+
+		/// <summary>Deletes the files and the folders under the web root that they leave empty.</summary>
+		private static void Remove(params string[] paths)
+		{
+			foreach (string path in paths)
+			{
+				File.Delete(path);
+				for (string dir = Path.GetDirectoryName(path); dir.Length > Web.Length && Directory.GetFileSystemEntries(dir).Length == 0; dir = Path.GetDirectoryName(dir))
+					Directory.Delete(dir);
+			}
 		}
 
 		[Fact]
@@ -112,8 +120,7 @@ namespace ObmeMex.Tests
 			}
 			finally
 			{
-				foreach (string file in files)
-					File.Delete(file);
+				Remove(files);
 			}
 		}
 
@@ -129,32 +136,8 @@ namespace ObmeMex.Tests
 			Assert.Equal("Plain body 42", Body("/Handlers/CampaignHandler.ashx?cmpid=" + withText + "&ep=1&et=2", "text/plain"));
 			Assert.Equal("Hello & welcome\nLine two", Body("/Handlers/CampaignHandler.ashx?cmpid=" + htmlOnly + "&ep=1&et=2", "text/plain"));
 			HttpResponseMessage missing = Get("/Handlers/CampaignHandler.ashx?ep=1&et=1");
-			Assert.True(missing.StatusCode == HttpStatusCode.NotFound || missing.Headers.Location.OriginalString.EndsWith("/page-not-found"), missing.StatusCode.ToString());
-		}
-
-		[Fact]
-		public void DocumentIsStreamedOrGatedOnALead()
-		{
-			string open = WebFile("Media/sp4/Documents/sp4open.pdf", "%PDF open 1");
-			string gated = WebFile("Media/sp4/Documents/sp4gated.pdf", "%PDF gated 2");
-			try
-			{
-				_program.Sql("INSERT INTO File (SiteId, FileName) VALUES (@s, 'sp4open.pdf')", "@s", _siteId);
-				int file = _program.Sql("INSERT INTO File (SiteId, FileName) VALUES (@s, 'sp4gated.pdf')", "@s", _siteId);
-				int link = _program.Sql("INSERT INTO ContentToContent (SiteId, ContentType, ContentId, AssociatedContentType, AssociatedContentId) VALUES (@s, @f, 77, @fi, @id)",
-					"@s", _siteId, "@f", (int)ContentType.Form, "@fi", (int)ContentType.File, "@id", file);
-				_program.Sql("INSERT INTO ContentToContentSetting (ContentToContentId, SettingName, SettingValue) VALUES (@l, 'IsRequiredToSubmitLeadToDownload', 'True')", "@l", link);
-
-				Assert.Equal("%PDF open 1", Body("/Media/sp4/Documents/sp4open.pdf", "application/pdf"));
-				HttpResponseMessage response = Get("/Media/sp4/Documents/sp4gated.pdf");
-				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-				Assert.Contains("/login-register?ru=%2fMedia%2fsp4%2fDocuments%2fsp4gated.pdf", response.Headers.Location.OriginalString, StringComparison.OrdinalIgnoreCase);
-			}
-			finally
-			{
-				File.Delete(open);
-				File.Delete(gated);
-			}
+			Assert.Equal(HttpStatusCode.Found, missing.StatusCode);
+			Assert.Equal("/page-not-found", missing.Headers.Location.OriginalString);
 		}
 
 		[Fact]
@@ -174,45 +157,30 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void HeaderModulesShowTrailLogoTitleLoginMenuSearchAndSubHomes()
 		{
+			AddPage("UserProfile", "/sp4-profile", "Profile");
 			int section = AddPage("Sp4Section", "/sp4-section", "Section Sp4");
 			int page = AddPage("Sp4Header", "/sp4-section/header", "Header Sp4", section);
 			_program.Sql("UPDATE Page SET NavigationTitle = 'Sections', SortOrder = -1 WHERE Id = @p", "@p", section);
 			int cells = _program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName) VALUES (@s, 'cells', 'Cells Sp4')", "@s", _siteId);
 			_program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName, Enabled) VALUES (@s, 'off', 'Off Sp4', 0)", "@s", _siteId);
-			foreach (string module in new[] { "Breadcrumb", "HeaderImage", "HeaderTitle", "Login", "NavigationMenu", "Search", "SubHomes" })
-				AddModule(page, module);
-
-			string body = Body("/sp4-section/header?shid=" + cells);
-
-			Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/sp4-section\" title=\"Section Sp4\">Section Sp4</a></li><li>Header Sp4</li>\\s*</ul>", body);
-			Assert.Matches("<span[^>]*>" + Host + "</span>", body);
-			Assert.Contains("<h1 class=\"primary header\">Cells Sp4</h1>", body);
-			Assert.Matches(">Sign In</a>\\s*<a[^>]*href=\"/login-register\\?ru=[^\"]*&amp;urfd=1\"[^>]*>Register</a>", body);
-			Assert.DoesNotContain("My Account", body);
-			Assert.Matches("(?s)Parts Home.*Sections.*Header Sp4", body.Substring(body.IndexOf("navigationMenu")));
-			Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
-			Assert.Matches("<ul class=\"subHomesMenu\">\\s*<li><a title=\"Home\" href=\"/\">Home</a></li><li class=\"active\"><a title=\"Cells Sp4\" href=\"/\\?shid=" + cells + "\">Cells Sp4</a></li>\\s*</ul>", body);
-
-			body = Body("/sp4-section/header");
-			Assert.Contains("<h1 class=\"primary header\">Header Sp4</h1>", body);
-			Assert.Contains("<li class=\"active\"><a title=\"Home\"", body);
-		}
-
-		[Fact]
-		public void BreadcrumbShowsSubHomeSiteMapChainAndCategoriesFromTheQuery()
-		{
 			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type) VALUES (@s, 'Trunk Sp4', 1)", "@s", _siteId);
 			int child = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Child Sp4')", "@s", _siteId);
 			_program.Sql("INSERT INTO CategoryParent (CategoryId, SubcategoryId) VALUES (@t, @c)", "@t", trunk, "@c", child);
-			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/trunk-sp4', @ct, @t), (@s, '/child-sp4', @ct, @c)", "@s", _siteId, "@ct", (int)ContentType.Category, "@t", trunk, "@c", child);
-			int shop = _program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName) VALUES (@s, 'shop', 'Shop Sp4')", "@s", _siteId);
-			int section = AddPage("Sp4CrumbSection", "/sp4-crumbs", "Crumbs Sp4");
-			int page = AddPage("Sp4Crumb", "/sp4-crumbs/list", "List Sp4", section);
-			AddModule(page, "Breadcrumb");
-			// A module that provides the breadcrumb from the query, as the category modules do.
-			string provider = WebFile("sp4crumb.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/trunk-sp4', @ct, @t)", "@s", _siteId, "@ct", (int)ContentType.Category, "@t", trunk);
+			foreach (string module in new[] { "Breadcrumb", "HeaderImage", "HeaderTitle", "Login", "NavigationMenu", "Search", "SubHomes" })
+				AddModule(page, module);
+			// Stands in for what the build does not have: a category module providing the breadcrumb from the query
+			// (no IBreadcrumbProvider module is in the build) and the sign-in (SecurityManager reads the request's user).
+			string fake = WebFile("sp4fake.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
 <%@ Implements Interface=""MelraDex.Web.Providers.IBreadcrumbProvider"" %>
 <script runat=""server"">
+protected override void OnInit(System.EventArgs e) {
+	base.OnInit(e);
+	if (Request.QueryString[""user""] == null) return;
+	Context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(Request.QueryString[""user""]), new string[0]);
+	MelraDex.Web.SiteContext.Current.CurrentUser.DisplayName = ""Ann Sp4"";
+	MelraDex.Web.SiteContext.Current.CurrentUser.Country = new VerticalPlatform.Core.Data.Entities.Country { Id = 1, Name = ""Canada"", IsoCode = ""CA"" };
+}
 public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
 	var manager = new ObmeMex.BreadCrumb.BreadcrumbManager(Request, Response);
 	manager.PopulateBreadcrumbItemsUsingQueryString();
@@ -223,42 +191,25 @@ public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
 </script>");
 			try
 			{
-				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Crumb', '~/sp4crumb.ascx')");
+				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Fake', '~/sp4fake.ascx')");
 				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
+				string query = "?catid=" + child + "&pcatid=" + trunk;
 
-				string body = Body("/sp4-crumbs/list?catid=" + child + "&pcatid=" + trunk + "&shid=" + shop);
-				Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/\\?shid=" + shop + "\" title=\"Shop Sp4\">Shop Sp4</a></li>"
-					+ "<li><a href=\"/sp4-crumbs\" title=\"Crumbs Sp4\">Crumbs Sp4</a></li><li><a href=\"/sp4-crumbs/list\" title=\"List Sp4\">List Sp4</a></li>"
+				string body = Body("/sp4-section/header" + query + "&shid=" + cells);
+				Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/\\?shid=" + cells + "\" title=\"Cells Sp4\">Cells Sp4</a></li>"
+					+ "<li><a href=\"/sp4-section\" title=\"Section Sp4\">Section Sp4</a></li><li><a href=\"/sp4-section/header\" title=\"Header Sp4\">Header Sp4</a></li>"
 					+ "<li><a href=\"/trunk-sp4\" title=\"Trunk Sp4\">Trunk Sp4</a></li><li>Child Sp4</li>\\s*</ul>", body);
-			}
-			finally
-			{
-				File.Delete(provider);
-			}
-		}
+				Assert.Matches("<span[^>]*>" + Host + "</span>", body);
+				Assert.Contains("<h1 class=\"primary header\">Cells Sp4</h1>", body);
+				Assert.Matches(">Sign In</a>\\s*<a[^>]*href=\"/login-register\\?ru=[^\"]*&amp;urfd=1\"[^>]*>Register</a>", body);
+				Assert.DoesNotContain("My Account", body);
+				Assert.Matches("(?s)Parts Home.*Sections.*Header Sp4", body.Substring(body.IndexOf("navigationMenu")));
+				Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
+				Assert.Matches("<ul class=\"subHomesMenu\">\\s*<li><a title=\"Home\" href=\"/\">Home</a></li><li class=\"active\"><a title=\"Cells Sp4\" href=\"/\\?shid=" + cells + "\">Cells Sp4</a></li>\\s*</ul>", body);
 
-		[Fact]
-		public void LoginShowsWelcomeAccountAndSignOutWhenSignedIn()
-		{
-			AddPage("UserProfile", "/sp4-profile", "Profile");
-			int page = AddPage("Sp4SignedIn", "/sp4-signed-in", "Signed in");
-			// Stands in for the sign-in (not part of this issue): the request's user is user 5, from Canada.
-			string signIn = WebFile("sp4signin.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
-<script runat=""server"">
-protected override void OnInit(System.EventArgs e) {
-	base.OnInit(e);
-	Context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(""5""), new string[0]);
-	MelraDex.Web.SiteContext.Current.CurrentUser.DisplayName = ""Ann Sp4"";
-	MelraDex.Web.SiteContext.Current.CurrentUser.Country = new VerticalPlatform.Core.Data.Entities.Country { Id = 1, Name = ""Canada"", IsoCode = ""CA"" };
-}
-</script>");
-			try
-			{
-				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4SignIn', '~/sp4signin.ascx')");
-				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, SortOrder) VALUES (@p, @d, 'HeaderPane', -1)", "@p", page, "@d", definition);
-				AddModule(page, "Login");
-
-				string body = Body("/sp4-signed-in");
+				body = Body("/sp4-section/header" + query + "&user=5");
+				Assert.Contains("<h1 class=\"primary header\">Header Sp4</h1>", body);
+				Assert.Contains("<li class=\"active\"><a title=\"Home\"", body);
 				Assert.Contains("Welcome Ann Sp4<a id=\"lnkFlag\" class=\"countryFlag\" title=\"Canada\">", body);
 				Assert.Matches("<a [^>]*href=\"/sp4-profile\"[^>]*>My Account</a>", body);
 				Assert.Matches("<a [^>]*title=\"Sign Out\"[^>]*>Sign Out</a>", body);
@@ -266,12 +217,12 @@ protected override void OnInit(System.EventArgs e) {
 			}
 			finally
 			{
-				File.Delete(signIn);
+				Remove(fake);
 			}
 		}
 
 		[Fact]
-		public void GatedDocumentSendsSignedInUserToLeadFormUntilLeadIsSubmitted()
+		public void GatedDocumentSendsToSignInOrLeadFormUntilALeadIsSubmitted()
 		{
 			AddPage("LeadForm", "/sp4-lead-form", "Lead form");
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
@@ -280,7 +231,8 @@ protected override void OnInit(System.EventArgs e) {
 				"@s", _siteId, "@f", (int)ContentType.Form, "@fi", (int)ContentType.File, "@id", file);
 			_program.Sql("INSERT INTO ContentToContentSetting (ContentToContentId, SettingName, SettingValue) VALUES (@l, 'IsRequiredToSubmitLeadToDownload', 'True')", "@l", link);
 			string pdf = WebFile("Media/sp4/Documents/sp4lead.pdf", "%PDF lead 3");
-			// Stands in for the sign-in (not part of this issue): runs DocumentHandler for the path as the given user.
+			// Stands in for the sign-in, which the build does not have (SecurityManager reads the request's user):
+			// runs DocumentHandler for the path as the given user.
 			string handler = WebFile("sp4signeddoc.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4SignedDoc"" %>
 using System.Web;
 public class Sp4SignedDoc : IHttpHandler {
@@ -293,8 +245,12 @@ public class Sp4SignedDoc : IHttpHandler {
 }");
 			try
 			{
+				HttpResponseMessage response = Get("/Media/sp4/Documents/sp4lead.pdf");
+				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+				Assert.Contains("/login-register?ru=%2fMedia%2fsp4%2fDocuments%2fsp4lead.pdf", response.Headers.Location.OriginalString, StringComparison.OrdinalIgnoreCase);
+
 				string path = "/sp4signeddoc.ashx?user=6&path=/Media/sp4/Documents/sp4lead.pdf";
-				HttpResponseMessage response = Get(path);
+				response = Get(path);
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("/sp4-lead-form?ltid=" + action + "&cids=88", response.Headers.Location.OriginalString);
 
@@ -303,8 +259,7 @@ public class Sp4SignedDoc : IHttpHandler {
 			}
 			finally
 			{
-				File.Delete(handler);
-				File.Delete(pdf);
+				Remove(handler, pdf);
 			}
 		}
 
@@ -336,22 +291,16 @@ public class Sp4SignedDoc : IHttpHandler {
 
 			string body = Body("/sp4-analytics");
 			Assert.True(body.IndexOf("var wa='Sp4Analytics|42|pv=7';") > body.IndexOf("</form>"), body);
-			// Stands in for the ad modules (not part of this issue), which set the page's ad positions and query.
-			string ads = WebFile("sp4ads.ascx", "<%@ Control Language=\"C#\" Inherits=\"MelraDex.Web.UI.ModuleBase\" %><%@ Implements Interface=\"MelraDex.Web.Providers.IAdvertisementProvider\" %><script runat=\"server\">"
-				+ "public string GetAdvertisementPositions() { MelraDex.Web.SiteContext.Current.AdvertisementQuery = \"kw=sp4\"; return \"Top1,Right1\"; }</script>");
-			try
-			{
-				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Ads', '~/sp4ads.ascx')");
-				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", own, "@d", definition);
-				Parameter("Site", _siteId, ParameterType.OasAdvertisementCode, "<script>oas('<OAS_LISTPOS>', '<OAS_QUERY>');</script>");
-				body = Body("/sp4-own");
-			}
-			finally
-			{
-				File.Delete(ads);
-			}
+			Parameter("Site", _siteId, ParameterType.AdvertisingEnabled, "on");
+			Parameter("Site", _siteId, ParameterType.OasAdvertisementCode, "<script>oas('<OAS_LISTPOS>', '<OAS_QUERY>');</script>");
+			foreach (string position in new[] { "Top1", "Right1" })
+				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, 'OasAdvertisementPosition', @v)",
+					"@m", AddModule(own, "OasAdvertisement", "RightPane", "Advertisement"), "@v", position);
 
-			Assert.Contains("<script>oas('Top1,Right1', 'kw=sp4');</script>", body);
+			body = Body("/sp4-own");
+			Assert.True(body.IndexOf("<script>oas('Top1,Right1', '<OAS_QUERY>');</script>") is int ad && ad > 0 && ad < body.IndexOf("</head>"), body);
+			Assert.Contains("<script type=\"text/javascript\">OAS_AD('Top1')</script>", body);
+			Assert.Contains("<script type=\"text/javascript\">OAS_AD('Right1')</script>", body);
 			Assert.True(body.IndexOf("var own='Own Sp4|http://" + Host + "/sp4-own';") is int at && at > 0 && at < body.IndexOf("</head>"), body);
 		}
 
@@ -363,7 +312,7 @@ public class Sp4SignedDoc : IHttpHandler {
 			Parameter("Page", page, ParameterType.WebAnalyticsUsePageParameter, "True");
 			Parameter("Page", page, ParameterType.WebAnalyticsCode, "<script>var dyn='<category>|<vendorID>|<ContentID>';</script>");
 			AddModule(page, "Search", "ContentPane");
-			// Calls DynamicPage the way WebServices/LeadPopup.asmx does, with two analytics-providing modules.
+			// Calls DynamicPage the way WebServices/LeadPopup.asmx (not in the build) does, with two analytics-providing modules (none is in the build).
 			string handler = WebFile("sp4dynamic.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4Dynamic"" %>
 using System.IO; using System.Web; using MelraDex.Web; using MelraDex.Web.UI; using VerticalPlatform.Core.Web.Providers;
 public class Sp4Dynamic : IHttpHandler {

@@ -5,10 +5,7 @@ CREATE TABLE Site (
   Name TEXT,
   Code TEXT,
   HomepageId INTEGER,
-  MediaUrl TEXT,
-  HeaderImage TEXT,
-  IsHttps INTEGER NOT NULL DEFAULT 0,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  HeaderImage TEXT
 );
 
 -- Host names a site answers to (Host header without port).
@@ -74,7 +71,6 @@ CREATE TABLE ModuleInstance (
   Pane TEXT,
   Title TEXT,
   TitleLinkUrl TEXT,
-  CustomCssClass TEXT,
   SortOrder INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1
 );
@@ -89,7 +85,6 @@ CREATE TABLE ModuleInstanceSetting (
 CREATE TABLE SubHome (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
-  CategoryId INTEGER,
   Name TEXT,
   DisplayName TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1
@@ -201,8 +196,6 @@ CREATE TABLE Campaign (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
   Name TEXT,
-  CampaignTypeId INTEGER NOT NULL DEFAULT 0,
-  CampaignDeployedDate TEXT,
   HtmlTemplateId INTEGER,
   TextTemplateId INTEGER
 );
@@ -233,8 +226,6 @@ CREATE TABLE Tag (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
   TagName TEXT NOT NULL,
-  UserId INTEGER NOT NULL DEFAULT 0,
-  IsPublicUser INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1
 );
 
@@ -257,8 +248,7 @@ CREATE TABLE Lead (
 
 CREATE TABLE Url (
   Id INTEGER PRIMARY KEY,
-  UrlText TEXT NOT NULL,
-  NewWindow INTEGER NOT NULL DEFAULT 0
+  UrlText TEXT NOT NULL
 );
 
 CREATE TABLE ForumTopic (
@@ -418,12 +408,10 @@ CREATE TABLE Contact (
   EntityId INTEGER NOT NULL
 );
 
--- ContactType: ContactType enum's number (1 = Website).
 CREATE TABLE Website (
   Id INTEGER PRIMARY KEY,
   ContactId INTEGER NOT NULL,
-  UrlId INTEGER,
-  ContactType INTEGER NOT NULL DEFAULT 1
+  UrlId INTEGER
 );
 
 CREATE TABLE CategoryParameter (

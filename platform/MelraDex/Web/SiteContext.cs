@@ -42,17 +42,15 @@ namespace MelraDex.Web
 		/// <summary>Values for the page's web-analytics code; null until a module or page sets them.</summary>
 		public WebAnalytics WebAnalyticsData { get; set; }
 		public bool IsSearchResultsExist { get; set; }
-		private string _headerTitle;
 		private Providers.Breadcrumb _breadcrumbData;
 
-		/// <summary>The page heading: as set by a title provider, else the current page's title.</summary>
+		/// <summary>The page heading: the current page's title.</summary>
 		public string HeaderTitle
 		{
-			get { return _headerTitle ?? (CurrentPage == null ? null : CurrentPage.Title); }
-			set { _headerTitle = value; }
+			get { return CurrentPage.Title; }
 		}
 
-		/// <summary>The page's breadcrumb: as set, else that of the first module on the page that provides one; null when none does.</summary>
+		/// <summary>The page's breadcrumb: that of the first module on the page that provides one; null when none does.</summary>
 		public Providers.Breadcrumb BreadcrumbData
 		{
 			get
@@ -65,8 +63,6 @@ namespace MelraDex.Web
 
 				return _breadcrumbData;
 			}
-
-			set { _breadcrumbData = value; }
 		}
 
 		private static T FindControl<T>(System.Web.UI.Control control) where T : class

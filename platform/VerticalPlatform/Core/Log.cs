@@ -4,7 +4,7 @@ using System.Web.Hosting;
 
 namespace VerticalPlatform.Core
 {
-	/// <summary>Writes log lines to App_Data/obmemex.log of the hosted site (standard error elsewhere).</summary>
+	/// <summary>Writes log lines to the file beside the database (OBMEMEX_DB, else App_Data/obmemex.db) named *.log.</summary>
 	public static class Log
 	{
 		private static readonly object Lock = new object();
@@ -31,16 +31,10 @@ namespace VerticalPlatform.Core
 
 		private static void Write(string level, string message)
 		{
-			string line = DateTime.UtcNow.ToString("s") + " " + level + " " + message + Environment.NewLine;
-			if (!HostingEnvironment.IsHosted)
-			{
-				Console.Error.Write(line);
-				return;
-			}
-
+			string database = Environment.GetEnvironmentVariable("OBMEMEX_DB") ?? HostingEnvironment.MapPath("~/App_Data/obmemex.db");
 			lock (Lock)
 			{
-				File.AppendAllText(HostingEnvironment.MapPath("~/App_Data/obmemex.log"), line);
+				File.AppendAllText(Path.ChangeExtension(database, ".log"), DateTime.UtcNow.ToString("s") + " " + level + " " + message + Environment.NewLine);
 			}
 		}
 	}

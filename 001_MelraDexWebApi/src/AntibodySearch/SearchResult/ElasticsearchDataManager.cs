@@ -250,19 +250,19 @@ namespace MelraDex.Web.Api.AntibodySearch.SearchResult
                 // Products from featured vendors are added first so they lead the page. The second
                 // pass over all hits skips products already added, because GenerateProductModel
                 // checks productIdList.
-                GenerateProductModel(products.Hits.Where(x => x.Fields.Vendors.Exists(vendor => Settings.FeaturedVendors.Contains(vendor.ContentId))).ToList(), productIdList, vendorIdList, productCountToDisplay);
-                GenerateProductModel(products.Hits, productIdList, vendorIdList, productCountToDisplay);
+                GenerateProductModel(products.Hits.Where(x => x.Fields.Vendors.Exists(vendor => Settings.FeaturedVendors.Contains(vendor.ContentId))).ToList(), productIdList, vendorIdList, productCountToDisplay, false);
+                GenerateProductModel(products.Hits, productIdList, vendorIdList, productCountToDisplay, false);
             }
             else if (Settings.VendorCompressionEnabled)
             {
-                GenerateProductModel(products.Hits, productIdList, vendorIdList, productCountToDisplay);
+                GenerateProductModel(products.Hits, productIdList, vendorIdList, productCountToDisplay, false);
             }
             else
             {
                 // Featured products go in before the ordinary hits. A product that appears in both
                 // lists is added only once, in its featured position.
-                GenerateProductModel(featuredProducts, productIdList, vendorIdList, productCountToDisplay);
-                GenerateProductModel(products.Hits, productIdList, vendorIdList, productCountToDisplay);
+                GenerateProductModel(featuredProducts, productIdList, vendorIdList, productCountToDisplay, true);
+                GenerateProductModel(products.Hits, productIdList, vendorIdList, productCountToDisplay, false);
             }
 
             _productIds = productIdList.GetCommaSeparatedString<int>();
@@ -280,7 +280,7 @@ namespace MelraDex.Web.Api.AntibodySearch.SearchResult
             }
         }
 
-        private void GenerateProductModel(List<CategoryProductHitDocument> documentsList, List<int> productIdList, List<int> vendorIdList, int productCountToDisplay)
+        private void GenerateProductModel(List<CategoryProductHitDocument> documentsList, List<int> productIdList, List<int> vendorIdList, int productCountToDisplay, bool isFeaturedProduct)
         {
             foreach (var productResultDocument in documentsList)
             {
@@ -290,7 +290,7 @@ namespace MelraDex.Web.Api.AntibodySearch.SearchResult
                 if (!productIdList.Contains(productResultDocument.Fields.ContentId) && productIdList.Count < productCountToDisplay)
                 {
                     productIdList.Add(productResultDocument.Fields.ContentId);
-                    AddProductToModel(productResultDocument, vendorIdList, true);
+                    AddProductToModel(productResultDocument, vendorIdList, isFeaturedProduct);
                 }
             }
         }

@@ -45,9 +45,8 @@ namespace MelraDex.Web.Providers
 				PageId = p.Id, NavigationTitle = p.NavigationTitle, Visible = p.Visible, LogIntoView = p.LogIntoView,
 				NavigateUrl = p.Id == site.HomepageId ? UrlProvider.GenerateHomepageUrl() : p.Url,
 			});
-			VPSiteMapNode root;
-			tree.Root = nodes.TryGetValue(site.HomepageId ?? 0, out root) ? root : new SiteMapNode(this, "root", null, site.Name);
-			foreach (SiteMapNode node in new[] { tree.Root }.Concat(nodes.Values))
+			tree.Root = nodes[site.HomepageId.Value];
+			foreach (SiteMapNode node in nodes.Values)
 			{
 				tree.ByKey[node.Key] = node;
 				tree.Children[node.Key] = new SiteMapNodeCollection();
@@ -74,7 +73,7 @@ namespace MelraDex.Web.Providers
 		public override SiteMapNode FindSiteMapNodeFromKey(string key)
 		{
 			SiteMapNode node;
-			return key != null && Tree.ByKey.TryGetValue(key, out node) ? node : null;
+			return Tree.ByKey.TryGetValue(key, out node) ? node : null;
 		}
 
 		protected override SiteMapNode GetRootNodeCore()

@@ -16,10 +16,7 @@ namespace MelraDex.Web.UI
 
 		public void AddScript(string script)
 		{
-			if (!string.IsNullOrEmpty(script))
-			{
-				_placeHolder.Controls.Add(new LiteralControl(script));
-			}
+			_placeHolder.Controls.Add(new LiteralControl(script));
 		}
 
 		/// <summary>Adds the parameter's value; nothing when the parameter is missing.</summary>

@@ -35,9 +35,20 @@ namespace MelraDex.Web.UI
 				WebAnalytics merged = null;
 				foreach (IWebAnalyticsProvider provider in _modules.OfType<IWebAnalyticsProvider>())
 				{
-					if (merged == null) merged = provider.GetWebAnalytics(); else merged.Merge(provider.GetWebAnalytics());
+					if (merged == null)
+					{
+						merged = provider.GetWebAnalytics();
+					}
+					else
+					{
+						merged.Merge(provider.GetWebAnalytics());
+					}
 				}
-				if (merged != null) SiteContext.Current.WebAnalyticsData = merged;
+
+				if (merged != null)
+				{
+					SiteContext.Current.WebAnalyticsData = merged;
+				}
 			};
 		}
 

@@ -16,15 +16,12 @@ namespace VerticalPlatform.Core.Data
 	{
 		public const string ConnectionName = "VerticalPlatform";
 
-		/// <summary>Overrides the configured connection string (used by programs without a web.config);
-		/// the environment variable OBMEMEX_DB (a database file), set by ./start, comes next.</summary>
-		public static string ConnectionString { get; set; }
-
+		/// <summary>Opens the database file named by the environment variable OBMEMEX_DB (set by ./start), else the configured one.</summary>
 		public static SqliteConnection Open()
 		{
-			string connectionString = ConnectionString;
+			string connectionString = null;
 			string databaseFile = Environment.GetEnvironmentVariable("OBMEMEX_DB");
-			if (connectionString == null && !string.IsNullOrEmpty(databaseFile))
+			if (!string.IsNullOrEmpty(databaseFile))
 			{
 				connectionString = "Data Source=" + databaseFile;
 			}

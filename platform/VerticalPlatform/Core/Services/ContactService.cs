@@ -13,14 +13,10 @@ namespace VerticalPlatform.Core.Services
 			var collection = new ContactInformationCollection();
 			foreach (Contact contact in Db.Query<Contact>("SELECT * FROM Contact WHERE ContactEntityType = @type AND EntityId = @id ORDER BY Id", "@type", entityType, "@id", entityId))
 			{
-				var information = new ContactInformation { Contact = contact };
+				var information = new ContactInformation();
 				foreach (Website website in Db.Query<Website>("SELECT * FROM Website WHERE ContactId = @id ORDER BY Id", "@id", contact.Id))
 				{
-					information.Websites.Add(new WebsiteInformation
-					{
-						Website = website,
-						Url = website.UrlId == null ? null : Db.Single<Url>("SELECT * FROM Url WHERE Id = @id", "@id", website.UrlId.Value)
-					});
+					information.Websites.Add(new WebsiteInformation { Url = Db.Single<Url>("SELECT * FROM Url WHERE Id = @id", "@id", website.UrlId) });
 				}
 
 				collection.Add(information);

@@ -55,7 +55,7 @@ namespace VerticalPlatform.Core.Services
 			{
 				client.Encoding = Encoding.UTF8;
 				client.Headers[HttpRequestHeader.ContentType] = "application/json";
-				string answer = client.UploadString(serverUrl.TrimEnd('/') + "/" + Uri.EscapeDataString(index.ToLowerInvariant()) + "/_search", body.ToString(Formatting.None));
+				string answer = client.UploadString(serverUrl.TrimEnd('/') + "/" + index.ToLowerInvariant() + "/_search", body.ToString(Formatting.None));
 				return JsonConvert.DeserializeObject<CategoryProductResultDocument>(answer);
 			}
 		}

@@ -34,19 +34,19 @@ namespace VerticalPlatform.Core.Services
 		public List<string> GetProductsByCategoryIdLikeProductName(int categoryId, string prefix, int maxResults)
 		{
 			return Db.Query<Product>("SELECT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 AND p.Name LIKE @prefix || '%' ORDER BY p.Name LIMIT @max",
-				"@cat", categoryId, "@prefix", prefix ?? string.Empty, "@max", maxResults).Select(p => p.Name).ToList();
+				"@cat", categoryId, "@prefix", prefix, "@max", maxResults).Select(p => p.Name).ToList();
 		}
 
 		/// <summary>As GetProductsByCategoryIdLikeProductName, limited to products of the listed vendors ("1,2").</summary>
 		public List<string> GetProductsByCategoryIdVendorIdsLikeProductName(int categoryId, string vendorIds, string prefix, int maxResults)
 		{
 			return Db.Query<Product>("SELECT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 AND p.Name LIKE @prefix || '%' AND p.Id IN (SELECT ProductId FROM ProductVendor WHERE Enabled = 1 AND ',' || @vendors || ',' LIKE '%,' || VendorId || ',%') ORDER BY p.Name LIMIT @max",
-				"@cat", categoryId, "@vendors", vendorIds.Replace(" ", string.Empty), "@prefix", prefix ?? string.Empty, "@max", maxResults).Select(p => p.Name).ToList();
+				"@cat", categoryId, "@vendors", vendorIds, "@prefix", prefix, "@max", maxResults).Select(p => p.Name).ToList();
 		}
 
 		public VendorCollection GetVendorsByIds(string vendorIds)
 		{
-			return Db.QueryInto<VendorCollection, Vendor>("SELECT * FROM Vendor WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%'", "@ids", (vendorIds ?? string.Empty).Replace(" ", string.Empty));
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT * FROM Vendor WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%'", "@ids", vendorIds);
 		}
 
 		/// <summary>The product's manufacturer; null when it has none.</summary>
@@ -98,7 +98,7 @@ namespace VerticalPlatform.Core.Services
 						"SELECT pp.* FROM ProductPrice pp JOIN Country c ON c.Id = pp.CountryId WHERE pp.ProductId = @p AND pp.VendorId = @v AND ((@f1 = 0 AND @f2 = 0 AND @f3 = 0 AND @f4 = 0) OR (c.Flag1 = @f1 AND c.Flag2 = @f2 AND c.Flag3 = @f3 AND c.Flag4 = @f4)) ORDER BY pp.Id",
 						"@p", information.ProductId, "@v", vendorInformation.Vendor.Id, "@f1", location.Flag1, "@f2", location.Flag2, "@f3", location.Flag3, "@f4", location.Flag4))
 					{
-						vendorInformation.PriceInformations.Add(new ProductVendorPriceInformation { Price = price, Country = Db.Single<Country>("SELECT * FROM Country WHERE Id = @id", "@id", price.CountryId) });
+						vendorInformation.PriceInformations.Add(new ProductVendorPriceInformation { Price = price });
 					}
 
 					information.VendorInformation.Add(vendorInformation);
@@ -180,12 +180,12 @@ namespace VerticalPlatform.Core.Services
 
 		public ProductParameterCollection GetProductParameters(string productIds)
 		{
-			return Db.QueryInto<ProductParameterCollection, ProductParameter>("SELECT * FROM ProductParameter WHERE ',' || @ids || ',' LIKE '%,' || ProductId || ',%'", "@ids", productIds ?? string.Empty);
+			return Db.QueryInto<ProductParameterCollection, ProductParameter>("SELECT * FROM ProductParameter WHERE ',' || @ids || ',' LIKE '%,' || ProductId || ',%'", "@ids", productIds);
 		}
 
 		public VendorParameterCollection GetVendorParameters(string vendorIds)
 		{
-			return Db.QueryInto<VendorParameterCollection, VendorParameter>("SELECT * FROM VendorParameter WHERE ',' || @ids || ',' LIKE '%,' || VendorId || ',%'", "@ids", vendorIds ?? string.Empty);
+			return Db.QueryInto<VendorParameterCollection, VendorParameter>("SELECT * FROM VendorParameter WHERE ',' || @ids || ',' LIKE '%,' || VendorId || ',%'", "@ids", vendorIds);
 		}
 
 		/// <summary>One page (offset is 1-based) of the category's products that are not among relevantProductIds
@@ -193,14 +193,14 @@ namespace VerticalPlatform.Core.Services
 		public ProductCollection GetMissingProductsForCategory(int categoryId, int? vendorId, int offset, int count, string sortBy, GeoLocation location, string filterVendorIds, int sortBySpecificationTypeId, string relevantProductIds, string sortOrder)
 		{
 			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + MissingProductsSql + " ORDER BY p.Name LIMIT @count OFFSET @offset",
-				"@cat", categoryId, "@vendors", filterVendorIds ?? string.Empty, "@relevant", relevantProductIds ?? string.Empty, "@count", count, "@offset", offset - 1);
+				"@cat", categoryId, "@vendors", filterVendorIds ?? string.Empty, "@relevant", relevantProductIds, "@count", count, "@offset", offset - 1);
 			products.TotalCount = GetMissingProductCountForCategory(categoryId, location, filterVendorIds, relevantProductIds);
 			return products;
 		}
 
 		public int GetMissingProductCountForCategory(int categoryId, GeoLocation location, string filterVendorIds, string relevantProductIds)
 		{
-			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + MissingProductsSql, "@cat", categoryId, "@vendors", filterVendorIds ?? string.Empty, "@relevant", relevantProductIds ?? string.Empty));
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + MissingProductsSql, "@cat", categoryId, "@vendors", filterVendorIds ?? string.Empty, "@relevant", relevantProductIds));
 		}
 
 		private const string MissingProductsSql = "FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 " +

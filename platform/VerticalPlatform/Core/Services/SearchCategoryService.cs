@@ -32,7 +32,7 @@ namespace VerticalPlatform.Core.Services
 		public SearchOptionCollection GetSearchOptionsByCategorySearchGroupIdVendorIds(int categorySearchGroupId, string vendorIds)
 		{
 			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT o.* FROM SearchOption o JOIN CategorySearchGroup g ON g.SearchGroupId = o.SearchGroupId WHERE g.Id = @id AND o.Id IN (SELECT ps.SearchOptionId FROM ProductSearchOption ps JOIN ProductVendor pv ON pv.ProductId = ps.ProductId WHERE ',' || @vendors || ',' LIKE '%,' || pv.VendorId || ',%') ORDER BY o.SortOrder, o.Id",
-				"@id", categorySearchGroupId, "@vendors", vendorIds.Replace(" ", string.Empty));
+				"@id", categorySearchGroupId, "@vendors", vendorIds);
 		}
 
 		public CategorySearchAspectCollection GetSearchAspectsByCategoryId(int categoryId)

@@ -13,11 +13,6 @@ namespace VerticalPlatform.Core.Templating
 
 		public string Process(string template, Hashtable context)
 		{
-			if (template == null)
-			{
-				throw new TemplateProcessException("The template is null.");
-			}
-
 			return Reference.Replace(template, match =>
 			{
 				string[] names = (match.Groups[1].Success ? match.Groups[1].Value : match.Groups[2].Value).Split('.');

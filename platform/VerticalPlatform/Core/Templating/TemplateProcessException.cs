@@ -4,8 +4,5 @@ namespace VerticalPlatform.Core.Templating
 {
 	public class TemplateProcessException : Exception
 	{
-		public TemplateProcessException(string message) : base(message)
-		{
-		}
 	}
 }

@@ -67,7 +67,7 @@ namespace VerticalPlatform.Elastic.Core
 
 			if (!string.IsNullOrEmpty(criteria.FilterVendorIds))
 			{
-				filters.Add(TermFilter("terms", "vendors.contentId", new JArray(criteria.FilterVendorIds.Split(',').Select(v => int.Parse(v.Trim())))));
+				filters.Add(TermFilter("terms", "vendors.contentId", new JArray(criteria.FilterVendorIds.Split(',').Select(int.Parse))));
 			}
 
 			if (vendorIds != null)

@@ -10,10 +10,5 @@ namespace VerticalPlatform.Core.Data.Collections
 		{
 			get { return Find(s => s.Name == name); }
 		}
-
-		public bool Contains(string name)
-		{
-			return this[name] != null;
-		}
 	}
 }

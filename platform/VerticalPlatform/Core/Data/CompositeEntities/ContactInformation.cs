@@ -1,5 +1,4 @@
 using VerticalPlatform.Core.Data.Collections;
-using VerticalPlatform.Core.Data.Entities;
 
 namespace VerticalPlatform.Core.Data.CompositeEntities
 {
@@ -11,7 +10,6 @@ namespace VerticalPlatform.Core.Data.CompositeEntities
 			Websites = new WebsiteInformationCollection();
 		}
 
-		public Contact Contact { get; set; }
 		public WebsiteInformationCollection Websites { get; set; }
 	}
 }

@@ -2,10 +2,9 @@ using VerticalPlatform.Core.Data.Entities;
 
 namespace VerticalPlatform.Core.Data.CompositeEntities
 {
-	/// <summary>A price with its country.</summary>
+	/// <summary>A vendor's price of a product.</summary>
 	public class ProductVendorPriceInformation
 	{
 		public ProductPrice Price { get; set; }
-		public Country Country { get; set; }
 	}
 }

@@ -6,8 +6,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int Id { get; set; }
 		public int SiteId { get; set; }
 		public string Name { get; set; }
-		public int CampaignTypeId { get; set; }
-		public System.DateTime? CampaignDeployedDate { get; set; }
 		public int? HtmlTemplateId { get; set; }
 		public int? TextTemplateId { get; set; }
 	}

@@ -11,13 +11,11 @@ namespace VerticalPlatform.Core.Data.Entities
 			Flag2 = flag2;
 			Flag3 = flag3;
 			Flag4 = flag4;
-			RegionId = regionId;
 		}
 
 		public long Flag1 { get; set; }
 		public long Flag2 { get; set; }
 		public long Flag3 { get; set; }
 		public long Flag4 { get; set; }
-		public long RegionId { get; set; }
 	}
 }

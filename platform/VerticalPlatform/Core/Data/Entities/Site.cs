@@ -6,10 +6,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Name { get; set; }
 		public string Code { get; set; }
 		public int? HomepageId { get; set; }
-		public string MediaUrl { get; set; }
 		/// <summary>File name of the site's logo under ~/Media/{Id}/Sites/; none shows the site's name.</summary>
 		public string HeaderImage { get; set; }
-		public bool IsHttps { get; set; }
-		public bool Enabled { get; set; }
 	}
 }

@@ -4,7 +4,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public int SiteId { get; set; }
-		public int? CategoryId { get; set; }
 		public string Name { get; set; }
 		public string DisplayName { get; set; }
 		public bool Enabled { get; set; }

@@ -6,8 +6,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int Id { get; set; }
 		public int SiteId { get; set; }
 		public string TagName { get; set; }
-		public int UserId { get; set; }
-		public bool IsPublicUser { get; set; }
 		public bool Enabled { get; set; }
 	}
 }

@@ -5,6 +5,5 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public string UrlText { get; set; }
-		public bool NewWindow { get; set; }
 	}
 }
