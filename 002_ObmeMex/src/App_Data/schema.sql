@@ -145,19 +145,17 @@ CREATE TABLE Vendor (
 -- A vendor taking part in an exhibition.
 CREATE TABLE ExhibitionVendor (
   Id INTEGER PRIMARY KEY,
-  ExhibitionId INTEGER NOT NULL,
   VendorId INTEGER NOT NULL
 );
 
 -- A content item's own URL on a site (absolute path, leading slash); ContentType: ContentType enum's
--- number; PageId: the page that shows the content.
+-- number.
 CREATE TABLE FixedUrl (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
   Url TEXT NOT NULL,
   ContentType INTEGER NOT NULL,
-  ContentId INTEGER NOT NULL,
-  PageId INTEGER
+  ContentId INTEGER NOT NULL
 );
 
 -- A site's document file; its bytes are at ~/Media/{site code}/Documents/{FileName}.
@@ -224,7 +222,6 @@ CREATE TABLE ContentPageView (
 
 CREATE TABLE Tag (
   Id INTEGER PRIMARY KEY,
-  SiteId INTEGER NOT NULL,
   TagName TEXT NOT NULL,
   Enabled INTEGER NOT NULL DEFAULT 1
 );
@@ -253,19 +250,16 @@ CREATE TABLE Url (
 
 CREATE TABLE ForumTopic (
   Id INTEGER PRIMARY KEY,
-  SiteId INTEGER NOT NULL,
   Title TEXT
 );
 
 CREATE TABLE ForumThread (
   Id INTEGER PRIMARY KEY,
-  ForumTopicId INTEGER NOT NULL,
   Title TEXT
 );
 
 CREATE TABLE ForumThreadPost (
   Id INTEGER PRIMARY KEY,
-  ForumThreadId INTEGER NOT NULL,
   Subject TEXT
 );
 

@@ -11,11 +11,6 @@ namespace MelraDex.Web
 			get { return new SecurityManager().IsAuthenticated; }
 		}
 
-		public int UserId
-		{
-			get { return new SecurityManager().UserId; }
-		}
-
 		public bool PartiallyAuthenticated { get; set; }
 		public string DisplayName { get; set; }
 		/// <summary>The visitor's country; Id 0 while unknown.</summary>

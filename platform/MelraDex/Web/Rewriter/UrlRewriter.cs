@@ -69,7 +69,7 @@ namespace MelraDex.Web.Rewriter
 			}
 
 			siteContext.LoadPage(page.Id);
-			siteContext.FixedUrl = new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id, PageId = page.Id };
+			siteContext.FixedUrl = new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id };
 			context.RewritePath("~/Default.aspx", string.Empty, siteContext.QueryString, false);
 		}
 	}

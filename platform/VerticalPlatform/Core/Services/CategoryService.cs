@@ -36,7 +36,7 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>The link from parent to child; enabled when the child is; null when they are not linked.</summary>
 		public CategoryBranch GetCategoryBranch(Category parentCategory, Category category)
 		{
-			return Db.Single<CategoryBranch>("SELECT p.Id, p.CategoryId AS ParentCategoryId, p.SubcategoryId AS CategoryId, c.Enabled FROM CategoryParent p JOIN Category c ON c.Id = p.SubcategoryId WHERE p.CategoryId = @parent AND p.SubcategoryId = @child",
+			return Db.Single<CategoryBranch>("SELECT c.Enabled FROM CategoryParent p JOIN Category c ON c.Id = p.SubcategoryId WHERE p.CategoryId = @parent AND p.SubcategoryId = @child",
 				"@parent", parentCategory.Id, "@child", category.Id);
 		}
 

@@ -3,9 +3,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	/// <summary>A parent-to-child link of the category hierarchy (a CategoryParent row) with the child's state.</summary>
 	public class CategoryBranch
 	{
-		public int Id { get; set; }
-		public int ParentCategoryId { get; set; }
-		public int CategoryId { get; set; }
 		public bool Enabled { get; set; }
 	}
 }

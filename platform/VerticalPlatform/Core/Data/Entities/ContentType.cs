@@ -3,7 +3,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	/// <summary>Kinds of content; the number is what the tables store.</summary>
 	public enum ContentType
 	{
-		None = 0,
 		Page = 1,
 		Site = 2,
 		Category = 3,

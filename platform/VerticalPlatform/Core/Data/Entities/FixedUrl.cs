@@ -8,6 +8,5 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Url { get; set; }
 		public ContentType ContentType { get; set; }
 		public int ContentId { get; set; }
-		public int PageId { get; set; }
 	}
 }

@@ -3,7 +3,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	public class ForumThreadPost
 	{
 		public int Id { get; set; }
-		public int ForumThreadId { get; set; }
 		public string Subject { get; set; }
 	}
 }

@@ -3,7 +3,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	public class ForumTopic
 	{
 		public int Id { get; set; }
-		public int SiteId { get; set; }
 		public string Title { get; set; }
 	}
 }

@@ -2,6 +2,5 @@ namespace VerticalPlatform.Core.Data.Entities
 {
 	public enum LeadOriginType
 	{
-		Vendor = 1
 	}
 }

@@ -4,7 +4,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	[System.Flags]
 	public enum SpecificationDisplayMode
 	{
-		Matrix = 1,
 		ProductDetail = 2,
 	}
 }

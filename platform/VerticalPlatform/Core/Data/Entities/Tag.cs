@@ -4,7 +4,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	public class Tag
 	{
 		public int Id { get; set; }
-		public int SiteId { get; set; }
 		public string TagName { get; set; }
 		public bool Enabled { get; set; }
 	}

@@ -5,6 +5,5 @@ namespace VerticalPlatform.Core.Data.Entities
 		LoginAndRegistration = 0,
 		RegisterAndLogin = 0,
 		Register = 1,
-		RegisterOnly = 1,
 	}
 }
