@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
@@ -86,14 +87,29 @@ namespace MelraDex.Web
 		/// <summary>Makes the page current and loads its module instances with their definitions and settings.</summary>
 		public void LoadPage(int pageId)
 		{
-			CurrentPage = ServiceFactory.CreateService<PageService>().GetPage(pageId);
+			LoadPage(pageId, ServiceFactory.CreateService<PageService>().GetPage(pageId));
+		}
+
+		/// <summary>As LoadPage(pageId), for a page the caller has already read.</summary>
+		internal void LoadPage(int pageId, Page page)
+		{
+			CurrentPage = page;
 			var moduleService = ServiceFactory.CreateService<ModuleService>();
-			var all = moduleService.GetModuleInstanceByPageId(pageId).Select(i => new ModuleInformation
+			Dictionary<int, ModuleDefinition> definitions = moduleService.GetModuleDefinitionsByPageId(pageId).ToDictionary(d => d.Id);
+			ILookup<int, ModuleInstanceSetting> settings = moduleService.GetModuleInstanceSettingsByPageId(pageId).ToLookup(s => s.ModuleInstanceId);
+			var all = new List<ModuleInformation>();
+			foreach (ModuleInstance instance in moduleService.GetModuleInstanceByPageId(pageId))
 			{
-				Instance = i,
-				Definition = moduleService.GetModuleDefinition(i.ModuleDefinitionId),
-				ModuleInstanceSettings = moduleService.GetModuleInstanceSettings(i.Id),
-			}).ToList();
+				var module = new ModuleInformation
+				{
+					Instance = instance,
+					Definition = definitions.ContainsKey(instance.ModuleDefinitionId) ? definitions[instance.ModuleDefinitionId] : null,
+					ModuleInstanceSettings = new ModuleInstanceSettingsCollection(),
+				};
+				module.ModuleInstanceSettings.AddRange(settings[instance.Id]);
+				all.Add(module);
+			}
+
 			foreach (ModuleInformation module in all)
 			{
 				module.Children = all.Where(c => c.Instance.ParentId == module.Instance.Id).ToList();

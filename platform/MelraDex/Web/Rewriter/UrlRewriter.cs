@@ -68,7 +68,7 @@ namespace MelraDex.Web.Rewriter
 				throw new HttpException(404, "The page '" + path + "' does not exist.");
 			}
 
-			siteContext.LoadPage(page.Id);
+			siteContext.LoadPage(page.Id, page);
 			siteContext.FixedUrl = new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id };
 			context.RewritePath("~/Default.aspx", string.Empty, siteContext.QueryString, false);
 		}

@@ -100,9 +100,10 @@ namespace VerticalPlatform.Core.Data
 			using (SqliteCommand command = Command(connection, sql, args))
 			using (SqliteDataReader reader = command.ExecuteReader())
 			{
+				PropertyInfo[] properties = Properties(typeof(T), reader);
 				while (reader.Read())
 				{
-					list.Add(Map<T>(reader));
+					list.Add(Map<T>(reader, properties));
 				}
 			}
 
@@ -128,21 +129,37 @@ namespace VerticalPlatform.Core.Data
 			return collection;
 		}
 
-		private static T Map<T>(IDataRecord record) where T : new()
+		/// <summary>The writable property each column maps onto (null where none does); null for a scalar type, which takes the first column.</summary>
+		private static PropertyInfo[] Properties(Type type, IDataRecord record)
 		{
-			Type type = typeof(T);
 			if (type.IsPrimitive || type == typeof(string) || type == typeof(decimal))
 			{
-				return (T)ConvertValue(record.GetValue(0), type);
+				return null;
 			}
 
-			var item = new T();
+			var properties = new PropertyInfo[record.FieldCount];
 			for (int i = 0; i < record.FieldCount; i++)
 			{
 				PropertyInfo property = type.GetProperty(record.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-				if (property != null && property.CanWrite)
+				properties[i] = property != null && property.CanWrite ? property : null;
+			}
+
+			return properties;
+		}
+
+		private static T Map<T>(IDataRecord record, PropertyInfo[] properties) where T : new()
+		{
+			if (properties == null)
+			{
+				return (T)ConvertValue(record.GetValue(0), typeof(T));
+			}
+
+			var item = new T();
+			for (int i = 0; i < properties.Length; i++)
+			{
+				if (properties[i] != null)
 				{
-					property.SetValue(item, ConvertValue(record.GetValue(i), property.PropertyType));
+					properties[i].SetValue(item, ConvertValue(record.GetValue(i), properties[i].PropertyType));
 				}
 			}
 

@@ -31,14 +31,23 @@ namespace VerticalPlatform.Core.Services
 				return null;
 			}
 
-			var information = new ActionInformation { Action = action };
+			return new ActionInformation { Action = action, ActionUrl = GetActionUrl(action.Id, contents) };
+		}
+
+		/// <summary>The action's URL for the first content item (most specific first) that has one; null when none has.</summary>
+		private static ActionUrl GetActionUrl(int actionId, Dictionary<ContentType, int> contents)
+		{
 			foreach (KeyValuePair<ContentType, int> content in contents)
 			{
-				information.ActionUrl = information.ActionUrl ?? Db.Single<ActionUrl>("SELECT * FROM ActionUrl WHERE ActionId = @action AND ContentType = @type AND ContentId = @id",
-					"@action", action.Id, "@type", content.Key, "@id", content.Value);
+				ActionUrl actionUrl = Db.Single<ActionUrl>("SELECT * FROM ActionUrl WHERE ActionId = @action AND ContentType = @type AND ContentId = @id",
+					"@action", actionId, "@type", content.Key, "@id", content.Value);
+				if (actionUrl != null)
+				{
+					return actionUrl;
+				}
 			}
 
-			return information;
+			return null;
 		}
 
 		/// <summary>Every action with a URL for one of the content items, in the dictionary's order.</summary>
@@ -75,14 +84,12 @@ namespace VerticalPlatform.Core.Services
 				ActionContent actionContent = Db.Single<ActionContent>("SELECT * FROM ActionContent WHERE " + flag + " = 1 AND ContentType = @type AND ContentId = @id ORDER BY Id LIMIT 1", "@type", content.Key, "@id", content.Value);
 				if (actionContent != null)
 				{
-					var information = new ActionInformation { ActionContent = actionContent, Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionContent.ActionId) };
-					foreach (KeyValuePair<ContentType, int> urlContent in contents)
+					return new ActionInformation
 					{
-						information.ActionUrl = information.ActionUrl ?? Db.Single<ActionUrl>("SELECT * FROM ActionUrl WHERE ActionId = @action AND ContentType = @type AND ContentId = @id",
-							"@action", actionContent.ActionId, "@type", urlContent.Key, "@id", urlContent.Value);
-					}
-
-					return information;
+						ActionContent = actionContent,
+						Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionContent.ActionId),
+						ActionUrl = GetActionUrl(actionContent.ActionId, contents),
+					};
 				}
 			}
 

@@ -18,9 +18,16 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<ModuleInstanceSettingsCollection, ModuleInstanceSetting>("SELECT * FROM ModuleInstanceSetting WHERE ModuleInstanceId = @id", "@id", moduleInstanceId);
 		}
 
-		public ModuleDefinition GetModuleDefinition(int moduleDefinitionId)
+		/// <summary>The definitions of the page's module instances, each once.</summary>
+		public List<ModuleDefinition> GetModuleDefinitionsByPageId(int pageId)
 		{
-			return Db.Single<ModuleDefinition>("SELECT * FROM ModuleDefinition WHERE Id = @id", "@id", moduleDefinitionId);
+			return Db.Query<ModuleDefinition>("SELECT * FROM ModuleDefinition WHERE Id IN (SELECT ModuleDefinitionId FROM ModuleInstance WHERE PageId = @pageId)", "@pageId", pageId);
+		}
+
+		/// <summary>The settings of all the page's module instances.</summary>
+		public List<ModuleInstanceSetting> GetModuleInstanceSettingsByPageId(int pageId)
+		{
+			return Db.Query<ModuleInstanceSetting>("SELECT * FROM ModuleInstanceSetting WHERE ModuleInstanceId IN (SELECT Id FROM ModuleInstance WHERE PageId = @pageId)", "@pageId", pageId);
 		}
 	}
 }

@@ -76,34 +76,41 @@ namespace VerticalPlatform.Core.Services
 		public ProductVendorInformationCollection GetProductVendorInformationByProductId(int productId)
 		{
 			var collection = new ProductVendorInformationCollection();
-			foreach (ProductVendor productVendor in Db.Query<ProductVendor>("SELECT * FROM ProductVendor WHERE ProductId = @id AND Enabled = 1 ORDER BY Id", "@id", productId))
-			{
-				collection.Add(new ProductVendorInformation { ProductVendor = productVendor, Vendor = GetVendor(productVendor.VendorId) });
-			}
-
+			collection.AddRange(GetVendorInformation(productId.ToString(CultureInfo.InvariantCulture)));
 			return collection;
+		}
+
+		/// <summary>The enabled vendor links of the listed products ("1,2"), by link id, with their vendors (each read once).</summary>
+		private static List<ProductVendorInformation> GetVendorInformation(string productIds)
+		{
+			const string links = "FROM ProductVendor WHERE Enabled = 1 AND ',' || @ids || ',' LIKE '%,' || ProductId || ',%'";
+			Dictionary<int, Vendor> vendors = Db.Query<Vendor>("SELECT * FROM Vendor WHERE Id IN (SELECT VendorId " + links + ")", "@ids", productIds).ToDictionary(v => v.Id);
+			return Db.Query<ProductVendor>("SELECT * " + links + " ORDER BY Id", "@ids", productIds)
+				.Select(link => new ProductVendorInformation { ProductVendor = link, Vendor = vendors.ContainsKey(link.VendorId) ? vendors[link.VendorId] : null }).ToList();
 		}
 
 		/// <summary>Vendor information with prices per product ("1,2"); prices are those of the location's
 		/// country (all prices for GeoLocation.World).</summary>
 		public ProductVendorsInformationCollection GetProductVendorsInformation(string productIds, GeoLocation location)
 		{
-			var collection = new ProductVendorsInformationCollection();
-			foreach (string id in productIds.Split(','))
+			int[] ids = productIds.Split(',').Select(id => int.Parse(id, CultureInfo.InvariantCulture)).ToArray();
+			string idList = string.Join(",", ids);
+			List<ProductVendorInformation> vendorInformation = GetVendorInformation(idList);
+			List<ProductPrice> prices = Db.Query<ProductPrice>(
+				"SELECT pp.* FROM ProductPrice pp JOIN Country c ON c.Id = pp.CountryId WHERE ',' || @ids || ',' LIKE '%,' || pp.ProductId || ',%' AND ((@f1 = 0 AND @f2 = 0 AND @f3 = 0 AND @f4 = 0) OR (c.Flag1 = @f1 AND c.Flag2 = @f2 AND c.Flag3 = @f3 AND c.Flag4 = @f4)) ORDER BY pp.Id",
+				"@ids", idList, "@f1", location.Flag1, "@f2", location.Flag2, "@f3", location.Flag3, "@f4", location.Flag4);
+			foreach (ProductVendorInformation information in vendorInformation)
 			{
-				var information = new ProductVendorsInformation { ProductId = int.Parse(id, CultureInfo.InvariantCulture) };
-				foreach (ProductVendorInformation vendorInformation in GetProductVendorInformationByProductId(information.ProductId))
-				{
-					foreach (ProductPrice price in Db.Query<ProductPrice>(
-						"SELECT pp.* FROM ProductPrice pp JOIN Country c ON c.Id = pp.CountryId WHERE pp.ProductId = @p AND pp.VendorId = @v AND ((@f1 = 0 AND @f2 = 0 AND @f3 = 0 AND @f4 = 0) OR (c.Flag1 = @f1 AND c.Flag2 = @f2 AND c.Flag3 = @f3 AND c.Flag4 = @f4)) ORDER BY pp.Id",
-						"@p", information.ProductId, "@v", vendorInformation.Vendor.Id, "@f1", location.Flag1, "@f2", location.Flag2, "@f3", location.Flag3, "@f4", location.Flag4))
-					{
-						vendorInformation.PriceInformations.Add(new ProductVendorPriceInformation { Price = price });
-					}
+				information.PriceInformations.AddRange(prices.Where(p => p.ProductId == information.ProductVendor.ProductId && p.VendorId == information.ProductVendor.VendorId)
+					.Select(p => new ProductVendorPriceInformation { Price = p }));
+			}
 
-					information.VendorInformation.Add(vendorInformation);
-				}
-
+			ILookup<int, ProductVendorInformation> byProduct = vendorInformation.ToLookup(i => i.ProductVendor.ProductId);
+			var collection = new ProductVendorsInformationCollection();
+			foreach (int productId in ids)
+			{
+				var information = new ProductVendorsInformation { ProductId = productId };
+				information.VendorInformation.AddRange(byProduct[productId]);
 				collection.Add(information);
 			}
 
