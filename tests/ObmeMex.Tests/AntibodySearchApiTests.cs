@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -20,11 +19,8 @@ namespace ObmeMex.Tests
 		public AntibodySearchApiTests(ProgramFixture program)
 		{
 			_program = program;
-			_siteId = Convert.ToInt32(_program.Scalar("SELECT Id FROM Site WHERE Name = @n", "@n", Host) ?? 0L);
-			if (_siteId == 0)
+			if (_program.NewSite(Host, "3301", out _siteId))
 			{
-				_siteId = _program.Sql("INSERT INTO Site (Name, Code) VALUES (@n, '3301')", "@n", Host);
-				_program.Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName, IsPrimary) VALUES (@s, @h, 1)", "@s", _siteId, "@h", Host);
 				_program.Sql("INSERT INTO Category (Id, SiteId, Name, IsSearchCategory) VALUES (@c, @s, 'Antibodies', 1)", "@c", CategoryId, "@s", _siteId);
 				_program.Sql("INSERT INTO Country (Name, IsoCode, Flag1) VALUES ('United States', 'US', 1)");
 				_program.Sql("INSERT INTO SpecificationType (Id, SpecType) VALUES (10194, 'Product Name')");
@@ -69,11 +65,7 @@ namespace ObmeMex.Tests
 
 		private JObject Api(string operationAndQuery)
 		{
-			var response = _program.Get("/api/antibodysearch/v1/" + operationAndQuery, Host);
-			string body = response.Content.ReadAsStringAsync().Result;
-			Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + ": " + body);
-			Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
-			return JObject.Parse(body);
+			return JObject.Parse(_program.Body("/api/antibodysearch/v1/" + operationAndQuery, Host, "application/json"));
 		}
 
 		[Fact]
@@ -163,9 +155,7 @@ namespace ObmeMex.Tests
 			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", v);
 			_program.Sql("INSERT INTO Website (ContactId, UrlId) VALUES (@c, @u)", "@c", contact, "@u", url);
 			string image = "/Media/" + _siteId + "/" + VerticalPlatform.Core.Data.Entities.ContentType.Manufacturer + "s/" + v + "_Medium.jpg";
-			string file = Path.Combine(ProgramFixture.Root, "002_ObmeMex/src" + image);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, "jpg");
+			string file = ProgramFixture.WebFile(image.Substring(1), "jpg");
 			try
 			{
 				JObject doc = (JObject)Api("product?pid=" + p)["b"];
@@ -181,7 +171,7 @@ namespace ObmeMex.Tests
 			}
 			finally
 			{
-				File.Delete(file);
+				ProgramFixture.Remove(file);
 			}
 
 			Assert.Equal(200, (int)Api("product?pid=abc")["e"][0]["error_id"]);

@@ -20,11 +20,8 @@ namespace ObmeMex.Tests
 		public PagePipelineTests(ProgramFixture program)
 		{
 			_program = program;
-			_siteId = (int)(long)(_program.Scalar("SELECT Id FROM Site WHERE Name = @n", "@n", Host) ?? 0L);
-			if (_siteId == 0)
+			if (_program.NewSite(Host, "2", out _siteId))
 			{
-				_siteId = _program.Sql("INSERT INTO Site (Name, Code) VALUES (@n, '2')", "@n", Host);
-				_program.Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName, IsPrimary) VALUES (@s, @h, 1)", "@s", _siteId, "@h", Host);
 				int home = AddPage("Home", "/", "Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
 				AddPage("LoginRegister", "/login-register", "Log in");
@@ -64,14 +61,6 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, @v)", "@s", _siteId, "@t", (int)type, "@v", value);
 		}
 
-		private string Body(string path)
-		{
-			var response = _program.Get(path, Host);
-			string body = response.Content.ReadAsStringAsync().Result;
-			Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + ": " + body);
-			return body;
-		}
-
 		[Fact]
 		public void HomePageShowsTitleMetaCanonicalTemplateAndModules()
 		{
@@ -84,12 +73,12 @@ namespace ObmeMex.Tests
 			AddStaticHtml(home, AddContainer(home, "DefaultContainer"), "Welcome", "<b>home-html</b>");
 			AddModule(home, "~/Controls/Footer.ascx", AddContainer(home, "DefaultContainer", "FooterPane"), null, "Footer", "FooterText", "<i>footer-text</i>");
 
-			string body = Body("/");
+			string body = _program.Body("/", Host);
 
 			Assert.Matches(@"<title>\s*TPre Antibody Home \| TSuf\s*</title>", body);
 			Assert.Contains("<meta name=\"description\" content=\"DPre 0 Antibody Home DSuf\" />", body);
 			Assert.Contains("<meta name=\"keywords\" content=\"Antibody, Home\" />", body);
-			Assert.Matches("<link rel=\"canonical\" href=\"http://" + Host + "[^\"]*/\" />", body);
+			Assert.Matches("<link rel=\"canonical\" href=\"http://" + Host + "(:\\d+)?/\" />", body);
 			Assert.Matches(new Regex("class=\"template\".*class=\"DefaultContainer\".*<b>home-html</b>.*<i>footer-text</i>", RegexOptions.Singleline), body);
 		}
 
@@ -108,7 +97,7 @@ namespace ObmeMex.Tests
 				AddStaticHtml(page, accordion, "Fold " + i, "<p>fold-body-" + i + "</p>");
 			}
 
-			string body = Body("/all-containers");
+			string body = _program.Body("/all-containers", Host);
 
 			Assert.Matches(@"<title>\s*PagePre Containers\b", body);
 
@@ -127,7 +116,7 @@ namespace ObmeMex.Tests
 			var response = _program.Get("/members-only", Host);
 
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-			Assert.Contains("/login-register", response.Headers.Location.ToString());
+			Assert.Equal("/login-register?ru=%2fmembers-only", response.Headers.Location.OriginalString);
 		}
 
 		[Fact]
@@ -136,8 +125,8 @@ namespace ObmeMex.Tests
 			var response = _program.Get("/no-such-page", Host);
 
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-			Assert.Contains("/page-not-found", response.Headers.Location.ToString());
-			var notFound = _program.Get(new Uri(new Uri(_program.BaseUrl), response.Headers.Location).PathAndQuery, Host);
+			Assert.Equal("/page-not-found", response.Headers.Location.OriginalString);
+			var notFound = _program.Get("/page-not-found", Host);
 			Assert.Equal(HttpStatusCode.NotFound, notFound.StatusCode);
 			Assert.Matches(@"<title>[^<]*Not found[^<]*</title>", notFound.Content.ReadAsStringAsync().Result);
 		}

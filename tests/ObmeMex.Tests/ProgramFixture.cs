@@ -19,6 +19,7 @@ namespace ObmeMex.Tests
 	public class ProgramFixture : IDisposable
 	{
 		public static readonly string Root = FindRoot();
+		public static readonly string Web = Path.Combine(Root, "002_ObmeMex/src");
 		public string Database { get; }
 		public string BaseUrl { get; }
 		public string LogFile { get; }
@@ -80,6 +81,47 @@ namespace ObmeMex.Tests
 				for (int i = 0; i + 1 < nameValuePairs.Length; i += 2)
 					command.Parameters.AddWithValue((string)nameValuePairs[i], nameValuePairs[i + 1] ?? DBNull.Value);
 				return command.ExecuteScalar();
+			}
+		}
+
+		/// <summary>The id of the site answering to host; true when this call created it (with its HTTP alias).</summary>
+		public bool NewSite(string host, string code, out int siteId)
+		{
+			siteId = Convert.ToInt32(Scalar("SELECT Id FROM Site WHERE Name = @n", "@n", host) ?? 0L);
+			if (siteId != 0)
+				return false;
+			siteId = Sql("INSERT INTO Site (Name, Code) VALUES (@n, @c)", "@n", host, "@c", code);
+			Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName, IsPrimary) VALUES (@s, @h, 1)", "@s", siteId, "@h", host);
+			return true;
+		}
+
+		/// <summary>GETs the path on host, asserts 200 and the content type; returns the body.</summary>
+		public string Body(string pathAndQuery, string host, string contentType = "text/html")
+		{
+			HttpResponseMessage response = Get(pathAndQuery, host);
+			string body = response.Content.ReadAsStringAsync().Result;
+			Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + ": " + body);
+			Assert.Equal(contentType, response.Content.Headers.ContentType.MediaType);
+			return body;
+		}
+
+		/// <summary>Writes a file under the web root for the duration of a test (see Remove).</summary>
+		public static string WebFile(string relativePath, string content)
+		{
+			string path = Path.Combine(Web, relativePath);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, content);
+			return path;
+		}
+
+		/// <summary>Deletes the files and the folders under the web root that they leave empty.</summary>
+		public static void Remove(params string[] paths)
+		{
+			foreach (string path in paths)
+			{
+				File.Delete(path);
+				for (string dir = Path.GetDirectoryName(path); dir.Length > Web.Length && Directory.GetFileSystemEntries(dir).Length == 0; dir = Path.GetDirectoryName(dir))
+					Directory.Delete(dir);
 			}
 		}
 

@@ -1,10 +1,9 @@
-using System;
-using System.IO;
 using File = System.IO.File;
 using System.Net;
 using System.Net.Http;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
+using static ObmeMex.Tests.ProgramFixture;
 
 namespace ObmeMex.Tests
 {
@@ -14,18 +13,14 @@ namespace ObmeMex.Tests
 	{
 		private const string Host = "siteparts.local";
 		private const string Template = "~/Templates/Default.ascx";
-		private static readonly string Web = Path.Combine(ProgramFixture.Root, "002_ObmeMex/src");
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 
 		public SitePartsTests(ProgramFixture program)
 		{
 			_program = program;
-			_siteId = Convert.ToInt32(_program.Scalar("SELECT Id FROM Site WHERE Name = @n", "@n", Host) ?? 0L);
-			if (_siteId == 0)
+			if (_program.NewSite(Host, "sp4", out _siteId))
 			{
-				_siteId = _program.Sql("INSERT INTO Site (Name, Code) VALUES (@n, 'sp4')", "@n", Host);
-				_program.Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName, IsPrimary) VALUES (@s, @h, 1)", "@s", _siteId, "@h", Host);
 				int home = AddPage("Home", "/", "Parts Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
 				AddPage("LoginRegister", "/login-register", "Log in");
@@ -55,31 +50,7 @@ namespace ObmeMex.Tests
 
 		private string Body(string path, string contentType = "text/html")
 		{
-			HttpResponseMessage response = Get(path);
-			string body = response.Content.ReadAsStringAsync().Result;
-			Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + ": " + body);
-			Assert.Equal(contentType, response.Content.Headers.ContentType.MediaType);
-			return body;
-		}
-
-		/// <summary>Writes a file under the web root for the duration of a test (see Remove).</summary>
-		private string WebFile(string relativePath, string content)
-		{
-			string path = Path.Combine(Web, relativePath);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllText(path, content);
-			return path;
-		}
-
-		/// <summary>Deletes the files and the folders under the web root that they leave empty.</summary>
-		private static void Remove(params string[] paths)
-		{
-			foreach (string path in paths)
-			{
-				File.Delete(path);
-				for (string dir = Path.GetDirectoryName(path); dir.Length > Web.Length && Directory.GetFileSystemEntries(dir).Length == 0; dir = Path.GetDirectoryName(dir))
-					Directory.Delete(dir);
-			}
+			return _program.Body(path, Host, contentType);
 		}
 
 		[Fact]
@@ -247,7 +218,7 @@ public class Sp4SignedDoc : IHttpHandler {
 			{
 				HttpResponseMessage response = Get("/Media/sp4/Documents/sp4lead.pdf");
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-				Assert.Contains("/login-register?ru=%2fMedia%2fsp4%2fDocuments%2fsp4lead.pdf", response.Headers.Location.OriginalString, StringComparison.OrdinalIgnoreCase);
+				Assert.Equal("/login-register?ru=%2fMedia%2fsp4%2fDocuments%2fsp4lead.pdf", response.Headers.Location.OriginalString);
 
 				string path = "/sp4signeddoc.ashx?user=6&path=/Media/sp4/Documents/sp4lead.pdf";
 				response = Get(path);
