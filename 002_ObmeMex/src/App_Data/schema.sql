@@ -72,7 +72,8 @@ CREATE TABLE ModuleInstance (
   Title TEXT,
   TitleLinkUrl TEXT,
   SortOrder INTEGER NOT NULL DEFAULT 0,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  CustomCssClass TEXT
 );
 
 CREATE TABLE ModuleInstanceSetting (
@@ -485,4 +486,31 @@ CREATE TABLE FieldOption (
 CREATE TABLE Salutation (
   Id INTEGER PRIMARY KEY,
   Text TEXT
+);
+
+-- A product's literature citation (PublishedDate: yyyy-MM-dd).
+CREATE TABLE Citation (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  Title TEXT,
+  JournalName TEXT,
+  Authors TEXT,
+  PublishedDate TEXT,
+  PubmedUrl TEXT,
+  ArticleUrl TEXT
+);
+
+CREATE TABLE AdvertisementType (
+  Id INTEGER PRIMARY KEY,
+  Name TEXT,
+  Width INTEGER NOT NULL DEFAULT 0,
+  Height INTEGER NOT NULL DEFAULT 0
+);
+
+-- UrlId: the Url row the ad's frame shows.
+CREATE TABLE Advertisement (
+  Id INTEGER PRIMARY KEY,
+  AdvertisementTypeId INTEGER NOT NULL,
+  UrlId INTEGER,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );

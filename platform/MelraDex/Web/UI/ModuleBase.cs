@@ -1,5 +1,7 @@
+using System.Collections.Specialized;
 using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Web;
 
 namespace MelraDex.Web.UI
 {
@@ -69,6 +71,36 @@ namespace MelraDex.Web.UI
 		{
 			bool value;
 			return bool.TryParse(GetSetting(settingName), out value) ? value : defaultValue;
+		}
+
+		/// <summary>The URL of the content (or page, ContentType.Page) on the current site.</summary>
+		public string GenerateNavigateUrl(ContentType contentType, int contentId)
+		{
+			return UrlProvider.GenerateNavigateUrl(contentType, contentId, null, SiteId);
+		}
+
+		public string GenerateNavigateUrl(ContentType contentType, int contentId, StringDictionary parameters)
+		{
+			return UrlProvider.GenerateNavigateUrl(contentType, contentId, parameters, SiteId);
+		}
+
+		/// <summary>The URL of the site's page of that name.</summary>
+		public string GenerateNavigateUrl(string pageName, StringDictionary parameters)
+		{
+			return UrlProvider.GenerateNavigateUrl(pageName, parameters, SiteId);
+		}
+
+		/// <summary>Once the module knows it is empty: hides it, and its container when all that container holds is empty.</summary>
+		public void UpdateDependentModules()
+		{
+			if (IsEmpty)
+			{
+				Visible = false;
+				if (ParentContainer != null && ParentContainer.ChildModules.TrueForAll(module => module.IsEmpty))
+				{
+					ParentContainer.Visible = false;
+				}
+			}
 		}
 	}
 }

@@ -9,6 +9,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Pane { get; set; }
 		public string Title { get; set; }
 		public string TitleLinkUrl { get; set; }
+		public string CustomCssClass { get; set; }
 		public int SortOrder { get; set; }
 		public bool Enabled { get; set; }
 	}

@@ -6,5 +6,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int Id { get; set; }
 		public string TagName { get; set; }
 		public bool Enabled { get; set; }
+		/// <summary>The ContentTag link the tag was read through, where it was.</summary>
+		public int ContentTagId { get; set; }
 	}
 }

@@ -1,0 +1,11 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>Links a tag to a content item.</summary>
+	public class ContentTag
+	{
+		public int Id { get; set; }
+		public int TagId { get; set; }
+		public ContentType ContentType { get; set; }
+		public int ContentId { get; set; }
+	}
+}
