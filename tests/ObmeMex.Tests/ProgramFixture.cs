@@ -135,7 +135,7 @@ namespace ObmeMex.Tests
 			return Send(new HttpRequestMessage(HttpMethod.Post, BaseUrl + pathAndQuery) { Content = content }, host);
 		}
 
-		private HttpResponseMessage Send(HttpRequestMessage request, string host)
+		public HttpResponseMessage Send(HttpRequestMessage request, string host)
 		{
 			request.Headers.Host = host;
 			return _client.SendAsync(request).GetAwaiter().GetResult();

@@ -146,7 +146,41 @@ CREATE TABLE Vendor (
 -- A vendor taking part in an exhibition.
 CREATE TABLE ExhibitionVendor (
   Id INTEGER PRIMARY KEY,
-  VendorId INTEGER NOT NULL
+  VendorId INTEGER NOT NULL,
+  ExhibitionCategoryId INTEGER NOT NULL DEFAULT 0,
+  ArticleId INTEGER,
+  Booth TEXT,
+  LogoName TEXT,
+  Created TEXT NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- Exhibitions (trade shows), their exhibitor categories and the exhibitors' show specials.
+CREATE TABLE Exhibition (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Name TEXT NOT NULL,
+  Title TEXT,
+  LogoName TEXT,
+  StartDate TEXT NOT NULL,
+  EndDate TEXT NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ExhibitionCategory (
+  Id INTEGER PRIMARY KEY,
+  ExhibitionId INTEGER NOT NULL,
+  Name TEXT NOT NULL,
+  SortOrder INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ExhibitionVendorSpecial (
+  Id INTEGER PRIMARY KEY,
+  ExhibitionVendorId INTEGER NOT NULL,
+  Title TEXT NOT NULL,
+  Description TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 -- A content item's own URL on a site (absolute path, leading slash); ContentType: ContentType enum's

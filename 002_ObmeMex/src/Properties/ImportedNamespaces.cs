@@ -23,3 +23,9 @@ namespace VerticalPlatform.Core.Caching
 namespace VerticalPlatform.Core.Util
 {
 }
+namespace VerticalPlatform.Core.Search
+{
+}
+namespace VerticalPlatform.Core.Utilities
+{
+}

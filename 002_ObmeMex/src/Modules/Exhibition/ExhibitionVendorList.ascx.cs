@@ -115,7 +115,7 @@ namespace ObmeMex.Modules.Exhibition
 							// The category id is passed on so the vendor page can link back to
 							// this category.
 							parameters.Add("aexcatid", exhibitionCategoryId.ToString(CultureInfo.InvariantCulture));
-							string navigateUrl = UrlProvider.GenerateNavigateUrl(ContentType.Exhibition, colExhibitionVendor.Id, parameters, SiteContext.Current.Site.Id);
+							string navigateUrl = UrlProvider.GenerateNavigateUrl(ContentType.ExhibitionVendor, colExhibitionVendor.Id, parameters, SiteContext.Current.Site.Id);
 							htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, navigateUrl);
 							// Attributes added before RenderBeginTag attach to that tag only, so
 							// the title is added again for the img.

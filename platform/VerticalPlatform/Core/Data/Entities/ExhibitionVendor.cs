@@ -1,8 +1,17 @@
+using System;
+
 namespace VerticalPlatform.Core.Data.Entities
 {
+	/// <summary>A vendor exhibiting in an exhibition category, with its booth, logo and article.</summary>
 	public class ExhibitionVendor
 	{
 		public int Id { get; set; }
 		public int VendorId { get; set; }
+		public int ExhibitionCategoryId { get; set; }
+		public int? ArticleId { get; set; }
+		public string Booth { get; set; }
+		public string LogoName { get; set; }
+		public DateTime Created { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

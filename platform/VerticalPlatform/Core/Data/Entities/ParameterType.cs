@@ -49,5 +49,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		ProductDetailsEmptyCatalogNotification = 319,
 		ShowLeadsBlankInForms = 320,
 		ShowRequestInformationLink = 321,
+		WebAnalyticsSupportON = 901,
 	}
 }

@@ -1,0 +1,127 @@
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+using static ObmeMex.Tests.ProgramFixture;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 9: site search, category directory, exhibitions, feedback and forum modules.</summary>
+	[Collection("program")]
+	public class ShowsSearchForumTests
+	{
+		private const string Host = "shows9.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public ShowsSearchForumTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "sh9", out _siteId))
+			{
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Sh9"), "@s", _siteId);
+			}
+		}
+
+		private int AddPage(string name, string url, string title)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, SortOrder) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx', (SELECT COUNT(*) FROM Page))",
+				"@s", _siteId, "@n", name, "@t", title, "@u", url);
+		}
+
+		/// <summary>Places the module ~/Modules/folder/name.ascx on the page with the given setting name/value pairs.</summary>
+		private int AddModule(int pageId, string folder, string name, params string[] settings)
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/" + folder + "/" + name + ".ascx");
+			int instance = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, 'ContentPane', @n, (SELECT COUNT(*) FROM ModuleInstance))",
+				"@pg", pageId, "@d", definition, "@n", name);
+			for (int i = 0; i + 1 < settings.Length; i += 2)
+				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", instance, "@n", settings[i], "@v", settings[i + 1]);
+			return instance;
+		}
+
+		private void FixedUrl(ContentType type, int id, string url)
+		{
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @i)", "@s", _siteId, "@u", url, "@t", (int)type, "@i", id);
+		}
+
+		/// <summary>Asserts that the body matches the pattern, showing the whole body when it does not.</summary>
+		private static void Match(string pattern, string body)
+		{
+			Assert.True(Regex.IsMatch(body, pattern), pattern + "\n" + body);
+		}
+
+		private string Body(string path)
+		{
+			return _program.Body(path, Host);
+		}
+
+		[Fact]
+		public void ExhibitionsListHeaderCategoriesExhibitorsAndSpecials()
+		{
+			int listPage = AddPage("Exhibitions", "/shows-sh9", "Shows");
+			AddModule(listPage, "Exhibition", "ExhibitionList");
+			AddModule(listPage, "Exhibition", "ExhibitionMyShowSpecials");
+			int showPage = AddPage("Exhibition", "/show-sh9", "Show");
+			AddModule(showPage, "Exhibition", "ExhibitionHeader");
+			AddModule(showPage, "Exhibition", "ExhibitionCategoryList");
+			AddModule(showPage, "Exhibition", "ExhibitionVendorList");
+			int show = _program.Sql("INSERT INTO Exhibition (SiteId, Name, Title, LogoName, StartDate, EndDate) VALUES (@s, 'Expo Sh9', 'in Boston', 'expo.png', '2026-05-04', '2026-05-06')", "@s", _siteId);
+			_program.Sql("INSERT INTO Exhibition (SiteId, Name, StartDate, EndDate, Enabled) VALUES (@s, 'Hidden Sh9', '2026-01-01', '2026-01-01', 0)", "@s", _siteId);
+			int reagents = _program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name) VALUES (@e, 'Reagents')", "@e", show);
+			_program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name) VALUES (@e, 'Instruments')", "@e", show);
+			_program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name, Enabled) VALUES (@e, 'Closed', 0)", "@e", show);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Acme Sh9')", "@s", _siteId);
+			int exhibitor = _program.Sql("INSERT INTO ExhibitionVendor (VendorId, ExhibitionCategoryId, ArticleId, Booth, LogoName) VALUES (@v, @c, 77, '12', 'acme.png')", "@v", vendor, "@c", reagents);
+			int special = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, '2 for 1', 'All kits')", "@x", exhibitor);
+			int off = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Enabled) VALUES (@x, 'Old', 0)", "@x", exhibitor);
+			FixedUrl(ContentType.Exhibition, show, "/show-sh9?exid=" + show);
+			FixedUrl(ContentType.ExhibitionCategory, reagents, "/show-sh9?exid=" + show + "&excatid=" + reagents);
+			FixedUrl(ContentType.ExhibitionVendor, exhibitor, "/show-sh9?exid=" + show + "&exvid=" + exhibitor);
+
+			string body = Body("/shows-sh9");
+			Assert.Contains("<li><a title=\"in Boston\" href=\"/show-sh9?exid=" + show + "\">Expo Sh9</a></li>", body);
+			Assert.DoesNotContain("Hidden Sh9", body);
+			Match("<a[^>]*class=\"mySpecials disabled\"[^>]*>My Show Specials</a>", body);
+
+			body = Body("/show-sh9?exid=" + show + "&excatid=" + reagents);
+			Assert.Contains("<h2>Expo Sh9</h2>\n    <p>May 4 - 6, 2026 in Boston</p>", body);
+			Match("<title>\\s*Expo Sh9-Reagents\\s*</title>", body);
+			Match("<li><a title=\"Overview\" href=\"/show-sh9\\?exid=" + show + "\">Overview</a></li><li><a title=\"Instruments\" href>Instruments</a></li><li class=\"active\"><a title=\"Reagents\"", body);
+			Assert.DoesNotContain("Closed", body);
+			Assert.Contains("href=\"/show-sh9?exid=" + show + "&amp;exvid=" + exhibitor + "&amp;aexcatid=" + reagents + "\"", body);
+			Assert.Contains("<strong>Acme Sh9</strong> Booth #12", body);
+
+			var request = new HttpRequestMessage(HttpMethod.Get, _program.BaseUrl + "/shows-sh9");
+			request.Headers.Add("Cookie", "mySpecials=" + special + "|" + off + "|999");
+			HttpResponseMessage response = _program.Send(request, Host);
+			Match("<a[^>]*class=\"mySpecials\"[^>]*>My Show Specials \\(1\\)</a>", response.Content.ReadAsStringAsync().Result);
+			Assert.Contains("mySpecials=" + special + ";", string.Join(";", response.Headers.GetValues("Set-Cookie")) + ";");
+
+			// Temporary host until issue 11's ArticleDetail (which loads the control this way for an article) is in the build.
+			string host = WebFile("sh9specials.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
+<script runat=""server"">
+protected override void OnInit(System.EventArgs e) {
+	base.OnInit(e);
+	var special = (ObmeMex.Modules.Exhibition.ExhibitionVendorSpecial)LoadControl(""~/Modules/Exhibition/ExhibitionVendorSpecial.ascx"");
+	special.ArticleId = 77;
+	Controls.Add(special);
+}
+</script>");
+			try
+			{
+				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sh9Specials', '~/sh9specials.ascx')");
+				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", listPage, "@d", definition);
+				body = Body("/shows-sh9");
+				Match("<h4>\\s*2 for 1\\s*</h4><p>All kits</p>", body);
+				Assert.Contains("VP.ExhibitionVendorSpecial.AddToMyShowSpecials(" + special + ", this)", body);
+				Assert.DoesNotContain("Old", body);
+			}
+			finally
+			{
+				Remove(host);
+			}
+		}
+	}
+}
