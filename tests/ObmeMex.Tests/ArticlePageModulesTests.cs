@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
 
@@ -42,9 +43,10 @@ namespace ObmeMex.Tests
 			return id;
 		}
 
+		/// <summary>The page's HTML without the white space around tags.</summary>
 		private string Body(string path)
 		{
-			return _program.Body(path, Host);
+			return Regex.Replace(_program.Body(path, Host), ">\\s+|\\s+<", match => match.Value.Trim());
 		}
 
 		private int FixedUrl(ContentType type, int id, string url)
@@ -62,9 +64,9 @@ namespace ObmeMex.Tests
 					"@p", product, "@t", row[0], "@d", DateTime.Today.AddMonths(int.Parse(row[1])).ToString("yyyy-MM-dd"));
 
 			string body = Body("/a11-citations?pid=" + product);
-			Assert.Contains("(1) <span class=\"title\"><a href=\"http://pubmed.example/1\" target=\"_blank\">Newer a11</a>", body);
+			Assert.Contains("(1)<span class=\"title\"><a href=\"http://pubmed.example/1\" target=\"_blank\">Newer a11</a>", body);
 			Assert.DoesNotContain("Older a11", body);
-			Assert.Contains("(2) <span class=\"title\"><a href=\"http://pubmed.example/1\" target=\"_blank\">Older a11</a>", Body("/a11-citations?pid=" + product + "&clpi_" + module + "=2"));
+			Assert.Contains("(2)<span class=\"title\"><a href=\"http://pubmed.example/1\" target=\"_blank\">Older a11</a>", Body("/a11-citations?pid=" + product + "&clpi_" + module + "=2"));
 			Assert.DoesNotContain("csl-entry", Body("/a11-citations?pid=" + (product + 1000)));
 		}
 
@@ -95,6 +97,66 @@ namespace ObmeMex.Tests
 			AddModulePage("/a11-ad", "Advertisement/Advertisement", "AdvertisementType", type.ToString());
 
 			Assert.Matches("<iframe id=\"[^\"]*ifrmAds\" frameborder=\"0\" scrolling=\"no\" width=\"300px\" height=\"250px\" src=\"http://ads.example/a11\">", Body("/a11-ad"));
+		}
+
+		[Fact]
+		public void AuthorProfileShowsTheAuthorsChosenPartsAndAMissingOneIsNotFound()
+		{
+			AddModulePage("/a11-author", "Article/AuthorProfile", "AuthorProfileAuthorDisplaySettings", "AuthorImage,AuthorDegree,AuthorPosition,AuthorDescription,AuthorType",
+				"AuthorProfileDescriptionMaxWords", "2");
+			int author = _program.Sql("INSERT INTO Author (SiteId, FirstName, LastName, Degree, Position, ProfileHtml, AuthorType) VALUES (@s, 'Ada', 'A11', 'PhD', 'Chief', 'one two three four', 2)", "@s", _siteId);
+
+			string body = Body("/a11-author?auid=" + author);
+			Assert.Matches("<title>\\s*Ada A11\\s*</title>", body);
+			Assert.Contains("<h1 class=\"author-name\">Ada A11</h1><h1 class=\"author-authorDegree\">PhD</h1></div><div class=\"author-position\">Chief</div>"
+				+ "<div class=\"author-profile\"><div class=\"author-description\">one two</div><div class=\"author-description-more\">three four</div>", body);
+			Assert.Contains("<div class=\"author-authorType\">Critic</div>", body);
+			Assert.Equal("/page-not-found", _program.Get("/a11-author?auid=" + (author + 1000), Host).Headers.Location.OriginalString);
+		}
+
+		[Fact]
+		public void ReviewConfirmationVerifiesTheAuthorOnlyWithTheHashOfTheirEmail()
+		{
+			AddModulePage("/a11-review", "Article/ArticleReviewConfirmation");
+			int author = _program.Sql("INSERT INTO Author (SiteId, FirstName, LastName, Email) VALUES (@s, 'Rev', 'A11', 'rev@a11.example')", "@s", _siteId);
+			int link = _program.Sql("INSERT INTO ArticleAuthor (ArticleId, AuthorId) VALUES (1, @a)", "@a", author);
+			string hash;
+			using (var sha1 = System.Security.Cryptography.SHA1.Create())
+				hash = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes("rev@a11.example"))).Replace("-", "").ToLowerInvariant();
+
+			Assert.Contains("Invalid verification detail.", Body("/a11-review?auid=" + link + "&aeh=" + hash.Substring(1)));
+			Assert.Equal(0L, _program.Scalar("SELECT Verified FROM ArticleAuthor WHERE Id = @l", "@l", link));
+			Assert.Contains("Hi Rev A11,<br/>Thank you for the review!", Body("/a11-review?auid=" + link + "&aeh=" + hash));
+			Assert.Equal(1L, _program.Scalar("SELECT Verified FROM ArticleAuthor WHERE Id = @l", "@l", link));
+		}
+
+		[Fact]
+		public void VideoPlayListAndDisqusWriteTheirPlayerListAndThread()
+		{
+			int playlist = AddModulePage("/a11-videos", "Article/VideoPlayList", "VideoPLayListVideoList", "[{\"Id\":\"v1\",\"Name\":\"First a11\",\"Image\":\"v1.jpg\"}]",
+				"VideoPLayListPlayerId", "pl1", "VideoPLayListEnableAutoPlay", "True", "VideoPLayListAutoPlayTimeout", "5", "VideoPLayListAutoPlayText", "Next");
+			string body = Body("/a11-videos");
+			Assert.Contains("id=\"videoPlayer_" + playlist + "\"", body);
+			Assert.Contains("<li class=\"video-playlist-list-item\" data-brightcove-id=\"v1\">", body);
+			Assert.Contains("src=\"/Media/" + _siteId + "/Sources/v1.jpg\"", body);
+			Assert.Contains("<h3 class=\"video-playlist-list-item-description\">First a11</h3>", body);
+			Assert.Contains("new VP.VideoPlayList(\"" + playlist + "\",true,5,\"Next\");vp_videoPlayList.Initialize();", body);
+
+			AddModulePage("/a11-disqus", "Article/DisqusComment", "ArticleDisqusCommentName", "a11short");
+			Assert.Contains("<div id=\"disqus_thread\"></div><input type=\"hidden\" id=\"disqusShortName\" value=\"a11short\" />", Body("/a11-disqus"));
+		}
+
+		[Fact]
+		public void CategoryBrowserLinksThePickedCategoriesAndMarksTheCurrentOne()
+		{
+			int cells = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Cells')", "@s", _siteId);
+			int kits = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kits')", "@s", _siteId);
+			AddModulePage("/a11-browse", "Article/CategoryBrowser", "CategoryBrowserSelectedCategories",
+				"<ArrayOfSelectedCategorySettings><SelectedCategorySettings><CategoryId>" + kits + "</CategoryId><DisplayName>Kits a11</DisplayName></SelectedCategorySettings>"
+				+ "<SelectedCategorySettings><CategoryId>" + cells + "</CategoryId><DisplayName>Cells a11</DisplayName></SelectedCategorySettings></ArrayOfSelectedCategorySettings>");
+
+			Assert.Contains("<ul><li class=\"categoryLink\"><a title=\"Kits a11\" href=\"/a11-browse?catid=" + kits + "\">Kits a11</a></li>"
+				+ "<li class=\"categoryLink active\"><a title=\"Cells a11\" href=\"/a11-browse?catid=" + cells + "\">Cells a11</a></li></ul>", Body("/a11-browse?catid=" + cells));
 		}
 	}
 }

@@ -548,3 +548,28 @@ CREATE TABLE Advertisement (
   UrlId INTEGER,
   Enabled INTEGER NOT NULL DEFAULT 1
 );
+
+-- AuthorType: AuthorType enum number.
+CREATE TABLE Author (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  FirstName TEXT,
+  LastName TEXT,
+  Email TEXT,
+  Degree TEXT,
+  Position TEXT,
+  Department TEXT,
+  Organization TEXT,
+  ProfileHtml TEXT,
+  SpeakerTitle TEXT,
+  AuthorType INTEGER NOT NULL DEFAULT 1,
+  HasImage INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ArticleAuthor (
+  Id INTEGER PRIMARY KEY,
+  ArticleId INTEGER NOT NULL,
+  AuthorId INTEGER NOT NULL,
+  Verified INTEGER NOT NULL DEFAULT 0
+);

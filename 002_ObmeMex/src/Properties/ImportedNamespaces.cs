@@ -29,3 +29,12 @@ namespace VerticalPlatform.Core.Search
 namespace VerticalPlatform.Core.Utilities
 {
 }
+namespace VerticalPlatform.Core.Extensibility.Models
+{
+}
+namespace MelraDex.Web.Forms
+{
+}
+namespace MelraDex.Web.Routing
+{
+}

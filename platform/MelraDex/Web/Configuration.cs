@@ -20,6 +20,12 @@ namespace MelraDex.Web
 			}
 		}
 
+		/// <summary>The video player account whose players and scripts the pages load.</summary>
+		public static string BrightcoveAccountId
+		{
+			get { return ConfigurationManager.AppSettings["BrightcoveAccountId"]; }
+		}
+
 		/// <summary>Pattern of the referrer origins ("https://host:port") the API answers with a CORS header.</summary>
 		public static string AllowedApiDomainsRegex
 		{

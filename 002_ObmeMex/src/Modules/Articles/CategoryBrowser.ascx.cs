@@ -95,7 +95,7 @@ namespace ObmeMex.Modules.Articles
         {
             StringDictionary queryString = new StringDictionary();
             queryString.Add("catid", categoryId.ToString(CultureInfo.InvariantCulture));
-            return GenerateNavigateUrl(ContentType.Category, PageId, queryString);
+            return GenerateNavigateUrl(ContentType.Page, PageId, queryString);
         }
 
         /// <summary>

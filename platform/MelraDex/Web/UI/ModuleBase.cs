@@ -67,6 +67,26 @@ namespace MelraDex.Web.UI
 			return GetSetting(settingName, defaultValue);
 		}
 
+		/// <summary>The setting converted to T; defaultValue when it is missing or does not convert.</summary>
+		public T GetSetting<T>(string settingName, T defaultValue)
+		{
+			string value = GetSetting(settingName);
+			try
+			{
+				return value == null ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+			}
+			catch (System.FormatException)
+			{
+				return defaultValue;
+			}
+		}
+
+		/// <summary>The id of the page the module is on.</summary>
+		public int PageId
+		{
+			get { return SiteContext.Current.CurrentPage.Id; }
+		}
+
 		public bool GetBooleanSetting(string settingName, bool defaultValue)
 		{
 			bool value;

@@ -24,6 +24,15 @@ namespace VerticalPlatform.Core.Helpers
 			return text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
 		}
 
+		/// <summary>The SHA-1 hash of the text's UTF-8 bytes, as lowercase hex.</summary>
+		public static string GetSha1Hash(string text)
+		{
+			using (var sha1 = System.Security.Cryptography.SHA1.Create())
+			{
+				return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty)).Select(b => b.ToString("x2")));
+			}
+		}
+
 		/// <summary>The items joined with commas ("1,2,3").</summary>
 		public static string GetCommaSeparatedString<T>(this IEnumerable<T> items)
 		{

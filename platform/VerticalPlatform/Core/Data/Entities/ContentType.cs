@@ -22,5 +22,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		CategoryListing = 405,
 		ForumPage = 406,
 		SearchOption = 407,
+		Author = 408,
+		Source = 409,
 	}
 }

@@ -3,6 +3,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	/// <summary>Sizes of content images.</summary>
 	public enum ThumbImagesSize
 	{
+		NoImage = 0,
 		Medium = 1,
 		_200X150 = 2,
 		Small = 3,

@@ -1,0 +1,15 @@
+using System.Text.RegularExpressions;
+using VerticalPlatform.Core.Web.UI.Articles;
+
+namespace VerticalPlatform.Core.Helpers
+{
+	/// <summary>Display texts of enum members.</summary>
+	public static class EnumHelper
+	{
+		/// <summary>The item's heading: its name in words without the "Author" prefix ("AuthorAboutAuthor": "About Author").</summary>
+		public static string AuthorDisplaySettings(AuthorDataItem item)
+		{
+			return Regex.Replace(Regex.Replace(item.ToString(), "^Author", string.Empty), "(?<=[a-z])(?=[A-Z])", " ");
+		}
+	}
+}

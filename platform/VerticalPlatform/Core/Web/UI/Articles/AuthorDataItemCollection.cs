@@ -1,0 +1,6 @@
+namespace VerticalPlatform.Core.Web.UI.Articles
+{
+	public class AuthorDataItemCollection : VerticalPlatform.Core.Collections.Collection<AuthorDataItem>
+	{
+	}
+}
