@@ -45,9 +45,9 @@ def build_documents(index):
                             for v in rows(db, "SELECT v.*, pv.IsManufacturer, pv.LeadEnabled, pv.ShowGetQuote FROM ProductVendor pv "
                                               "JOIN Vendor v ON v.Id = pv.VendorId WHERE pv.ProductId = ? AND pv.Enabled = 1 ORDER BY pv.Id", pid)],
                 "articles": [{"id": a[0], "name": a[1], "count": a[2]}
-                             for a in rows(db, "SELECT t.Id, t.Name, COUNT(*) FROM ContentToContent c JOIN Article a ON a.Id = c.ContentId "
-                                               "JOIN ArticleType t ON t.Id = a.ArticleTypeId WHERE c.ContentType = ? AND "
-                                               "c.AssociatedContentType = ? AND c.AssociatedContentId = ? GROUP BY t.Id, t.Name",
+                             for a in rows(db, "SELECT t.Id, t.ArticleTypeName, COUNT(*) FROM ContentToContent c JOIN Article a ON a.Id = c.ContentId "
+                                               "JOIN ArticleType t ON t.Id = a.TypeId WHERE c.ContentType = ? AND "
+                                               "c.AssociatedContentType = ? AND c.AssociatedContentId = ? GROUP BY t.Id, t.ArticleTypeName",
                                                ARTICLE, PRODUCT, pid)],
                 "specifications": {"searchEnabledSpecs": {}, "searchDisabledSpecs": {}},
             }

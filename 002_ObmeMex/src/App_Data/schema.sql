@@ -123,7 +123,9 @@ CREATE TABLE Category (
   IsSearchCategory INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1,
   Type INTEGER NOT NULL DEFAULT 0,
-  MatrixType INTEGER NOT NULL DEFAULT 0
+  MatrixType INTEGER NOT NULL DEFAULT 0,
+  UrlId INTEGER,
+  Hidden INTEGER NOT NULL DEFAULT 0
 );
 
 -- Category hierarchy links: CategoryId is a parent of SubcategoryId.
@@ -140,7 +142,8 @@ CREATE TABLE Vendor (
   KeyWords TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1,
   ParentVendorId INTEGER,
-  HasImage INTEGER NOT NULL DEFAULT 0
+  HasImage INTEGER NOT NULL DEFAULT 0,
+  Description TEXT
 );
 
 -- A vendor taking part in an exhibition.
@@ -280,7 +283,9 @@ CREATE TABLE Lead (
 
 CREATE TABLE Url (
   Id INTEGER PRIMARY KEY,
-  UrlText TEXT NOT NULL
+  UrlText TEXT NOT NULL,
+  UrlName TEXT,
+  NewWindow INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ForumTopic (
@@ -345,7 +350,9 @@ CREATE TABLE SpecificationType (
   SpecType TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1,
   IsVisible INTEGER NOT NULL DEFAULT 1,
-  SearchEnabled INTEGER NOT NULL DEFAULT 0
+  SearchEnabled INTEGER NOT NULL DEFAULT 0,
+  IsExpandedView INTEGER NOT NULL DEFAULT 0,
+  DisplayEmpty INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE CategorySpecificationType (
@@ -440,7 +447,29 @@ CREATE TABLE Contact (
 CREATE TABLE Website (
   Id INTEGER PRIMARY KEY,
   ContactId INTEGER NOT NULL,
-  UrlId INTEGER
+  UrlId INTEGER,
+  ContactType INTEGER NOT NULL DEFAULT 2
+);
+CREATE TABLE Address (
+  Id INTEGER PRIMARY KEY,
+  ContactId INTEGER NOT NULL,
+  Address1 TEXT,
+  Address2 TEXT,
+  City TEXT,
+  State TEXT,
+  PostalCode TEXT,
+  Country INTEGER NOT NULL DEFAULT 0
+);
+CREATE TABLE Phone (
+  Id INTEGER PRIMARY KEY,
+  ContactId INTEGER NOT NULL,
+  ContactType INTEGER NOT NULL DEFAULT 1,
+  Number TEXT
+);
+CREATE TABLE Email (
+  Id INTEGER PRIMARY KEY,
+  ContactId INTEGER NOT NULL,
+  EmailAddress TEXT
 );
 
 CREATE TABLE CategoryParameter (
@@ -467,12 +496,14 @@ CREATE TABLE VendorParameter (
 CREATE TABLE Article (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
-  ArticleTypeId INTEGER NOT NULL DEFAULT 0
+  TypeId INTEGER NOT NULL DEFAULT 0,
+  Title TEXT,
+  Published INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE ArticleType (
   Id INTEGER PRIMARY KEY,
-  Name TEXT
+  ArticleTypeName TEXT
 );
 
 -- MenuActionType: MenuActionType enum number.
@@ -572,4 +603,21 @@ CREATE TABLE ArticleAuthor (
   ArticleId INTEGER NOT NULL,
   AuthorId INTEGER NOT NULL,
   Verified INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE VendorOfficeSetup (
+  Id INTEGER PRIMARY KEY,
+  VendorId INTEGER NOT NULL,
+  ActionId INTEGER NOT NULL,
+  SiteId INTEGER NOT NULL,
+  Description TEXT
+);
+
+CREATE TABLE ContentMetadata (
+  Id INTEGER PRIMARY KEY,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  Keywords TEXT,
+  Description TEXT,
+  Title TEXT
 );

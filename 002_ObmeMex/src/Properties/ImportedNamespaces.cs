@@ -38,3 +38,9 @@ namespace MelraDex.Web.Forms
 namespace MelraDex.Web.Routing
 {
 }
+namespace MelraDex.Web.Services
+{
+}
+namespace MelraDex.Web.UI.Pages
+{
+}

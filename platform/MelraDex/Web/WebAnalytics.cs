@@ -69,6 +69,10 @@ namespace MelraDex.Web
 			foreach (var pair in other.NonFeaturedProductMatrixPosition) NonFeaturedProductMatrixPosition[pair.Key] = pair.Value;
 		}
 
+		/// <summary>Values of VendorProfileType.</summary>
+		public const string EnhancedVendorProfile = "Enhanced";
+		public const string StandardVendorProfile = "Standard";
+
 		/// <summary>Replaces characters that do not belong in an analytics variable with "-".</summary>
 		public static string FormatWebAnalyticsVariable(string text)
 		{

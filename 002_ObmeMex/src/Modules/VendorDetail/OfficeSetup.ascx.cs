@@ -8,10 +8,10 @@ namespace ObmeMex.Modules.VendorDetail
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
 
-    using MelraDex.Core.Data.Collections;
-    using MelraDex.Core.Data.Entities;
-    using MelraDex.Core.Services;
-    using MelraDex.Core.Web.UI;
+    using VerticalPlatform.Core.Data.Collections;
+    using VerticalPlatform.Core.Data.Entities;
+    using VerticalPlatform.Core.Services;
+    using VerticalPlatform.Core.Web.UI;
     using MelraDex.Web;
     using MelraDex.Web.UI;
 
@@ -416,7 +416,7 @@ namespace ObmeMex.Modules.VendorDetail
             var htmlWriter = new HtmlTextWriter(sw);
             VendorCollection vendors = new VendorCollection();
 
-            MelraDex.Core.Data.Entities.Action action = this._leadService.GetAction(SiteContext.Current.Site.Id, MelraDex.Core.Data.Entities.ActionType.OfficeSetup, this._leadTypeSetting);
+            VerticalPlatform.Core.Data.Entities.Action action = this._leadService.GetAction(SiteContext.Current.Site.Id, VerticalPlatform.Core.Data.Entities.ActionType.OfficeSetup, this._leadTypeSetting);
             int actionId = action.Id;
 
             // Vendors are sorted by name before any column split. In two-column mode the list then

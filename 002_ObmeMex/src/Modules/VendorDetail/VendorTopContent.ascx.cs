@@ -7,12 +7,12 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using MelraDex.Web;
 using MelraDex.Web.UI;
-using MelraDex.Core.Services;
-using MelraDex.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Data.Entities;
 using MelraDex.Web.Services;
 using MelraDex.Web.UI.Pages;
-using MelraDex.Core.Helpers;
-using MelraDex.Core.Data.Collections;
+using VerticalPlatform.Core.Helpers;
+using VerticalPlatform.Core.Data.Collections;
 
 namespace ObmeMex.Modules.VendorDetail
 {

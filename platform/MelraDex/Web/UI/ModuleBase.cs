@@ -122,5 +122,16 @@ namespace MelraDex.Web.UI
 				}
 			}
 		}
+
+		/// <summary>Traces how long a step of the module took.</summary>
+		protected void LogTime(int milliseconds, string step)
+		{
+			LogTime(milliseconds, step, null);
+		}
+
+		protected void LogTime(int milliseconds, string step, StringDictionary details)
+		{
+			System.Diagnostics.Trace.WriteLine(GetType().Name + " " + step + ": " + milliseconds + " ms" + (details == null ? string.Empty : " (" + details.Count + " details)"));
+		}
 	}
 }

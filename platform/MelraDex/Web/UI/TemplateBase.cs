@@ -32,6 +32,7 @@ namespace MelraDex.Web.UI
 			Page.PreRender += (s, a) => SiteContext.Current.AdvertisementPositions = string.Join(",", _modules.OfType<IAdvertisementProvider>().Select(p => p.GetAdvertisementPositions()).Where(p => !string.IsNullOrEmpty(p)));
 			Page.PreRenderComplete += (s, a) =>
 			{
+				SiteContext.Current.ContentMetadataList.AddRange(_modules.OfType<IContentMetadataProvider>().Select(p => p.GetContentMetadata()).Where(m => m != null));
 				WebAnalytics merged = null;
 				foreach (IWebAnalyticsProvider provider in _modules.OfType<IWebAnalyticsProvider>())
 				{

@@ -18,6 +18,13 @@ namespace VerticalPlatform.Core.Helpers
 			return string.IsNullOrEmpty(text) ? string.Empty : Regex.Replace(text.Trim(), "[^a-zA-Z0-9]+", "-");
 		}
 
+		/// <summary>The text as one camel-case word ("White papers" gives "whitePapers").</summary>
+		public static string GetCamelCaseText(string text)
+		{
+			string[] words = Regex.Split(text ?? string.Empty, "[^a-zA-Z0-9]+").Where(w => w.Length > 0).ToArray();
+			return string.Concat(words.Select((w, i) => i == 0 ? w.ToLowerInvariant() : char.ToUpperInvariant(w[0]) + w.Substring(1).ToLowerInvariant()));
+		}
+
 		/// <summary>The text cut to at most maxLength characters.</summary>
 		public static string Truncate(string text, int maxLength)
 		{

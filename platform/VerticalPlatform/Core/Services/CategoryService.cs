@@ -71,5 +71,17 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.Single<CategoryParameter>("SELECT * FROM CategoryParameter WHERE CategoryId = @id AND ParameterType = @type", "@id", categoryId, "@type", parameterType);
 		}
+
+		public Category GetCategory(int categoryId)
+		{
+			return GetById(categoryId);
+		}
+
+		/// <summary>The leaf categories (those without subcategories) that hold the vendor's products, by name.</summary>
+		public CategoryCollection GetLeafCategories(int vendorId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT DISTINCT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id JOIN ProductVendor pv ON pv.ProductId = l.ProductId " +
+				"WHERE pv.VendorId = @vendor AND NOT EXISTS (SELECT 1 FROM CategoryParent p WHERE p.CategoryId = c.Id) ORDER BY c.Name", "@vendor", vendorId);
+		}
 	}
 }

@@ -1,3 +1,4 @@
+using MelraDex.Web;
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.Entities;
@@ -30,6 +31,12 @@ namespace VerticalPlatform.Core.Services
 		public ContentToContentSetting GetContentToContentSetting(int contentToContentId, string settingName)
 		{
 			return Db.Single<ContentToContentSetting>("SELECT * FROM ContentToContentSetting WHERE ContentToContentId = @id AND SettingName = @name", "@id", contentToContentId, "@name", settingName);
+		}
+
+		/// <summary>The content item's SEO metadata; null when it has none.</summary>
+		public ContentMetadata GetContentMetadata(int contentType, int contentId)
+		{
+			return Db.Single<ContentMetadata>("SELECT * FROM ContentMetadata WHERE ContentType = @type AND ContentId = @id", "@type", contentType, "@id", contentId);
 		}
 	}
 }

@@ -11,6 +11,12 @@ namespace VerticalPlatform.Core.Services
 			return new CountryDao().GetCountryByIsoCode(isoCode);
 		}
 
+		/// <summary>The country of that id; null when none.</summary>
+		public Country GetCountry(int countryId)
+		{
+			return Db.Single<Country>("SELECT * FROM Country WHERE Id = @id", "@id", countryId);
+		}
+
 		/// <summary>The currency's symbol ("$"); null when the currency is unknown.</summary>
 		public string GetCurrencySymbol(int currencyId, int countryId)
 		{

@@ -43,5 +43,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return contentId + "_" + size + ".jpg";
 		}
+
+		/// <summary>The URL of a content item's image in its original size ({id}.jpg); empty when the file is not there.</summary>
+		public string GetContentImage(Site site, ContentType contentType, int contentId)
+		{
+			return GetContentImage(site, contentType, contentId + ".jpg");
+		}
 	}
 }

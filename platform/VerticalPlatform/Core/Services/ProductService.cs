@@ -236,5 +236,73 @@ namespace VerticalPlatform.Core.Services
 				?? Db.Scalar("SELECT ParameterValue FROM SiteParameter WHERE SiteId = @s AND ParameterType = @t", "@s", siteId, "@t", ParameterType.ShowRequestInformationLink);
 			return IsOn(value);
 		}
+
+		public VendorParameter GetVendorParameter(int vendorId, ParameterType parameterType)
+		{
+			return Db.Single<VendorParameter>("SELECT * FROM VendorParameter WHERE VendorId = @id AND ParameterType = @type", "@id", vendorId, "@type", parameterType);
+		}
+
+		/// <summary>The vendor's VendorProfileDisplaySettings parameter (flags); none when it has none.</summary>
+		private VendorProfileDisplaySettings GetVendorProfileDisplaySettings(int vendorId)
+		{
+			VendorParameter parameter = GetVendorParameter(vendorId, ParameterType.VendorProfileDisplaySettings);
+			int value;
+			return parameter != null && int.TryParse(parameter.ParameterValue, out value) ? (VendorProfileDisplaySettings)value : 0;
+		}
+
+		/// <summary>Whether the vendor's profile display settings include one of the given modules.</summary>
+		public bool ShouldRenderVendorProfileModule(int vendorId, VendorProfileDisplaySettings setting, string pageName)
+		{
+			return (GetVendorProfileDisplaySettings(vendorId) & setting) != 0;
+		}
+
+		/// <summary>Whether the vendor's profile is shown as a tabbed profile.</summary>
+		public bool IsTabbedVendorProfileActive(int vendorId)
+		{
+			return (GetVendorProfileDisplaySettings(vendorId) & VendorProfileDisplaySettings.TabbedProfile) != 0;
+		}
+
+		/// <summary>The site's enabled vendors with an active tabbed profile, by name.</summary>
+		public VendorCollection GetTabbedVendors(int siteId)
+		{
+			var vendors = new VendorCollection();
+			vendors.AddRange(Db.Query<Vendor>("SELECT * FROM Vendor WHERE SiteId = @site AND Enabled = 1 ORDER BY Name", "@site", siteId).Where(v => IsTabbedVendorProfileActive(v.Id)));
+			return vendors;
+		}
+
+		/// <summary>The vendors that describe themselves for the site's office-setup action.</summary>
+		public VendorCollection GetOfficeSetupVendorsByActionId(int actionId, int siteId)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT v.* FROM Vendor v WHERE v.Enabled = 1 AND v.Id IN (SELECT VendorId FROM VendorOfficeSetup WHERE ActionId = @action AND SiteId = @site)", "@action", actionId, "@site", siteId);
+		}
+
+		public VendorOfficeSetupCollection GetVendorOfficeSetupsByActionIdSiteId(int actionId, int siteId)
+		{
+			return Db.QueryInto<VendorOfficeSetupCollection, VendorOfficeSetup>("SELECT * FROM VendorOfficeSetup WHERE ActionId = @action AND SiteId = @site ORDER BY Id", "@action", actionId, "@site", siteId);
+		}
+
+		public VendorCollection GetChildVendorsByParentVendorId(int siteId, int parentVendorId)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT * FROM Vendor WHERE ParentVendorId = @id ORDER BY Id", "@id", parentVendorId);
+		}
+
+		/// <summary>For each listed vendor ("1,2"), its parent when it has one, else itself.</summary>
+		public VendorCollection GetParentVendorsIfAvailable(string vendorIds)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT DISTINCT p.* FROM Vendor v JOIN Vendor p ON p.Id = IFNULL(v.ParentVendorId, v.Id) WHERE ',' || @ids || ',' LIKE '%,' || v.Id || ',%' ORDER BY p.Id", "@ids", vendorIds);
+		}
+
+		/// <summary>The enabled parent vendors (a vendor without a parent is its own) of the category's enabled products, by name.</summary>
+		public VendorCollection GetParentVendorsByCategoryId(int categoryId, GeoLocation location)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT DISTINCT p.* FROM ProductCategoryLink l JOIN Product pr ON pr.Id = l.ProductId AND pr.Enabled = 1 JOIN ProductVendor pv ON pv.ProductId = pr.Id AND pv.Enabled = 1 " +
+				"JOIN Vendor v ON v.Id = pv.VendorId JOIN Vendor p ON p.Id = IFNULL(v.ParentVendorId, v.Id) WHERE l.CategoryId = @cat AND p.Enabled = 1 ORDER BY p.Name", "@cat", categoryId);
+		}
+
+		/// <summary>Content carries no location restrictions here: every product is shown everywhere.</summary>
+		public bool IsLocalizedProduct(Product product, GeoLocation location)
+		{
+			return true;
+		}
 	}
 }

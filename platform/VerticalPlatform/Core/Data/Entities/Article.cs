@@ -4,6 +4,8 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public int SiteId { get; set; }
-		public int ArticleTypeId { get; set; }
+		public int TypeId { get; set; }
+		public string Title { get; set; }
+		public bool Published { get; set; }
 	}
 }

@@ -10,5 +10,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SiteId { get; set; }
 		public CategoryType Type { get; set; }
 		public MatrixType MatrixType { get; set; }
+		public int? UrlId { get; set; }
+		public bool Hidden { get; set; }
 	}
 }

@@ -4,5 +4,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum ContactEntityType
 	{
 		Vendor = 1,
+		VendorProductDirectory = 1,
 	}
 }

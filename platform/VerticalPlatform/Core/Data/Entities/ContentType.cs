@@ -24,5 +24,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		SearchOption = 407,
 		Author = 408,
 		Source = 409,
+		VendorLogo = 1001,
+		ProductDirectoryCategory = 1002,
 	}
 }

@@ -2,6 +2,8 @@ namespace VerticalPlatform.Core.Data.Entities
 {
 	public enum MatrixType
 	{
-		VendorMatrix = 1
+		VendorMatrix = 1,
+		Product = 1001,
+		Service = 1002,
 	}
 }

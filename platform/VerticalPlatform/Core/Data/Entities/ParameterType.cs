@@ -50,5 +50,17 @@ namespace VerticalPlatform.Core.Data.Entities
 		ShowLeadsBlankInForms = 320,
 		ShowRequestInformationLink = 321,
 		WebAnalyticsSupportON = 901,
+		ProfileBlurb = 1001,
+		VendorProfileExternalLinkOpensAsNewWindow = 1002,
+		IsAddressVisible = 1003,
+		IsEmailVisible = 1004,
+		IsPhoneVisible = 1005,
+		IsWebsiteVisible = 1006,
+		IsInternationalContactInformationDisplayed = 1007,
+		EmptySpecText = 1008,
+		VendorProductCategoryData = 1009,
+		VendorSummary = 1010,
+		VendorTopContent = 1011,
+		VendorProfileDisplaySettings = 1012,
 	}
 }

@@ -8,5 +8,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Enabled { get; set; }
 		public bool IsVisible { get; set; }
 		public bool SearchEnabled { get; set; }
+		public bool IsExpandedView { get; set; }
+		public bool DisplayEmpty { get; set; }
 	}
 }

@@ -5,5 +5,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public string UrlText { get; set; }
+		public string UrlName { get; set; }
+		public bool NewWindow { get; set; }
 	}
 }

@@ -10,5 +10,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Enabled { get; set; }
 		public int? ParentVendorId { get; set; }
 		public bool HasImage { get; set; }
+		public string Description { get; set; }
 	}
 }

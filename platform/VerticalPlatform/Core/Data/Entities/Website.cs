@@ -6,5 +6,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int Id { get; set; }
 		public int ContactId { get; set; }
 		public int? UrlId { get; set; }
+		public ContactType ContactType { get; set; }
 	}
 }

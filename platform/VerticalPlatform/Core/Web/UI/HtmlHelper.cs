@@ -11,6 +11,13 @@ namespace VerticalPlatform.Core.Web.UI
 			return HttpUtility.HtmlDecode(Regex.Replace(html ?? string.Empty, @"<[^>]*>", string.Empty));
 		}
 
+		/// <summary>The HTML fragment's text cut to at most maxLength characters (tags dropped), then the suffix; the fragment itself when it is short enough.</summary>
+		public static string TruncateHtml(string html, int maxLength, string suffix)
+		{
+			string text = GetPureText(html);
+			return text.Length <= maxLength ? html : text.Substring(0, maxLength) + suffix;
+		}
+
 		/// <summary>Whether a URL stays on the site: a path on this host, or an absolute URL to one of the site's host names.</summary>
 		public static bool IsLocalUrl(this string url, int siteId)
 		{
