@@ -12,6 +12,5 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string CustomCssClass { get; set; }
 		public int SortOrder { get; set; }
 		public bool Enabled { get; set; }
-		public string CustomCssClass { get; set; }
 	}
 }
