@@ -1,0 +1,124 @@
+using System.Text.RegularExpressions;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 10: vendor profile, product detail, related products, reviews and secondary leads.</summary>
+	[Collection("program")]
+	public class ProductVendorPagesTests
+	{
+		private const string Host = "products10.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public ProductVendorPagesTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "pv10", out _siteId))
+			{
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Pv10"), "@s", _siteId);
+			}
+		}
+
+		private int AddPage(string name, string url, string title)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, SortOrder) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx', (SELECT COUNT(*) FROM Page))",
+				"@s", _siteId, "@n", name, "@t", title, "@u", url);
+		}
+
+		/// <summary>Places the module ~/Modules/folder/name.ascx on the page with the given setting name/value pairs.</summary>
+		private int AddModule(int pageId, string folder, string name, params string[] settings)
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/" + folder + "/" + name + ".ascx");
+			int instance = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, 'ContentPane', @n, (SELECT COUNT(*) FROM ModuleInstance))",
+				"@pg", pageId, "@d", definition, "@n", name);
+			for (int i = 0; i + 1 < settings.Length; i += 2)
+				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", instance, "@n", settings[i], "@v", settings[i + 1]);
+			return instance;
+		}
+
+		private void FixedUrl(ContentType type, int id, string url)
+		{
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @i)", "@s", _siteId, "@u", url, "@t", (int)type, "@i", id);
+		}
+
+		private void VendorParameter(int vendor, ParameterType type, string value)
+		{
+			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, @x)", "@v", vendor, "@t", (int)type, "@x", value);
+		}
+
+		private int Product(string name, int vendor, int category)
+		{
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", name);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", product, "@v", vendor);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
+			return product;
+		}
+
+		private static void Match(string pattern, string body)
+		{
+			Assert.True(Regex.IsMatch(body, pattern), pattern + "\n" + body);
+		}
+
+		[Fact]
+		public void VendorProfileShowsDetailSummaryContentCategoriesSpecsSearchFilterFeaturedAndOfficeSetup()
+		{
+			int page = AddPage("VendorProfile", "/vendor-pv10", "Vendor");
+			AddModule(page, "VendorDetail", "VendorDetail", "DisplayProductCategories", "True");
+			AddModule(page, "VendorDetail", "VendorSummary");
+			AddModule(page, "VendorDetail", "VendorTopContent");
+			AddModule(page, "VendorDetail", "VendorProductCategory", "VendorProductCategoryMaxCount", "5", "DisplayAllProductCategories", "True");
+			AddModule(page, "VendorDetail", "VendorDetailSpecification");
+			AddModule(page, "VendorDetail", "VendorSearchBox");
+			AddModule(page, "VendorDetail", "VendorFilteringList");
+			AddModule(page, "VendorDetail", "FeaturedVendors", "FeaturedVendorsToDisplay", "3");
+			AddModule(page, "VendorDetail", "OfficeSetup", "OfficeSetupLeadType", "Lab setup", "OfficeSetupShowVendorDescription", "True");
+
+			int parent = _program.Sql("INSERT INTO Vendor (SiteId, Name, Description) VALUES (@s, 'Acme Pv10', 'Antibodies since 1990##Read the rest')", "@s", _siteId);
+			int child = _program.Sql("INSERT INTO Vendor (SiteId, Name, ParentVendorId) VALUES (@s, 'Acme Europe Pv10', @p)", "@s", _siteId, "@p", parent);
+			VendorParameter(parent, ParameterType.VendorProfileDisplaySettings, ((int)(VendorProfileDisplaySettings.VendorDetail | VendorProfileDisplaySettings.Summary | VendorProfileDisplaySettings.CustomVendorPage
+				| VendorProfileDisplaySettings.VendorProductCategory | VendorProfileDisplaySettings.ShowProductSpecifications | VendorProfileDisplaySettings.VendorSearchBox | VendorProfileDisplaySettings.TabbedProfile)).ToString());
+			VendorParameter(parent, ParameterType.VendorSummary, "<p>Summary of Acme</p>");
+			VendorParameter(parent, ParameterType.ProfileBlurb, "Blurb of Acme");
+			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", parent);
+			_program.Sql("INSERT INTO Address (ContactId, Address1, City, State, PostalCode) VALUES (@c, '1 Main St', 'Springfield', 'IL', '62701')", "@c", contact);
+			_program.Sql("INSERT INTO Phone (ContactId, Number) VALUES (@c, '555-0100')", "@c", contact);
+			_program.Sql("INSERT INTO Email (ContactId, EmailAddress) VALUES (@c, 'sales@acme.example')", "@c", contact);
+			int site = _program.Sql("INSERT INTO Url (UrlText, UrlName) VALUES ('http://acme.example', 'acme.example')");
+			_program.Sql("INSERT INTO Website (ContactId, UrlId, ContactType) VALUES (@c, @u, @t)", "@c", contact, "@u", site, "@t", (int)ContactType.Website);
+
+			int antibodies = _program.Sql("INSERT INTO Category (SiteId, Name, MatrixType) VALUES (@s, 'Antibodies Pv10', @m)", "@s", _siteId, "@m", (int)MatrixType.Product);
+			int product = Product("Anti-CD4 Pv10", child, antibodies);
+			FixedUrl(ContentType.ProductDirectoryCategory, antibodies, "/directory-pv10/antibodies");
+			FixedUrl(ContentType.Category, antibodies, "/antibodies-pv10");
+			FixedUrl(ContentType.Product, product, "/anti-cd4-pv10");
+			FixedUrl(ContentType.Vendor, parent, "/acme-pv10");
+			VendorParameter(parent, ParameterType.VendorTopContent, product + "," + (int)ContentType.Product + ",2|" + antibodies + "," + (int)ContentType.Category + ",1");
+			int founded = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Founded')");
+			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@t, @v, @s, '1990', @o)",
+				"@t", (int)ContentType.Vendor, "@v", parent, "@s", founded, "@o", (int)SpecificationDisplayOption.Trade);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Lab setup')", "@s", _siteId, "@t", (int)ActionType.OfficeSetup);
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Lab setup')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			_program.Sql("INSERT INTO VendorOfficeSetup (VendorId, ActionId, SiteId, Description) VALUES (@v, @a, @s, 'Benches and hoods')", "@v", parent, "@a", action, "@s", _siteId);
+
+			Product("Anti-CD8 Pv10", parent, antibodies);
+
+			string body = _program.Body("/vendor-pv10?vendor=" + parent + "&catid=" + antibodies + "&vids=" + parent, Host);
+			Match("<h5 class=\"fn org\">\\s*Acme Pv10\\s*</h5><div class=\"adr\">\\s*<div class=\"address1\">\\s*1 Main St\\s*</div><span class=\"locality\">Springfield</span>, <span class=\"region\" title=\"IL\">IL</span> <span class=\"postal-code\">62701</span>", body);
+			Match("<span class=\"type\">Phone</span>: 555-0100<br />[^<]*</div><div class=\"email\">\\s*Email: sales@acme.example", body);
+			Match("<a target=\"_blank\" href=\"http://acme.example\" class=\"fn url external clickthrough\"[^>]*>acme.example</a>", body);
+			Assert.Contains("<p class=\"readmore-excerpt\">Antibodies since 1990</p><p class=\"readmore-desc\" style=\"display:none;\">Read the rest</p>", body);
+			Assert.Contains("<li><a href=\"/directory-pv10/antibodies?vendor=" + parent + "\" title=\"Antibodies Pv10\">Antibodies Pv10</a></li>", body);
+			Assert.Contains("class=\"vendorSummary\"><p>Summary of Acme</p></div>", body);
+			Match("<a href=\"/antibodies-pv10\\?vids=" + parent + "\">Antibodies Pv10</a>\\s*</h6></li><li class=\"vendorTopContentType product\"><h6 class=\"vendorTopContentTitle\">\\s*<a href=\"/anti-cd4-pv10\\?vids=" + parent + "\">", body);
+			Match("Related Product Categories[\\s\\S]*<a href=\"/antibodies-pv10\\?vendor=" + parent + "\" title=\"Antibodies Pv10\">", body);
+			Assert.Contains("<span class=\"label_header\">Founded</span><span>1990</span>", body);
+			Assert.Contains("placeholder=\"Search for &quot;Acme Pv10&quot; products", body);
+			Assert.Contains("<li><input value=\"" + parent + "\" type=\"checkbox\" checked=\"True\" />Acme Pv10</li>", body);
+			Assert.Contains("<a href=\"/acme-pv10\" title=\"Acme Pv10\" rel=\"bookmark\">Acme Pv10</a>", body);
+			Match("<input class=\"osVendor\" id=\"chkVendorList_" + parent + "\" value=\"" + parent + "\" type=\"checkbox\" />[\\s\\S]*Benches and hoods", body);
+			Assert.DoesNotContain("Acme Europe Pv10", body);
+		}
+	}
+}
