@@ -70,7 +70,7 @@ namespace ObmeMex.WebServices
 		{
             var mappedPath = MapPath(appRelativePath);
 			string[] result = null;
-			var files = Directory.GetFiles(mappedPath);
+			var files = Directory.GetFiles(mappedPath, "*", SearchOption.AllDirectories);
 			if (string.IsNullOrEmpty(extension))
 			{
 				result = files;

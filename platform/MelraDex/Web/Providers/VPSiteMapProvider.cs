@@ -1,4 +1,5 @@
 using VerticalPlatform.Core.Web;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -7,12 +8,13 @@ using VerticalPlatform.Core.Services;
 
 namespace MelraDex.Web.Providers
 {
-	/// <summary>The current site's pages as a site map, built on each request (pages change): the home page is the
+	/// <summary>The current site's pages as a site map, built once per site and kept until the admin site removes the
+	/// site's builder (CacheService, when pages change): the home page is the
 	/// root, the menu's start; top-level pages (no ParentPageId) are its children but have no parent page, so a
 	/// breadcrumb's chain of parents ends below the home page. Sorted by SortOrder.</summary>
 	public class VPSiteMapProvider : SiteMapProvider
 	{
-		private const string ItemKey = "MelraDex.Web.Providers.VPSiteMapProvider";
+		private readonly ConcurrentDictionary<int, SiteMapTree> _builders = new ConcurrentDictionary<int, SiteMapTree>();
 
 		private class SiteMapTree
 		{
@@ -26,13 +28,8 @@ namespace MelraDex.Web.Providers
 		{
 			get
 			{
-				var tree = HttpContext.Current.Items[ItemKey] as SiteMapTree;
-				if (tree == null)
-				{
-					HttpContext.Current.Items[ItemKey] = tree = Build(SiteContext.Current.Site);
-				}
-
-				return tree;
+				Site site = SiteContext.Current.Site;
+				return _builders.GetOrAdd(site.Id, id => Build(site));
 			}
 		}
 
@@ -67,6 +64,18 @@ namespace MelraDex.Web.Providers
 			}
 
 			return tree;
+		}
+
+		/// <summary>Drops the site's built site map; the next request builds it from the pages.</summary>
+		public void RemoveBuilder(int siteId)
+		{
+			SiteMapTree tree;
+			_builders.TryRemove(siteId, out tree);
+		}
+
+		public void ClearBuilders()
+		{
+			_builders.Clear();
 		}
 
 		/// <summary>The node of the site's page with the given name; null when none.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Web;
+using VerticalPlatform.Caching;
 using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
@@ -26,7 +27,10 @@ namespace MelraDex.Web.Rewriter
 		public static SiteInformation GetCurrentSiteInformation()
 		{
 			string host = HttpContext.Current.Request.Url.Host;
-			return new SiteInformation { Site = ServiceFactory.CreateService<SiteService>().GetSiteByHttpAlias(host) };
+			var siteService = ServiceFactory.CreateService<SiteService>();
+			// The host's binding is kept in the cache (key "HttpAlias:{host}"); the site's row is read on each request.
+			Site bound = Cache.Instance.Get("HttpAlias:" + host, () => siteService.GetSiteByHttpAlias(host));
+			return new SiteInformation { Site = bound == null ? null : siteService.GetSite(bound.Id) };
 		}
 
 		private static void OnBeginRequest(object sender, EventArgs e)

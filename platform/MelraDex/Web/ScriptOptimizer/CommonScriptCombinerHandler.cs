@@ -11,6 +11,11 @@ namespace MelraDex.Web.ScriptOptimizer
 			get { return "application/javascript"; }
 		}
 
+		protected override bool CacheOutput
+		{
+			get { return true; }
+		}
+
 		protected override IEnumerable<string> GetFiles(HttpContext context)
 		{
 			return FilesIn(context, "~/Scripts/", ".js");

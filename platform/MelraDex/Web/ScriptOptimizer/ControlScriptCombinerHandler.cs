@@ -13,6 +13,11 @@ namespace MelraDex.Web.ScriptOptimizer
 			get { return "application/javascript"; }
 		}
 
+		protected override bool CacheOutput
+		{
+			get { return true; }
+		}
+
 		protected override IEnumerable<string> GetFiles(HttpContext context)
 		{
 			return (context.Request.QueryString["f"] ?? string.Empty)

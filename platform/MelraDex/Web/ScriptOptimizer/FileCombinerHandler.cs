@@ -26,9 +26,32 @@ namespace MelraDex.Web.ScriptOptimizer
 				.OrderBy(name => name, System.StringComparer.Ordinal).Select(name => folder + name);
 		}
 
+		/// <summary>True where the server keeps the combined output (per host and query) until the admin site
+		/// clears it (CacheService.ClearMinifierOutputCache).</summary>
+		protected virtual bool CacheOutput
+		{
+			get { return false; }
+		}
+
 		public void ProcessRequest(HttpContext context)
 		{
 			context.Response.ContentType = ContentType;
+			if (CacheOutput)
+			{
+				context.Response.Cache.SetCacheability(HttpCacheability.Server);
+				context.Response.Cache.SetExpires(System.DateTime.Now.AddDays(1));
+				context.Response.Cache.VaryByParams["*"] = true;
+				context.Response.Cache.SetVaryByCustom("SiteId");
+				// Mono's output cache module stores only responses marked cached (its pages mark theirs), and replays
+				// only the headers of the Headers collection.
+				System.Reflection.PropertyInfo isCached = typeof(HttpResponse).GetProperty("IsCached", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+				if (isCached != null)
+				{
+					isCached.SetValue(context.Response, true);
+					context.Response.Headers.Add("Content-Type", ContentType);
+				}
+			}
+
 			foreach (string file in GetFiles(context))
 			{
 				string path = context.Server.MapPath(file);

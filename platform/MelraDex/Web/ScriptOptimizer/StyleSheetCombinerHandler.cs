@@ -12,6 +12,11 @@ namespace MelraDex.Web.ScriptOptimizer
 			get { return "text/css"; }
 		}
 
+		protected override bool CacheOutput
+		{
+			get { return true; }
+		}
+
 		protected override IEnumerable<string> GetFiles(HttpContext context)
 		{
 			return FilesIn(context, "~/Styles/", ".css")

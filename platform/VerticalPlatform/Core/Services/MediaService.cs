@@ -38,6 +38,35 @@ namespace VerticalPlatform.Core.Services
 			return GetContentImage(site, contentType, GetContentImageFileName(contentId, size));
 		}
 
+		/// <summary>The folder of the page templates (.ascx).</summary>
+		public string GetAppRelativeTemplateFolderPath()
+		{
+			return "~/Templates/";
+		}
+
+		/// <summary>The folder of the module containers (.ascx, one subfolder each).</summary>
+		public string GetAppRelativeContainerFolderPath()
+		{
+			return "~/Containers/";
+		}
+
+		/// <summary>The media folder that holds every site's media folder.</summary>
+		public string GetAppRelativePublicSiteMediaFolderPath()
+		{
+			return "~/Media/";
+		}
+
+		/// <summary>The default site's media folder, copied for a new site.</summary>
+		public string GetAppRelativePublicSiteDefaultMediaFolderPath()
+		{
+			return "~/Media/Default/";
+		}
+
+		public string GetAppRelativePublicSiteStyleMediaFolderPath(string siteCode)
+		{
+			return "~/Media/" + siteCode + "/Styles/";
+		}
+
 		/// <summary>The file name of a content item's image in one size: {id}_{size}.jpg.</summary>
 		public string GetContentImageFileName(int contentId, ThumbImagesSize size)
 		{

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="CacheService.asmx.cs" Class="ObmeMex.WebServices.CacheService" %>

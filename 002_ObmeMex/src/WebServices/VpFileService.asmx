@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="VpFileService.cs" Class="ObmeMex.WebServices.VpFileService" %>
