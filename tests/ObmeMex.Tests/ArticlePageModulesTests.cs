@@ -54,6 +54,103 @@ namespace ObmeMex.Tests
 			return _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @i)", "@s", _siteId, "@u", url, "@t", (int)type, "@i", id);
 		}
 
+		private int Article(string title, int type = 0, string published = "2026-01-02", bool enabled = true)
+		{
+			return _program.Sql("INSERT INTO Article (SiteId, TypeId, Title, Summary, DatePublished, Enabled) VALUES (@s, @t, @ti, 'Summary of ' || @ti, @d, @e)",
+				"@s", _siteId, "@t", type, "@ti", title, "@d", published, "@e", enabled);
+		}
+
+		/// <summary>Links content (the article, by default) to other content; returns the link's id.</summary>
+		private int Link(int articleId, ContentType type, int id, ContentType from = ContentType.Article)
+		{
+			return _program.Sql("INSERT INTO ContentToContent (SiteId, ContentType, ContentId, AssociatedContentType, AssociatedContentId) VALUES (@s, @f, @a, @t, @i)",
+				"@s", _siteId, "@f", (int)from, "@a", articleId, "@t", (int)type, "@i", id);
+		}
+
+		/// <summary>A section of the article with one resource (text, unless type says otherwise) and the resource's attributes (name/value pairs); returns the section id.</summary>
+		private int Section(int articleId, string title, int? templateSection, int page, string content, ResourceType type = ResourceType.Text, params string[] attributes)
+		{
+			int section = _program.Sql("INSERT INTO ArticleSection (ArticleId, TemplateSectionId, PageNumber, Title) VALUES (@a, @t, @p, @ti)", "@a", articleId, "@t", templateSection, "@p", page, "@ti", title);
+			int resource = _program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType, Content) VALUES (@s, @t, @c)", "@s", section, "@t", (int)type, "@c", content);
+			for (int i = 0; i + 1 < attributes.Length; i += 2)
+				_program.Sql("INSERT INTO ArticleResourceAttribute (ArticleResourceId, ArticleResourceAttributeName, ArticleResourceAttributeValue) VALUES (@r, @n, @v)",
+					"@r", resource, "@n", attributes[i], "@v", attributes[i + 1]);
+			return section;
+		}
+
+		[Fact]
+		public void ContextualArticleShowsTheChosenSectionsOfTheArticleForTheCategoryAndOption()
+		{
+			AddModulePage("/a11-contextual", "Article/ContextualArticle", "ArticleDetailAssociatedSections", "5", "ArticleDetailHideWhenEmpty", "True");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Ctx a11')", "@s", _siteId);
+			int article = Article("Ctx article a11");
+			Link(article, ContentType.Category, category);
+			Link(article, ContentType.SearchOption, 77);
+			int shown = Section(article, "Overview a11", 5, 1, "<p>Chosen text a11</p>");
+			Section(article, "Other a11", 6, 1, "<p>Other text a11</p>");
+
+			string body = Body("/a11-contextual?catid=" + category + "&soids=76,77");
+			Assert.Contains("<div id=\"section" + shown + "\" class=\"section\"><h2 class=\"sectionTitle\">Overview a11</h2><div class=\"resource\"><p>Chosen text a11</p></div></div>", body);
+			Assert.DoesNotContain("Other text a11", body);
+			Assert.DoesNotContain("Chosen text a11", Body("/a11-contextual?catid=" + category + "&soids=78"));
+		}
+
+		[Fact]
+		public void ArticleRelatedProductsListsTheArticlesEnabledProducts()
+		{
+			AddModulePage("/a11-related", "Article/ArticleRelatedProducts", "RelatedProductModuleProductTitleLength", "8");
+			int article = Article("Related a11");
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, 'Antibody a11', 1)", "@s", _siteId);
+			int hidden = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, 'Hidden a11', 0)", "@s", _siteId);
+			FixedUrl(ContentType.Product, product, "/antibody-a11");
+			Link(article, ContentType.Product, product);
+			Link(article, ContentType.Product, hidden);
+
+			Assert.Contains("<ul class=\"relatedProducts\"><li><a href=\"/antibody-a11\">Antibody...</a></li></ul>", Body("/a11-related?aid=" + article));
+		}
+
+		[Fact]
+		public void FeaturedVendorArticlesPagesTheFeaturedArticlesOfTheTypesLinkingToTheirVendor()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Note a11')");
+			int module = AddModulePage("/a11-featured", "Article/FeaturedVendorArticles", "ArticleListDisplaySettings", "1,8,4", "FeaturedVendorArticlesArticleTypes", type.ToString(),
+				"FeaturedVendorArticlePageSize", "1");
+			int parent = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Parent a11')", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name, ParentVendorId) VALUES (@s, 'Child a11', @p)", "@s", _siteId, "@p", parent);
+			FixedUrl(ContentType.Vendor, vendor, "/child-a11");
+			foreach (var row in new[] { new[] { "Old a11", "2025-01-01", "True" }, new[] { "New a11", "2026-01-01", "True" }, new[] { "Plain a11", "2026-06-01", "False" } })
+				_program.Sql("INSERT INTO ContentToContentSetting (ContentToContentId, SettingName, SettingValue) VALUES (@l, 'IsFeatured', @v)",
+					"@l", Link(Article(row[0], type, row[1]), ContentType.Vendor, vendor), "@v", row[2]);
+
+			string body = Body("/a11-featured");
+			Assert.Contains("<li class=\"featuredVendorArticleList row\"><div class=\"featuredVendorArticle\"><div class=\"featuredVendorArticleListTitle\"><h4 class=\"title\">"
+				+ "<a class=\"titleLink\" href=\"/child-a11\" title=\"New a11\" rel=\"bookmark\">New a11</a></h4></div>"
+				+ "<div class=\"featuredVendorArticleListVendors\"><div class=\"fn\">Parent a11,Child a11</div></div><div class=\"featuredVendorArticleListType\">Note a11</div>", body);
+			Assert.DoesNotContain("Old a11", body);
+			Assert.Contains("title=\"Old a11\"", Body("/a11-featured?fvalpi_" + module + "=2"));
+			Assert.DoesNotContain("Plain a11", Body("/a11-featured?fvalpi_" + module + "=3"));
+		}
+
+		[Fact]
+		public void CategoriesByArticleTypeLinkTheCategoriesHavingSuchArticlesOrTheChildrenOfCatid()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Guide a11')");
+			AddModulePage("/a11-typecats", "Article/ArticleTypeAssociatedCategoryList", "ArticleTypeAssociatedCategoryListArticleTypes", type.ToString(),
+				"ArticleTypeAssociatedCategoryListLandingPage", "/a11-list");
+			int parent = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Assays a11')", "@s", _siteId);
+			int child = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Blots a11')", "@s", _siteId);
+			int other = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Other a11')", "@s", _siteId);
+			_program.Sql("INSERT INTO CategoryParent (CategoryId, SubcategoryId) VALUES (@p, @c)", "@p", parent, "@c", child);
+			int article = Article("Guide article a11", type);
+			Link(article, ContentType.Category, parent);
+			Link(article, ContentType.Category, child);
+			Link(Article("Untyped a11"), ContentType.Category, other);
+
+			Assert.Contains("<ul><li><a href=\"/a11-list?catid=" + parent + "\" alt=\"Assays a11\">Assays a11</a></li><li><a href=\"/a11-list?catid=" + child + "\" alt=\"Blots a11\">Blots a11</a></li></ul>",
+				Body("/a11-typecats"));
+			Assert.Contains("<ul><li><a href=\"/a11-list?catid=" + child + "\" alt=\"Blots a11\">Blots a11</a></li></ul>", Body("/a11-typecats?catid=" + parent));
+		}
+
 		[Fact]
 		public void CitationsListsTheProductsRecentCitationsOnePageAtATime()
 		{

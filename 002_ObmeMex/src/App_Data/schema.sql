@@ -498,7 +498,17 @@ CREATE TABLE Article (
   SiteId INTEGER NOT NULL,
   TypeId INTEGER NOT NULL DEFAULT 0,
   Title TEXT,
-  Published INTEGER NOT NULL DEFAULT 1
+  SubTitle TEXT,
+  ShortTitle TEXT,
+  Summary TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  DatePublished TEXT,
+  ThumbnailImageCode TEXT,
+  ArticleTemplateId INTEGER,
+  IsArticleTemplate INTEGER NOT NULL DEFAULT 0,
+  OpenInNewWindow INTEGER NOT NULL DEFAULT 0,
+  IsExternal INTEGER NOT NULL DEFAULT 0,
+  ExternalUrlId INTEGER
 );
 
 CREATE TABLE ArticleType (
@@ -620,4 +630,41 @@ CREATE TABLE ContentMetadata (
   Keywords TEXT,
   Description TEXT,
   Title TEXT
+);
+
+-- A section of an article, on page PageNumber of it; TemplateSectionId: the article type template's section it fills.
+CREATE TABLE ArticleSection (
+  Id INTEGER PRIMARY KEY,
+  ArticleId INTEGER NOT NULL,
+  TemplateSectionId INTEGER,
+  PageNumber INTEGER NOT NULL DEFAULT 1,
+  Title TEXT,
+  HideWhenEmpty INTEGER NOT NULL DEFAULT 0,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+-- ResourceType: ResourceType enum number; Content: the HTML of a text resource.
+CREATE TABLE ArticleResource (
+  Id INTEGER PRIMARY KEY,
+  ArticleSectionId INTEGER NOT NULL,
+  ResourceType INTEGER NOT NULL DEFAULT 1,
+  Content TEXT,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ArticleResourceAttribute (
+  Id INTEGER PRIMARY KEY,
+  ArticleResourceId INTEGER NOT NULL,
+  ArticleResourceAttributeName TEXT NOT NULL,
+  ArticleResourceAttributeValue TEXT
+);
+
+-- A vote (1 to 5) on an article, or on one of its sections.
+CREATE TABLE ArticleRating (
+  Id INTEGER PRIMARY KEY,
+  ArticleId INTEGER NOT NULL,
+  ArticleSectionId INTEGER,
+  UserId INTEGER NOT NULL DEFAULT 0,
+  IP TEXT,
+  Rating INTEGER NOT NULL
 );

@@ -10,12 +10,12 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using MelraDex.Web.UI;
-using MelraDex.Core.Services;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
 using System.IO;
 using System.Globalization;
-using MelraDex.Core.Helpers;
+using VerticalPlatform.Core.Helpers;
 
 namespace ObmeMex.Modules.Article
 {

@@ -16,6 +16,28 @@ namespace VerticalPlatform.Core.Services
 
 		/// <summary>The trunk category above a category (itself when it is a trunk), following its first parent
 		/// link upwards; null when the category is unknown or no trunk is reached.</summary>
+		/// <summary>The categories under the category, at any depth.</summary>
+		public CategoryCollection GetAllChildCategoriesByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("WITH RECURSIVE tree(Id) AS (SELECT SubcategoryId FROM CategoryParent WHERE CategoryId = @id " +
+				"UNION SELECT p.SubcategoryId FROM CategoryParent p JOIN tree t ON p.CategoryId = t.Id) SELECT c.* FROM Category c JOIN tree t ON t.Id = c.Id ORDER BY c.Name", "@id", categoryId);
+		}
+
+		/// <summary>
+		/// Rows start..end (1-based), by name, of the site's enabled categories that have articles of the types ("1,2"),
+		/// only those in categoryIds ("3,4") unless it is empty; with TotalCount.
+		/// </summary>
+		public CategoryCollection GetCategories(int siteId, string articleTypeIds, string categoryIds, int start, int end)
+		{
+			const string Where = " FROM Category c WHERE c.SiteId = @site AND c.Enabled = 1 AND (IFNULL(@ids, '') = '' OR ',' || @ids || ',' LIKE '%,' || c.Id || ',%') " +
+				"AND EXISTS (SELECT 1 FROM ContentToContent l JOIN Article a ON a.Id = l.ContentId WHERE l.ContentType = @article AND l.AssociatedContentType = @category " +
+				"AND l.AssociatedContentId = c.Id AND ',' || @types || ',' LIKE '%,' || a.TypeId || ',%')";
+			object[] values = { "@site", siteId, "@ids", categoryIds, "@article", ContentType.Article, "@category", ContentType.Category, "@types", articleTypeIds, "@count", end - start + 1, "@skip", start - 1 };
+			CategoryCollection categories = Db.QueryInto<CategoryCollection, Category>("SELECT c.*" + Where + " ORDER BY c.Name, c.Id LIMIT @count OFFSET @skip", values);
+			categories.TotalCount = System.Convert.ToInt32(Db.Scalar("SELECT COUNT(*)" + Where, values));
+			return categories;
+		}
+
 		public Category GetTrunkCategory(int categoryId)
 		{
 			Category category = GetById(categoryId);

@@ -12,7 +12,7 @@ namespace VerticalPlatform.Core.Web.UI
 		}
 
 		/// <summary>The HTML fragment's text cut to at most maxLength characters (tags dropped), then the suffix; the fragment itself when it is short enough.</summary>
-		public static string TruncateHtml(string html, int maxLength, string suffix)
+		public static string TruncateHtml(this string html, int maxLength, string suffix)
 		{
 			string text = GetPureText(html);
 			return text.Length <= maxLength ? html : text.Substring(0, maxLength) + suffix;

@@ -1,0 +1,6 @@
+namespace VerticalPlatform.Core.Web.UI.Articles.Parameters
+{
+	public class RelatedCategoryRenderingParameters : RenderingParameters
+	{
+	}
+}
