@@ -18,13 +18,6 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Vendor>("SELECT * FROM Vendor WHERE Id = @id", "@id", vendorId);
 		}
 
-		/// <summary>The parent vendors of the vendors ("1,2") that have one.</summary>
-		public VendorCollection GetParentVendorsIfAvailable(string vendorIds)
-		{
-			return Db.QueryInto<VendorCollection, Vendor>("SELECT p.* FROM Vendor p WHERE p.Id IN (SELECT ParentVendorId FROM Vendor WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%') ORDER BY p.Name",
-				"@ids", vendorIds);
-		}
-
 		public Product GetProduct(int productId)
 		{
 			return Db.Single<Product>("SELECT * FROM Product WHERE Id = @id", "@id", productId);
