@@ -51,7 +51,7 @@ namespace ObmeMex.Tests
 		private int Product(string name, int vendor, int category)
 		{
 			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", name);
-			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", product, "@v", vendor);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", vendor);
 			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
 			return product;
 		}
@@ -119,6 +119,30 @@ namespace ObmeMex.Tests
 			Assert.Contains("<a href=\"/acme-pv10\" title=\"Acme Pv10\" rel=\"bookmark\">Acme Pv10</a>", body);
 			Match("<input class=\"osVendor\" id=\"chkVendorList_" + parent + "\" value=\"" + parent + "\" type=\"checkbox\" />[\\s\\S]*Benches and hoods", body);
 			Assert.DoesNotContain("Acme Europe Pv10", body);
+		}
+
+		[Fact]
+		public void RelatedProductsGridPagesTheManufacturersOtherProducts()
+		{
+			int page = AddPage("ProductRelated", "/related-pv10", "Related");
+			AddModule(page, "RelatedProduct", "RelatedProduct", "RelatedProductModulePageSize", "2");
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Bio Rel10')", "@s", _siteId);
+			int other = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Other Rel10')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kits Rel10')", "@s", _siteId);
+			int product = Product("Kit A Rel10", vendor, category);
+			foreach (string name in new[] { "Kit B Rel10", "Kit C Rel10", "Kit D Rel10" })
+				FixedUrl(ContentType.Product, Product(name, vendor, category), "/" + name.Replace(' ', '-'));
+			Product("Kit E Rel10", other, category);
+
+			string body = _program.Body("/related-pv10?pid=" + product + "&catid=" + category + "&vendor=" + vendor, Host);
+			Match("<a href=\"/Kit-B-Rel10\" class=\"url fn\">Kit B Rel10 from Bio Rel10</a>[\\s\\S]*<a href=\"/Kit-C-Rel10\" class=\"url fn\">Kit C Rel10 from Bio Rel10</a>", body);
+			Assert.DoesNotContain("Kit D Rel10", body);
+			Assert.DoesNotContain("Kit E Rel10", body);
+			Assert.Contains("title=\"Next Page\"", body);
+			body = _program.Body("/related-pv10?pid=" + product + "&catid=" + category + "&vendor=" + vendor + "&ppi=2", Host);
+			Assert.Contains("Kit D Rel10 from Bio Rel10", body);
+			Assert.DoesNotContain("Kit B Rel10", body);
 		}
 	}
 }

@@ -668,3 +668,21 @@ CREATE TABLE ArticleRating (
   IP TEXT,
   Rating INTEGER NOT NULL
 );
+
+-- LinkType, MultimediaType: enum numbers.
+CREATE TABLE MultimediaEntry (
+  Id INTEGER PRIMARY KEY,
+  Title TEXT,
+  MediaItemName TEXT,
+  ThumbnailImageLink TEXT,
+  TargetLink TEXT,
+  LinkType INTEGER NOT NULL DEFAULT 0,
+  MultimediaType INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductMultimediaItem (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  MultimediaEntryId INTEGER NOT NULL,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);

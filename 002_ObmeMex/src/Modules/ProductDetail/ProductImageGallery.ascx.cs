@@ -7,18 +7,18 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Services;
 using MelraDex.Web;
 using MelraDex.Web.UI;
-using MelraDex.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities;
 using System.IO;
 using System.Globalization;
-using MelraDex.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Collections;
 using System.Collections.Generic;
 using System.Text;
 using ObmeMex.Controls.Gallery;
-using MelraDex.Core.Helpers;
-using MelraDex.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Helpers;
+using VerticalPlatform.Core.Data.Entities.Parameters;
 
 namespace ObmeMex.Modules.ProductDetail
 {
@@ -67,8 +67,8 @@ namespace ObmeMex.Modules.ProductDetail
             }
         }
 
-        ProductService _productService = ServiceFactory.CreateService<MelraDex.Core.Services.ProductService>();
-        CategoryService _categoryService = ServiceFactory.CreateService<MelraDex.Core.Services.CategoryService>();
+        ProductService _productService = ServiceFactory.CreateService<VerticalPlatform.Core.Services.ProductService>();
+        CategoryService _categoryService = ServiceFactory.CreateService<VerticalPlatform.Core.Services.CategoryService>();
         MediaService _mediaService = ServiceFactory.CreateService<MediaService>();
         protected Literal productImageGalleryLiteral;
 

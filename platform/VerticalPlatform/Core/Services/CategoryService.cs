@@ -105,5 +105,17 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<CategoryCollection, Category>("SELECT DISTINCT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id JOIN ProductVendor pv ON pv.ProductId = l.ProductId " +
 				"WHERE pv.VendorId = @vendor AND NOT EXISTS (SELECT 1 FROM CategoryParent p WHERE p.CategoryId = c.Id) ORDER BY c.Name", "@vendor", vendorId);
 		}
+
+		/// <summary>The site's categories the product is placed in.</summary>
+		public CategoryCollection GetParentLeafCategoriesByProductId(int productId, int siteId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id WHERE l.ProductId = @id AND c.SiteId = @site ORDER BY c.Id", "@id", productId, "@site", siteId);
+		}
+
+		/// <summary>The parameters of that type of the listed categories ("1,2").</summary>
+		public CategoryParameterCollection GetMultipleCategoriesParamters(string categoryIds, ParameterType parameterType)
+		{
+			return Db.QueryInto<CategoryParameterCollection, CategoryParameter>("SELECT * FROM CategoryParameter WHERE ',' || @ids || ',' LIKE '%,' || CategoryId || ',%' AND ParameterType = @type", "@ids", categoryIds, "@type", parameterType);
+		}
 	}
 }

@@ -101,5 +101,16 @@ namespace VerticalPlatform.Core.Services
 		{
 			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "ct_{0}_{1}_{2}{3}{4}", productId, actionId, moduleInstanceId, isContactLink ? "_c" : string.Empty, isFeatured ? "_f" : string.Empty);
 		}
+
+		public ActionCollection GetActionsBySiteIdActionType(int siteId, ActionType actionType)
+		{
+			return Db.QueryInto<ActionCollection, Action>("SELECT * FROM Action WHERE SiteId = @siteId AND ActionType = @type ORDER BY Id", "@siteId", siteId, "@type", actionType);
+		}
+
+		/// <summary>The action offered for the first content item (most specific first) that offers one.</summary>
+		public ActionInformation GetActionInformation(Dictionary<ContentType, int> contents)
+		{
+			return GetActionContentInformation(contents, "1");
+		}
 	}
 }

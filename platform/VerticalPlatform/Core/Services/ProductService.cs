@@ -304,5 +304,81 @@ namespace VerticalPlatform.Core.Services
 		{
 			return true;
 		}
+
+		/// <summary>The product's heading: "name from manufacturer" (the name alone without one); empty when the product is unknown.</summary>
+		public string GetProductDetailHeaderContent(int productId, int categoryId)
+		{
+			Product product = GetProduct(productId);
+			if (product == null)
+			{
+				return string.Empty;
+			}
+
+			Vendor manufacturer = GetManufacturer(productId);
+			return manufacturer == null ? product.Name : product.Name + " from " + manufacturer.Name;
+		}
+
+		/// <summary>The product's page title: its heading, then the category's name when it has one.</summary>
+		public string GetProductSeoTagContent(int productId, int categoryId)
+		{
+			Category category = new CategoryService().GetById(categoryId);
+			string header = GetProductDetailHeaderContent(productId, categoryId);
+			return category == null || string.IsNullOrEmpty(header) ? header : header + " - " + category.Name;
+		}
+
+		/// <summary>The media items of the product's gallery, in their order.</summary>
+		public ProductMultimediaItemCollection GetMultimediaItems(int productId)
+		{
+			return Db.QueryInto<ProductMultimediaItemCollection, ProductMultimediaItem>("SELECT * FROM ProductMultimediaItem WHERE ProductId = @id ORDER BY SortOrder, Id", "@id", productId);
+		}
+
+		/// <summary>The media entries of the items, in the items' order (each with the item's sort order).</summary>
+		public MultimediaEntryCollection GetMultimediaEntries(ProductMultimediaItemCollection items)
+		{
+			var entries = new MultimediaEntryCollection();
+			foreach (ProductMultimediaItem item in items)
+			{
+				MultimediaEntry entry = Db.Single<MultimediaEntry>("SELECT * FROM MultimediaEntry WHERE Id = @id", "@id", item.MultimediaEntryId);
+				if (entry != null)
+				{
+					entry.SortOrder = item.SortOrder;
+					entries.Add(entry);
+				}
+			}
+
+			return entries;
+		}
+
+		/// <summary>One page (rows start..end, from 1) of the category's enabled products that the query's
+		/// conditions select, by name, with the count of all of them.</summary>
+		private static ProductCollection GetProductPage(string conditions, int start, int end, params object[] args)
+		{
+			string sql = "FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 AND " + conditions;
+			var page = new List<object>(args) { "@offset", start - 1, "@count", end - start + 1 };
+			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + sql + " ORDER BY p.Name, p.Id LIMIT @count OFFSET @offset", page.ToArray());
+			products.TotalCount = Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + sql, args));
+			return products;
+		}
+
+		/// <summary>The manufacturer's other products in the category; with leadEnabled true, only those it takes leads for.</summary>
+		public ProductCollection GetRelatedProducts(int categoryId, int manufacturerId, int productId, int start, int end, bool? leadEnabled, GeoLocation location)
+		{
+			return GetProductPage("p.Id <> @pid AND p.Id IN (SELECT ProductId FROM ProductVendor WHERE VendorId = @vendor AND IsManufacturer = 1 AND Enabled = 1 AND (@lead IS NULL OR LeadEnabled = @lead))",
+				start, end, "@cat", categoryId, "@pid", productId, "@vendor", manufacturerId, "@lead", leadEnabled);
+		}
+
+		/// <summary>The category's products of other manufacturers that offer the action (an enabled action content of the vendor).</summary>
+		public ProductCollection GetRelatedProductsForOtherVendors(int categoryId, int manufacturerId, int start, int end, int actionId)
+		{
+			return GetProductPage("p.Id IN (SELECT pv.ProductId FROM ProductVendor pv JOIN ActionContent a ON a.ContentType = @vendorType AND a.ContentId = pv.VendorId AND a.ActionId = @action AND a.Enabled = 1 " +
+				"WHERE pv.IsManufacturer = 1 AND pv.Enabled = 1 AND pv.VendorId <> @vendor)", start, end, "@cat", categoryId, "@vendor", manufacturerId, "@vendorType", ContentType.Vendor, "@action", actionId);
+		}
+
+		/// <summary>The category's products of all other manufacturers.</summary>
+		public ProductCollection GetAllRelatedProductsForOtherVendors(int categoryId, int productId, int manufacturerId, int start, int end)
+		{
+			return GetProductPage("p.Id <> @pid AND p.Id IN (SELECT ProductId FROM ProductVendor WHERE IsManufacturer = 1 AND Enabled = 1 AND VendorId <> @vendor)",
+				start, end, "@cat", categoryId, "@pid", productId, "@vendor", manufacturerId);
+		}
 	}
 }

@@ -26,5 +26,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Source = 409,
 		VendorLogo = 1001,
 		ProductDirectoryCategory = 1002,
+		ProductImage = 1003,
 	}
 }

@@ -7,5 +7,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		On = 1,
 		Inherit = 2,
 		Enabled = 1,
+		Display = 1,
+		ShowItem = 1,
+		Enable = 1,
 	}
 }

@@ -3,5 +3,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum LinkType
 	{
 		Popup = 1,
+		Regular = 2,
 	}
 }

@@ -62,5 +62,11 @@ namespace VerticalPlatform.Core.Data.Entities
 		VendorSummary = 1010,
 		VendorTopContent = 1011,
 		VendorProfileDisplaySettings = 1012,
+		ShowLargeImageInGalleryForProductInThisCategory = 1013,
+		MasterPageLMainLogoThumbnailSize = 1014,
+		ShowProductImage = 1015,
+		ProductAllActionsEnabled = 1016,
+		LeadFormTurnOffText = 1017,
+		LeadFormButtonText = 1018,
 	}
 }

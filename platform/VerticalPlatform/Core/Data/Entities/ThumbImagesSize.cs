@@ -7,5 +7,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Medium = 1,
 		_200X150 = 2,
 		Small = 3,
+		Large = 1001,
 	}
 }
