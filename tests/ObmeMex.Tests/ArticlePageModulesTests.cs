@@ -152,6 +152,24 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void RandomizedArticleListShowsTheArticlesLinkedToTheArticle()
+		{
+			AddModulePage("/a11-random", "Article/RandomizedArticleList", "RandomizedArticleListDisplaySettings", "1,4");
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Kind a11')");
+			int article = Article("Base a11");
+			int linked = Article("Linked a11", type);
+			FixedUrl(ContentType.Article, linked, "/linked-a11");
+			Link(article, ContentType.Article, linked);
+			Link(article, ContentType.Article, Article("Draft a11", type, enabled: false));
+			Article("Unlinked a11");
+
+			string body = Body("/a11-random?aid=" + article);
+			Assert.Contains("<ul class=\"articleList\"><li class=\"articleListRow module\"><h4 class=\"articleListTitle entry-title\"><a href=\"/linked-a11\" title=\"Linked a11\" rel=\"bookmark\">Linked a11</a></h4>"
+				+ "<div class=\"articleListType\">Kind a11</div></li></ul>", body);
+			Assert.Contains("No articles were found", Body("/a11-random?aid=" + linked));
+		}
+
+		[Fact]
 		public void CitationsListsTheProductsRecentCitationsOnePageAtATime()
 		{
 			int module = AddModulePage("/a11-citations", "Citations/Citations", "CitationsPageSize", "1", "CitationsSortBy", "PublishedDate", "CitationsSortOrder", "desc");

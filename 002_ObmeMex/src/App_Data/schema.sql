@@ -513,7 +513,8 @@ CREATE TABLE Article (
 
 CREATE TABLE ArticleType (
   Id INTEGER PRIMARY KEY,
-  ArticleTypeName TEXT
+  ArticleTypeName TEXT,
+  ContentBased INTEGER NOT NULL DEFAULT 0
 );
 
 -- MenuActionType: MenuActionType enum number.
@@ -685,4 +686,24 @@ CREATE TABLE ProductMultimediaItem (
   ProductId INTEGER NOT NULL,
   MultimediaEntryId INTEGER NOT NULL,
   SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+-- PageId: the page that shows articles of the template (NULL: any).
+CREATE TABLE ArticleTypeTemplate (
+  Id INTEGER PRIMARY KEY,
+  ArticleTypeId INTEGER NOT NULL,
+  Name TEXT,
+  PageId INTEGER
+);
+
+CREATE TABLE CustomProperty (
+  Id INTEGER PRIMARY KEY,
+  PropertyName TEXT
+);
+
+CREATE TABLE ArticleCustomProperty (
+  Id INTEGER PRIMARY KEY,
+  ArticleId INTEGER NOT NULL,
+  CustomPropertyId INTEGER NOT NULL,
+  CustomPropertyValue TEXT
 );

@@ -1,5 +1,7 @@
 using MelraDex.Web;
+using System.Linq;
 using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Data.Entities.Settings;
@@ -26,6 +28,46 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<ContentToContentCollection, ContentToContent>("SELECT * FROM ContentToContent WHERE ContentType = @ct AND AssociatedContentType = @act AND ContentId = @cid AND SiteId = @siteId ORDER BY SortOrder, Id",
 				"@ct", contentType, "@act", associatedContentType, "@cid", contentId, "@siteId", siteId);
+		}
+
+		/// <summary>The links from the content items ("1,2") of contentType to content of associatedContentType.</summary>
+		public ContentToContentCollection GetContentToContentCollection(ContentType associatedContentType, ContentType contentType, string contentIds)
+		{
+			return Db.QueryInto<ContentToContentCollection, ContentToContent>("SELECT * FROM ContentToContent WHERE ContentType = @ct AND AssociatedContentType = @act " +
+				"AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY SortOrder, Id", "@ct", contentType, "@act", associatedContentType, "@ids", contentIds);
+		}
+
+		/// <summary>The site's links from the content item to the associated content items ("1,2") of associatedContentType.</summary>
+		public ContentToContentCollection GetContentToContentCollection(ContentType contentType, int contentId, ContentType associatedContentType, string associatedContentIds, int siteId)
+		{
+			return Db.QueryInto<ContentToContentCollection, ContentToContent>("SELECT * FROM ContentToContent WHERE ContentType = @ct AND ContentId = @id AND AssociatedContentType = @act " +
+				"AND ',' || @ids || ',' LIKE '%,' || AssociatedContentId || ',%' AND SiteId = @site ORDER BY SortOrder, Id",
+				"@ct", contentType, "@id", contentId, "@act", associatedContentType, "@ids", associatedContentIds, "@site", siteId);
+		}
+
+		/// <summary>The site's links from the content items ("1,2") of contentType to products or vendors (associatedContentType), with them.</summary>
+		public ContentToContentInformationCollection GetContentToContentInformationCollection(ContentType associatedContentType, ContentType contentType, string contentIds, int siteId)
+		{
+			var productService = ServiceFactory.CreateService<ProductService>();
+			var information = new ContentToContentInformationCollection();
+			foreach (ContentToContent link in GetContentToContentCollection(associatedContentType, contentType, contentIds).Where(c => c.SiteId == siteId))
+			{
+				information.Add(new ContentToContentInformation
+				{
+					ContentToContent = link,
+					Product = associatedContentType == ContentType.Product ? productService.GetProduct(link.AssociatedContentId) : null,
+					Vendor = associatedContentType == ContentType.Vendor ? productService.GetVendor(link.AssociatedContentId) : null
+				});
+			}
+
+			return information;
+		}
+
+		/// <summary>The link's setting converted to T; T's default when the link has no such setting.</summary>
+		public T GetContentToContentSetting<T>(int contentToContentId, string settingName)
+		{
+			ContentToContentSetting setting = GetContentToContentSetting(contentToContentId, settingName);
+			return setting == null ? default(T) : (T)System.Convert.ChangeType(setting.SettingValue, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public ContentToContentSetting GetContentToContentSetting(int contentToContentId, string settingName)

@@ -67,6 +67,19 @@ namespace VerticalPlatform.Core.Services
 			return "~/Media/" + siteCode + "/Styles/";
 		}
 
+		/// <summary>The URL of an image by its code in one size ({code}_{size}.jpg); empty when the file is not there.</summary>
+		public string GetContentImage(Site site, ContentType contentType, string imageCode, ThumbImagesSize size)
+		{
+			return GetContentImage(site, contentType, imageCode + "_" + size + ".jpg");
+		}
+
+		/// <summary>The URL of an article list image by its code in a custom size ({code}_{size}.jpg, size as "120x90" or a ThumbImagesSize number).</summary>
+		public string GetArticleListCustomSizeImage(Site site, ContentType contentType, string imageCode, string size)
+		{
+			int number;
+			return GetContentImage(site, contentType, imageCode + "_" + (int.TryParse(size, out number) ? ((ThumbImagesSize)number).ToString() : size) + ".jpg");
+		}
+
 		/// <summary>The file name of a content item's image in one size: {id}_{size}.jpg.</summary>
 		public string GetContentImageFileName(int contentId, ThumbImagesSize size)
 		{

@@ -71,6 +71,14 @@ namespace VerticalPlatform.Core.Web
 			return GenerateNavigateUrl(contentType, contentId, parameters, siteId);
 		}
 
+		/// <summary>The absolute URL (http://{primary host name of its site}{fixed URL}) of content of any site; null when it has no URL.</summary>
+		public static string GenerateFullNavigateUrl(ContentType contentType, int contentId, StringDictionary parameters)
+		{
+			FixedUrl fixedUrl = Db.Single<FixedUrl>("SELECT * FROM FixedUrl WHERE ContentType = @type AND ContentId = @id ORDER BY Id LIMIT 1", "@type", contentType, "@id", contentId);
+			object host = fixedUrl == null ? null : Db.Scalar("SELECT HttpAliasName FROM HttpAlias WHERE SiteId = @site ORDER BY IsPrimary DESC, Id LIMIT 1", "@site", fixedUrl.SiteId);
+			return host == null ? null : "http://" + host + AppendParametersToUrl(fixedUrl.Url, parameters);
+		}
+
 		public static string GenerateNavigateUrlFromFixedUrl(string fixedUrl, StringDictionary parameters, int siteId)
 		{
 			return AppendParametersToUrl(fixedUrl, parameters);

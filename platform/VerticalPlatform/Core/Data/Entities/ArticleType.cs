@@ -5,5 +5,8 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public string ArticleTypeName { get; set; }
+
+		/// <summary>Articles of the type are shown on the page of the content they are linked to.</summary>
+		public bool ContentBased { get; set; }
 	}
 }

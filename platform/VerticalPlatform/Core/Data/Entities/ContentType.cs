@@ -23,6 +23,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		ForumPage = 406,
 		SearchOption = 407,
 		Author = 408,
+		Content = 410,
 		Source = 409,
 		VendorLogo = 1001,
 		ProductDirectoryCategory = 1002,

@@ -68,5 +68,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		ProductAllActionsEnabled = 1016,
 		LeadFormTurnOffText = 1017,
 		LeadFormButtonText = 1018,
+		ArticleCreatedDateFormat = 1101,
+		DateFormat = 1101,
 	}
 }

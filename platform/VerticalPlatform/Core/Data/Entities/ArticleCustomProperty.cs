@@ -1,0 +1,11 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>An article's value of a custom property.</summary>
+	public class ArticleCustomProperty
+	{
+		public int Id { get; set; }
+		public int ArticleId { get; set; }
+		public int CustomPropertyId { get; set; }
+		public string CustomPropertyValue { get; set; }
+	}
+}
