@@ -954,7 +954,7 @@ namespace ObmeMex
         /// <param name="productId"></param>
         /// <param name="vendorId"></param>
         /// <returns></returns>
-        internal static string GetReviewTypeListUrl(int? productId, int? vendorId)
+        internal static string GetReviewTypeListUrl(int? productId = null, int? vendorId = null)
         {
             StringDictionary finalStringDict = new StringDictionary();
 

@@ -3,7 +3,8 @@
 
 Serves POST /{index}/_search on the port of the ElasticSearchServerUrl environment variable. The index
 is a site's Code; its documents are built on every request from the site database (env OBMEMEX_DB),
-as the platform's indexer would: one document per enabled product placed in a category of that site.
+as the platform's indexer would: one document per enabled product placed in a category of that site; the
+index "{Code}-sitesearch" holds the site's articles, categories, products, vendors and forum threads (site search).
 Evaluates the part of the query language the service sends: function_score (field_value_factor,
 score_mode/boost_mode sum), bool (must, filter, should, must_not), match_all, multi_match
 (cross_fields, operator and), term, terms, exists; min_score, sort, from/size and terms aggregations.
@@ -15,8 +16,11 @@ import sqlite3
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlparse
 
+CATEGORY = 3  # ContentType.Category
 PRODUCT = 4  # ContentType.Product
+VENDOR = 5  # ContentType.Vendor
 ARTICLE = 6  # ContentType.Article
+FORUM_THREAD = 8  # ContentType.ForumThread
 
 
 def rows(db, sql, *args):
@@ -61,6 +65,46 @@ def build_documents(index):
                     "specificationId": s["Id"], "specTypeId": s["SpecificationTypeId"], "value": s["SpecificationValue"],
                     "enabled": bool(s["Enabled"]), "displayOptions": s["DisplayOptions"]}
             docs.append(doc)
+        return docs
+    finally:
+        db.close()
+
+
+def build_site_documents(index):
+    """The site-search index ("{code}-sitesearch"): one document per enabled article, category, product, vendor
+    and forum thread of the site, with its name, text, fixed URL and (articles) type and date."""
+    db = sqlite3.connect(os.environ["OBMEMEX_DB"])
+    db.row_factory = sqlite3.Row
+    try:
+        site = rows(db, "SELECT Id FROM Site WHERE lower(Code) = lower(?)", index)
+        if not site:
+            return []
+        sid = site[0]["Id"]
+        urls = {(r["ContentType"], r["ContentId"]): r["Url"] for r in rows(db, "SELECT * FROM FixedUrl WHERE SiteId = ? ORDER BY Id DESC", sid)}
+        queries = [
+            (ARTICLE, "Article", "SELECT a.Id, a.Title AS Name, a.Summary AS Text, a.ThumbnailImageCode IS NOT NULL AS HasImage, a.TypeId AS ArticleTypeId, "
+                      "t.ArticleTypeName, a.DatePublished AS PublishedDate, (SELECT group_concat(AssociatedContentId) FROM ContentToContent c WHERE c.ContentType = 6 "
+                      "AND c.ContentId = a.Id AND c.AssociatedContentType = 5) AS Vendors FROM Article a LEFT JOIN ArticleType t ON t.Id = a.TypeId "
+                      "WHERE a.SiteId = ? AND a.Enabled = 1"),
+            (CATEGORY, "Category", "SELECT Id, Name, Description AS Text, HasImage FROM Category WHERE SiteId = ? AND Enabled = 1"),
+            (PRODUCT, "Product", "SELECT p.Id, p.Name, p.Keywords AS Text, p.HasImage, (SELECT group_concat(VendorId) FROM ProductVendor v WHERE v.ProductId = p.Id "
+                      "AND v.Enabled = 1) AS Vendors FROM Product p WHERE p.SiteId = ? AND p.Enabled = 1"),
+            (VENDOR, "Vendor", "SELECT Id, Name, Description AS Text, HasImage, Id AS Vendors FROM Vendor WHERE SiteId = ? AND Enabled = 1"),
+            (FORUM_THREAD, "ForumThread", "SELECT h.Id, h.Title AS Name FROM ForumThread h JOIN ForumTopic t ON t.Id = h.ForumTopicId "
+                           "WHERE t.SiteId = ? AND h.Enabled = 1"),
+        ]
+        docs = []
+        for number, name, sql in queries:
+            for r in rows(db, sql, sid):
+                keys = r.keys()
+                docs.append({
+                    "contentType": name, "contentId": r["Id"], "name": r["Name"], "text": r["Text"] if "Text" in keys else None,
+                    "fixedUrl": urls.get((number, r["Id"])), "hasImage": bool(r["HasImage"]) if "HasImage" in keys else False,
+                    "articleTypeId": r["ArticleTypeId"] if "ArticleTypeId" in keys else None,
+                    "articleTypeName": r["ArticleTypeName"] if "ArticleTypeName" in keys else None,
+                    "publishedDate": r["PublishedDate"] if "PublishedDate" in keys else None,
+                    "vendors": [int(v) for v in str(r["Vendors"]).split(",")] if "Vendors" in keys and r["Vendors"] is not None else [],
+                })
         return docs
     finally:
         db.close()
@@ -179,7 +223,8 @@ class Handler(BaseHTTPRequestHandler):
     def do_POST(self):
         index = urlparse(self.path).path.strip("/").split("/")[0]
         request = json.loads(self.rfile.read(int(self.headers["Content-Length"])))
-        data = json.dumps(search(build_documents(index), request)).encode()
+        docs = build_site_documents(index[:-len("-sitesearch")]) if index.endswith("-sitesearch") else build_documents(index)
+        data = json.dumps(search(docs, request)).encode()
         self.send_response(200)
         self.send_header("Content-Type", "application/json")
         self.send_header("Content-Length", str(len(data)))

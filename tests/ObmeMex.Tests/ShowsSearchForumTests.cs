@@ -123,5 +123,49 @@ protected override void OnInit(System.EventArgs e) {
 				Remove(host);
 			}
 		}
+
+		[Fact]
+		public void SiteSearchShowsIndexAndSqlResultsWithHeaderNotifierAndSpecialisedLinks()
+		{
+			int page = AddPage("SearchResults", "/search-sh9", "Search");
+			AddModule(page, "ContentSearch", "SearchHeader", "SearchHeaderDisplayCount", "True", "EnableNoSearchPerformedMessage", "True", "NoSearchPerformedMessage", "Type a search term");
+			int articles = AddModule(page, "ContentSearch", "ElasticSearchResult", "ElasticSearchResultContentType", "6", "ElasticSearchNumberOfResults", "1", "ElasticSearchTotalResults", "5", "SearchHeaderLinkText", "Articles");
+			AddModule(page, "ContentSearch", "ElasticSearchResult", "ElasticSearchResultContentType", "3", "ShowDefaultElasticSearchResultTitle", "True");
+			int products = AddModule(page, "ContentSearch", "SearchResult", "SearchResultContentType", "4");
+			AddModule(page, "ContentSearch", "VendorSearchNotifier");
+			int type = _program.Sql("INSERT INTO ArticleType (SiteId, ArticleTypeName) VALUES (@s, 'Guide')", "@s", _siteId);
+			int guide = _program.Sql("INSERT INTO Article (SiteId, TypeId, Title, Summary, DatePublished) VALUES (@s, @t, 'Kinase guide', 'All about kinase assays', '2026-01-02')", "@s", _siteId, "@t", type);
+			int review = _program.Sql("INSERT INTO Article (SiteId, TypeId, Title, DatePublished) VALUES (@s, @t, 'Kinase review', '2026-01-01')", "@s", _siteId, "@t", type);
+			_program.Sql("INSERT INTO Article (SiteId, TypeId, Title, Enabled) VALUES (@s, @t, 'Kinase draft', 0)", "@s", _siteId, "@t", type);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kinase antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Kinase kit')", "@s", _siteId);
+			_program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Buffer')", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Kinase Corp')", "@s", _siteId);
+			FixedUrl(ContentType.Article, guide, "/a/guide");
+			FixedUrl(ContentType.Article, review, "/a/review");
+			FixedUrl(ContentType.Category, category, "/c/kinase");
+
+			string body = Body("/search-sh9?search=kinase");
+			Match("<li><a title=\"All \\(4\\)\" href=\"#All\">All \\(4\\)\\s*</a></li><li><a title=\"Articles \\(2\\)\" href=\"#" + articles + "-Articles\">", body);
+			Assert.Contains("<a name=\"" + articles + "-Articles\" class=\"searchResultPlaceHolder\"></a>", body);
+			Match("(?s)<div class=\"searchResults\"><ul>\\s*<li>[^/]*<a href=\"/a/guide\">Kinase guide</a>.*?</ul><input [^>]*value=\"More...\"[^>]*/><ul style=\"display:none\">\\s*<li>[^/]*<a href=\"/a/review\">Kinase review</a>", body);
+			Assert.DoesNotContain("Kinase draft", body);
+			Assert.Contains("<a href=\"/c/kinase?search=kinase\">Kinase antibodies</a>", body);
+			Match("Product Search Results for &quot;kinase&quot;\\s*</h2><ul>\\s*<li><a href>Kinase kit</a></li>\\s*</ul>", body);
+			Assert.DoesNotContain("Buffer", body);
+			Assert.Contains("#" + products + "-Product", body);
+			Assert.Contains("Filter search results by the company, Kinase Corp.", body);
+			Assert.Contains("id=\"vendor_" + vendor + "\"", body);
+
+			body = Body("/search-sh9");
+			Assert.Contains("Type a search term", body);
+			body = Body("/search-sh9?search=nothingmatches");
+			Assert.Contains("Your search terms and filters produced no results.", body);
+
+			int links = AddPage("Specialised", "/special-sh9", "Specialised");
+			AddModule(links, "ContentSearch", "SpecializedSearches", "SpecializedSearchCategories", category + ":Kinase finder,99999:Gone", "SpecializedSearchCategoryModuleDescription", "Find fast");
+			body = Body("/special-sh9");
+			Match("<p>\\s*Find fast\\s*</p><ul class=\"specialized_search\">\\s*<li>\\s*<a href=\"/c/kinase\" title=\"Kinase finder\">Kinase finder</a>\\s*</li>\\s*</ul>", body);
+		}
 	}
 }

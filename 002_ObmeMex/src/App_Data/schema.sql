@@ -125,7 +125,9 @@ CREATE TABLE Category (
   Type INTEGER NOT NULL DEFAULT 0,
   MatrixType INTEGER NOT NULL DEFAULT 0,
   UrlId INTEGER,
-  Hidden INTEGER NOT NULL DEFAULT 0
+  Hidden INTEGER NOT NULL DEFAULT 0,
+  Description TEXT,
+  HasImage INTEGER NOT NULL DEFAULT 0
 );
 
 -- Category hierarchy links: CategoryId is a parent of SubcategoryId.
@@ -290,12 +292,15 @@ CREATE TABLE Url (
 
 CREATE TABLE ForumTopic (
   Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL DEFAULT 0,
   Title TEXT
 );
 
 CREATE TABLE ForumThread (
   Id INTEGER PRIMARY KEY,
-  Title TEXT
+  ForumTopicId INTEGER NOT NULL DEFAULT 0,
+  Title TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE ForumThreadPost (
@@ -513,6 +518,7 @@ CREATE TABLE Article (
 
 CREATE TABLE ArticleType (
   Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL DEFAULT 0,
   ArticleTypeName TEXT,
   ContentBased INTEGER NOT NULL DEFAULT 0
 );
@@ -641,7 +647,8 @@ CREATE TABLE ArticleSection (
   PageNumber INTEGER NOT NULL DEFAULT 1,
   Title TEXT,
   HideWhenEmpty INTEGER NOT NULL DEFAULT 0,
-  SortOrder INTEGER NOT NULL DEFAULT 0
+  SortOrder INTEGER NOT NULL DEFAULT 0,
+  CssClass TEXT
 );
 
 -- ResourceType: ResourceType enum number; Content: the HTML of a text resource.
@@ -698,7 +705,8 @@ CREATE TABLE ArticleTypeTemplate (
 
 CREATE TABLE CustomProperty (
   Id INTEGER PRIMARY KEY,
-  PropertyName TEXT
+  PropertyName TEXT,
+  SiteId INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ArticleCustomProperty (

@@ -44,3 +44,18 @@ namespace MelraDex.Web.Services
 namespace MelraDex.Web.UI.Pages
 {
 }
+namespace VerticalPlatform.Core.Constants
+{
+}
+namespace VerticalPlatform.Core.Controls
+{
+}
+namespace MelraDex.Web.Data.Entities
+{
+}
+namespace MelraDex.Web.Data.CompositeEntities
+{
+}
+namespace MelraDex.Web.UI.Controls
+{
+}

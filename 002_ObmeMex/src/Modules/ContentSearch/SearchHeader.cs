@@ -129,10 +129,10 @@ namespace ObmeMex.Modules.ContentSearch
                         }
                         else
                         {
-                            // The no-search-performed message is chosen only when a search term is
+                            // The no-search-performed message is chosen only when no search term is
                             // present and the setting is enabled. Both messages fall back to the
                             // same default text.
-                            if (!string.IsNullOrEmpty(Request.QueryString["search"]) && _noSearchPerformedSettingEnabled == "True")
+                            if (string.IsNullOrEmpty(Request.QueryString["search"]) && _noSearchPerformedSettingEnabled == "True")
                             {
                                 RenderNoSearchPerformedMessage(htmlWriter);
                             }

@@ -251,9 +251,10 @@ namespace ObmeMex.Modules.ContentSearch
         private void RenderArticleResults(ArticleCollection articles, HtmlTextWriter htmlWriter)
         {
             _isSearchResultsExist = true;
+            _resultCount += articles.Count;
 
             FilteredSearchResultCollection searchResults = new FilteredSearchResultCollection();
-            foreach (Article article in articles)
+            foreach (var article in articles)
             {
                 FilteredSearchResult searchResult = new FilteredSearchResult();
                 searchResult.ContentType = ContentType.Article;

@@ -67,6 +67,11 @@ namespace MelraDex.Web.UI
 			return GetSetting(settingName, defaultValue);
 		}
 
+		public string GetSettingValue(string settingName)
+		{
+			return GetSetting(settingName);
+		}
+
 		/// <summary>The setting converted to T; defaultValue when it is missing or does not convert.</summary>
 		public T GetSetting<T>(string settingName, T defaultValue)
 		{
@@ -85,6 +90,12 @@ namespace MelraDex.Web.UI
 		public int PageId
 		{
 			get { return SiteContext.Current.CurrentPage.Id; }
+		}
+
+		/// <summary>The setting as a bool; false when it is missing or not a bool.</summary>
+		public bool GetBooleanSetting(string settingName)
+		{
+			return GetBooleanSetting(settingName, false);
 		}
 
 		public bool GetBooleanSetting(string settingName, bool defaultValue)

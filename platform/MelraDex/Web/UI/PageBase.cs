@@ -7,8 +7,12 @@ namespace MelraDex.Web.UI
 	{
 		public event EventHandler PageRendered;
 
+		/// <summary>Raised when the page's modules have loaded (before the page is prepared for rendering).</summary>
+		public event EventHandler PageLoadCompleted;
+
 		protected virtual void OnPageLoadCompleted(EventArgs e)
 		{
+			PageLoadCompleted?.Invoke(this, e);
 		}
 
 		protected virtual void OnPageRendered(EventArgs e)

@@ -6,6 +6,12 @@ namespace VerticalPlatform.Core.Helpers
 	/// <summary>Display texts of enum members.</summary>
 	public static class EnumHelper
 	{
+		/// <summary>A content type's name in words ("ProductDirectory": "Product Directory").</summary>
+		public static string GetContentTypeName(VerticalPlatform.Core.Data.Entities.ContentType contentType)
+		{
+			return Regex.Replace(contentType.ToString(), "(?<=[a-z])(?=[A-Z])", " ");
+		}
+
 		/// <summary>The item's heading: its name in words without the "Author" prefix ("AuthorAboutAuthor": "About Author").</summary>
 		public static string AuthorDisplaySettings(AuthorDataItem item)
 		{

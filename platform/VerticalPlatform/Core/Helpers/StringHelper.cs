@@ -25,6 +25,12 @@ namespace VerticalPlatform.Core.Helpers
 			return string.Concat(words.Select((w, i) => i == 0 ? w.ToLowerInvariant() : char.ToUpperInvariant(w[0]) + w.Substring(1).ToLowerInvariant()));
 		}
 
+		/// <summary>The text with its HTML tags removed.</summary>
+		public static string RemoveHtmlTags(string text)
+		{
+			return string.IsNullOrEmpty(text) ? text : Regex.Replace(text, @"<[^>]*>", string.Empty);
+		}
+
 		/// <summary>The text cut to at most maxLength characters.</summary>
 		public static string Truncate(string text, int maxLength)
 		{

@@ -1,4 +1,6 @@
 using VerticalPlatform.Core.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.Entities;
@@ -12,6 +14,12 @@ namespace VerticalPlatform.Core.Services
 		public Category GetById(int categoryId)
 		{
 			return Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", categoryId);
+		}
+
+		/// <summary>The categories listed ("1,2") by id.</summary>
+		public Dictionary<int, Category> GetCategories(string categoryIds)
+		{
+			return Db.Query<Category>("SELECT * FROM Category WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%'", "@ids", categoryIds).ToDictionary(c => c.Id);
 		}
 
 		/// <summary>The trunk category above a category (itself when it is a trunk), following its first parent

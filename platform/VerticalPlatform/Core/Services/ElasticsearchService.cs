@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;
@@ -48,15 +49,120 @@ namespace VerticalPlatform.Core.Services
 			return Post(request.Index, CategoryProductQueryBuilder.Featured(request, vendorIds));
 		}
 
+		public List<SiteSearchCommonResultDocument> SearchSiteWideFilteredArticles(SiteSearchInformation request)
+		{
+			return SiteSearch(request, "Article").Select(h => h.Item1).ToList();
+		}
+
+		/// <summary>The article hits grouped by article type, the groups in the order of their best hit.</summary>
+		public SiteSearchArticleResultDocument SearchSiteWideFilteredArticlesWithGroup(SiteSearchInformation request)
+		{
+			var result = new SiteSearchArticleResultDocument();
+			foreach (var group in SiteSearch(request, "Article").GroupBy(h => (int?)h.Item2["articleTypeId"] ?? 0))
+			{
+				result.ArticleTypes.Add(new SiteSearchArticleTypeResultDocument
+				{
+					ArticleTypeId = group.Key,
+					ArticleTypeName = (string)group.First().Item2["articleTypeName"],
+					Articles = group.Select(h => h.Item1).ToList(),
+				});
+			}
+
+			return result;
+		}
+
+		public SiteSearchCategoryResultDocument SearchSiteWideFilteredCategories(SiteSearchInformation request)
+		{
+			return new SiteSearchCategoryResultDocument { Categories = SiteSearch(request, "Category").Select(h => h.Item1).ToList() };
+		}
+
+		public SiteSearchCategoryResultDocument SearchSiteWideFilteredCategoriesForAllContent(SiteSearchInformation request)
+		{
+			return SearchSiteWideFilteredCategories(request);
+		}
+
+		public SiteSearchProductResultDocument SearchSiteWideFilteredProducts(SiteSearchInformation request)
+		{
+			return new SiteSearchProductResultDocument { Products = SiteSearch(request, "Product").Select(h => h.Item1).ToList() };
+		}
+
+		public SiteSearchVendorResultDocument SearchSiteWideFilteredVendors(SiteSearchInformation request)
+		{
+			return new SiteSearchVendorResultDocument { Vendors = SiteSearch(request, "Vendor").Select(h => h.Item1).ToList() };
+		}
+
+		public SiteSearchForumThreadResultDocument SearchSiteWideFilteredForumThreads(SiteSearchInformation request)
+		{
+			return new SiteSearchForumThreadResultDocument { ForumThreads = SiteSearch(request, "ForumThread").Select(h => h.Item1).ToList() };
+		}
+
+		/// <summary>Article, product, vendor and forum thread hits together (categories are searched on their own).</summary>
+		public SiteSearchAllResultListDocument SearchSiteWideFilteredAllContent(SiteSearchInformation request)
+		{
+			var result = new SiteSearchAllResultListDocument();
+			result.ResultList.AddRange(SiteSearch(request, "Article", "Product", "Vendor", "ForumThread").Select(h => new SiteSearchAllResultDocument
+			{
+				ContentType = (string)h.Item2["contentType"],
+				ArticleTypeName = (string)h.Item2["articleTypeName"],
+				CommonResult = h.Item1,
+			}));
+			return result;
+		}
+
+		/// <summary>Searches the site's site-search index ("{index}-sitesearch") for the text among the content types, filtered by the
+		/// request's article types and vendors, by relevance or newest first; each hit with its source document.</summary>
+		private static List<Tuple<SiteSearchCommonResultDocument, JObject>> SiteSearch(SiteSearchInformation request, params string[] contentTypes)
+		{
+			var filters = new JArray(new JObject(new JProperty("terms", new JObject(new JProperty("contentType", new JArray(contentTypes))))));
+			if (request.ArticleTypes != null && request.ArticleTypes.Count > 0)
+			{
+				filters.Add(new JObject(new JProperty("terms", new JObject(new JProperty("articleTypeId", new JArray(request.ArticleTypes.Select(t => t.Id)))))));
+			}
+
+			if (!string.IsNullOrEmpty(request.VendorIds))
+			{
+				filters.Add(new JObject(new JProperty("terms", new JObject(new JProperty("vendors", new JArray(request.VendorIds.Split(',').Select(int.Parse)))))));
+			}
+
+			string sortBy = string.IsNullOrEmpty(request.SortBy) ? "_score" : request.SortBy;
+			var body = new JObject(
+				new JProperty("query", new JObject(new JProperty("bool", new JObject(
+					new JProperty("must", new JArray(new JObject(new JProperty("multi_match", new JObject(
+						new JProperty("query", request.SearchText ?? string.Empty), new JProperty("type", "cross_fields"), new JProperty("operator", "and"),
+						new JProperty("fields", new JArray("name^3", "text"))))))),
+					new JProperty("filter", filters))))),
+				new JProperty("sort", new JArray(new JObject(new JProperty(sortBy, new JObject(new JProperty("order", "desc")))))),
+				new JProperty("from", 0),
+				new JProperty("size", request.Size));
+			JObject answer = JObject.Parse(PostText(request.Index + "-sitesearch", body));
+			return answer["hits"]["hits"].Select(hit =>
+			{
+				var source = (JObject)hit["_source"];
+				return Tuple.Create(new SiteSearchCommonResultDocument
+				{
+					Id = (int)source["contentId"],
+					ContentName = (string)source["name"],
+					FixedUrl = (string)source["fixedUrl"],
+					HasImage = (bool?)source["hasImage"] ?? false,
+					Synopsis = (string)source["text"],
+					Score = (double?)hit["_score"] ?? 0,
+				}, source);
+			}).ToList();
+		}
+
 		private static CategoryProductResultDocument Post(string index, JObject body)
+		{
+			return JsonConvert.DeserializeObject<CategoryProductResultDocument>(PostText(index, body));
+		}
+
+		private static string PostText(string index, JObject body)
 		{
 			string serverUrl = Environment.GetEnvironmentVariable("ElasticSearchServerUrl") ?? ConfigurationManager.AppSettings["ElasticSearchServerUrl"];
 			using (var client = new WebClient())
 			{
 				client.Encoding = Encoding.UTF8;
 				client.Headers[HttpRequestHeader.ContentType] = "application/json";
-				string answer = client.UploadString(serverUrl.TrimEnd('/') + "/" + index.ToLowerInvariant() + "/_search", body.ToString(Formatting.None));
-				return JsonConvert.DeserializeObject<CategoryProductResultDocument>(answer);
+				return client.UploadString(serverUrl.TrimEnd('/') + "/" + index.ToLowerInvariant() + "/_search", body.ToString(Formatting.None));
 			}
 		}
 	}

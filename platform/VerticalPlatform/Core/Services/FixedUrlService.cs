@@ -1,4 +1,5 @@
 using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.Entities;
 
 namespace VerticalPlatform.Core.Services
@@ -9,6 +10,13 @@ namespace VerticalPlatform.Core.Services
 		public FixedUrl GetFixedUrl(ContentType contentType, int contentId)
 		{
 			return Db.Single<FixedUrl>("SELECT * FROM FixedUrl WHERE ContentType = @type AND ContentId = @id ORDER BY Id LIMIT 1", "@type", contentType, "@id", contentId);
+		}
+
+		/// <summary>The fixed URLs of the items whose ids are listed ("1,2,3").</summary>
+		public FixedUrlCollection GetFixedUrls(ContentType contentType, string contentIds)
+		{
+			return Db.QueryInto<FixedUrlCollection, FixedUrl>("SELECT * FROM FixedUrl WHERE ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id",
+				"@type", contentType, "@ids", contentIds);
 		}
 	}
 }

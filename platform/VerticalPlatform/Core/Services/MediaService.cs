@@ -20,6 +20,12 @@ namespace VerticalPlatform.Core.Services
 			return System.IO.File.Exists(HostingEnvironment.MapPath(url)) ? url : string.Empty;
 		}
 
+		/// <summary>The URL of a content type's default image (default.jpg in its media folder); empty when the file is not there.</summary>
+		public string GetDefaultContentImage(Site site, ContentType contentType)
+		{
+			return GetContentImage(site, contentType, "default.jpg");
+		}
+
 		/// <summary>The app-relative path of a site's public document; empty when the file is not there.</summary>
 		public string GetAppRelativePublicSiteDocumentPath(string siteCode, string fileName)
 		{

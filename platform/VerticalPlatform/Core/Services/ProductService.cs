@@ -228,6 +228,59 @@ namespace VerticalPlatform.Core.Services
 
 		/// <summary>The ShowRequestInformationLink parameter of the product, else the vendor, else the category,
 		/// else the site, is On.</summary>
+		public SpecificationTypeCollection GetSpecificationTypeBySiteId(int siteId)
+		{
+			return Db.QueryInto<SpecificationTypeCollection, SpecificationType>("SELECT * FROM SpecificationType WHERE Enabled = 1 ORDER BY Id");
+		}
+
+		/// <summary>The vendors listed ("1,2") by id.</summary>
+		public Dictionary<int, Vendor> GetVendors(string vendorIds)
+		{
+			return GetVendorsByIds(vendorIds).ToDictionary(v => v.Id);
+		}
+
+		/// <summary>The enabled vendors listed ("1,2") whose tabbed profile is active.</summary>
+		public VendorCollection GetVendorsWithEnabledTabProfiles(string vendorIds)
+		{
+			var vendors = new VendorCollection();
+			vendors.AddRange(GetVendorsByIds(vendorIds).Where(v => v.Enabled && IsTabbedVendorProfileActive(v.Id)).OrderBy(v => v.Name));
+			return vendors;
+		}
+
+		/// <summary>The enabled vendors with an active tabbed profile among those listed ("1,2"), their parents and their children.</summary>
+		public VendorCollection GetAvailableParentAndChildVendorsWithTabbedProfile(string vendorIds)
+		{
+			var vendors = new VendorCollection();
+			vendors.AddRange(Db.Query<Vendor>("SELECT * FROM Vendor WHERE Enabled = 1 AND (',' || @ids || ',' LIKE '%,' || Id || ',%' OR ',' || @ids || ',' LIKE '%,' || ParentVendorId || ',%' " +
+				"OR Id IN (SELECT ParentVendorId FROM Vendor WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%')) ORDER BY Name", "@ids", vendorIds).Where(v => IsTabbedVendorProfileActive(v.Id)));
+			return vendors;
+		}
+
+		/// <summary>The vendors listed ("1,2"), each under its top-level vendor (itself when it has no parent): top-level vendor to its listed children.</summary>
+		public Dictionary<Vendor, VendorCollection> GetChildVendorsOrganizedByParentVendor(string vendorIds)
+		{
+			var organized = new Dictionary<Vendor, VendorCollection>();
+			var parents = new Dictionary<int, Vendor>();
+			foreach (Vendor vendor in GetVendorsByIds(vendorIds))
+			{
+				int parentId = vendor.ParentVendorId ?? vendor.Id;
+				Vendor parent;
+				if (!parents.TryGetValue(parentId, out parent))
+				{
+					parent = parentId == vendor.Id ? vendor : GetVendor(parentId);
+					parents[parentId] = parent;
+					organized[parent] = new VendorCollection();
+				}
+
+				if (vendor.Id != parentId)
+				{
+					organized[parent].Add(vendor);
+				}
+			}
+
+			return organized;
+		}
+
 		public bool ShowRequestInformationLink(int siteId, int vendorId, int productId, int categoryId)
 		{
 			object value = Db.Scalar("SELECT ParameterValue FROM ProductParameter WHERE ProductId = @p AND ParameterType = @t", "@p", productId, "@t", ParameterType.ShowRequestInformationLink)

@@ -12,6 +12,12 @@ namespace VerticalPlatform.Core.Web
 	/// with query parameters appended; null when the page or content has no URL.</summary>
 	public static class UrlProvider
 	{
+		/// <summary>The click-tracking URL of a stored external URL (ExternalLink.aspx records the click and redirects).</summary>
+		public static string GetExternalUrl(int urlId, int? vendorId, int siteId)
+		{
+			return VirtualPathUtility.ToAbsolute("~/ExternalLink.aspx?uid=" + urlId + (vendorId.HasValue ? "&vendor=" + vendorId.Value : string.Empty));
+		}
+
 		public static string GenerateHomepageUrl()
 		{
 			return "/";

@@ -11,5 +11,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Title { get; set; }
 		public bool HideWhenEmpty { get; set; }
 		public int SortOrder { get; set; }
+		public string CssClass { get; set; }
 	}
 }

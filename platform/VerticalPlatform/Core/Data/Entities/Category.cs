@@ -12,5 +12,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public MatrixType MatrixType { get; set; }
 		public int? UrlId { get; set; }
 		public bool Hidden { get; set; }
+		public string Description { get; set; }
+		public bool HasImage { get; set; }
 	}
 }

@@ -4,6 +4,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	public class CustomProperty
 	{
 		public int Id { get; set; }
+		public int SiteId { get; set; }
 		public string PropertyName { get; set; }
 	}
 }

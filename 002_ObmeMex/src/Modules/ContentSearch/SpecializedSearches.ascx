@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="ObmeMex.Modules.ContentSearch.SpecializedSearches" %>
+<asp:Literal ID="ltlSpecializedSearches" runat="server" />

@@ -1,0 +1,6 @@
+namespace ObmeMex.Controls.FilteredSearch
+{
+	public class FilteredSearchResultCollection : VerticalPlatform.Core.Collections.Collection<FilteredSearchResult>
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace VerticalPlatform.Elastic.Core.QueryBuilders.Document
+{
+	/// <summary>Article hits grouped by article type.</summary>
+	public class SiteSearchArticleResultDocument
+	{
+		public List<SiteSearchArticleTypeResultDocument> ArticleTypes { get; set; } = new List<SiteSearchArticleTypeResultDocument>();
+	}
+}
