@@ -5,7 +5,8 @@ CREATE TABLE Site (
   Name TEXT,
   Code TEXT,
   HomepageId INTEGER,
-  HeaderImage TEXT
+  HeaderImage TEXT,
+  IsHttps INTEGER NOT NULL DEFAULT 0
 );
 
 -- Host names a site answers to (Host header without port).
@@ -145,7 +146,8 @@ CREATE TABLE Vendor (
   Enabled INTEGER NOT NULL DEFAULT 1,
   ParentVendorId INTEGER,
   HasImage INTEGER NOT NULL DEFAULT 0,
-  Description TEXT
+  Description TEXT,
+  InternalName TEXT
 );
 
 -- A vendor taking part in an exhibition.
@@ -196,6 +198,14 @@ CREATE TABLE FixedUrl (
   Url TEXT NOT NULL,
   ContentType INTEGER NOT NULL,
   ContentId INTEGER NOT NULL
+);
+
+-- A fixed URL's settings by key ("Password": the password that opens its page).
+CREATE TABLE FixedUrlSetting (
+  Id INTEGER PRIMARY KEY,
+  FixedUrlId INTEGER NOT NULL,
+  FixedUrlSettingKey TEXT NOT NULL,
+  FixedUrlSettingValue TEXT
 );
 
 -- A site's document file; its bytes are at ~/Media/{site code}/Documents/{FileName}.
@@ -263,14 +273,18 @@ CREATE TABLE ContentPageView (
 CREATE TABLE Tag (
   Id INTEGER PRIMARY KEY,
   TagName TEXT NOT NULL,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  UserId INTEGER NOT NULL DEFAULT 0,
+  IsPublicUser INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ContentTag (
   Id INTEGER PRIMARY KEY,
   TagId INTEGER NOT NULL,
   ContentType INTEGER NOT NULL,
-  ContentId INTEGER NOT NULL
+  ContentId INTEGER NOT NULL,
+  SiteId INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 -- A submitted lead; LeadFormId: the form it came through.

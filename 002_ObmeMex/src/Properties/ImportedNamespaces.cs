@@ -59,3 +59,15 @@ namespace MelraDex.Web.Data.CompositeEntities
 namespace MelraDex.Web.UI.Controls
 {
 }
+namespace VerticalPlatform.Core.Logging
+{
+}
+namespace VerticalPlatform.Core.Web.Dto.Navigation
+{
+}
+namespace VerticalPlatform.Elastic.Core.Facets
+{
+}
+namespace VerticalPlatform.Core.Data.Daos
+{
+}

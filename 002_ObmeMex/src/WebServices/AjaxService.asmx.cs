@@ -32,7 +32,7 @@ using VerticalPlatform.Elastic.Core.QueryBuilders;
 using VerticalPlatform.Elastic.Core.QueryBuilders.Document;
 using MelraDex.Web;
 using ObmeMex.Modules.Matrix;
-using SearchHelper = VerticlePlatform.ElasticSearch.NEST.Helpers.SearchHelper;
+using SearchHelper = VerticalPlatform.ElasticSearch.NEST.Helpers.SearchHelper;
 using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
 using ObmeMex.Controls;
 using VerticalPlatform.Core.Logging;

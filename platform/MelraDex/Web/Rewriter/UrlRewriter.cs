@@ -39,7 +39,8 @@ namespace MelraDex.Web.Rewriter
 			HttpRequest request = context.Request;
 			// The path the browser asked for (the server may already have mapped "/" to its default document).
 			string path = VirtualPathUtility.ToAppRelative(request.RawUrl.Split('?')[0]).Substring(1);
-			bool isPageUrl = Path.GetExtension(path) == string.Empty && !path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase);
+			// A web service's method ("/WebServices/X.asmx/Method") comes as path info after the file's extension.
+			bool isPageUrl = Path.GetExtension(path) == string.Empty && request.PathInfo.Length == 0 && !path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase);
 
 			Site site = GetCurrentSiteInformation().Site;
 			if (site == null)

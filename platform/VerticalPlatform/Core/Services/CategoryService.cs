@@ -11,6 +11,13 @@ namespace VerticalPlatform.Core.Services
 {
 	public class CategoryService
 	{
+		/// <summary>The site's enabled categories whose name holds the text (in any case unless ignoreCase is false), by name.</summary>
+		public CategoryCollection GetCategoriesBySiteIdLikeCategoryName(int siteId, string text, bool ignoreCase)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT * FROM Category WHERE SiteId = @site AND Enabled = 1 AND "
+				+ (ignoreCase ? "Name LIKE '%' || @text || '%'" : "instr(Name, @text) > 0") + " ORDER BY Name", "@site", siteId, "@text", text);
+		}
+
 		public Category GetById(int categoryId)
 		{
 			return Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", categoryId);

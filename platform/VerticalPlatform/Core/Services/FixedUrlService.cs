@@ -18,5 +18,12 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<FixedUrlCollection, FixedUrl>("SELECT * FROM FixedUrl WHERE ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id",
 				"@type", contentType, "@ids", contentIds);
 		}
+
+		/// <summary>The setting of that key of the site's fixed URL; null when there is none.</summary>
+		public FixedUrlSetting GetFixedUrlSettingByFixedUrlIdAndSettingKey(int fixedUrlId, string settingKey, int siteId)
+		{
+			return Db.Single<FixedUrlSetting>("SELECT s.* FROM FixedUrlSetting s JOIN FixedUrl f ON f.Id = s.FixedUrlId WHERE s.FixedUrlId = @id AND s.FixedUrlSettingKey = @key AND f.SiteId = @site",
+				"@id", fixedUrlId, "@key", settingKey, "@site", siteId);
+		}
 	}
 }

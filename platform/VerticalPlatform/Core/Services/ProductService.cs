@@ -37,6 +37,24 @@ namespace VerticalPlatform.Core.Services
 				"@cat", categoryId, "@prefix", prefix, "@max", maxResults).Select(p => p.Name).ToList();
 		}
 
+		/// <summary>The site's enabled products whose name or catalog number holds the text (in any case unless ignoreCase is
+		/// false), of the given vendor when there is one, by name; at most maxResults.</summary>
+		public ProductCollection GetProductsBySiteIdLikeProductName(int siteId, string text, bool ignoreCase, int? vendorId, int maxResults)
+		{
+			return Db.QueryInto<ProductCollection, Product>("SELECT * FROM Product WHERE SiteId = @site AND Enabled = 1 AND "
+				+ (ignoreCase ? "(Name LIKE '%' || @text || '%' OR CatalogNumber LIKE '%' || @text || '%')" : "(instr(Name, @text) > 0 OR instr(CatalogNumber, @text) > 0)")
+				+ " AND (@vendor IS NULL OR Id IN (SELECT ProductId FROM ProductVendor WHERE VendorId = @vendor)) ORDER BY Name LIMIT @max",
+				"@site", siteId, "@text", text, "@vendor", vendorId, "@max", maxResults);
+		}
+
+		/// <summary>The site's enabled vendors whose name or internal name holds the text, by name; at most maxResults.</summary>
+		public VendorCollection GetVendorsBySiteIdLikeVendorName(int siteId, string text, bool ignoreCase, int maxResults)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT * FROM Vendor WHERE SiteId = @site AND Enabled = 1 AND "
+				+ (ignoreCase ? "(Name LIKE '%' || @text || '%' OR InternalName LIKE '%' || @text || '%')" : "(instr(Name, @text) > 0 OR instr(InternalName, @text) > 0)")
+				+ " ORDER BY Name LIMIT @max", "@site", siteId, "@text", text, "@max", maxResults);
+		}
+
 		/// <summary>As GetProductsByCategoryIdLikeProductName, limited to products of the listed vendors ("1,2").</summary>
 		public List<string> GetProductsByCategoryIdVendorIdsLikeProductName(int categoryId, string vendorIds, string prefix, int maxResults)
 		{
@@ -224,6 +242,15 @@ namespace VerticalPlatform.Core.Services
 		{
 			ProductVendor productVendor = GetProductVendor(productId, vendorId);
 			return productVendor != null && productVendor.LeadEnabled;
+		}
+
+		/// <summary>Whether a matrix row of the site's product offers a lead: an enabled vendor of the product takes leads
+		/// and neither the product's nor that vendor's actions are all turned off.</summary>
+		public bool IsProductLeadEnabledForMatrix(int productId, int siteId)
+		{
+			Product product = GetProduct(productId);
+			return product != null && product.SiteId == siteId && !IsAllActionsDisableProduct(productId)
+				&& GetProductVendorInformationByProductId(productId).Any(pv => pv.ProductVendor.LeadEnabled && pv.Vendor.Enabled && !IsAllActionsDisable(pv.Vendor.Id));
 		}
 
 		/// <summary>The ShowRequestInformationLink parameter of the product, else the vendor, else the category,

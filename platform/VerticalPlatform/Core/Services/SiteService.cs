@@ -1,5 +1,6 @@
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Data.Collections.ParameterCollections;
 
@@ -22,6 +23,17 @@ namespace VerticalPlatform.Core.Services
 		public Site GetSiteByHttpAlias(string httpAliasName)
 		{
 			return Db.Single<Site>("SELECT s.* FROM Site s JOIN HttpAlias a ON a.SiteId = s.Id WHERE lower(a.HttpAliasName) = lower(@alias)", "@alias", httpAliasName);
+		}
+
+		/// <summary>The site's primary HTTP alias; null when none is marked primary.</summary>
+		public HttpAlias GetPrimaryHttpAlias(int siteId)
+		{
+			return Db.Single<HttpAlias>("SELECT * FROM HttpAlias WHERE SiteId = @siteId AND IsPrimary = 1 ORDER BY Id LIMIT 1", "@siteId", siteId);
+		}
+
+		public HttpAliasCollection GetHttpAliasCollectionBySiteId(int siteId)
+		{
+			return Db.QueryInto<HttpAliasCollection, HttpAlias>("SELECT * FROM HttpAlias WHERE SiteId = @siteId ORDER BY Id", "@siteId", siteId);
 		}
 
 		public SiteParameter GetSiteParameter(int siteId, ParameterType parameterType)

@@ -7,5 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int TagId { get; set; }
 		public ContentType ContentType { get; set; }
 		public int ContentId { get; set; }
+		public int SiteId { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

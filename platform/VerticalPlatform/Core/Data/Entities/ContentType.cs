@@ -6,6 +6,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Page = 1,
 		Site = 2,
 		Category = 3,
+		ProductCategory = 3,
 		Product = 4,
 		Vendor = 5,
 		Manufacturer = 5,

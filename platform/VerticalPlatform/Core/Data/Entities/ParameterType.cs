@@ -46,6 +46,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		HidePriceInformation = 316,
 		HidePriceInformationForGuestUsers = 317,
 		LeadsTurnedOffText = 318,
+		LeadTurnOffText = 318,
 		ProductDetailsEmptyCatalogNotification = 319,
 		ShowLeadsBlankInForms = 320,
 		ShowRequestInformationLink = 321,
@@ -70,5 +71,15 @@ namespace VerticalPlatform.Core.Data.Entities
 		LeadFormButtonText = 1018,
 		ArticleCreatedDateFormat = 1101,
 		DateFormat = 1101,
+		ContentZonePrivacyPolicy = 1201,
+		AdminFailedLoginAttemptsAllowed = 1202,
+		SiteLoginFailedCountResetAfterMinutes = 1203,
+		SiteLoginLockedMessage = 1204,
+		ShowManufacturerLogo = 1205,
+		ShowOnlyCustomLogo = 1206,
+		PrimaryLeadButtonText = 1207,
+		SecondaryLeadButtonText = 1208,
+		GuidedBrowsesSelectOption = 1209,
+		ResultsEqualFilter = 1210,
 	}
 }

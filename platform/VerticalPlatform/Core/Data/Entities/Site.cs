@@ -6,6 +6,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Name { get; set; }
 		public string Code { get; set; }
 		public int? HomepageId { get; set; }
+		/// <summary>The site is served over https.</summary>
+		public bool IsHttps { get; set; }
 		/// <summary>File name of the site's logo under ~/Media/{Id}/Sites/; none shows the site's name.</summary>
 		public string HeaderImage { get; set; }
 	}

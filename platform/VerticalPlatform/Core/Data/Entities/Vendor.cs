@@ -5,6 +5,8 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public string Name { get; set; }
+		/// <summary>The name the admin site tells same-named vendors apart by.</summary>
+		public string InternalName { get; set; }
 		public string KeyWords { get; set; }
 		public int SiteId { get; set; }
 		public bool Enabled { get; set; }

@@ -20,6 +20,20 @@ namespace VerticalPlatform.Core.Web.UI.Articles
 			return string.IsNullOrEmpty(section.Title) ? html : html + "<h2 class=\"sectionTitle\">" + HttpUtility.HtmlEncode(section.Title) + "</h2>";
 		}
 
+		/// <summary>The article's heading: its title (h1), subtitle and publishing date; empty when there is no such article on the site.</summary>
+		public static string ComposeArticleHeading(int articleId, int siteId)
+		{
+			Data.Entities.Article article = ServiceFactory.CreateService<ArticleService>().GetArticle(articleId);
+			if (article == null || article.SiteId != siteId)
+			{
+				return string.Empty;
+			}
+
+			return "<div class=\"articleHeading\"><h1>" + HttpUtility.HtmlEncode(article.Title) + "</h1>"
+				+ (string.IsNullOrEmpty(article.SubTitle) ? string.Empty : "<h2 class=\"subTitle\">" + HttpUtility.HtmlEncode(article.SubTitle) + "</h2>")
+				+ "<span class=\"datePublished\">" + article.DatePublished.ToString("MMMM d, yyyy", CultureInfo.InvariantCulture) + "</span></div>";
+		}
+
 		public static string GetRenderedSectionFooter(Section section, bool isPopup)
 		{
 			return "</div>";
