@@ -167,5 +167,39 @@ protected override void OnInit(System.EventArgs e) {
 			body = Body("/special-sh9");
 			Match("<p>\\s*Find fast\\s*</p><ul class=\"specialized_search\">\\s*<li>\\s*<a href=\"/c/kinase\" title=\"Kinase finder\">Kinase finder</a>\\s*</li>\\s*</ul>", body);
 		}
+
+		[Fact]
+		public void CategoryDirectoryListsTrunksAndChildrenWithBreadcrumbAndMetadata()
+		{
+			int page = AddPage("Directory", "/dir-sh9", "Directory");
+			AddModule(page, "Header", "Breadcrumb");
+			AddModule(page, "Directory", "Directory", "DirectoryEnableProductCount", "True", "DirectoryDigestLength", "2", "DirectoryHomeDescription", "All categories");
+			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'On')", "@s", _siteId, "@t", (int)ParameterType.DisplayProductCount);
+			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type, Description) VALUES (@s, 'Antibodies Sh9', 1, 'All antibodies')", "@s", _siteId);
+			int primary = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Primary Sh9')", "@s", _siteId);
+			int secondary = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Secondary Sh9')", "@s", _siteId);
+			int empty = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Empty Sh9')", "@s", _siteId);
+			foreach (int child in new[] { primary, secondary, empty })
+				_program.Sql("INSERT INTO CategoryParent (CategoryId, SubcategoryId) VALUES (@t, @c)", "@t", trunk, "@c", child);
+			foreach (int child in new[] { primary, primary, secondary })
+				_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'p')", "@s", _siteId), "@c", child);
+			FixedUrl(ContentType.Category, trunk, "/dir-sh9?catid=" + trunk);
+			FixedUrl(ContentType.Category, primary, "/primary-sh9");
+			_program.Sql("INSERT INTO ContentMetadata (ContentType, ContentId, Description, Keywords) VALUES (1, @c, 'Antibody directory sh9', 'antibody, sh9')", "@c", trunk);
+
+			string body = Body("/dir-sh9");
+			Match("<div class=\"directoryDescription\">\\s*All categories\\s*</div>", body);
+			Match("<ul class=\"column1\">\\s*<li><a title=\"Antibodies Sh9\" href=\"/dir-sh9\\?catid=" + trunk + "\"><div class=\"trunkTitle\">\\s*Antibodies Sh9\\s*</div></a><ul>\\s*"
+				+ "<li><a title=\"Empty Sh9\" href>Empty Sh9</a></li><li><a title=\"Primary Sh9\" href=\"/primary-sh9\">Primary Sh9&nbsp;<span>\\(2\\)</span></a></li>\\s*</ul></li>\\s*</ul>", body);
+			Assert.DoesNotContain("Secondary Sh9", body);
+
+			body = Body("/dir-sh9?catid=" + trunk);
+			Match("<title>\\s*Antibodies Sh9\\s*</title>", body);
+			Assert.Contains("<meta name=\"description\" content=\"Antibody directory sh9\" />", body);
+			Match("<li>Antibodies Sh9</li>\\s*</ul>", body);
+			Match("<ul class=\"column1\">\\s*<li><a title=\"Primary Sh9\" href=\"/primary-sh9\"><div class=\"trunkTitle\">\\s*Primary Sh9&nbsp;<span>\\(2\\)</span>\\s*</div></a></li>\\s*</ul>\\s*"
+				+ "<ul class=\"column2\">\\s*<li><a title=\"Secondary Sh9\" href><div class=\"trunkTitle\">\\s*Secondary Sh9&nbsp;<span>\\(1\\)</span>", body);
+			Assert.DoesNotContain("Empty Sh9", body);
+		}
 	}
 }

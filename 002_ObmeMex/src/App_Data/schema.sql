@@ -89,7 +89,8 @@ CREATE TABLE SubHome (
   SiteId INTEGER NOT NULL,
   Name TEXT,
   DisplayName TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  CategoryId INTEGER NOT NULL DEFAULT 0
 );
 
 -- Search-performance messages queued by MessagingService.
@@ -127,6 +128,7 @@ CREATE TABLE Category (
   MatrixType INTEGER NOT NULL DEFAULT 0,
   UrlId INTEGER,
   Hidden INTEGER NOT NULL DEFAULT 0,
+  ShortName TEXT,
   Description TEXT,
   HasImage INTEGER NOT NULL DEFAULT 0
 );
@@ -135,7 +137,16 @@ CREATE TABLE Category (
 CREATE TABLE CategoryParent (
   Id INTEGER PRIMARY KEY,
   CategoryId INTEGER NOT NULL,
-  SubcategoryId INTEGER NOT NULL
+  SubcategoryId INTEGER NOT NULL,
+  DisplayName TEXT,
+  JumpPageDisplayName TEXT,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+-- A fixed guided browse (a prebuilt browse page) of a category.
+CREATE TABLE FixedGuidedBrowse (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL
 );
 
 CREATE TABLE Vendor (

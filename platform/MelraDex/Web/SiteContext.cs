@@ -43,6 +43,8 @@ namespace MelraDex.Web
 		/// <summary>Values for the page's web-analytics code; null until a module or page sets them.</summary>
 		public WebAnalytics WebAnalyticsData { get; set; }
 		public bool IsSearchResultsExist { get; set; }
+		/// <summary>A description of the page's content that a module sets (a category's, say).</summary>
+		public string Description { get; set; }
 		/// <summary>The entries the page's search result modules add for the search header.</summary>
 		public List<VerticalPlatform.Core.Data.CompositeEntities.SearchResultData> SearchHeaderData { get; } = new List<VerticalPlatform.Core.Data.CompositeEntities.SearchResultData>();
 		private Providers.Breadcrumb _breadcrumbData;

@@ -23,6 +23,64 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", categoryId);
 		}
 
+		private const string WithProductCount = "SELECT c.*, (SELECT COUNT(*) FROM ProductCategoryLink l JOIN Product p ON p.Id = l.ProductId WHERE l.CategoryId = c.Id AND p.Enabled = 1) AS ProductCount";
+
+		/// <summary>The site's categories of the type, in name order; only those listed ("3,1"), in that order, unless the list is empty.</summary>
+		public CategoryCollection GetCategoriesWithManualCategoryIds(int siteId, CategoryType categoryType, string manualCategoryIds)
+		{
+			return Db.QueryInto<CategoryCollection, Category>(WithProductCount + " FROM Category c WHERE c.SiteId = @site AND " +
+				"(IFNULL(@ids, '') = '' AND c.Type = @type OR ',' || @ids || ',' LIKE '%,' || c.Id || ',%') ORDER BY instr(',' || IFNULL(@ids, '') || ',', ',' || c.Id || ','), c.Name",
+				"@site", siteId, "@type", categoryType, "@ids", manualCategoryIds);
+		}
+
+		public CategoryCollection GetTrunkCategoriesBySiteIdManualCategoryIds(int siteId, string manualCategoryIds)
+		{
+			return GetCategoriesWithManualCategoryIds(siteId, CategoryType.Trunk, manualCategoryIds);
+		}
+
+		/// <summary>
+		/// The category's children, by branch sort order then display name (the branch's, else the category's); only those with products
+		/// or subcategories when existingOnly; only those listed ("3,1") unless the list is empty; at most count.
+		/// </summary>
+		private static CategoryCollection GetChildCategories(int categoryId, int count, string manualCategoryIds, bool existingOnly)
+		{
+			return Db.QueryInto<CategoryCollection, Category>(WithProductCount + " FROM Category c JOIN CategoryParent b ON b.SubcategoryId = c.Id WHERE b.CategoryId = @id " +
+				"AND (IFNULL(@ids, '') = '' OR ',' || @ids || ',' LIKE '%,' || c.Id || ',%') AND (@all = 1 OR EXISTS (SELECT 1 FROM ProductCategoryLink WHERE CategoryId = c.Id) " +
+				"OR EXISTS (SELECT 1 FROM CategoryParent WHERE CategoryId = c.Id)) ORDER BY b.SortOrder, IFNULL(b.DisplayName, c.Name) LIMIT @count",
+				"@id", categoryId, "@ids", manualCategoryIds, "@all", !existingOnly, "@count", count);
+		}
+
+		public CategoryCollection GetSelectedChildCategories(int categoryId, int count)
+		{
+			return GetChildCategories(categoryId, count, null, false);
+		}
+
+		public CategoryCollection GetChildCategoriesByCategoryIdProductExistenceSortedByDisplayName(int categoryId, int count)
+		{
+			return GetChildCategories(categoryId, count, null, true);
+		}
+
+		public CategoryCollection GetChildCategoriesByCategoryIdProductExistenceSortedByDisplayNameWithManualCategoryIds(int categoryId, int count, string manualCategoryIds)
+		{
+			return GetChildCategories(categoryId, count, manualCategoryIds, true);
+		}
+
+		public CategoryCollection GetChildCategoriesByCategoryIdProductOrVendorExistence(int categoryId)
+		{
+			return GetChildCategories(categoryId, int.MaxValue, null, true);
+		}
+
+		public CategoryCollection GetChildCategoriesByCategoryIdProductOrVendorExistenceWithCategoryIds(int categoryId, string manualCategoryIds)
+		{
+			return GetChildCategories(categoryId, int.MaxValue, manualCategoryIds, true);
+		}
+
+		/// <summary>Whether the category has a fixed guided browse; false for none.</summary>
+		public bool FixedGuidedBrowseExistsForCategory(Category category)
+		{
+			return category != null && System.Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM FixedGuidedBrowse WHERE CategoryId = @id", "@id", category.Id)) > 0;
+		}
+
 		/// <summary>The categories listed ("1,2") by id.</summary>
 		public Dictionary<int, Category> GetCategories(string categoryIds)
 		{
@@ -73,7 +131,7 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>The link from parent to child; enabled when the child is; null when they are not linked.</summary>
 		public CategoryBranch GetCategoryBranch(Category parentCategory, Category category)
 		{
-			return Db.Single<CategoryBranch>("SELECT c.Enabled FROM CategoryParent p JOIN Category c ON c.Id = p.SubcategoryId WHERE p.CategoryId = @parent AND p.SubcategoryId = @child",
+			return Db.Single<CategoryBranch>("SELECT c.Enabled, p.DisplayName, p.JumpPageDisplayName FROM CategoryParent p JOIN Category c ON c.Id = p.SubcategoryId WHERE p.CategoryId = @parent AND p.SubcategoryId = @child",
 				"@parent", parentCategory.Id, "@child", category.Id);
 		}
 

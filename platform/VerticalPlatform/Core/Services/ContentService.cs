@@ -80,5 +80,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.Single<ContentMetadata>("SELECT * FROM ContentMetadata WHERE ContentType = @type AND ContentId = @id", "@type", contentType, "@id", contentId);
 		}
+
+		/// <summary>The content item's SEO metadata (the page's own, pageId, is not kept apart); null when it has none.</summary>
+		public ContentMetadata GetContentMetadata(int contentType, int contentId, int pageId)
+		{
+			return GetContentMetadata(contentType, contentId);
+		}
 	}
 }

@@ -34,6 +34,13 @@ namespace VerticalPlatform.Core.Services
 			return Db.Query<Page>("SELECT * FROM Page WHERE SiteId = @siteId AND Enabled = 1 ORDER BY SortOrder, Id", "@siteId", siteId);
 		}
 
+		/// <summary>Whether the page is a jump page for categories of the type: its JumpPage parameter lists the type's number ("1,2").</summary>
+		public bool IsJumpPage(Page page, CategoryType categoryType)
+		{
+			PageParameter parameter = GetPageParameter(page.Id, ParameterType.JumpPage);
+			return parameter != null && ("," + parameter.ParameterValue + ",").Contains("," + (int)categoryType + ",");
+		}
+
 		public PageParameter GetPageParameter(int pageId, ParameterType parameterType)
 		{
 			return Db.Single<PageParameter>("SELECT * FROM PageParameter WHERE PageId = @pageId AND ParameterType = @type", "@pageId", pageId, "@type", parameterType);

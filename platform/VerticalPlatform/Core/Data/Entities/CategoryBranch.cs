@@ -4,5 +4,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	public class CategoryBranch
 	{
 		public bool Enabled { get; set; }
+		public string DisplayName { get; set; }
+		public string JumpPageDisplayName { get; set; }
 	}
 }

@@ -3,6 +3,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum MatrixType
 	{
 		VendorMatrix = 1,
+		DirectLinkToProduct = 901,
 		Product = 1001,
 		Service = 1002,
 	}

@@ -51,6 +51,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		ShowLeadsBlankInForms = 320,
 		ShowRequestInformationLink = 321,
 		WebAnalyticsSupportON = 901,
+		DisplayProductCount = 902,
+		JumpPage = 903,
 		ProfileBlurb = 1001,
 		VendorProfileExternalLinkOpensAsNewWindow = 1002,
 		IsAddressVisible = 1003,

@@ -7,5 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Name { get; set; }
 		public string DisplayName { get; set; }
 		public bool Enabled { get; set; }
+		/// <summary>The category whose children the sub-home shows.</summary>
+		public int CategoryId { get; set; }
 	}
 }

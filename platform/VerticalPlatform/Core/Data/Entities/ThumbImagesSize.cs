@@ -9,5 +9,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		_200X150 = 2,
 		Small = 3,
 		Large = 1001,
+		Width120 = 901,
+		Width145 = 902,
 	}
 }
