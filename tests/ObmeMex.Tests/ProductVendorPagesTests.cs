@@ -144,5 +144,48 @@ namespace ObmeMex.Tests
 			Assert.Contains("Kit D Rel10 from Bio Rel10", body);
 			Assert.DoesNotContain("Kit B Rel10", body);
 		}
+
+		[Fact]
+		public void ProductDetailPageShowsTheProductsModulesAndRecordsTheView()
+		{
+			int page = AddPage("ProductDetail", "/product-pv10", "Product");
+			int container = AddModule(page, "../Containers/AnchorLinkContainer", "AnchorLinkContainer");
+			foreach (string module in new[] { "ProductImageGallery", "ProductDescription", "ProductRating", "Questionnaire", "ProductContactInformation", "StickyHeaders", "ProductCategoryMatrixLink", "SelectedProducts" })
+				_program.Sql("UPDATE ModuleInstance SET ParentId = @c WHERE Id = @m", "@c", container,
+					"@m", AddModule(page, "ProductDetail", module, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
+			AddPage("LeadForm", "/lead-pv10", "Lead");
+			AddPage("ReviewTypeList", "/review-types-pv10", "Review types");
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int ask = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskPd10', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'AskPd10')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Cell Pd10')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains Pd10')", "@s", _siteId);
+			FixedUrl(ContentType.Category, category, "/stains-pd10");
+			int product = Product("Blue Stain Pd10", vendor, category);
+			_program.Sql("UPDATE ProductVendor SET QuestionnaireLeadEnabled = 1 WHERE ProductId = @p", "@p", product);
+			int description = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('description')");
+			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @p, @s, 'Stains nuclei blue.')",
+				"@t", (int)ContentType.Product, "@p", product, "@s", description);
+			foreach (int vote in new[] { 4, 5 })
+				_program.Sql("INSERT INTO ContentRatingVote (SiteId, ContentType, ContentId, Rating) VALUES (@s, @t, @p, @r)", "@s", _siteId, "@t", (int)ContentType.Product, "@p", product, "@r", vote);
+			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", vendor);
+			_program.Sql("INSERT INTO Phone (ContactId, Number) VALUES (@c, '555-0142')", "@c", contact);
+			int media = _program.Sql("INSERT INTO MultimediaEntry (Title, MediaItemName, MultimediaType) VALUES ('Stained cells', 'cells.jpg', 1)");
+			_program.Sql("INSERT INTO ProductMultimediaItem (ProductId, MultimediaEntryId) VALUES (@p, @m)", "@p", product, "@m", media);
+
+			string body = _program.Body("/product-pv10?pid=" + product + "&catid=" + category, Host);
+			Assert.Contains("<li><img itemprop=\"image\" alt=\"Stained cells\" width=\"400px\" height=\"300px\" src=\"/Media/" + _siteId + "/Images/cells.jpg\" /></li>", body);
+			Match("<h2>\\s*Description\\s*</h2><div class=\"description\">\\s*Stains nuclei blue.", body);
+			Assert.Contains("<meta itemprop=\"ratingValue\" content=\"4.5\" /><meta itemprop=\"reviewCount\" content=\"2\" />", body);
+			Assert.Contains("<a href=\"/review-types-pv10?", body);
+			Match("<a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=\\d+&amp;catid=" + category + "\" title=\"Ask a question\">Ask a question</a>", body);
+			Match("<h3 class=\"sticky-header-itemname\">\\s*Blue Stain Pd10 from Cell Pd10\\s*</h3>", body);
+			Match("<ul class=\"sticky-anchor-links\">\\s*<li><a id=\"\\d+\" href=\"#[^\"]+\">Blue Stain Pd10 from Cell Pd10</a></li>", body);
+			Match("<span class=\"type\">Phone</span>: 555-0142", body);
+			Assert.Contains("<a href=\"http://" + Host, body);
+			Assert.Contains("/stains-pd10\">See More Stains Pd10</a>", body);
+			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
+		}
 	}
 }

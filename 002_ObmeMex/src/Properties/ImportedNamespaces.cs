@@ -71,3 +71,12 @@ namespace VerticalPlatform.Elastic.Core.Facets
 namespace VerticalPlatform.Core.Data.Daos
 {
 }
+namespace VerticalPlatform.Core.Data.Enumerators
+{
+}
+namespace VerticalPlatform.Core.Data.SqlServer
+{
+}
+namespace VerticalPlatform.Core.Services.Entities
+{
+}

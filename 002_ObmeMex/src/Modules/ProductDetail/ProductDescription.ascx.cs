@@ -212,7 +212,7 @@ namespace ObmeMex.Modules.ProductDetail
 
             base.OnLoad(e);
 
-            _hideWhenEmpty = GetBooleanSetting(Constants.ModuleSettings.ProductDescriptionModuleHideWhenEmpty, false);
+            _hideWhenEmpty = GetBooleanSetting(VerticalPlatform.Core.Constants.ModuleSettings.ProductDescriptionModuleHideWhenEmpty, false);
             
             // ProductId is 0 when "pid" is absent or not an integer, and nothing is loaded then.
             // With hiding enabled, the module reports itself empty.

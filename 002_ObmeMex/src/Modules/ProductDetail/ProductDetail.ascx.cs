@@ -28,7 +28,7 @@ using SpecificationInformationCollection = VerticalPlatform.Core.Data.Collection
 using DisplayStatus = VerticalPlatform.Core.Data.Entities.DisplayStatus;
 using CategoryParameter = VerticalPlatform.Core.Data.Entities.Parameters.CategoryParameter;
 using ParameterType = VerticalPlatform.Core.Data.Entities.ParameterType;
-using NavigationLink = MelraDex.Web.Helpers.NavigationLink;
+using NavigationLink = MelraDex.Web.NavigationLink;
 
 using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;

@@ -4,6 +4,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using MelraDex.Web;
+using MelraDex.Web.UI;
 
 namespace ObmeMex.Modules.ProductDetail
 {

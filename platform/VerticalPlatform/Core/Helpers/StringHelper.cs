@@ -57,5 +57,11 @@ namespace VerticalPlatform.Core.Helpers
 		{
 			return string.Join(",", items.Select(selector));
 		}
+
+		/// <summary>The items' selected values joined with the separator.</summary>
+		public static string GetSeparatedString<T>(this IEnumerable<T> items, Func<T, object> selector, string separator)
+		{
+			return string.Join(separator, items.Select(selector));
+		}
 	}
 }

@@ -190,5 +190,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<CategoryParameterCollection, CategoryParameter>("SELECT * FROM CategoryParameter WHERE ',' || @ids || ',' LIKE '%,' || CategoryId || ',%' AND ParameterType = @type", "@ids", categoryIds, "@type", parameterType);
 		}
+
+		/// <summary>The categories the product is placed in.</summary>
+		public CategoryCollection GetCategoriesByProductId(int productId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id WHERE l.ProductId = @id ORDER BY c.Id", "@id", productId);
+		}
 	}
 }

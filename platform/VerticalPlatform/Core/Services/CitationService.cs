@@ -24,5 +24,10 @@ namespace VerticalPlatform.Core.Services
 			citations.TotalCount = Convert.ToInt32(Db.Scalar("SELECT COUNT(*)" + where, "@pid", productId, "@since", since));
 			return citations;
 		}
+
+		public CitationCollection GetCitationsByProductId(int productId)
+		{
+			return Db.QueryInto<CitationCollection, Citation>("SELECT * FROM Citation WHERE ProductId = @id ORDER BY Id", "@id", productId);
+		}
 	}
 }

@@ -86,5 +86,19 @@ namespace VerticalPlatform.Core.Services
 		{
 			return GetContentMetadata(contentType, contentId);
 		}
+
+		/// <summary>The product's SEO metadata; null when it has none.</summary>
+		public ContentMetadata GetProductMetadata(int productId, int categoryId, int pageId)
+		{
+			return GetContentMetadata((int)ContentType.Product, productId);
+		}
+
+		/// <summary>The count and average of the votes on a content item; null when it has none.</summary>
+		public ContentRating GetContentRating(int siteId, ContentType contentType, int contentId)
+		{
+			ContentRating rating = Db.Single<ContentRating>("SELECT ContentType, ContentId, COUNT(*) AS RatingCount, AVG(Rating) AS Rating FROM ContentRatingVote WHERE SiteId = @site AND ContentType = @type AND ContentId = @id GROUP BY ContentType, ContentId",
+				"@site", siteId, "@type", contentType, "@id", contentId);
+			return rating;
+		}
 	}
 }

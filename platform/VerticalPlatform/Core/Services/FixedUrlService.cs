@@ -25,5 +25,11 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<FixedUrlSetting>("SELECT s.* FROM FixedUrlSetting s JOIN FixedUrl f ON f.Id = s.FixedUrlId WHERE s.FixedUrlId = @id AND s.FixedUrlSettingKey = @key AND f.SiteId = @site",
 				"@id", fixedUrlId, "@key", settingKey, "@site", siteId);
 		}
+
+		/// <summary>The fixed URL of that path; null when none.</summary>
+		public FixedUrl GetFixedUrl(string url)
+		{
+			return Db.Single<FixedUrl>("SELECT * FROM FixedUrl WHERE Url = @url ORDER BY Id LIMIT 1", "@url", url);
+		}
 	}
 }

@@ -112,5 +112,10 @@ namespace VerticalPlatform.Core.Services
 		{
 			return GetActionContentInformation(contents, "1");
 		}
+
+		public ActionCollection GetQuestionaireTypeActions(int siteId)
+		{
+			return GetActionsBySiteIdActionType(siteId, ActionType.Questionnaire);
+		}
 	}
 }

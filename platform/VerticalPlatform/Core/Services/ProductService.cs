@@ -460,5 +460,19 @@ namespace VerticalPlatform.Core.Services
 			return GetProductPage("p.Id <> @pid AND p.Id IN (SELECT ProductId FROM ProductVendor WHERE IsManufacturer = 1 AND Enabled = 1 AND VendorId <> @vendor)",
 				start, end, "@cat", categoryId, "@pid", productId, "@vendor", manufacturerId);
 		}
+
+		/// <summary>Whether the vendor takes questionnaire leads for the product (its product-vendor link's QuestionnaireLeadEnabled).</summary>
+		public bool QuestionnaireLeadEnabled(int vendorId, int productId)
+		{
+			ProductVendor productVendor = GetProductVendor(productId, vendorId);
+			return productVendor != null && productVendor.QuestionnaireLeadEnabled;
+		}
+
+		/// <summary>The specification of the type of that name; null when none.</summary>
+		public Specification GetSpecification(ContentType contentType, int contentId, string specificationTypeName)
+		{
+			return Db.Single<Specification>("SELECT s.* FROM Specification s JOIN SpecificationType t ON t.Id = s.SpecificationTypeId WHERE s.ContentType = @type AND s.ContentId = @id AND t.SpecType = @name",
+				"@type", contentType, "@id", contentId, "@name", specificationTypeName);
+		}
 	}
 }

@@ -44,5 +44,10 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<CategorySearchAspectContentCollection, CategorySearchAspectContent>("SELECT * FROM CategorySearchAspectContent WHERE SearchAspectId = @id ORDER BY Id", "@id", searchAspectId);
 		}
+
+		public SearchOptionCollection GetSearchOptionsBySearchGroupId(int searchGroupId)
+		{
+			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT * FROM SearchOption WHERE SearchGroupId = @id ORDER BY SortOrder, Id", "@id", searchGroupId);
+		}
 	}
 }

@@ -10,5 +10,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		WebSite = 1001,
 		Website = 1001,
 		OfficeSetup = 1002,
+		Questionnaire = 1003,
 	}
 }

@@ -9,5 +9,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Enabled { get; set; }
 		public bool Searchable { get; set; }
 		public int SearchSortOrder { get; set; }
+		public bool SendToMatrix { get; set; }
 	}
 }

@@ -34,5 +34,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		VendorLogo = 1001,
 		ProductDirectoryCategory = 1002,
 		ProductImage = 1003,
+		Company = 5,
 	}
 }

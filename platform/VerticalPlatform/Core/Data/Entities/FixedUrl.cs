@@ -14,5 +14,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		{
 			get { return Url != null && Url.Contains("?") ? Url.Substring(Url.IndexOf('?') + 1) : string.Empty; }
 		}
+		public int PageId { get; set; }
 	}
 }

@@ -83,5 +83,11 @@ namespace VerticalPlatform.Core.Data.Entities
 		SecondaryLeadButtonText = 1208,
 		GuidedBrowsesSelectOption = 1209,
 		ResultsEqualFilter = 1210,
+		VendorInternationalOfficeFirst = 1019,
+		VendorNameForVendorProfilePopup = 1020,
+		VendorShowAddress = 1021,
+		VendorShowEmail = 1022,
+		VendorShowPhone = 1023,
+		VendorShowWeb = 1024,
 	}
 }

@@ -11,5 +11,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool LeadEnabled { get; set; }
 		public bool ShowGetQuote { get; set; }
 		public bool Enabled { get; set; }
+		public bool QuestionnaireLeadEnabled { get; set; }
 	}
 }

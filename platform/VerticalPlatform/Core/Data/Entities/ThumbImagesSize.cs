@@ -11,5 +11,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Large = 1001,
 		Width120 = 901,
 		Width145 = 902,
+		Thumbnail = 1002,
 	}
 }

@@ -13,5 +13,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int? ParentVendorId { get; set; }
 		public bool HasImage { get; set; }
 		public string Description { get; set; }
+		public int Rank { get; set; }
 	}
 }

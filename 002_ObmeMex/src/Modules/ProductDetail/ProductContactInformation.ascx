@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="ObmeMex.Modules.ProductDetail.ProductContactInformation" %>
+<div class="contactInfo"><asp:Literal ID="ltlVendorImage" runat="server" /><div class="contactInfoFirstColumn"><asp:Literal ID="ltlContactInfoFirstColumn" runat="server" /></div><div class="contactInfoSecondColumn"><asp:Literal ID="ltlContactInfoSecondColumn" runat="server" /></div></div>

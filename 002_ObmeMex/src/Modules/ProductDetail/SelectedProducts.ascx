@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="ObmeMex.Modules.ProductDetail.SelectedProducts" %>
+<div class="selectedProducts"><span id="promptSpan" runat="server"></span><asp:HyperLink ID="lnkSelProAction" runat="server" /><asp:HyperLink ID="lnkSelProCompare" runat="server" /><asp:HyperLink ID="clearSelectedProducts" runat="server" /><asp:HiddenField ID="hdnCategoryId" runat="server" /></div>
