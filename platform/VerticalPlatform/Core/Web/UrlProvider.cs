@@ -72,13 +72,6 @@ namespace VerticalPlatform.Core.Web
 			return url == null ? null : AppendParametersToUrl(url, parameters);
 		}
 
-		/// <summary>As GenerateNavigateUrl, on the current site, as an absolute URL (the request's scheme and host).</summary>
-		public static string GenerateFullNavigateUrl(ContentType contentType, int contentId, StringDictionary parameters)
-		{
-			string url = GenerateNavigateUrl(contentType, contentId, parameters, SiteContext.Current.Site.Id);
-			return url == null ? null : HttpContext.Current.Request.Url.GetLeftPart(System.UriPartial.Authority) + url;
-		}
-
 		public static string GenerateNavigateUrlForCurrentSite(ContentType contentType, int contentId, StringDictionary parameters, int siteId)
 		{
 			return GenerateNavigateUrl(contentType, contentId, parameters, siteId);
