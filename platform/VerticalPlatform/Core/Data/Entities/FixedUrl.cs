@@ -8,12 +8,12 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Url { get; set; }
 		public ContentType ContentType { get; set; }
 		public int ContentId { get; set; }
+		public int PageId { get; set; }
 
 		/// <summary>The query part of the URL (after "?"); empty when it has none.</summary>
 		public string QueryString
 		{
 			get { return Url != null && Url.Contains("?") ? Url.Substring(Url.IndexOf('?') + 1) : string.Empty; }
 		}
-		public int PageId { get; set; }
 	}
 }
