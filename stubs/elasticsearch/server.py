@@ -4,7 +4,8 @@
 Serves POST /{index}/_search on the port of the ElasticSearchServerUrl environment variable. The index
 is a site's Code; its documents are built on every request from the site database (env OBMEMEX_DB),
 as the platform's indexer would: one document per enabled product placed in a category of that site; the
-index "{Code}-sitesearch" holds the site's articles, categories, products, vendors and forum threads (site search).
+index "{Code}-sitesearch" holds the site's articles, categories, products, vendors and forum threads (site search),
+and "{Code}-articles" one document per enabled article of that site (article lists).
 Evaluates the part of the query language the service sends: function_score (field_value_factor,
 score_mode/boost_mode sum), bool (must, filter, should, must_not), match_all, multi_match
 (cross_fields, operator and), term, terms, exists; min_score, sort, from/size and terms aggregations.
@@ -27,10 +28,24 @@ def rows(db, sql, *args):
     return db.execute(sql, args).fetchall()
 
 
+def article_documents(db, code):
+    docs = []
+    for a in rows(db, "SELECT a.* FROM Article a JOIN Site s ON s.Id = a.SiteId WHERE lower(s.Code) = lower(?) AND a.Enabled = 1", code):
+        doc = {"contentId": a["Id"], "siteId": a["SiteId"], "typeId": a["TypeId"], "title": a["Title"], "datePublished": a["DatePublished"],
+               "authors": [r[0] for r in rows(db, "SELECT AuthorId FROM ArticleAuthor WHERE ArticleId = ?", a["Id"])]}
+        for field, content_type in (("categories", 3), ("products", PRODUCT), ("vendors", 5), ("articles", ARTICLE), ("searchOptions", 407)):
+            doc[field] = [r[0] for r in rows(db, "SELECT AssociatedContentId FROM ContentToContent WHERE ContentType = ? AND ContentId = ? "
+                                                 "AND AssociatedContentType = ?", ARTICLE, a["Id"], content_type)]
+        docs.append(doc)
+    return docs
+
+
 def build_documents(index):
     db = sqlite3.connect(os.environ["OBMEMEX_DB"])
     db.row_factory = sqlite3.Row
     try:
+        if index.endswith("-articles"):
+            return article_documents(db, index[:-len("-articles")])
         products = rows(db, "SELECT DISTINCT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id "
                             "JOIN Category c ON c.Id = l.CategoryId JOIN Site s ON s.Id = c.SiteId "
                             "WHERE lower(s.Code) = lower(?) AND p.Enabled = 1", index)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
@@ -167,6 +168,41 @@ namespace ObmeMex.Tests
 			Assert.Contains("<ul class=\"articleList\"><li class=\"articleListRow module\"><h4 class=\"articleListTitle entry-title\"><a href=\"/linked-a11\" title=\"Linked a11\" rel=\"bookmark\">Linked a11</a></h4>"
 				+ "<div class=\"articleListType\">Kind a11</div></li></ul>", body);
 			Assert.Contains("No articles were found", Body("/a11-random?aid=" + linked));
+		}
+
+		[Fact]
+		public void ArticleListPagesFiltersAndTakesTheRequestsVendorFilter()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Listed a11')");
+			int module = AddModulePage("/a11-list", "Article/ArticleList", "ArticleFilteringElements", type.ToString(), "ArticleListDisplaySettings", "1", "ArticleListPageSize", "2",
+				"ArticleListPaging", "True", "ArticleListDefaultSortByItem", "1-desc", "ArticleListAutoFilter", "3", "ArticleListDisplayFilter", "True", "LoadDefaultArticlesWhenEmpty", "False");
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lister a11')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Listcat a11')", "@s", _siteId);
+			var ids = new int[3];
+			for (int i = 0; i < 3; i++)
+			{
+				ids[i] = Article("N" + (i + 1) + " a11", type, "2026-0" + (3 - i) + "-01");
+				FixedUrl(ContentType.Article, ids[i], "/n" + (i + 1) + "-a11");
+			}
+
+			Article("Other type a11", 0, "2026-04-01");
+			Link(ids[0], ContentType.Vendor, vendor);
+			Link(ids[2], ContentType.Vendor, vendor);
+			Link(ids[1], ContentType.Category, category);
+			Link(ids[2], ContentType.Category, category);
+			Func<string, string> titles = body => string.Join("|", Regex.Matches(body, "rel=\"bookmark\">([^<]*)</a>").Cast<Match>().Select(m => m.Groups[1].Value));
+
+			string first = Body("/a11-list");
+			Assert.Equal("N1 a11|N2 a11", titles(first));
+			Assert.Contains("<option value=\"" + category + "\">Listcat a11(2)</option>", first);
+			Assert.Equal("N3 a11", titles(Body("/a11-list?alpi_" + module + "=2")));
+			Assert.Equal("N1 a11|N3 a11", titles(Body("/a11-list?vendor=" + vendor)));
+			Assert.Equal("N2 a11|N3 a11", titles(Body("/a11-list?afcid_" + module + "=" + category)));
+
+			AddModulePage("/a11-list-es", "Article/ArticleList", "ArticleFilteringElements", type.ToString(), "ArticleListDisplaySettings", "1", "ArticleListPageSize", "2",
+				"ArticleListDefaultSortByItem", "1-desc", "ArticleListAutoFilter", "3", "ArticleListEnableElasticsearch", "True", "LoadDefaultArticlesWhenEmpty", "False");
+			Assert.Equal("N1 a11|N2 a11", titles(Body("/a11-list-es")));
+			Assert.Equal("N1 a11|N3 a11", titles(Body("/a11-list-es?vendor=" + vendor)));
 		}
 
 		[Fact]

@@ -763,3 +763,11 @@ CREATE TABLE ContentRatingVote (
   ContentId INTEGER NOT NULL,
   Rating INTEGER NOT NULL
 );
+
+-- ParameterType: ParameterType enum number.
+CREATE TABLE ArticleTypeParameter (
+  Id INTEGER PRIMARY KEY,
+  ArticleTypeId INTEGER NOT NULL,
+  ParameterType INTEGER NOT NULL,
+  Value TEXT
+);

@@ -80,3 +80,6 @@ namespace VerticalPlatform.Core.Data.SqlServer
 namespace VerticalPlatform.Core.Services.Entities
 {
 }
+namespace VerticalPlatform.Core.Web.UI.Ratings
+{
+}

@@ -36,6 +36,7 @@ namespace ObmeMex.Modules.Articles
     using MelraDex.Web.Providers;
     using MelraDex.Web.UI;
     using VPCoreData = VerticalPlatform.Core.Data;
+    using Article = VerticalPlatform.Core.Data.Entities.Article;
 
     /// <summary>
     /// Article List class.

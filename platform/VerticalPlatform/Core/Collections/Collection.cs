@@ -15,6 +15,12 @@ namespace VerticalPlatform.Core.Collections
 		{
 		}
 
+		/// <summary>The items as a System.Collections.ObjectModel.Collection (a view of this list).</summary>
+		public static explicit operator System.Collections.ObjectModel.Collection<T>(Collection<T> collection)
+		{
+			return new System.Collections.ObjectModel.Collection<T>(collection);
+		}
+
 		/// <summary>The items themselves (as System.Collections.ObjectModel.Collection names them for subclasses).</summary>
 		protected IList<T> Items
 		{

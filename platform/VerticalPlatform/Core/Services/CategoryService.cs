@@ -89,6 +89,20 @@ namespace VerticalPlatform.Core.Services
 
 		/// <summary>The trunk category above a category (itself when it is a trunk), following its first parent
 		/// link upwards; null when the category is unknown or no trunk is reached.</summary>
+		/// <summary>The categories above the category (its parents, theirs...), nearest first.</summary>
+		public CategoryCollection GetParentsHierarchy(int categoryId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("WITH RECURSIVE tree(Id, Depth) AS (SELECT CategoryId, 1 FROM CategoryParent WHERE SubcategoryId = @id " +
+				"UNION SELECT p.CategoryId, t.Depth + 1 FROM CategoryParent p JOIN tree t ON p.SubcategoryId = t.Id) SELECT c.* FROM Category c JOIN tree t ON t.Id = c.Id GROUP BY c.Id ORDER BY MIN(t.Depth)",
+				"@id", categoryId);
+		}
+
+		/// <summary>The categories under the category, at any depth.</summary>
+		public CategoryCollection GetChildCategoryHierarchy(int categoryId)
+		{
+			return GetAllChildCategoriesByCategoryId(categoryId);
+		}
+
 		/// <summary>The categories under the category, at any depth.</summary>
 		public CategoryCollection GetAllChildCategoriesByCategoryId(int categoryId)
 		{

@@ -63,6 +63,50 @@ namespace VerticalPlatform.Core.Services
 			return information;
 		}
 
+		/// <summary>The links from the content items ("1,2") of contentType to products or vendors, on any site, with them.</summary>
+		public ContentToContentInformationCollection GetContentToContentInformationCollection(ContentType associatedContentType, ContentType contentType, string contentIds)
+		{
+			var information = new ContentToContentInformationCollection();
+			foreach (ContentToContent link in GetContentToContentCollection(associatedContentType, contentType, contentIds))
+			{
+				information.AddRange(GetContentToContentInformationCollection(associatedContentType, contentType, link.ContentId.ToString(), link.SiteId).Where(i => i.ContentToContent.Id == link.Id));
+			}
+
+			return information;
+		}
+
+		/// <summary>The link marking an article as the category's default article (its setting IsDefaultArticleForCategory is True); null when there is none.</summary>
+		public ContentToContent GetDefaultArticleToCategory(int categoryId)
+		{
+			return Db.Single<ContentToContent>("SELECT c.* FROM ContentToContent c JOIN ContentToContentSetting s ON s.ContentToContentId = c.Id AND s.SettingName = 'IsDefaultArticleForCategory' " +
+				"AND s.SettingValue = 'True' WHERE c.ContentType = @article AND c.AssociatedContentType = @category AND c.AssociatedContentId = @id ORDER BY c.Id LIMIT 1",
+				"@article", ContentType.Article, "@category", ContentType.Category, "@id", categoryId);
+		}
+
+		/// <summary>
+		/// The categories or vendors (contentType) the articles of an article list (as the parameter matches them) are
+		/// linked to, of the site (any when null), with how many of the articles each has, by name.
+		/// </summary>
+		public ContentArticleCountCollection GetContentArticleCountCollectionForArticleList(ContentType contentType, int? siteId, VerticalPlatform.Core.Web.UI.Articles.ArticleListQueryParameter parameter)
+		{
+			var articleIds = ServiceFactory.CreateService<ArticleService>().FindListArticles(parameter).Select(a => a.Article.Id).ToList();
+			var counts = new ContentArticleCountCollection();
+			string table = contentType == ContentType.Category ? "Category" : "Vendor";
+			foreach (var group in Db.Query<ContentToContent>("SELECT * FROM ContentToContent WHERE ContentType = @article AND AssociatedContentType = @type", "@article", ContentType.Article, "@type", contentType)
+				.Where(l => articleIds.Contains(l.ContentId)).GroupBy(l => l.AssociatedContentId))
+			{
+				var content = Db.Single<ContentArticleCount>("SELECT Id AS ContentId, Name AS ContentName FROM " + table + " WHERE Id = @id AND (@site IS NULL OR SiteId = @site)", "@id", group.Key, "@site", siteId);
+				if (content != null)
+				{
+					content.ArticleCount = group.Select(l => l.ContentId).Distinct().Count();
+					counts.Add(content);
+				}
+			}
+
+			counts.Sort((a, b) => string.Compare(a.ContentName, b.ContentName, System.StringComparison.OrdinalIgnoreCase));
+			return counts;
+		}
+
 		/// <summary>The link's setting converted to T; T's default when the link has no such setting.</summary>
 		public T GetContentToContentSetting<T>(int contentToContentId, string settingName)
 		{

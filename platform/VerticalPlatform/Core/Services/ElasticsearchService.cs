@@ -150,6 +150,12 @@ namespace VerticalPlatform.Core.Services
 			}).ToList();
 		}
 
+		/// <summary>The server's answer to a search of the index.</summary>
+		public JObject Search(string index, JObject body)
+		{
+			return JObject.Parse(PostText(index, body));
+		}
+
 		private static CategoryProductResultDocument Post(string index, JObject body)
 		{
 			return JsonConvert.DeserializeObject<CategoryProductResultDocument>(PostText(index, body));

@@ -86,6 +86,32 @@ namespace VerticalPlatform.Core.Services
 			return GetContentImage(site, contentType, imageCode + "_" + (int.TryParse(size, out number) ? ((ThumbImagesSize)number).ToString() : size) + ".jpg");
 		}
 
+		/// <summary>The site's image shown for content of the type that has none (default.jpg in the type's folder); empty when there is none.</summary>
+		public string GetDefaultContentImage(Site site, ContentType contentType)
+		{
+			return GetContentImage(site, contentType, "default.jpg");
+		}
+
+		/// <summary>The pixel size of a custom image size ("120x90"); empty when it is not one.</summary>
+		public System.Drawing.Size GetCustomThumbImageSize(string size)
+		{
+			string[] parts = (size ?? string.Empty).ToLowerInvariant().Split('x');
+			int width, height;
+			return parts.Length == 2 && int.TryParse(parts[0], out width) && int.TryParse(parts[1], out height) ? new System.Drawing.Size(width, height) : System.Drawing.Size.Empty;
+		}
+
+		/// <summary>The pixel size of the image sizes: Small 75x75, _200X150 200x150, Medium 150x150.</summary>
+		public System.Drawing.Size GetImageDimensions(ThumbImagesSize size)
+		{
+			switch (size)
+			{
+				case ThumbImagesSize.Small: return new System.Drawing.Size(75, 75);
+				case ThumbImagesSize._200X150: return new System.Drawing.Size(200, 150);
+				case ThumbImagesSize.Medium: return new System.Drawing.Size(150, 150);
+				default: return System.Drawing.Size.Empty;
+			}
+		}
+
 		/// <summary>The file name of a content item's image in one size: {id}_{size}.jpg.</summary>
 		public string GetContentImageFileName(int contentId, ThumbImagesSize size)
 		{

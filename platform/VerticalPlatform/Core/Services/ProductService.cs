@@ -18,6 +18,15 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Vendor>("SELECT * FROM Vendor WHERE Id = @id", "@id", vendorId);
 		}
 
+		/// <summary>The products ("1,2"), in that order; ids without a product are skipped.</summary>
+		public ProductCollection GetProducts(string productIds)
+		{
+			var products = Db.QueryInto<ProductCollection, Product>("SELECT * FROM Product WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%'", "@ids", productIds);
+			var order = (productIds ?? string.Empty).Split(',').ToList();
+			products.Sort((a, b) => order.IndexOf(a.Id.ToString()).CompareTo(order.IndexOf(b.Id.ToString())));
+			return products;
+		}
+
 		public Product GetProduct(int productId)
 		{
 			return Db.Single<Product>("SELECT * FROM Product WHERE Id = @id", "@id", productId);

@@ -10,5 +10,11 @@ namespace VerticalPlatform.Core.Data.Collections
 		{
 			get { return Find(s => s.Name == name); }
 		}
+
+		/// <summary>Whether there is a setting of that name.</summary>
+		public bool Contains(string name)
+		{
+			return this[name] != null;
+		}
 	}
 }

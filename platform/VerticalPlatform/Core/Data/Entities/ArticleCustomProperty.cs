@@ -7,5 +7,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int ArticleId { get; set; }
 		public int CustomPropertyId { get; set; }
 		public string CustomPropertyValue { get; set; }
+
+		/// <summary>The property's name, where it was read with it.</summary>
+		public string CustomPropertyName { get; set; }
 	}
 }

@@ -89,5 +89,9 @@ namespace VerticalPlatform.Core.Data.Entities
 		VendorShowEmail = 1022,
 		VendorShowPhone = 1023,
 		VendorShowWeb = 1024,
+		ThumbnailCaption = 1102,
+		EnableProductBasedArticleClickthroughTracking = 1103,
+		FeaturedArticle = 1104,
+		VendorAssociationName = 1105,
 	}
 }

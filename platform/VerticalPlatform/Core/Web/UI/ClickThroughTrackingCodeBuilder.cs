@@ -19,6 +19,22 @@ namespace VerticalPlatform.Core.Web.UI
 			_trackingCode = null;
 		}
 
+		/// <summary>Starts the script of the page's own links (module instance 0).</summary>
+		public void BeginTrackingScript()
+		{
+			BeginTrackingScript(0);
+		}
+
+		public void AddTrackingObject(Category category, Product product, Vendor vendor, int matrixPosition, Article article)
+		{
+			AddTrackingObject(category, product, vendor, matrixPosition, article, 0, false, 0);
+		}
+
+		public void AddTrackingObject(Action action)
+		{
+			AddTrackingObject(action, false, false);
+		}
+
 		public void AddTrackingObject(Category category, Product product, Vendor vendor, int matrixPosition, Article article, int vendorGroupPosition, bool featuredOutsideFeaturedBlock, int matrixVendorPosition)
 		{
 			_trackingObjects.Add(new { CategoryId = category?.Id, ProductId = product?.Id, VendorId = vendor?.Id, MatrixPosition = matrixPosition, ArticleId = article?.Id, VendorGroupPosition = vendorGroupPosition, FeaturedOutsideFeaturedBlock = featuredOutsideFeaturedBlock, MatrixVendorPosition = matrixVendorPosition });

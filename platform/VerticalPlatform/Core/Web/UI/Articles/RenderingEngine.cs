@@ -58,6 +58,14 @@ namespace VerticalPlatform.Core.Web.UI.Articles
 			return string.IsNullOrEmpty(resource.Content) ? string.Empty : "<div class=\"resource\">" + resource.Content + "</div>";
 		}
 
+		/// <summary>The video player of the resource's video (the account's player playerId), at the resource's size.</summary>
+		public static string GetRenderedVideo(int articleId, VideoResource resource, int siteId, bool isPopup, string pageName, string pageTitle, string playerId)
+		{
+			return "<video class=\"video-js\" data-video-id=\"" + HttpUtility.HtmlAttributeEncode(resource.VideoId) + "\" data-account=\"" + MelraDex.Web.Configuration.BrightcoveAccountId
+				+ "\" data-player=\"" + HttpUtility.HtmlAttributeEncode(playerId) + "\" data-embed=\"default\" width=\"" + resource.Width + "\" height=\"" + resource.Height + "\""
+				+ (resource.IsAutoPlay ? " autoplay" : string.Empty) + " controls></video>";
+		}
+
 		private static string RenderRelatedProducts(int articleId, RelatedProductsResource resource, int siteId, RelatedProductRenderingParameters parameters)
 		{
 			var productService = ServiceFactory.CreateService<ProductService>();
