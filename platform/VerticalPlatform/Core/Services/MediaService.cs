@@ -86,12 +86,6 @@ namespace VerticalPlatform.Core.Services
 			return GetContentImage(site, contentType, imageCode + "_" + (int.TryParse(size, out number) ? ((ThumbImagesSize)number).ToString() : size) + ".jpg");
 		}
 
-		/// <summary>The site's image shown for content of the type that has none (default.jpg in the type's folder); empty when there is none.</summary>
-		public string GetDefaultContentImage(Site site, ContentType contentType)
-		{
-			return GetContentImage(site, contentType, "default.jpg");
-		}
-
 		/// <summary>The pixel size of a custom image size ("120x90"); empty when it is not one.</summary>
 		public System.Drawing.Size GetCustomThumbImageSize(string size)
 		{
