@@ -6,7 +6,8 @@ CREATE TABLE Site (
   Code TEXT,
   HomepageId INTEGER,
   HeaderImage TEXT,
-  IsHttps INTEGER NOT NULL DEFAULT 0
+  IsHttps INTEGER NOT NULL DEFAULT 0,
+  MediaUrl TEXT
 );
 
 -- Host names a site answers to (Host header without port).

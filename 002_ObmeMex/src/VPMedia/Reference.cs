@@ -157,4 +157,147 @@ namespace ObmeMex.VPMedia {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
     public delegate void RenameFileCompletedEventHandler(object sender, System.ComponentModel.AsyncCompletedEventArgs e);
+    
+    /// <remarks>
+    /// The media server's SOAP client. Its URL is the setting VpMediaServiceUrl (environment variable, else
+    /// web.config's appSetting); the token is sent in the Authentication header.
+    /// </remarks>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="VpMediaServiceSoap", Namespace="http://dorriria.com/VerticalPlatform/Media/Services/")]
+    public partial class VpMediaService : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        private Authentication authenticationValueField;
+        
+        /// <remarks/>
+        public VpMediaService() {
+            this.Url = System.Environment.GetEnvironmentVariable("VpMediaServiceUrl") ?? System.Configuration.ConfigurationManager.AppSettings["VpMediaServiceUrl"];
+        }
+        
+        public Authentication AuthenticationValue {
+            get {
+                return this.authenticationValueField;
+            }
+            set {
+                this.authenticationValueField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("AuthenticationValue")]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://dorriria.com/VerticalPlatform/Media/Services/GetContentImageList", RequestNamespace="http://dorriria.com/VerticalPlatform/Media/Services/", ResponseNamespace="http://dorriria.com/VerticalPlatform/Media/Services/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public string[] GetContentImageList(string siteCode, int contentTypeId, int contentId, string mediaUrl) {
+            object[] results = this.Invoke("GetContentImageList", new object[] {
+                        siteCode,
+                        contentTypeId,
+                        contentId,
+                        mediaUrl});
+            return ((string[])(results[0]));
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("AuthenticationValue")]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://dorriria.com/VerticalPlatform/Media/Services/UploadImageToContentFolder", RequestNamespace="http://dorriria.com/VerticalPlatform/Media/Services/", ResponseNamespace="http://dorriria.com/VerticalPlatform/Media/Services/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public void UploadImageToContentFolder(string siteCode, int contentTypeId, int contentId, string fileName, [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary")] byte[] fileContent) {
+            this.Invoke("UploadImageToContentFolder", new object[] {
+                        siteCode,
+                        contentTypeId,
+                        contentId,
+                        fileName,
+                        fileContent});
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.3752.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://dorriria.com/VerticalPlatform/Media/Services/")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://dorriria.com/VerticalPlatform/Media/Services/", IsNullable=false)]
+    public partial class Authentication : System.Web.Services.Protocols.SoapHeader {
+        
+        private string tokenField;
+        
+        /// <remarks/>
+        public string Token {
+            get {
+                return this.tokenField;
+            }
+            set {
+                this.tokenField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    public partial class GetContentImageListCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal GetContentImageListCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    public partial class DeleteImageFromContentFolderCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal DeleteImageFromContentFolderCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    public partial class GetDirectoryInfoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal GetDirectoryInfoCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    public partial class GetFilesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal GetFilesCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    public partial class GetFilteredFilesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal GetFilteredFilesCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.3752.0")]
+    public partial class GetDirectoriesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal GetDirectoriesCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+    }
 }
