@@ -17,6 +17,11 @@ namespace ObmeMex
 {
     public static class UrlBuilder
     {
+        /// <summary>The query keys of the article, its section and the comment that article pages read.</summary>
+        internal const string PageQueryArticleId = "aid";
+        internal const string PageQueryArticleSectionId = "asid";
+        internal const string PageQueryArticleCommentId = "cmtid";
+
         /// <summary>
         /// Convert a NameValueCollection into string dictionary
         /// </summary>

@@ -772,3 +772,19 @@ CREATE TABLE ArticleTypeParameter (
   ParameterType INTEGER NOT NULL,
   Value TEXT
 );
+
+-- A comment on an article (ArticleSectionId: on one of its sections), or a reply to the comment ReplyToId.
+CREATE TABLE ArticleComment (
+  Id INTEGER PRIMARY KEY,
+  ArticleId INTEGER NOT NULL,
+  ArticleSectionId INTEGER,
+  ReplyToId INTEGER,
+  UserId INTEGER NOT NULL DEFAULT 0,
+  Nickname TEXT,
+  Email TEXT,
+  Comment TEXT,
+  IP TEXT,
+  IPNumeric INTEGER,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Created TEXT
+);

@@ -93,5 +93,11 @@ namespace VerticalPlatform.Core.Data.Entities
 		EnableProductBasedArticleClickthroughTracking = 1103,
 		FeaturedArticle = 1104,
 		VendorAssociationName = 1105,
+		DefaultPrivacyPolicyUrl = 406,
+		PrivacyPolicyUrl = 406,
+		AddCommentToArticle = 1106,
+		CanUserComment = 1106,
+		RequireRegistrationToComment = 1107,
+		UserMustBeAuthenticated = 1107,
 	}
 }
