@@ -101,6 +101,16 @@ namespace ObmeMex
         /// <param name="contentTypeId"></param>
         /// <param name="matrixPositions"></param>
         /// <returns></returns>
+        internal static string GetLeadFormUrl(int siteId, string leadType, string contentIds, int categoryId)
+        {
+            return GetLeadFormUrl(siteId, leadType, contentIds, categoryId, null, string.Empty);
+        }
+
+        internal static string GetLeadFormUrl(int siteId, string leadType, string contentIds, int categoryId, int? vendorId, int contentTypeId)
+        {
+            return GetLeadFormUrl(siteId, leadType, contentIds, categoryId, vendorId, contentTypeId, string.Empty);
+        }
+
         internal static string GetLeadFormUrl(int siteId, string leadType, string contentIds, int categoryId, int? vendorId, int contentTypeId, string matrixPositions)
         {
             // This is the same parameter set as the overload above, plus "ctid", which is always

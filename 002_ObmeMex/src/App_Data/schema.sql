@@ -238,7 +238,8 @@ CREATE TABLE ContentToContent (
   ContentId INTEGER NOT NULL,
   AssociatedContentType INTEGER NOT NULL,
   AssociatedContentId INTEGER NOT NULL,
-  SortOrder INTEGER NOT NULL DEFAULT 0
+  SortOrder INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE ContentToContentSetting (
@@ -347,7 +348,8 @@ CREATE TABLE Product (
   Rank INTEGER NOT NULL DEFAULT 0,
   SearchRank INTEGER NOT NULL DEFAULT 0,
   HasImage INTEGER NOT NULL DEFAULT 0,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  HasModel INTEGER NOT NULL DEFAULT 0
 );
 
 -- A vendor making (IsManufacturer) or selling a product.
@@ -387,7 +389,8 @@ CREATE TABLE SpecificationType (
   IsVisible INTEGER NOT NULL DEFAULT 1,
   SearchEnabled INTEGER NOT NULL DEFAULT 0,
   IsExpandedView INTEGER NOT NULL DEFAULT 0,
-  DisplayEmpty INTEGER NOT NULL DEFAULT 0
+  DisplayEmpty INTEGER NOT NULL DEFAULT 0,
+  IsDescription INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE CategorySpecificationType (
@@ -395,12 +398,17 @@ CREATE TABLE CategorySpecificationType (
   CategoryId INTEGER NOT NULL,
   SpecificationTypeId INTEGER NOT NULL,
   ShowInMatrix INTEGER NOT NULL DEFAULT 1,
-  SpecDisplayLength INTEGER NOT NULL DEFAULT 0
+  SpecDisplayLength INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  CssWidth REAL NOT NULL DEFAULT 0,
+  DisplayName TEXT,
+  ShowInHorizontalMatrix INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE SearchGroup (
   Id INTEGER PRIMARY KEY,
-  Name TEXT
+  Name TEXT,
+  ParentSearchGroupId INTEGER
 );
 
 CREATE TABLE SearchOption (
@@ -425,7 +433,9 @@ CREATE TABLE CategorySearchGroup (
   Enabled INTEGER NOT NULL DEFAULT 1,
   Searchable INTEGER NOT NULL DEFAULT 1,
   SearchSortOrder INTEGER NOT NULL DEFAULT 0,
-  SendToMatrix INTEGER NOT NULL DEFAULT 0
+  SendToMatrix INTEGER NOT NULL DEFAULT 0,
+  CssWidth REAL NOT NULL DEFAULT 0,
+  DisplayOptions INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE CategorySearchAspect (
@@ -661,6 +671,43 @@ CREATE TABLE VendorOfficeSetup (
   Description TEXT
 );
 
+-- Groups of child products shown under a parent product in a category's matrix.
+CREATE TABLE CompressionGroup (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  GroupTitle TEXT,
+  ShowInMatrix INTEGER NOT NULL DEFAULT 1,
+  ShowProductCount INTEGER NOT NULL DEFAULT 1,
+  ExpandProducts INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductCompressionGroup (
+  Id INTEGER PRIMARY KEY,
+  CompressionGroupId INTEGER NOT NULL,
+  ParentProductId INTEGER NOT NULL,
+  ChildProductId INTEGER NOT NULL
+);
+
+-- Countries (flags as in Country) where an action is offered for a content item.
+CREATE TABLE ContentLeadActionLocation (
+  Id INTEGER PRIMARY KEY,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  ActionId INTEGER NOT NULL,
+  Flag1 INTEGER NOT NULL DEFAULT 0,
+  Flag2 INTEGER NOT NULL DEFAULT 0,
+  Flag3 INTEGER NOT NULL DEFAULT 0,
+  Flag4 INTEGER NOT NULL DEFAULT 0
+);
+
+-- A category's "matrix elements" (CategoryMatrix grid rows).
+CREATE TABLE CategoryMatrixElement (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  Information TEXT,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
 CREATE TABLE ContentMetadata (
   Id INTEGER PRIMARY KEY,
   ContentType INTEGER NOT NULL,
@@ -787,4 +834,13 @@ CREATE TABLE ArticleComment (
   IPNumeric INTEGER,
   Enabled INTEGER NOT NULL DEFAULT 1,
   Created TEXT
+);
+
+-- A named setting of a content item (ContentType: ContentType enum's number).
+CREATE TABLE ContentParameter (
+  Id INTEGER PRIMARY KEY,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  ContentParameterName TEXT NOT NULL,
+  ContentParameterValue TEXT
 );

@@ -83,3 +83,42 @@ namespace VerticalPlatform.Core.Services.Entities
 namespace VerticalPlatform.Core.Web.UI.Ratings
 {
 }
+namespace VerticalPlatform.Extensions
+{
+}
+namespace VerticalPlatform.Core.Extensions.Services
+{
+}
+namespace ObmeMex.Helpers
+{
+}
+namespace ObmeMex.Modules.UI.Controls
+{
+}
+namespace ObmeMex.Modules.UI.Controls.Comparison
+{
+}
+namespace ObmeMex.Modules.UI.Controls.Tip
+{
+}
+namespace ObmeMex.Modules.ProductSorting.Base
+{
+}
+namespace VerticalPlatform.Core.ParameterManagement.Parameters
+{
+}
+namespace MelraDex.Web.Helpers.Filter
+{
+}
+namespace VerticalPlatform.Core.Helpers.WindowsConfiguration
+{
+}
+namespace VerticalPlatform.Core.Wcag.WcagXhtml
+{
+}
+namespace VerticalPlatform.Core.Data.Entities.Enumerations
+{
+}
+namespace VerticalPlatform.Core.Data.SqlClient
+{
+}

@@ -31,5 +31,10 @@ namespace MelraDex.Web
 		{
 			get { return ConfigurationManager.AppSettings["AllowedApiDomainsRegex"]; }
 		}
+		/// <summary>When on, the search stand-in's hits are limited to the category's show-in-matrix products.</summary>
+		public static bool ConsiderShowInMatrixSetting
+		{
+			get { return bool.Parse(ConfigurationManager.AppSettings["ConsiderShowInMatrixSetting"] ?? "false"); }
+		}
 	}
 }

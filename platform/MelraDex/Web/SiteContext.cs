@@ -87,6 +87,8 @@ namespace MelraDex.Web
 		/// <summary>OAS ad positions ("&lt;OAS_LISTPOS&gt;") and query ("&lt;OAS_QUERY&gt;") set by the page's ad modules.</summary>
 		public string AdvertisementPositions { get; set; }
 		public string AdvertisementQuery { get; set; }
+		/// <summary>Ids ("1,2") of the reviews of the products a matrix listed.</summary>
+		public string ReviewIdList { get; set; }
 
 		/// <summary>Makes the page current and loads its module instances with their definitions and settings.</summary>
 		public void LoadPage(int pageId)

@@ -14,6 +14,8 @@ using MelraDex.Web.UI;
 
 namespace ObmeMex.Modules.Articles
 {
+    using Article = VerticalPlatform.Core.Data.Entities.Article;
+
     public partial class ContentArticleList : ModuleBase
     {
         #region Services

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Services;
 using MelraDex.Web;
 
 namespace ObmeMex.Modules.Matrix
@@ -19,16 +19,16 @@ namespace ObmeMex.Modules.Matrix
             LeadService leadService = ServiceFactory.CreateService<LeadService>();
             ProductService productService = ServiceFactory.CreateService<ProductService>();
 
-            this._productActions = leadService.GetEnabledActionContent(ContentType.Products, productIds);
-            this._manufacturerActions = leadService.GetEnabledActionContent(ContentType.Manufacturers, manufacturerIds);
+            this._productActions = leadService.GetEnabledActionContent(ContentType.Product, productIds);
+            this._manufacturerActions = leadService.GetEnabledActionContent(ContentType.Manufacturer, manufacturerIds);
             // Category and site ids are formatted with the invariant culture so the id string does
             // not change with the server's regional settings.
-            this._categoryActions = leadService.GetEnabledActionContent(ContentType.Categories, categoryId.ToString(CultureInfo.InvariantCulture));
-            this._siteActions = leadService.GetEnabledActionContent(ContentType.Sites, SiteContext.Current.Site.Id.ToString(CultureInfo.InvariantCulture));
+            this._categoryActions = leadService.GetEnabledActionContent(ContentType.Category, categoryId.ToString(CultureInfo.InvariantCulture));
+            this._siteActions = leadService.GetEnabledActionContent(ContentType.Site, SiteContext.Current.Site.Id.ToString(CultureInfo.InvariantCulture));
 
             // Action URLs exist only at product level here and are fetched for the current
             // visitor's location.
-            this._productActionUrls = leadService.GetEnabledActionUrl(ContentType.Products, productIds, SiteContext.Current.CurrentUser.Location);
+            this._productActionUrls = leadService.GetEnabledActionUrl(ContentType.Product, productIds, SiteContext.Current.CurrentUser.Location);
 
             _actions = leadService.GetActionsForSite(SiteContext.Current.Site.Id);
 
@@ -81,7 +81,7 @@ namespace ObmeMex.Modules.Matrix
                 // the manufacturer, category or site.
                 ContentLeadActionLocation contentLeadActionLocation = _contentLeadActionLocations.FirstOrDefault(
                     clal =>
-                        clal.ContentId == productId && clal.ContentType == ContentType.Products &&
+                        clal.ContentId == productId && clal.ContentType == ContentType.Product &&
                         clal.ActionId == actionContent.ActionId);
 
                 if (contentLeadActionLocation != null)

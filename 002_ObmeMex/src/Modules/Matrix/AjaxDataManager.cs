@@ -3,12 +3,13 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
-using MelraDex.Core.Data.CompositeEntities;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Helpers;
-using MelraDex.Core.Services;
-using MelraDex.Elastic.Core.QueryBuilders.Document;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Helpers;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
+using VerticalPlatform.Elastic.Core.QueryBuilders.Document;
 using MelraDex.Web;
 using ObmeMex.Helpers;
 using ObmeMex.Modules.UI.Controls;
@@ -191,7 +192,7 @@ namespace ObmeMex.Modules.Matrix
 
             if (Settings.DisplayRatings)
             {
-                ContentRatings.AddRange(_contentService.GetContentRatings(SiteContext.Current.Site.Id, ContentType.Products, _productIds));
+                ContentRatings.AddRange(_contentService.GetContentRatings(SiteContext.Current.Site.Id, ContentType.Product, _productIds));
             }
 
             PopulateSearchOptionsForProducts(_productIds, StringHelper.GetCommaSeparatedString(OrderedSearchGroupCollection.Select(sg => sg.Id)));

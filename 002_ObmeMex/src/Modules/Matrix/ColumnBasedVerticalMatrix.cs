@@ -13,6 +13,8 @@ namespace ObmeMex.Modules.Matrix
     using VerticalPlatform.Core.Data.Collections;
     using VerticalPlatform.Core.Data.CompositeEntities;
     using VerticalPlatform.Core.Data.Entities;
+    using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
+    using VerticalPlatform.Core.Services.Request;
     using VerticalPlatform.Core.Data.Entities.Parameters;
     using VerticalPlatform.Core.Helpers;
     using VerticalPlatform.Core.Services;
@@ -637,13 +639,13 @@ namespace ObmeMex.Modules.Matrix
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.Td);
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.H5);
             string url = UrlBuilder.GetProductDetailPageUrl(
-                categoryId: parameters.MatrixSettings.Category,
+                category: parameters.MatrixSettings.Category,
                 productId: parameters.ProductModel.Product.Id,
-                position: null,
+                articleTypeId: null,
                 matrixPosition: parameters.MatrixPosition,
                 searchOptionIds: parameters.SearchOptionIds,
                 vendorGroupPosition: parameters.VendorGroupPosition,
-                isFeaturedProductOutsideCappedFredpro: parameters.ProductModel.IsFeaturedProductOutsideCappedFeatured,
+                featuredItemRenderedOutsideFeaturedBlock: parameters.ProductModel.IsFeaturedProductOutsideCappedFeatured,
                 matrixVendorPosition: parameters.MatrixVendorPosition,
                 searchText: parameters.MatrixSettings.SearchText);
             // The detail URL may be adjusted further for featured products before it is rendered.
@@ -661,7 +663,7 @@ namespace ObmeMex.Modules.Matrix
             htmlWriter.Write(parameters.Manufacturer.Name);
             RenderRatingCell(htmlWriter, parameters);
 
-            var citationsColumnParameter = parameters.MatrixSettings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == BaseParameter.ParameterTypes.CitationsEnabled);
+            var citationsColumnParameter = parameters.MatrixSettings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == ParameterType.CitationsAvailable);
 
             // Citations are shown only when the category parameter is the exact string "True".
             if (citationsColumnParameter != null && citationsColumnParameter.ParameterValue == "True")

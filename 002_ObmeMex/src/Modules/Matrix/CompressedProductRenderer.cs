@@ -10,6 +10,7 @@ using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Extensions;
 using VerticalPlatform.Core.Helpers;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
 using VerticalPlatform.Core.Web.UI;
 using ObmeMex.Modules.ProductSorting.Base;
 
@@ -200,7 +201,7 @@ namespace ObmeMex.Modules.Matrix
             ColumnBasedVerticalMatrix.RenderProductSearchOptionsCells(htmlWriter, renderParameter);
 
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.Td);
-            MatrixBase.RenderActions(htmlWriter, renderParameter);
+            MatrixBase.RenderActions(htmlWriter, renderParameter, new ClickThroughTrackingCodeBuilder());
             htmlWriter.RenderEndTag(); // Table data
 
             if (_matrixSettings.CheckBoxAlignment == "Right")
@@ -278,7 +279,7 @@ namespace ObmeMex.Modules.Matrix
 
             htmlWriter.RenderEndTag(); // Product
 
-            MatrixBase.RenderActions(htmlWriter, renderParameter);
+            MatrixBase.RenderActions(htmlWriter, renderParameter, new ClickThroughTrackingCodeBuilder());
 
             if (renderParameter.MatrixSettings.CheckBoxAlignment == "Right")
             {

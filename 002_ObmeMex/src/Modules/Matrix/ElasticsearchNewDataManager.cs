@@ -6,6 +6,7 @@ using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Helpers;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
 using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Elastic.Core.QueryBuilders.Document;
 using MelraDex.Web;
@@ -66,7 +67,7 @@ namespace ObmeMex.Modules.Matrix
         {
             get
             {
-                CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == (int)ParameterTypeEnum.Search.CloseMatchOnly);
+                CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == ParameterType.CloseMatchOnly);
                 return (parameter != null && parameter.ParameterValue == "True");
             }
         }
@@ -79,7 +80,7 @@ namespace ObmeMex.Modules.Matrix
                 // again on each access.
                 if (string.IsNullOrEmpty(_defaultSearchText))
                 {
-                    CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == (int)ParameterTypeEnum.Search.DefaultSearchText);
+                    CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == ParameterType.SearchText);
                     if (parameter != null && !string.IsNullOrEmpty(parameter.ParameterValue))
                     {
                         _defaultSearchText = parameter.ParameterValue;
@@ -97,7 +98,7 @@ namespace ObmeMex.Modules.Matrix
                 // no options is queried again on each access.
                 if (!_defaultSearchOptions.Any())
                 {
-                    CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == (int)ParameterTypeEnum.Search.DefaultSearchOptionIds);
+                    CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == ParameterType.SearchOptionIdList);
                     if (parameter != null && !string.IsNullOrEmpty(parameter.ParameterValue))
                     {
                         _defaultSearchOptions = _searchCategoryService.GetSearchOptions(parameter.ParameterValue);
@@ -115,7 +116,7 @@ namespace ObmeMex.Modules.Matrix
                 // collection empty and triggers a new lookup on each access.
                 if (!_defaultSearchAspectContentCollection.Any())
                 {
-                    CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == (int)ParameterTypeEnum.Search.DefaultSearchAspectId);
+                    CategoryParameter parameter = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == ParameterType.DefaultSearchAspectId);
                     int searchAspectId;
                     if (parameter != null && !string.IsNullOrEmpty(parameter.ParameterValue) && int.TryParse(parameter.ParameterValue, out searchAspectId))
                     {

@@ -8,6 +8,7 @@ using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Helpers;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
 using VerticalPlatform.Elastic.Core.QueryBuilders.Document;
 using MelraDex.Web;
 
@@ -505,7 +506,7 @@ namespace ObmeMex.Modules.Matrix
 
             // Missing models are appended after the index models, so they always follow the search
             // results on the page.
-            _productModels.AddRange(GetProductModelCollection(missingProducts, productVendorsInformationList, specifications, productArticleInformationList, isFirstPage, isInitialKeySpecAdded: false));
+            _productModels.AddRange(GetProductModelCollection(missingProducts, productVendorsInformationList, specifications, productArticleInformationList, isFirstPage, setFeaturedProductStatus: false));
         }
 
         #region Computed Properties

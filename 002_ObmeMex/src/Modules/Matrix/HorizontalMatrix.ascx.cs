@@ -17,6 +17,7 @@ using MelraDex.Web;
 using MelraDex.Web.Providers;
 using MelraDex.Web.UI;
 using VerticalPlatform.Core.Data.Entities;
+using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
 using VerticalPlatform.Core.Services;
 using VerticalPlatform.Core.Data.Collections;
 using System.Diagnostics;

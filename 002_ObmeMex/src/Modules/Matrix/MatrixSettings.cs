@@ -8,6 +8,7 @@ using VerticalPlatform.Core.Data.Collections.ParameterCollections;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
 using MelraDex.Web;
 using VerticalPlatform.Core.Data.Collections;
 using System.Text;

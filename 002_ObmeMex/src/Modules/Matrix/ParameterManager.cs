@@ -1,12 +1,12 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Services;
-using Parameter = MelraDex.Core.Data.Entities.Parameters.BaseParameter;
-using MelraDex.Core.Data.Collections.ParameterCollections;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
+using Parameter = VerticalPlatform.Core.Data.Entities.Parameters.BaseParameter;
+using VerticalPlatform.Core.Data.Collections.ParameterCollections;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities.Parameters;
 
 namespace ObmeMex.Modules.Matrix
 {
@@ -203,9 +203,9 @@ namespace ObmeMex.Modules.Matrix
         /// <summary>
         /// Returns null when no row matches.
         /// </summary>
-        public Parameter GetCategoryParameter(ParameterType parameterType)
+        public CategoryParameter GetCategoryParameter(ParameterType parameterType)
         {
-            Parameter categoryParameter = _categoryParameters.FirstOrDefault(p => p.ParameterType == parameterType);
+            CategoryParameter categoryParameter = _categoryParameters.FirstOrDefault(p => p.ParameterType == parameterType);
             return categoryParameter;
         }
 

@@ -12,6 +12,7 @@ using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Helpers;
 using VerticalPlatform.Core.Web.UI;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
 using Newtonsoft.Json;
 using MelraDex.Web;
 

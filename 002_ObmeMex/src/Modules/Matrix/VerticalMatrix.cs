@@ -293,7 +293,7 @@ namespace ObmeMex.Modules.Matrix
             ProductService productService = ServiceFactory.CreateService<ProductService>();
             // Groups are looked up for the current user's location, so the same product can show
             // different groups in different locations.
-            int siteLocationId = SiteContext.Current.CurrentUser.Location;
+            GeoLocation siteLocationId = SiteContext.Current.CurrentUser.Location;
 
             Dictionary<int, ProductCompressionGroupInformationCollection> compressionGroupInfoCollection = productService.GetProductCompressionGroupsForCategory(
                 parentProductId.ToString(CultureInfo.InvariantCulture), categoryId, siteLocationId);

@@ -121,16 +121,22 @@ namespace MelraDex.Web.UI
 			return UrlProvider.GenerateNavigateUrl(pageName, parameters, SiteId);
 		}
 
-		/// <summary>Once the module knows it is empty: hides it, and its container when all that container holds is empty.</summary>
-		public void UpdateDependentModules()
+		/// <summary>Once the module knows it is empty: hides it (see SetProviderEmpty).</summary>
+		protected virtual void UpdateDependentModules()
 		{
 			if (IsEmpty)
 			{
-				Visible = false;
-				if (ParentContainer != null && ParentContainer.ChildModules.TrueForAll(module => module.IsEmpty))
-				{
-					ParentContainer.Visible = false;
-				}
+				SetProviderEmpty();
+			}
+		}
+
+		/// <summary>Hides the module, and its container when all that container holds is empty.</summary>
+		protected void SetProviderEmpty()
+		{
+			Visible = false;
+			if (ParentContainer != null && ParentContainer.ChildModules.TrueForAll(module => module.IsEmpty))
+			{
+				ParentContainer.Visible = false;
 			}
 		}
 

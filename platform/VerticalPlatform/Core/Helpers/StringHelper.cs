@@ -63,5 +63,17 @@ namespace VerticalPlatform.Core.Helpers
 		{
 			return string.Join(separator, items.Select(selector));
 		}
+
+		/// <summary>The items joined with ", ".</summary>
+		public static string GetSpacedCommaSeparatedString<T>(this IEnumerable<T> items)
+		{
+			return string.Join(", ", items);
+		}
+
+		/// <summary>Text for a parameterised URL segment: each run of characters other than letters and digits becomes "-", lower case.</summary>
+		public static string FormatParameterizedUrlNames(string text)
+		{
+			return FormatUrl(text).Trim('-').ToLowerInvariant();
+		}
 	}
 }

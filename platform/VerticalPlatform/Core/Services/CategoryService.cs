@@ -1,3 +1,4 @@
+using System;
 using VerticalPlatform.Core.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -209,6 +210,38 @@ namespace VerticalPlatform.Core.Services
 		public CategoryCollection GetCategoriesByProductId(int productId)
 		{
 			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id WHERE l.ProductId = @id ORDER BY c.Id", "@id", productId);
+		}
+
+		/// <summary>The first enabled category that holds every listed product ("1,2"); null when they share none.</summary>
+		public Category GetCategoryForCompareProductsInSameCategory(string productIds)
+		{
+			int count = productIds.Split(',').Distinct().Count();
+			return Db.Single<Category>("SELECT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id WHERE c.Enabled = 1 AND ',' || @ids || ',' LIKE '%,' || l.ProductId || ',%' GROUP BY c.Id HAVING COUNT(DISTINCT l.ProductId) = @count ORDER BY c.Id LIMIT 1",
+				"@ids", productIds, "@count", count);
+		}
+
+		public CategoryMatrixElementCollection GetCategoryMatrixElementsByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<CategoryMatrixElementCollection, CategoryMatrixElement>("SELECT * FROM CategoryMatrixElement WHERE CategoryId = @id ORDER BY SortOrder, Id", "@id", categoryId);
+		}
+
+		/// <summary>The category's settings for the specification type; null when the category does not use it.</summary>
+		public CategorySpecificationType GetCategoryProductSpecificationTypeByCategoryIdSpecTypeId(int categoryId, int specificationTypeId)
+		{
+			return Db.Single<CategorySpecificationType>("SELECT * FROM CategorySpecificationType WHERE CategoryId = @cat AND SpecificationTypeId = @spec", "@cat", categoryId, "@spec", specificationTypeId);
+		}
+
+		/// <summary>Whether the category has an enabled product of the listed vendors ("1,2"), with every listed
+		/// search option and containing the search text (each filter applies only when given).</summary>
+		public bool RenderCategoryRelatedModule(Category category, string vendorIds, string searchOptionIds, string searchText)
+		{
+			string options = searchOptionIds ?? string.Empty;
+			int optionCount = options.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length;
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 " +
+				"AND (@vendors = '' OR p.Id IN (SELECT ProductId FROM ProductVendor WHERE Enabled = 1 AND ',' || @vendors || ',' LIKE '%,' || VendorId || ',%')) " +
+				"AND (@text = '' OR p.Name LIKE '%' || @text || '%' OR p.CatalogNumber LIKE '%' || @text || '%' OR p.Keywords LIKE '%' || @text || '%') " +
+				"AND (SELECT COUNT(DISTINCT SearchOptionId) FROM ProductSearchOption WHERE ProductId = p.Id AND ',' || @options || ',' LIKE '%,' || SearchOptionId || ',%') = @optionCount",
+				"@cat", category.Id, "@vendors", vendorIds ?? string.Empty, "@text", searchText ?? string.Empty, "@options", options, "@optionCount", optionCount)) > 0;
 		}
 	}
 }

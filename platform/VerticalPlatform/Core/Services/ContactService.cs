@@ -44,5 +44,22 @@ namespace VerticalPlatform.Core.Services
 
 			return collection;
 		}
+
+		/// <summary>The addresses, phones and websites of all the entity's contacts.</summary>
+		internal static ContactInformation GetContactInformation(ContactEntityType entityType, int entityId)
+		{
+			var information = new ContactInformation();
+			const string contacts = "SELECT Id FROM Contact WHERE ContactEntityType = @type AND EntityId = @id";
+			information.Addresses.AddRange(Db.Query<Address>("SELECT * FROM Address WHERE ContactId IN (" + contacts + ") ORDER BY Id", "@type", entityType, "@id", entityId).Select(a => new AddressInformation { Address = a }));
+			information.Phones.AddRange(Db.Query<Phone>("SELECT * FROM Phone WHERE ContactId IN (" + contacts + ") ORDER BY Id", "@type", entityType, "@id", entityId).Select(p => new PhoneInformation { Phone = p }));
+			information.Websites.AddRange(Db.Query<Url>("SELECT u.* FROM Url u JOIN Website w ON w.UrlId = u.Id WHERE w.ContactId IN (" + contacts + ") ORDER BY w.Id", "@type", entityType, "@id", entityId).Select(u => new WebsiteInformation { Url = u }));
+			return information;
+		}
+
+		/// <summary>The vendor's contact information; null when the vendor has no contact.</summary>
+		public ContactInformation GetVendorContactAddressInformation(int vendorId, GeoLocation location)
+		{
+			return Db.Scalar("SELECT Id FROM Contact WHERE ContactEntityType = @type AND EntityId = @id", "@type", ContactEntityType.Vendor, "@id", vendorId) == null ? null : GetContactInformation(ContactEntityType.Vendor, vendorId);
+		}
 	}
 }

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System;
 using MelraDex.Web;
 using System.Linq;
 using VerticalPlatform.Core.Data;
@@ -143,6 +145,25 @@ namespace VerticalPlatform.Core.Services
 			ContentRating rating = Db.Single<ContentRating>("SELECT ContentType, ContentId, COUNT(*) AS RatingCount, AVG(Rating) AS Rating FROM ContentRatingVote WHERE SiteId = @site AND ContentType = @type AND ContentId = @id GROUP BY ContentType, ContentId",
 				"@site", siteId, "@type", contentType, "@id", contentId);
 			return rating;
+		}
+		/// <summary>The site's links of type contentType to the given associated item.</summary>
+		public ContentToContentCollection GetContentToContentByContentTypesAssociatedContentId(ContentType contentType, ContentType associatedContentType, int associatedContentId, int siteId)
+		{
+			return GetContentAssociations(contentType, associatedContentType, associatedContentId, siteId);
+		}
+
+		/// <summary>The vote count and average rating of each listed item ("1,2") with votes on the site.</summary>
+		public ContentRatingCollection GetContentRatings(int siteId, ContentType contentType, string contentIds)
+		{
+			return Db.QueryInto<ContentRatingCollection, ContentRating>("SELECT ContentType, ContentId, COUNT(*) AS RatingCount, AVG(Rating) AS Rating FROM ContentRatingVote WHERE SiteId = @site AND ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' GROUP BY ContentType, ContentId ORDER BY ContentId",
+				"@site", siteId, "@type", contentType, "@ids", contentIds ?? string.Empty);
+		}
+
+
+		/// <summary>The named parameter of a content item; null when it has none.</summary>
+		public ContentParameter GetContentParameterByContentIdParameterType(ContentType contentType, int contentId, string parameterName)
+		{
+			return Db.Single<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentId = @id AND ContentParameterName = @name", "@type", contentType, "@id", contentId, "@name", parameterName);
 		}
 	}
 }

@@ -28,7 +28,42 @@ namespace VerticalPlatform.Core.Services
 			body["from"] = 0;
 			body["size"] = 0;
 			body["aggs"]["vendors"] = CategoryProductQueryBuilder.Terms("vendors.contentId", size);
+			body["aggs"]["reviews"] = CategoryProductQueryBuilder.Terms("reviews", size);
 			return Post(request.Index, body);
+		}
+
+		/// <summary>How many products match.</summary>
+		public int GetFilteredCategoryProductsCount(CategorySearchInformation request)
+		{
+			JObject body = CategoryProductQueryBuilder.Search(request, null);
+			body["from"] = 0;
+			body["size"] = 0;
+			return Post(request.Index, body).Hits.Total;
+		}
+
+		/// <summary>The matching products among request.ChildProductIds.</summary>
+		public IEnumerable<CategoryProductHitDocument> SearchChildProducts(CategorySearchInformation request)
+		{
+			return Post(request.Index, CategoryProductQueryBuilder.Search(request, null)).Hits.Hits;
+		}
+
+		/// <summary>The vendor buckets (featured product count per vendor) of the featured products, at most count.</summary>
+		public List<AggregationBucketDocument> SearchFeaturedCompressedVendors(CategorySearchFeaturedProductInformation request, int count)
+		{
+			JObject body = CategoryProductQueryBuilder.Featured(request, null);
+			body["size"] = 0;
+			body["aggs"] = new JObject { ["vendors"] = CategoryProductQueryBuilder.Terms("vendors.contentId", count) };
+			return Post(request.Index, body).Aggregations.Vendors.Buckets;
+		}
+
+		public CategoryProductResultDocument SearchSqlBasedCategoryProducts(CategorySearchInformation request)
+		{
+			return SearchFilteredCategoryProducts(request);
+		}
+
+		public CategoryFeaturedProductResultDocument SearchSqlBasedFeaturedProducts(CategorySearchFeaturedProductInformation request)
+		{
+			return new CategoryFeaturedProductResultDocument { Hits = SearchFeaturedProducts(request).Hits };
 		}
 
 		/// <summary>The matching products of the given vendors, up to Size products per vendor slot.</summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Entities;
 using System.Collections.Generic;
@@ -116,6 +117,54 @@ namespace VerticalPlatform.Core.Services
 		public ActionCollection GetQuestionaireTypeActions(int siteId)
 		{
 			return GetActionsBySiteIdActionType(siteId, ActionType.Questionnaire);
+		}
+
+		/// <summary>As GetActionInformationCollection, for one product.</summary>
+		public ActionInformationCollection GetActionInformationCollection(Dictionary<ContentType, int> contents, GeoLocation location, int productId)
+		{
+			return GetActionInformationCollection(contents, location);
+		}
+
+		/// <summary>The product's actions other than its featured action.</summary>
+		public ActionInformationCollection GetActionInformationCollectionExceptFeaturedProductAction(Dictionary<ContentType, int> contents, GeoLocation location, int productId)
+		{
+			ActionInformation featured = GetFeaturedActionInformation(contents, location, productId);
+			var collection = new ActionInformationCollection();
+			collection.AddRange(GetActionInformationCollection(contents, location).Where(a => featured == null || a.Action.Id != featured.Action.Id));
+			return collection;
+		}
+
+		/// <summary>The product's actions with its featured action first.</summary>
+		public ActionInformationCollection GetActionInformationCollectionForFeaturedProductAction(Dictionary<ContentType, int> contents, GeoLocation location, int productId)
+		{
+			var collection = new ActionInformationCollection();
+			ActionInformation featured = GetFeaturedActionInformation(contents, location, productId);
+			if (featured != null)
+			{
+				collection.Add(featured);
+			}
+
+			collection.AddRange(GetActionInformationCollectionExceptFeaturedProductAction(contents, location, productId));
+			return collection;
+		}
+
+		/// <summary>The enabled action assignments of the listed items ("1,2") of one content type.</summary>
+		public ActionContentCollection GetEnabledActionContent(ContentType contentType, string contentIds)
+		{
+			return Db.QueryInto<ActionContentCollection, ActionContent>("SELECT * FROM ActionContent WHERE Enabled = 1 AND ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id",
+				"@type", contentType, "@ids", contentIds ?? string.Empty);
+		}
+
+		/// <summary>The action URLs of the listed items ("1,2") of one content type.</summary>
+		public ActionUrlCollection GetEnabledActionUrl(ContentType contentType, string contentIds, GeoLocation location)
+		{
+			return Db.QueryInto<ActionUrlCollection, ActionUrl>("SELECT * FROM ActionUrl WHERE ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id",
+				"@type", contentType, "@ids", contentIds ?? string.Empty);
+		}
+
+		public ActionCollection GetActionsForSite(int siteId)
+		{
+			return Db.QueryInto<ActionCollection, Action>("SELECT * FROM Action WHERE SiteId = @site ORDER BY Id", "@site", siteId);
 		}
 	}
 }

@@ -22,5 +22,6 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.Scalar("SELECT Symbol FROM Currency WHERE Id = @id", "@id", currencyId) as string;
 		}
+
 	}
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using System.Web.Hosting;
 using VerticalPlatform.Core.Data.Entities;
@@ -116,6 +119,30 @@ namespace VerticalPlatform.Core.Services
 		public string GetContentImage(Site site, ContentType contentType, int contentId)
 		{
 			return GetContentImage(site, contentType, contentId + ".jpg");
+		}
+
+		/// <summary>The size of that name (any case); Medium when there is none.</summary>
+		public ThumbImagesSize GetThumbImageSize(string sizeName)
+		{
+			ThumbImagesSize size;
+			return Enum.TryParse(sizeName, true, out size) ? size : ThumbImagesSize.Medium;
+		}
+
+		/// <summary>The sizes images of the content type are kept in.</summary>
+		public List<ThumbImagesSize> GetImageSizesForContentType(ContentType contentType)
+		{
+			return Enum.GetValues(typeof(ThumbImagesSize)).Cast<ThumbImagesSize>().ToList();
+		}
+
+		public ThumbImagesSize GetDefaultImagesSizeForContentType(ContentType contentType)
+		{
+			return ThumbImagesSize.Medium;
+		}
+
+		/// <summary>The app-relative path of a site's public image in one size: ~/Media/{siteCode}/Images/{name}_{size}.jpg.</summary>
+		public string GetPublicSiteMediaContentImageAppPath(string siteCode, string imageName, ThumbImagesSize size)
+		{
+			return "~/Media/" + siteCode + "/Images/" + imageName + "_" + size + ".jpg";
 		}
 	}
 }

@@ -483,5 +483,221 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Specification>("SELECT s.* FROM Specification s JOIN SpecificationType t ON t.Id = s.SpecificationTypeId WHERE s.ContentType = @type AND s.ContentId = @id AND t.SpecType = @name",
 				"@type", contentType, "@id", contentId, "@name", specificationTypeName);
 		}
+		public SpecificationInformationCollection GetSpecificationInformation(int categoryId)
+		{
+			return GetSpecificationInformation(new[] { categoryId });
+		}
+
+
+		/// <summary>One page (rows startIndex..endIndex, 1-based) of the category's enabled products: featured ranks
+		/// first, then by sortBy (Product, Vendor, Price, specificationtypeN; else rank and name) in sortOrder;
+		/// limited to vendorId's products and to the listed vendors when given. TotalCount counts them all.</summary>
+		public ProductCollection GetProducts(int categoryId, int? vendorId, int startIndex, int endIndex, string sortBy, GeoLocation location, string filterVendorIds, int sortBySpecificationTypeId, string sortOrder)
+		{
+			return GetCategoryProducts(categoryId, null, vendorId, startIndex, endIndex, sortBy, filterVendorIds, sortBySpecificationTypeId, sortOrder);
+		}
+
+		/// <summary>As GetProducts, limited to products whose name, catalog number or keywords contain the search text.</summary>
+		public ProductCollection GetSearchedProducts(int siteId, string searchText, int categoryId, int? vendorId, int startIndex, int endIndex, string sortBy, GeoLocation location, string filterVendorIds, int sortBySpecificationTypeId, string sortOrder)
+		{
+			return GetCategoryProducts(categoryId, searchText, vendorId, startIndex, endIndex, sortBy, filterVendorIds, sortBySpecificationTypeId, sortOrder);
+		}
+
+		private static ProductCollection GetCategoryProducts(int categoryId, string searchText, int? vendorId, int startIndex, int endIndex, string sortBy, string filterVendorIds, int sortBySpecificationTypeId, string sortOrder)
+		{
+			const string from = "FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 " +
+				"AND (@vendor IS NULL OR p.Id IN (SELECT ProductId FROM ProductVendor WHERE VendorId = @vendor AND Enabled = 1)) " +
+				"AND (@vendors = '' OR p.Id IN (SELECT ProductId FROM ProductVendor WHERE Enabled = 1 AND ',' || @vendors || ',' LIKE '%,' || VendorId || ',%')) " +
+				"AND (@text IS NULL OR p.Name LIKE '%' || @text || '%' OR p.CatalogNumber LIKE '%' || @text || '%' OR p.Keywords LIKE '%' || @text || '%')";
+			string direction = string.Equals(sortOrder, "DESC", StringComparison.OrdinalIgnoreCase) ? " DESC" : " ASC";
+			string key;
+			if (sortBySpecificationTypeId > 0)
+			{
+				key = "(SELECT SpecificationValue FROM Specification WHERE ContentType = 4 AND ContentId = p.Id AND SpecificationTypeId = @spec)" + direction;
+			}
+			else if (sortBy == "Product")
+			{
+				key = "p.Name" + direction;
+			}
+			else if (sortBy == "Vendor")
+			{
+				key = "(SELECT MIN(v.Name) FROM ProductVendor pv JOIN Vendor v ON v.Id = pv.VendorId WHERE pv.ProductId = p.Id AND pv.Enabled = 1 AND pv.IsManufacturer = 1)" + direction;
+			}
+			else if (sortBy == "Price")
+			{
+				key = "(SELECT MIN(Price) FROM ProductPrice WHERE ProductId = p.Id)" + direction;
+			}
+			else
+			{
+				key = "p.Rank DESC, p.SearchRank DESC";
+			}
+
+			object[] args = { "@cat", categoryId, "@vendor", vendorId, "@vendors", filterVendorIds ?? string.Empty, "@text", string.IsNullOrEmpty(searchText) ? null : searchText, "@spec", sortBySpecificationTypeId, "@count", endIndex - startIndex + 1, "@offset", startIndex - 1 };
+			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + from + " ORDER BY p.Rank IN (3, 4) DESC, " + key + ", p.Name, p.Id LIMIT @count OFFSET @offset", args);
+			products.TotalCount = Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + from, args));
+			return products;
+		}
+
+		public ProductCollection GetProducts(string productIds, GeoLocation location)
+		{
+			return GetProducts(productIds);
+		}
+
+		/// <summary>The product's website on its manufacturer's contact; null when none.</summary>
+		public Url GetProductUrl(int productId, GeoLocation location)
+		{
+			Vendor manufacturer = GetManufacturer(productId);
+			return manufacturer == null ? null : Db.Single<Url>("SELECT u.* FROM Url u JOIN Website w ON w.UrlId = u.Id JOIN Contact c ON c.Id = w.ContactId WHERE c.EntityId = @id AND c.ContactEntityType = @type ORDER BY c.Id, w.Id LIMIT 1",
+				"@id", manufacturer.Id, "@type", ContactEntityType.Vendor);
+		}
+
+		/// <summary>How many child products (models) are linked under the product.</summary>
+		public int GetModelCountByProductId(int productId)
+		{
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM ProductCompressionGroup WHERE ParentProductId = @id", "@id", productId));
+		}
+
+		public CitationCollection GetCitationsByProductId(int productId)
+		{
+			return ServiceFactory.CreateService<CitationService>().GetCitationsByProductId(productId);
+		}
+
+		/// <summary>Vendors of the category's products with rank None (they pay for no listing), by name; one page from the 1-based start.</summary>
+		public VendorCollection GetNonpayingVendors(int categoryId, int startRowIndex, int count)
+		{
+			VendorCollection vendors = Db.QueryInto<VendorCollection, Vendor>("SELECT * " + NonpayingVendorsSql + " ORDER BY Name, Id LIMIT @count OFFSET @offset", "@cat", categoryId, "@count", count, "@offset", Math.Max(startRowIndex - 1, 0));
+			vendors.TotalCount = GetNonePayingVendorCount(categoryId);
+			return vendors;
+		}
+
+		public int GetNonePayingVendorCount(int categoryId)
+		{
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + NonpayingVendorsSql, "@cat", categoryId));
+		}
+
+		private const string NonpayingVendorsSql = "FROM Vendor WHERE Enabled = 1 AND Rank = 0 AND Id IN (SELECT pv.VendorId FROM ProductVendor pv JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId JOIN Product p ON p.Id = pv.ProductId WHERE l.CategoryId = @cat AND pv.Enabled = 1 AND p.Enabled = 1)";
+
+		/// <summary>The vendors of the category's products with their contacts, by name ("Name") or by rank then name (any other key).</summary>
+		public VendorInformationCollection GetVendorInformationByCategoryId(int categoryId, string sortBy)
+		{
+			var collection = new VendorInformationCollection();
+			string order = sortBy == "Name" ? "v.Name, v.Id" : "v.Rank DESC, v.Name, v.Id";
+			foreach (Vendor vendor in Db.Query<Vendor>("SELECT v.* FROM Vendor v WHERE v.Enabled = 1 AND v.Id IN (SELECT pv.VendorId FROM ProductVendor pv JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId WHERE l.CategoryId = @cat AND pv.Enabled = 1) ORDER BY " + order, "@cat", categoryId))
+			{
+				collection.Add(new VendorInformation { Vendor = vendor, ContactInformation = ContactService.GetContactInformation(ContactEntityType.Vendor, vendor.Id) });
+			}
+
+			return collection;
+		}
+
+		public VendorInformation GetVendorInformationByVendorId(int vendorId)
+		{
+			return new VendorInformation { Vendor = GetVendor(vendorId), ContactInformation = ContactService.GetContactInformation(ContactEntityType.Vendor, vendorId) };
+		}
+
+		/// <summary>Each listed product's ("1,2") search options of the listed search groups; products without any are left out.</summary>
+		public Dictionary<int, SearchOptionCollection> GetProductSearchOptionsByProductIdListSearchGroupIdList(string productIds, string searchGroupIds)
+		{
+			var dictionary = new Dictionary<int, SearchOptionCollection>();
+			foreach (var row in Db.Query<ProductSearchOptionRow>("SELECT p.ProductId, o.* FROM ProductSearchOption p JOIN SearchOption o ON o.Id = p.SearchOptionId WHERE ',' || @ids || ',' LIKE '%,' || p.ProductId || ',%' AND ',' || @groups || ',' LIKE '%,' || o.SearchGroupId || ',%' ORDER BY p.ProductId, o.SortOrder, o.Id",
+				"@ids", productIds ?? string.Empty, "@groups", searchGroupIds ?? string.Empty))
+			{
+				if (!dictionary.ContainsKey(row.ProductId))
+				{
+					dictionary[row.ProductId] = new SearchOptionCollection();
+				}
+
+				dictionary[row.ProductId].Add(row);
+			}
+
+			return dictionary;
+		}
+
+		private class ProductSearchOptionRow : SearchOption
+		{
+			public int ProductId { get; set; }
+		}
+
+		/// <summary>The countries where each action of the listed products ("1,2") is offered.</summary>
+		public ContentLeadActionLocationCollection GetLeadActionLocationCollectionByProductIdList(string productIds)
+		{
+			return Db.QueryInto<ContentLeadActionLocationCollection, ContentLeadActionLocation>("SELECT * FROM ContentLeadActionLocation WHERE ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id",
+				"@type", ContentType.Product, "@ids", productIds ?? string.Empty);
+		}
+
+		/// <summary>The enabled products linked under the product.</summary>
+		public ProductToProductCollection GetProductToProductByProductId(int productId)
+		{
+			return Db.QueryInto<ProductToProductCollection, ProductToProduct>("SELECT * FROM ProductToProduct WHERE MainProductId = @id AND Enabled = 1 ORDER BY SortOrder, Id", "@id", productId);
+		}
+
+		/// <summary>The compression groups of the listed products ("1,2") with their child product counts, by parent product.</summary>
+		public Dictionary<int, ProductCompressionGroupInformationCollection> GetProductCompressionGroups(string productIds, GeoLocation location)
+		{
+			return GetCompressionGroups(productIds, null);
+		}
+
+		/// <summary>As GetProductCompressionGroups, limited to the groups of the category.</summary>
+		public Dictionary<int, ProductCompressionGroupInformationCollection> GetProductCompressionGroupsForCategory(string productIds, int categoryId, GeoLocation location)
+		{
+			return GetCompressionGroups(productIds, categoryId);
+		}
+
+		private static Dictionary<int, ProductCompressionGroupInformationCollection> GetCompressionGroups(string productIds, int? categoryId)
+		{
+			var dictionary = new Dictionary<int, ProductCompressionGroupInformationCollection>();
+			foreach (var row in Db.Query<CompressionGroupRow>("SELECT g.*, pg.ParentProductId, COUNT(*) AS ProductCount FROM ProductCompressionGroup pg JOIN CompressionGroup g ON g.Id = pg.CompressionGroupId JOIN Product c ON c.Id = pg.ChildProductId " +
+				"WHERE c.Enabled = 1 AND ',' || @ids || ',' LIKE '%,' || pg.ParentProductId || ',%' AND (@cat IS NULL OR g.CategoryId = @cat) GROUP BY g.Id, pg.ParentProductId ORDER BY pg.ParentProductId, g.Id",
+				"@ids", productIds ?? string.Empty, "@cat", categoryId))
+			{
+				if (!dictionary.ContainsKey(row.ParentProductId))
+				{
+					dictionary[row.ParentProductId] = new ProductCompressionGroupInformationCollection();
+				}
+
+				dictionary[row.ParentProductId].Add(new ProductCompressionGroupInformation { CompressionGroup = row, ProductCount = row.ProductCount });
+			}
+
+			return dictionary;
+		}
+
+		private class CompressionGroupRow : CompressionGroup
+		{
+			public int ParentProductId { get; set; }
+			public int ProductCount { get; set; }
+		}
+
+		/// <summary>The enabled child products of the product in the compression group.</summary>
+		public ProductCollection GetChildProductsForCompressionGroupCategory(int productId, int compressionGroupId, int categoryId, GeoLocation location)
+		{
+			return Db.QueryInto<ProductCollection, Product>("SELECT p.* FROM Product p JOIN ProductCompressionGroup pg ON pg.ChildProductId = p.Id JOIN CompressionGroup g ON g.Id = pg.CompressionGroupId WHERE pg.ParentProductId = @id AND pg.CompressionGroupId = @group AND g.CategoryId = @cat AND p.Enabled = 1 ORDER BY pg.Id",
+				"@id", productId, "@group", compressionGroupId, "@cat", categoryId);
+		}
+
+		/// <summary>The category's compression groups of the product, one entry for each of the listed child products ("1,2") in them.</summary>
+		public CompressionGroupInformationCollection GetCompressionGroupInformation(int categoryId, int productId, string childProductIds)
+		{
+			var collection = new CompressionGroupInformationCollection();
+			foreach (var row in Db.Query<ChildGroupRow>("SELECT g.*, pg.ChildProductId FROM ProductCompressionGroup pg JOIN CompressionGroup g ON g.Id = pg.CompressionGroupId WHERE g.CategoryId = @cat AND pg.ParentProductId = @id AND ',' || @children || ',' LIKE '%,' || pg.ChildProductId || ',%' ORDER BY pg.Id",
+				"@cat", categoryId, "@id", productId, "@children", childProductIds ?? string.Empty))
+			{
+				collection.Add(new CompressionGroupInformation { CompressionGroup = row, ProductId = row.ChildProductId });
+			}
+
+			return collection;
+		}
+
+		private class ChildGroupRow : CompressionGroup
+		{
+			public int ChildProductId { get; set; }
+		}
+
+		/// <summary>The child product's specifications of the listed types whose values differ from its parent's.</summary>
+		public SpecificationCollection GetSpecificationsNotInParent(int productId, string specificationTypeIds)
+		{
+			return Db.QueryInto<SpecificationCollection, Specification>("SELECT s.* FROM Specification s WHERE s.ContentType = @type AND s.ContentId = @id AND ',' || @specs || ',' LIKE '%,' || s.SpecificationTypeId || ',%' " +
+				"AND NOT EXISTS (SELECT 1 FROM Specification ps JOIN ProductCompressionGroup pg ON pg.ParentProductId = ps.ContentId WHERE pg.ChildProductId = s.ContentId AND ps.ContentType = s.ContentType AND ps.SpecificationTypeId = s.SpecificationTypeId AND ps.SpecificationValue = s.SpecificationValue) ORDER BY s.Id",
+				"@type", ContentType.Product, "@id", productId, "@specs", specificationTypeIds ?? string.Empty);
+		}
 	}
 }

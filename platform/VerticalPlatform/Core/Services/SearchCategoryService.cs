@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Collections;
 using VerticalPlatform.Core.Data.Entities;
@@ -48,6 +50,56 @@ namespace VerticalPlatform.Core.Services
 		public SearchOptionCollection GetSearchOptionsBySearchGroupId(int searchGroupId)
 		{
 			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT * FROM SearchOption WHERE SearchGroupId = @id ORDER BY SortOrder, Id", "@id", searchGroupId);
+		}
+
+		/// <summary>The enabled search groups of the listed categories ("1,2") shown with the display option (a DisplayOptions bit).</summary>
+		public CategorySearchGroupCollection GetCategorySearchGroupsByCategoryIdDisplayOption(string categoryIds, int displayOption)
+		{
+			return Db.QueryInto<CategorySearchGroupCollection, CategorySearchGroup>("SELECT * FROM CategorySearchGroup WHERE Enabled = 1 AND (DisplayOptions & @option) = @option AND ',' || @ids || ',' LIKE '%,' || CategoryId || ',%' ORDER BY SearchSortOrder, Id",
+				"@option", displayOption, "@ids", categoryIds ?? string.Empty);
+		}
+
+		/// <summary>The listed search groups ("1,2").</summary>
+		public SearchGroupCollection GetSearchGroups(string searchGroupIds)
+		{
+			return Db.QueryInto<SearchGroupCollection, SearchGroup>("SELECT * FROM SearchGroup WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%' ORDER BY Id", "@ids", searchGroupIds ?? string.Empty);
+		}
+
+		/// <summary>The search groups the category offers, in the category's order.</summary>
+		public SearchGroupCollection GetSearchGroupsByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<SearchGroupCollection, SearchGroup>("SELECT g.* FROM SearchGroup g JOIN CategorySearchGroup c ON c.SearchGroupId = g.Id WHERE c.CategoryId = @id ORDER BY c.SearchSortOrder, c.Id", "@id", categoryId);
+		}
+
+		/// <summary>The listed search options ("1,2"), in their groups' order.</summary>
+		public SearchOptionCollection GetSearchOptions(string searchOptionIds)
+		{
+			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT * FROM SearchOption WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%' ORDER BY SearchGroupId, SortOrder, Id", "@ids", searchOptionIds ?? string.Empty);
+		}
+
+		public SearchOptionCollection GetSearchOptionsFromIdsList(string searchOptionIds)
+		{
+			return GetSearchOptions(searchOptionIds);
+		}
+
+		/// <summary>The title of a search: the selected options' names, the search text in quotes and the category's name,
+		/// then " from " and the listed vendors' names when asked for.</summary>
+		public string GetSearchCategoryTitle(int categoryId, string searchText, string searchOptionIds, int searchAspectId, string vendorIds, bool appendVendorNames)
+		{
+			var parts = new List<string>(GetSearchOptions(searchOptionIds).Select(o => o.Name));
+			if (!string.IsNullOrEmpty(searchText))
+			{
+				parts.Add("\"" + searchText + "\"");
+			}
+
+			parts.Add(Db.Scalar("SELECT Name FROM Category WHERE Id = @id", "@id", categoryId) as string);
+			string title = string.Join(" ", parts.Where(p => !string.IsNullOrEmpty(p)));
+			if (appendVendorNames && !string.IsNullOrEmpty(vendorIds))
+			{
+				title += " from " + string.Join(", ", Db.Query<Vendor>("SELECT * FROM Vendor WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%' ORDER BY Name", "@ids", vendorIds).Select(v => v.Name));
+			}
+
+			return title;
 		}
 	}
 }

@@ -72,6 +72,12 @@ namespace VerticalPlatform.Core.Web
 			return url == null ? null : AppendParametersToUrl(url, parameters);
 		}
 
+		/// <summary>The content item's URL on the current site.</summary>
+		public static string GenerateNavigateUrlForCurrentSite(ContentType contentType, int contentId, StringDictionary parameters = null)
+		{
+			return GenerateNavigateUrl(contentType, contentId, parameters, MelraDex.Web.SiteContext.Current.Site.Id);
+		}
+
 		public static string GenerateNavigateUrlForCurrentSite(ContentType contentType, int contentId, StringDictionary parameters, int siteId)
 		{
 			return GenerateNavigateUrl(contentType, contentId, parameters, siteId);

@@ -8,7 +8,8 @@ namespace VerticalPlatform.Elastic.Core
 	/// <summary>Builds the Elasticsearch query JSON of category product searches.</summary>
 	public static class CategoryProductQueryBuilder
 	{
-		/// <summary>One page of products; sorted by score for "Relevancy", else by name.</summary>
+		/// <summary>One page of products; sorted by score for "Relevancy", by the specification type's value when one is given,
+		/// by vendor name ("Vendor"), price ("Price"), else by name; the featured ranks first for the sorts other than score.</summary>
 		public static JObject Search(CategorySearchInformation request, IEnumerable<int> vendorIds)
 		{
 			var body = new JObject
@@ -16,9 +17,7 @@ namespace VerticalPlatform.Elastic.Core
 				["from"] = request.From,
 				["size"] = request.Size,
 				["query"] = Query(request, vendorIds, false),
-				["sort"] = new JArray(request.SortBy == "Relevancy"
-					? new JObject { ["_score"] = new JObject { ["order"] = "desc" } }
-					: new JObject { ["name.raw"] = new JObject { ["order"] = request.SortOrder == "DESC" ? "desc" : "asc" } }),
+				["sort"] = Sort(request),
 				["aggs"] = new JObject()
 			};
 			if (request.IncludeTotalProductData)
@@ -39,6 +38,20 @@ namespace VerticalPlatform.Elastic.Core
 				["query"] = Query(request, vendorIds, true),
 				["sort"] = new JArray(new JObject { ["_score"] = new JObject { ["order"] = "desc" } })
 			};
+		}
+
+		private static JArray Sort(CategorySearchInformation request)
+		{
+			if (request.SortBy == "Relevancy" || (string.IsNullOrEmpty(request.SortBy) && request.SortSpecTypeId == 0))
+			{
+				return new JArray(new JObject { ["_score"] = new JObject { ["order"] = "desc" } });
+			}
+
+			string field = request.SortSpecTypeId > 0
+				? "specifications." + (request.SortBySearchEnabledSpec ? "searchEnabledSpecs." : "searchDisabledSpecs.") + request.SortSpecTypeId + ".value"
+				: request.SortBy == "Vendor" ? "vendors.name.raw" : request.SortBy == "Price" ? "vendors.prices.price" : "name.raw";
+			string order = string.Equals(request.SortOrder, "DESC", System.StringComparison.OrdinalIgnoreCase) ? "desc" : "asc";
+			return new JArray(new JObject { ["featured"] = new JObject { ["order"] = "desc" } }, new JObject { [field] = new JObject { ["order"] = order } });
 		}
 
 		public static JObject Terms(string field, int size)
@@ -87,6 +100,17 @@ namespace VerticalPlatform.Elastic.Core
 							new JObject { ["bool"] = new JObject { ["must_not"] = new JObject { ["exists"] = new JObject { ["field"] = "countries" } } } })
 					}
 				});
+			}
+
+			var page = criteria as CategorySearchInformation;
+			if (page != null && !string.IsNullOrEmpty(page.ChildProductIds))
+			{
+				filters.Add(TermFilter("terms", "contentId", new JArray(page.ChildProductIds.Split(',').Select(int.Parse))));
+			}
+
+			if (page != null && page.Rank.HasValue)
+			{
+				filters.Add(TermFilter("term", "rank", page.Rank.Value));
 			}
 
 			if (featured)

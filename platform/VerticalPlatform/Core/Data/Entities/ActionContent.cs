@@ -10,5 +10,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Enabled { get; set; }
 		public bool IsDefault { get; set; }
 		public bool IsFeatured { get; set; }
+		public bool DefaultAction { get { return IsDefault; } }
 	}
 }

@@ -12,5 +12,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Website = 1001,
 		OfficeSetup = 1002,
 		Questionnaire = 1003,
+		ClickThroughText = 3,
+		CTR = 3,
 	}
 }

@@ -10,5 +10,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Searchable { get; set; }
 		public int SearchSortOrder { get; set; }
 		public bool SendToMatrix { get; set; }
+		public double CssWidth { get; set; }
 	}
 }

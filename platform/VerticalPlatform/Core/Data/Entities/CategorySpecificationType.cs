@@ -8,5 +8,9 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SpecificationTypeId { get; set; }
 		public bool ShowInMatrix { get; set; }
 		public int SpecDisplayLength { get; set; }
+		public bool Enabled { get; set; }
+		public double CssWidth { get; set; }
+		public string DisplayName { get; set; }
+		public bool ShowInHorizontalMatrix { get; set; }
 	}
 }

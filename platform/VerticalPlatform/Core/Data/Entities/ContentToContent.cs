@@ -10,5 +10,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public ContentType AssociatedContentType { get; set; }
 		public int AssociatedContentId { get; set; }
 		public int SortOrder { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

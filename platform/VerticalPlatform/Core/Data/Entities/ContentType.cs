@@ -37,5 +37,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		ProductDirectoryCategory = 1002,
 		ProductImage = 1003,
 		Company = 5,
+		ArticleDetail = 1004,
+		Url = 1005,
+		SpecificationType = 1006,
 	}
 }

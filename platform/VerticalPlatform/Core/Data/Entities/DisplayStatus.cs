@@ -10,5 +10,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		Display = 1,
 		ShowItem = 1,
 		Enable = 1,
+		Show = 1,
+		Hide = 0,
+		Yes = 1,
 	}
 }

@@ -17,5 +17,9 @@ namespace VerticalPlatform.Core.Data.Entities
 		public long Flag2 { get; set; }
 		public long Flag3 { get; set; }
 		public long Flag4 { get; set; }
+		public long CountryFlag1 { get { return Flag1; } }
+		public long CountryFlag2 { get { return Flag2; } }
+		public long CountryFlag3 { get { return Flag3; } }
+		public long CountryFlag4 { get { return Flag4; } }
 	}
 }

@@ -6,5 +6,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		DirectLinkToProduct = 901,
 		Product = 1001,
 		Service = 1002,
+		Column = 2,
 	}
 }

@@ -12,5 +12,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Enabled { get; set; }
 		public int SiteId { get; set; }
 		public string Keywords { get; set; }
+		public bool HasModel { get; set; }
 	}
 }

@@ -5,5 +5,6 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public string Name { get; set; }
+		public int? ParentSearchGroupId { get; set; }
 	}
 }

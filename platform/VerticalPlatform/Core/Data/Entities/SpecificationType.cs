@@ -10,5 +10,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool SearchEnabled { get; set; }
 		public bool IsExpandedView { get; set; }
 		public bool DisplayEmpty { get; set; }
+		public bool IsDescription { get; set; }
 	}
 }

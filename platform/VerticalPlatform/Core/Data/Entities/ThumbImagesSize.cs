@@ -12,5 +12,9 @@ namespace VerticalPlatform.Core.Data.Entities
 		Width120 = 901,
 		Width145 = 902,
 		Thumbnail = 1002,
+		Size105 = 1003,
+		Tiny_Size_50 = 1004,
+		_125 = 1005,
+		thumbnail = 1006,
 	}
 }

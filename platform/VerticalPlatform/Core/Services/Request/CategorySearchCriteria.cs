@@ -23,5 +23,8 @@ namespace VerticalPlatform.Core.Services.Request
 		public bool EnableShowInMatrixFilter { get; set; }
 		public CategorySearchAspectContentCollection AspectContents { get; private set; }
 		public SearchOptionCollection SearchOptions { get; private set; }
+		public bool Debug { get; set; }
+		public bool DisableScripts { get; set; }
+		public bool RetrieveUniqueVendors { get; set; }
 	}
 }

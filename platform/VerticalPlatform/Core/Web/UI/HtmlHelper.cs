@@ -42,5 +42,11 @@ namespace VerticalPlatform.Core.Web.UI
 			text = Regex.Replace(text, @" *\n[ \n]*", "\n");
 			return HttpUtility.HtmlDecode(text).Trim();
 		}
+
+		public static string TruncateHtml(string html, int maxLength)
+		{
+			return TruncateHtml(html, maxLength, string.Empty);
+		}
+
 	}
 }

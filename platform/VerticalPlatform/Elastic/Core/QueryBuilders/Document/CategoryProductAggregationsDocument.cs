@@ -10,5 +10,7 @@ namespace VerticalPlatform.Elastic.Core.QueryBuilders.Document
 
 		[JsonProperty("vendors")]
 		public AggregationTermsDocument Vendors { get; set; }
+		[JsonProperty("reviews")]
+		public AggregationTermsDocument Reviews { get; set; }
 	}
 }

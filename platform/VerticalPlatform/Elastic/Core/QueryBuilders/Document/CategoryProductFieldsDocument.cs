@@ -39,5 +39,7 @@ namespace VerticalPlatform.Elastic.Core.QueryBuilders.Document
 
 		[JsonProperty("specifications")]
 		public ProductSpecificationsDocument Specifications { get; set; }
+		[JsonProperty("manufacturerId")]
+		public int ManufacturerId { get; set; }
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 
 namespace VerticalPlatform.Elastic.Core.QueryBuilders.Document
@@ -21,5 +22,13 @@ namespace VerticalPlatform.Elastic.Core.QueryBuilders.Document
 
 		[JsonProperty("showGetQuote")]
 		public bool ShowGetQuote { get; set; }
+		[JsonProperty("parentVendorId")]
+		public int? ParentVendorId { get; set; }
+		[JsonProperty("hasImage")]
+		public bool HasImage { get; set; }
+		[JsonProperty("rank")]
+		public int Rank { get; set; }
+		[JsonProperty("prices")]
+		public List<PriceDocument> Prices { get; set; } = new List<PriceDocument>();
 	}
 }

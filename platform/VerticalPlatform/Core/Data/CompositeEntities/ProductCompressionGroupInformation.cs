@@ -1,0 +1,10 @@
+using VerticalPlatform.Core.Data.Entities;
+
+namespace VerticalPlatform.Core.Data.CompositeEntities
+{
+	public class ProductCompressionGroupInformation
+	{
+		public CompressionGroup CompressionGroup { get; set; }
+		public int ProductCount { get; set; }
+	}
+}

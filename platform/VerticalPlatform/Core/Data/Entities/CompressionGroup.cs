@@ -1,0 +1,11 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	public class CompressionGroup
+	{
+		public int Id { get; set; }
+		public string GroupTitle { get; set; }
+		public bool ShowInMatrix { get; set; }
+		public bool ShowProductCount { get; set; }
+		public bool ExpandProducts { get; set; }
+	}
+}

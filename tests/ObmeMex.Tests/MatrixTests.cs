@@ -1,0 +1,121 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 8: the product matrix (vertical and horizontal), the category element grid and the vendor grid.</summary>
+	[Collection("program")]
+	public class MatrixTests
+	{
+		private const string Host = "matrix.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public MatrixTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "mx8", out _siteId))
+			{
+				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @l, 'PrimaryLeadForm'), (@s, @l, 'CategoryLeadForm'), (@s, @c, 'FeaturedProductClickThrough')",
+					"@s", _siteId, "@l", (int)ActionType.LeadForm, "@c", (int)ActionType.ClickThrough);
+			}
+		}
+
+		private int Page(string module, string url, params string[] settings)
+		{
+			int page = _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", module + url, "@u", url);
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", module, "@p", "~/Modules/Matrix/" + module + ".ascx");
+			int instance = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title) VALUES (@p, @d, 'ContentPane', @n)", "@p", page, "@d", definition, "@n", module);
+			for (int i = 0; i + 1 < settings.Length; i += 2)
+				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", instance, "@n", settings[i], "@v", settings[i + 1]);
+			return instance;
+		}
+
+		private int Category(string name)
+		{
+			return _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", name);
+		}
+
+		private int Vendor(string name, int rank = 2)
+		{
+			return _program.Sql("INSERT INTO Vendor (SiteId, Name, Rank) VALUES (@s, @n, @r)", "@s", _siteId, "@n", name, "@r", rank);
+		}
+
+		private int Product(int category, int vendor, string name, string catalog, int rank = 2)
+		{
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber, Rank) VALUES (@s, @n, @c, @r)", "@s", _siteId, "@n", name, "@c", catalog, "@r", rank);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", vendor);
+			return product;
+		}
+
+		private string[] Listed(string path)
+		{
+			return Regex.Matches(_program.Body(path, Host), "class=\"url fn\">([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+		}
+
+		[Fact]
+		public void MatrixListsFeaturedFirstThenPagesAndSorts()
+		{
+			int category = Category("Mx Kits");
+			int aard = Vendor("Aard Mx"), zulu = Vendor("Zulu Mx");
+			Product(category, zulu, "Mx Gamma", "G-8", 3);
+			int alpha = Product(category, zulu, "Mx Alpha", "A-8");
+			Product(category, aard, "Mx Beta", "B-8");
+			int type = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Host Mx')");
+			_program.Sql("INSERT INTO CategorySpecificationType (CategoryId, SpecificationTypeId) VALUES (@c, @t)", "@c", category, "@t", type);
+			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@ct, @p, @t, 'Rabbit Mx', 1)",
+				"@ct", (int)ContentType.Product, "@p", alpha, "@t", type);
+			int module = Page("Matrix", "/mx8-kits", "PageSize", "2");
+			string path = "/mx8-kits?catid=" + category;
+
+			string body = _program.Body(path, Host);
+			Assert.Matches("(?s)featuredProductBar.*Mx Gamma.*Mx Alpha", body);
+			Assert.Contains("Rabbit Mx", body);
+			Assert.Contains("Showing 2 of 3 products", body);
+			Assert.Equal(new[] { "Mx Beta" }, Listed(path + "&vmpi_" + module + "=2"));
+			Assert.Equal(new[] { "Mx Gamma", "Mx Beta" }, Listed(path + "&sortby_" + module + "=Vendor"));
+			Assert.Equal(new[] { "Mx Gamma", "Mx Beta" }, Listed(path + "&sortby_" + module + "=Product&sob_" + module + "=desc"));
+		}
+
+		[Fact]
+		public void CompareShowsTheChosenProductsSideBySide()
+		{
+			int category = Category("Mx Compare");
+			int vendor = Vendor("Cmp Mx");
+			int one = Product(category, vendor, "Mx One", "ONE-8");
+			int two = Product(category, vendor, "Mx Two", "TWO-8");
+			Product(category, vendor, "Mx Three", "THREE-8");
+			Page("HorizontalMatrix", "/mx8-compare");
+
+			string body = _program.Body("/mx8-compare?catid=" + category + "&compare=" + one + "," + two, Host);
+			Assert.Matches("<td class=\"productColumn\">Mx One</td><td class=\"productColumn\">Mx Two</td>", body);
+			Assert.Matches("<td class=\"productColumn\">ONE-8</td><td class=\"productColumn\">TWO-8</td>", body);
+			Assert.DoesNotContain("Mx Three", body);
+		}
+
+		[Fact]
+		public void CategoryElementsAndVendorsAreListedInTheirOrder()
+		{
+			int category = Category("Mx Grid");
+			_program.Sql("INSERT INTO CategoryMatrixElement (CategoryId, Information, SortOrder) VALUES (@c, 'Second Mx', 2), (@c, 'First Mx', 1)", "@c", category);
+			int plain = Vendor("Able Mx", 0), featured = Vendor("Zed Mx", 3);
+			Product(category, plain, "Mx Grid One", "GR-1");
+			Product(category, featured, "Mx Grid Two", "GR-2");
+			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", plain);
+			_program.Sql("INSERT INTO Address (ContactId, Address1, City, PostalCode) VALUES (@c, '1 Lab Way', 'Bern', '3000')", "@c", contact);
+			_program.Sql("INSERT INTO Phone (ContactId, Number) VALUES (@c, '555-0108')", "@c", contact);
+			Page("CategoryMatrix", "/mx8-elements");
+			Page("VendorMatrix", "/mx8-vendors");
+
+			Assert.Matches("(?s)<td>First Mx</td>.*<td>Second Mx</td>", _program.Body("/mx8-elements?catid=" + category, Host));
+			string byRank = _program.Body("/mx8-vendors?catid=" + category, Host);
+			Assert.Matches("(?s)Zed Mx.*Able Mx", byRank);
+			Assert.Contains("<p>1 Lab Way, Bern, 3000 </p>", byRank);
+			Assert.Contains("555-0108", byRank);
+			Assert.Matches("(?s)Able Mx.*Zed Mx", _program.Body("/mx8-vendors?catid=" + category + "&sortby=Name", Host));
+		}
+	}
+}
