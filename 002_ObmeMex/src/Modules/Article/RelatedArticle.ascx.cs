@@ -22,7 +22,7 @@ using VerticalPlatform.Core.Helpers;
 using VerticalPlatform.Core.Web.Providers;
 using MelraDex.Web.Providers;
 
-using WebControl = MelraDex.Web.UI.WebControl;
+using WebControl = System.Web.UI.WebControls.WebControl;
 
 namespace ObmeMex.Modules.Article
 {

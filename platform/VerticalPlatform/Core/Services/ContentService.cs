@@ -10,7 +10,7 @@ using VerticalPlatform.Core.Data.Entities.Settings;
 
 namespace VerticalPlatform.Core.Services
 {
-	public class ContentService
+	public class ContentService : VerticalPlatform.Core.Services.Interfaces.IContentService
 	{
 		/// <summary>The site's file with the given name; null when none.</summary>
 		public File GetFile(string fileName, int siteId)

@@ -7,13 +7,44 @@ using VerticalPlatform.Core.Data.CompositeEntities;
 
 namespace VerticalPlatform.Core.Services
 {
-	public class LeadService
+	public class LeadService : VerticalPlatform.Core.Services.Interfaces.ILeadService
 	{
 		/// <summary>Whether the user submitted a lead for the content item; for ContentType.Form, a lead through that form.</summary>
 		public bool IsLeadSubmitted(int userId, ContentType contentType, int contentId)
 		{
 			string match = contentType == ContentType.Form ? "LeadFormId = @cid" : "ContentType = @ct AND ContentId = @cid";
 			return System.Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Lead WHERE UserId = @userId AND " + match, "@userId", userId, "@ct", contentType, "@cid", contentId)) > 0;
+		}
+
+		/// <summary>A lead (not yet stored) of the user for the product from the vendor through the lead action.</summary>
+		public Lead GetProductLead(int siteId, int productId, int leadTypeId, string ip, long ipNumeric, int userId, int vendorId)
+		{
+			return new Lead { SiteId = siteId, ContentType = ContentType.Product, ContentId = productId, LeadTypeId = leadTypeId, IP = ip, IPNumeric = ipNumeric, UserId = userId, VendorId = vendorId };
+		}
+
+		public void SaveLeads(LeadCollection leads)
+		{
+			foreach (Lead lead in leads)
+			{
+				lead.Id = Db.Insert("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadFormId, VendorId, LeadTypeId, IP, IPNumeric) VALUES (@s, @u, @ct, @c, @f, @v, @t, @ip, @ipn)",
+					"@s", lead.SiteId, "@u", lead.UserId, "@ct", lead.ContentType, "@c", lead.ContentId, "@f", lead.LeadFormId, "@v", lead.VendorId, "@t", lead.LeadTypeId, "@ip", lead.IP, "@ipn", lead.IPNumeric);
+			}
+		}
+
+		/// <summary>The action's setting (ActionContent) on the first content item (most specific first) that has one, with the action; null when none has.</summary>
+		public ActionInformation GetActionInformation(Dictionary<ContentType, int> contents, int actionId)
+		{
+			foreach (KeyValuePair<ContentType, int> content in contents)
+			{
+				ActionContent actionContent = Db.Single<ActionContent>("SELECT * FROM ActionContent WHERE ActionId = @action AND ContentType = @type AND ContentId = @id ORDER BY Id LIMIT 1",
+					"@action", actionId, "@type", content.Key, "@id", content.Value);
+				if (actionContent != null)
+				{
+					return new ActionInformation { ActionContent = actionContent, Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionId) };
+				}
+			}
+
+			return null;
 		}
 
 		/// <summary>The site's action of the given type and name; null when there is none.</summary>

@@ -27,6 +27,12 @@ namespace VerticalPlatform.Core.Services
 			return products;
 		}
 
+		/// <summary>The product's vendor links.</summary>
+		public ProductVendorCollection GetProductVendorsByProductId(int productId)
+		{
+			return Db.QueryInto<ProductVendorCollection, ProductVendor>("SELECT * FROM ProductVendor WHERE ProductId = @id ORDER BY Id", "@id", productId);
+		}
+
 		public Product GetProduct(int productId)
 		{
 			return Db.Single<Product>("SELECT * FROM Product WHERE Id = @id", "@id", productId);

@@ -4,6 +4,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum ThumbImagesSize
 	{
 		NoImage = 0,
+		NoThumbMediaImage = 0,
 		None = 0,
 		Medium = 1,
 		_200X150 = 2,
