@@ -201,7 +201,8 @@ CREATE TABLE ExhibitionVendorSpecial (
   ExhibitionVendorId INTEGER NOT NULL,
   Title TEXT NOT NULL,
   Description TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  ImageName TEXT
 );
 
 -- A content item's own URL on a site (absolute path, leading slash); ContentType: ContentType enum's
@@ -439,7 +440,22 @@ CREATE TABLE CategorySearchGroup (
   SearchSortOrder INTEGER NOT NULL DEFAULT 0,
   SendToMatrix INTEGER NOT NULL DEFAULT 0,
   CssWidth REAL NOT NULL DEFAULT 0,
-  DisplayOptions INTEGER NOT NULL DEFAULT 1
+  DisplayOptions INTEGER NOT NULL DEFAULT 1,
+  IncludeAllOptions INTEGER NOT NULL DEFAULT 1
+);
+
+-- The options a category offers of a search group that does not include all its options.
+CREATE TABLE CategorySearchGroupSearchOption (
+  Id INTEGER PRIMARY KEY,
+  CategorySearchGroupId INTEGER NOT NULL,
+  SearchOptionId INTEGER NOT NULL
+);
+
+-- Options of a dependent search group that go with an option of its parent group.
+CREATE TABLE SearchOptionParent (
+  Id INTEGER PRIMARY KEY,
+  SearchOptionId INTEGER NOT NULL,
+  ParentSearchOptionId INTEGER NOT NULL
 );
 
 CREATE TABLE CategorySearchAspect (

@@ -1586,7 +1586,7 @@ namespace ObmeMex.WebServices
                 Vendor manufacturer = productService.GetManufacturer(product.Id);
                 productInformation.ManufacturerId = manufacturer.Id;
                 productInformation.ManufacturerName = manufacturer.Name;
-                productInformation.ProductUrl = UrlBuilder.GetProductDetailPageUrl(product.Id);
+                productInformation.ProductUrl = UrlBuilder.GetProductDetailPageUrl(product.Id, null);
                 if (product.HasImage)
                 {
                     productInformation.ImageUrl = mediaService.GetContentImage(SiteContext.Current.Site, ContentType.Product, product.Id, ThumbImagesSize.Small);

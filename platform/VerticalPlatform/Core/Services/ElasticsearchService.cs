@@ -6,6 +6,8 @@ using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services.Request;
 using VerticalPlatform.Elastic.Core;
 using VerticalPlatform.Elastic.Core.QueryBuilders.Document;
@@ -189,6 +191,38 @@ namespace VerticalPlatform.Core.Services
 		public JObject Search(string index, JObject body)
 		{
 			return JObject.Parse(PostText(index, body));
+		}
+
+		/// <summary>For each question, the vendors or the options of the search group that the search's products have, with
+		/// their product counts.</summary>
+		public List<Elastic.Core.Data.CompositeEntities.ProgressiveFilterInformation> GetValidSearchOptionAndVendorValues(List<ProgressiveFilterInformation> filters)
+		{
+			var searchCategoryService = ServiceFactory.CreateService<SearchCategoryService>();
+			var results = new List<Elastic.Core.Data.CompositeEntities.ProgressiveFilterInformation>();
+			foreach (ProgressiveFilterInformation filter in filters)
+			{
+				bool vendors = filter.ContentType == ContentType.Vendor;
+				JObject body = CategoryProductQueryBuilder.Search(filter.SearchInfo, null);
+				body["size"] = 0;
+				body["aggs"]["valid"] = CategoryProductQueryBuilder.Terms(vendors ? "vendors.contentId" : "searchOptions", 100000);
+				var result = new Elastic.Core.Data.CompositeEntities.ProgressiveFilterInformation
+				{
+					ContentType = vendors ? Elastic.Core.Data.Entities.ContentType.Vendor : Elastic.Core.Data.Entities.ContentType.SearchOption,
+					ContentId = filter.ContentId,
+				};
+				foreach (JToken bucket in JObject.Parse(PostText(filter.SearchInfo.Index, body))["aggregations"]["valid"]["buckets"])
+				{
+					int id = (int)bucket["key"];
+					if (vendors || searchCategoryService.GetSearchOption(id)?.SearchGroupId == filter.ContentId)
+					{
+						result.ValidContents[id] = (int)bucket["doc_count"];
+					}
+				}
+
+				results.Add(result);
+			}
+
+			return results;
 		}
 
 		private static CategoryProductResultDocument Post(string index, JObject body)

@@ -17,6 +17,12 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Country>("SELECT * FROM Country WHERE Id = @id", "@id", countryId);
 		}
 
+		/// <summary>The enabled countries, by name.</summary>
+		public Data.Collections.CountryCollection GetCountries()
+		{
+			return Db.QueryInto<Data.Collections.CountryCollection, Country>("SELECT * FROM Country WHERE Enabled = 1 ORDER BY Name");
+		}
+
 		/// <summary>The currency's symbol ("$"); null when the currency is unknown.</summary>
 		public string GetCurrencySymbol(int currencyId, int countryId)
 		{

@@ -14,6 +14,29 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<CategorySearchGroupCollection, CategorySearchGroup>("SELECT * FROM CategorySearchGroup WHERE CategoryId = @id ORDER BY Id", "@id", categoryId);
 		}
 
+		public CategorySearchGroup GetCategorySearchGroup(int categorySearchGroupId)
+		{
+			return Db.Single<CategorySearchGroup>("SELECT * FROM CategorySearchGroup WHERE Id = @id", "@id", categorySearchGroupId);
+		}
+
+		/// <summary>The search group's options that go with every listed parent option ("1,2"), by sort order.</summary>
+		public SearchOptionCollection GetCommonChildOptionsByParentOptionIdSearchGroupIdList(string parentOptionIds, int searchGroupId)
+		{
+			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT o.* FROM SearchOption o WHERE o.SearchGroupId = @group AND o.Enabled = 1 AND " + CommonChildOfParents
+				+ " ORDER BY o.SortOrder, o.Id", "@group", searchGroupId, "@parents", parentOptionIds);
+		}
+
+		/// <summary>As GetCommonChildOptionsByParentOptionIdSearchGroupIdList, among the options the category search group offers.</summary>
+		public SearchOptionCollection GetCommonChildOptionsByParentOptionIdCategorySearchGroupIdList(string parentOptionIds, int categorySearchGroupId)
+		{
+			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT o.* FROM SearchOption o JOIN CategorySearchGroupSearchOption c ON c.SearchOptionId = o.Id WHERE c.CategorySearchGroupId = @csg AND o.Enabled = 1 AND "
+				+ CommonChildOfParents + " ORDER BY o.SortOrder, o.Id", "@csg", categorySearchGroupId, "@parents", parentOptionIds);
+		}
+
+		/// <summary>SQL condition: option o goes with each of the parent options listed in @parents.</summary>
+		private const string CommonChildOfParents = "(SELECT COUNT(DISTINCT p.ParentSearchOptionId) FROM SearchOptionParent p WHERE p.SearchOptionId = o.Id AND ',' || @parents || ',' LIKE '%,' || p.ParentSearchOptionId || ',%')"
+			+ " = (length(',' || @parents || ',') - length(replace(',' || @parents || ',', ',', '')) - 1)";
+
 		public SearchGroup GetSearchGroup(int searchGroupId)
 		{
 			return Db.Single<SearchGroup>("SELECT * FROM SearchGroup WHERE Id = @id", "@id", searchGroupId);

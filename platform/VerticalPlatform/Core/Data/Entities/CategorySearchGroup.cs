@@ -11,5 +11,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SearchSortOrder { get; set; }
 		public bool SendToMatrix { get; set; }
 		public double CssWidth { get; set; }
+		/// <summary>The category offers all options of the group; else only those linked to it (CategorySearchGroupSearchOption).</summary>
+		public bool IncludeAllOptions { get; set; }
 	}
 }

@@ -17,6 +17,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Exhibition = 901,
 		ExhibitionCategory = 902,
 		ExhibitionVendor = 903,
+		ExhibitionVendorSpecial = 904,
 		None = 0,
 		All = 904,
 		ProductDirectory = 905,

@@ -8,5 +8,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Title { get; set; }
 		public string Description { get; set; }
 		public bool Enabled { get; set; }
+		/// <summary>The special's image file under the site's ExhibitionVendorSpecials media folder.</summary>
+		public string ImageName { get; set; }
 	}
 }
