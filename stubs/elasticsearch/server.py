@@ -54,13 +54,18 @@ def build_documents(index):
             pid = p["Id"]
             doc = {
                 "contentId": pid, "name": p["Name"], "catalog": p["CatalogNumber"], "keywords": p["Keywords"],
-                "rank": p["Rank"], "searchRank": p["SearchRank"], "hasImage": bool(p["HasImage"]),
+                "rank": p["Rank"], "searchRank": p["SearchRank"], "hasImage": bool(p["HasImage"]), "featured": p["Rank"] in (3, 4),
                 "categories": [r[0] for r in rows(db, "SELECT CategoryId FROM ProductCategoryLink WHERE ProductId = ?", pid)],
                 "searchOptions": [r[0] for r in rows(db, "SELECT s.SearchOptionId FROM ProductSearchOption s JOIN SearchOption o "
                                                          "ON o.Id = s.SearchOptionId WHERE s.ProductId = ? AND o.Enabled = 1", pid)],
                 "vendors": [{"contentId": v["Id"], "name": v["Name"], "keywords": v["KeyWords"],
                              "manufacturer": bool(v["IsManufacturer"]), "leadEnabled": bool(v["LeadEnabled"]),
-                             "showGetQuote": bool(v["ShowGetQuote"])}
+                             "showGetQuote": bool(v["ShowGetQuote"]), "parentVendorId": v["ParentVendorId"],
+                             "hasImage": bool(v["HasImage"]), "rank": v["Rank"],
+                             "prices": [{"flag1": r["Flag1"], "flag2": r["Flag2"], "flag3": r["Flag3"], "flag4": r["Flag4"],
+                                         "price": r["Price"], "currency": r["CurrencyId"]}
+                                        for r in rows(db, "SELECT c.Flag1, c.Flag2, c.Flag3, c.Flag4, pp.Price, pp.CurrencyId FROM ProductPrice pp "
+                                                          "JOIN Country c ON c.Id = pp.CountryId WHERE pp.ProductId = ? AND pp.VendorId = ?", pid, v["Id"])]}
                             for v in rows(db, "SELECT v.*, pv.IsManufacturer, pv.LeadEnabled, pv.ShowGetQuote FROM ProductVendor pv "
                                               "JOIN Vendor v ON v.Id = pv.VendorId WHERE pv.ProductId = ? AND pv.Enabled = 1 ORDER BY pv.Id", pid)],
                 "articles": [{"id": a[0], "name": a[1], "count": a[2]}
@@ -70,6 +75,7 @@ def build_documents(index):
                                                ARTICLE, PRODUCT, pid)],
                 "specifications": {"searchEnabledSpecs": {}, "searchDisabledSpecs": {}},
             }
+            doc["manufacturerId"] = next((v["contentId"] for v in doc["vendors"] if v["manufacturer"]), 0)
             countries = [r[0] for r in rows(db, "SELECT DISTINCT CountryId FROM ProductPrice WHERE ProductId = ?", pid)]
             if countries:
                 doc["countries"] = countries

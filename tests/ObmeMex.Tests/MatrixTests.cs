@@ -80,6 +80,37 @@ namespace ObmeMex.Tests
 			Assert.Equal(new[] { "Mx Gamma", "Mx Beta" }, Listed(path + "&sortby_" + module + "=Product&sob_" + module + "=desc"));
 		}
 
+		private void CategoryParameter(int category, ParameterType type, string value)
+		{
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, @v)", "@c", category, "@t", (int)type, "@v", value);
+		}
+
+		[Fact]
+		public void SearchesGoThroughTheSearchServerWithVendorComparisonAndColumnLayout()
+		{
+			int search = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Mx Search', 1)", "@s", _siteId);
+			int acme = Vendor("Acme Es"), zulu = Vendor("Zulu Es");
+			Product(search, acme, "Es Kinase one", "ES-1");
+			Product(search, acme, "Es Kinase two", "ES-2");
+			Product(search, zulu, "Es Ligase", "ES-3");
+			CategoryParameter(search, ParameterType.MatrixVendorComparisonEnabled, "True");
+			Page("Matrix", "/mx8-search", "MatrixEnableElasticSearch", "True");
+			int plain = Category("Mx Plain");
+			Product(plain, acme, "Pl Kinase", "PL-1");
+			Product(plain, zulu, "Pl Ligase", "PL-2");
+			CategoryParameter(plain, ParameterType.MatrixDisplayMissingProducts, "False");
+			CategoryParameter(plain, ParameterType.VerticalMatrixIsColumnBased, "True");
+
+			string compared = _program.Body("/mx8-search?catid=" + search, Host);
+			Assert.Contains("Showing 2 of 2 suppliers (3 products total)", compared);
+			Assert.Matches("(?s)class=\"vendorRow module standard\">\\s*<ul class=\"vendor\">\\s*<li><h6>\\s*Acme Es\\s*</h6>.*View All \\(2\\).*Es Kinase one.*Es Kinase two.*Es Ligase", compared);
+
+			string searched = _program.Body("/mx8-search?catid=" + plain + "&search=kinase", Host);
+			Assert.Contains("<table class=\"matrixTable\">", searched);
+			Assert.Contains("Pl Kinase", searched);
+			Assert.DoesNotContain("Pl Ligase", searched);
+		}
+
 		[Fact]
 		public void CompareShowsTheChosenProductsSideBySide()
 		{

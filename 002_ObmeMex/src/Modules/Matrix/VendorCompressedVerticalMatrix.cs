@@ -1006,7 +1006,6 @@ namespace ObmeMex.Modules.Matrix
             htmlWriter.RenderEndTag();
             htmlWriter.RenderEndTag();
             htmlWriter.RenderEndTag();
-            htmlWriter.RenderEndTag();
         }
 
         private static void RenderViewAllProductsLink(HtmlTextWriter htmlWriter, MatrixRenderingParameter parameters)
