@@ -864,3 +864,20 @@ CREATE TABLE ContentParameter (
   ContentParameterName TEXT NOT NULL,
   ContentParameterValue TEXT
 );
+
+-- A click from an outside site on a product's action link (ProductTracking page).
+CREATE TABLE ProductTrackingInfo (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  CategoryId INTEGER NOT NULL,
+  VendorId INTEGER NOT NULL,
+  ActionId INTEGER NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Source TEXT,
+  IsoCode TEXT,
+  UserId INTEGER NOT NULL DEFAULT 0,
+  IpAddress TEXT,
+  UserAgentName TEXT,
+  UserLanguages TEXT,
+  ReferringUrl TEXT
+);

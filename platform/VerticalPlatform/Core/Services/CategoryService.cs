@@ -10,7 +10,7 @@ using VerticalPlatform.Core.Data.Entities.Parameters;
 
 namespace VerticalPlatform.Core.Services
 {
-	public class CategoryService
+	public class CategoryService : ICategoryService
 	{
 		/// <summary>The site's enabled categories whose name holds the text (in any case unless ignoreCase is false), by name.</summary>
 		public CategoryCollection GetCategoriesBySiteIdLikeCategoryName(int siteId, string text, bool ignoreCase)
@@ -90,6 +90,12 @@ namespace VerticalPlatform.Core.Services
 
 		/// <summary>The trunk category above a category (itself when it is a trunk), following its first parent
 		/// link upwards; null when the category is unknown or no trunk is reached.</summary>
+		/// <summary>The categories the product is placed in.</summary>
+		public ProductCategoryCollection GetProductCategoriesForProduct(int productId)
+		{
+			return Db.QueryInto<ProductCategoryCollection, ProductCategory>("SELECT * FROM ProductCategoryLink WHERE ProductId = @id ORDER BY Id", "@id", productId);
+		}
+
 		/// <summary>The categories above the category (its parents, theirs...), nearest first.</summary>
 		public CategoryCollection GetParentsHierarchy(int categoryId)
 		{

@@ -1,4 +1,5 @@
 using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
 
 namespace VerticalPlatform.Core.Services
 {
@@ -6,6 +7,9 @@ namespace VerticalPlatform.Core.Services
 	public interface IProductService
 	{
 		bool IsAllActionsDisableProduct(int productId);
+		Product GetProduct(int productId);
+		Vendor GetManufacturer(int productId);
+		void SaveProductTrackingInfo(ProductTrackingInfo trackingInfo);
 		bool IsAllActionsDisable(int vendorId);
 		ProductVendorInformationCollection GetProductVendorInformationByProductId(int productId);
 	}

@@ -33,6 +33,13 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<ProductVendorCollection, ProductVendor>("SELECT * FROM ProductVendor WHERE ProductId = @id ORDER BY Id", "@id", productId);
 		}
 
+		public void SaveProductTrackingInfo(ProductTrackingInfo info)
+		{
+			info.Id = Db.Insert("INSERT INTO ProductTrackingInfo (ProductId, CategoryId, VendorId, ActionId, Enabled, Source, IsoCode, UserId, IpAddress, UserAgentName, UserLanguages, ReferringUrl) " +
+				"VALUES (@p, @c, @v, @a, @e, @s, @i, @u, @ip, @ua, @ul, @r)", "@p", info.ProductId, "@c", info.CategoryId, "@v", info.VendorId, "@a", info.ActionId, "@e", info.Enabled,
+				"@s", info.Source, "@i", info.IsoCode, "@u", info.UserId, "@ip", info.IpAddress, "@ua", info.UserAgentName, "@ul", info.UserLanguages, "@r", info.ReferringUrl);
+		}
+
 		public Product GetProduct(int productId)
 		{
 			return Db.Single<Product>("SELECT * FROM Product WHERE Id = @id", "@id", productId);
