@@ -40,6 +40,9 @@ namespace MelraDex.Web
 		public Dictionary<string, string> PageScripts { get; } = new Dictionary<string, string>();
 		public List<ContentMetadata> ContentMetadataList { get; } = new List<ContentMetadata>();
 		public ArticleFilterParameters ArticleFilter { get; set; }
+
+		/// <summary>The products the primary content of the page is about ("1,2").</summary>
+		public string ProductIdList { get; set; }
 		/// <summary>Values for the page's web-analytics code; null until a module or page sets them.</summary>
 		public WebAnalytics WebAnalyticsData { get; set; }
 		public bool IsSearchResultsExist { get; set; }

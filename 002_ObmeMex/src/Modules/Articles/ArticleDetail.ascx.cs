@@ -740,7 +740,7 @@ namespace ObmeMex.Modules.Articles
 
         private void PopulateExhibitionVendorSpecial(List<System.Web.UI.Control> controlHolder)
         {
-            Exhibition.ExhibitionVendorSpecial exhibitionVendorSpecial = LoadControl("~/Modules/Exhibition/ExhibitionVendorSpecial.ascx") as Exhibition.ExhibitionVendorSpecial;
+            Modules.Exhibition.ExhibitionVendorSpecial exhibitionVendorSpecial = LoadControl("~/Modules/Exhibition/ExhibitionVendorSpecial.ascx") as Modules.Exhibition.ExhibitionVendorSpecial;
             if (exhibitionVendorSpecial != null)
             {
                 exhibitionVendorSpecial.ArticleId = _articleId;
@@ -1384,7 +1384,7 @@ namespace ObmeMex.Modules.Articles
 
         #endregion
 
-        public VerticalPlatform.Core.Data.Entities.ContentMetadata GetContentMetadata()
+        public ContentMetadata GetContentMetadata()
         {
             ContentMetadata contentMetadata = null;
             string primaryArticleDetailModuleString = GetSetting("IsPrimaryArticleDetailModule", string.Empty);

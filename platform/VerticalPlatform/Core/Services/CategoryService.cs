@@ -90,6 +90,11 @@ namespace VerticalPlatform.Core.Services
 
 		/// <summary>The trunk category above a category (itself when it is a trunk), following its first parent
 		/// link upwards; null when the category is unknown or no trunk is reached.</summary>
+		public SubHome GetSubHomebyId(int subHomeId)
+		{
+			return Db.Single<SubHome>("SELECT * FROM SubHome WHERE Id = @id", "@id", subHomeId);
+		}
+
 		/// <summary>The categories the product is placed in.</summary>
 		public ProductCategoryCollection GetProductCategoriesForProduct(int productId)
 		{

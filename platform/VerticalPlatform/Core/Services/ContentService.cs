@@ -25,10 +25,10 @@ namespace VerticalPlatform.Core.Services
 				"@ct", contentType, "@act", associatedContentType, "@acid", associatedContentId, "@siteId", siteId);
 		}
 
-		/// <summary>The links from a content item to associated content of one type.</summary>
-		public ContentToContentCollection GetContentToContentByContentTypes(int siteId, ContentType contentType, ContentType associatedContentType, int contentId)
+		/// <summary>The links from a content item to associated content of one type (of any type when null).</summary>
+		public ContentToContentCollection GetContentToContentByContentTypes(int siteId, ContentType contentType, ContentType? associatedContentType, int contentId)
 		{
-			return Db.QueryInto<ContentToContentCollection, ContentToContent>("SELECT * FROM ContentToContent WHERE ContentType = @ct AND AssociatedContentType = @act AND ContentId = @cid AND SiteId = @siteId ORDER BY SortOrder, Id",
+			return Db.QueryInto<ContentToContentCollection, ContentToContent>("SELECT * FROM ContentToContent WHERE ContentType = @ct AND (@act IS NULL OR AssociatedContentType = @act) AND ContentId = @cid AND SiteId = @siteId ORDER BY SortOrder, Id",
 				"@ct", contentType, "@act", associatedContentType, "@cid", contentId, "@siteId", siteId);
 		}
 
@@ -122,6 +122,11 @@ namespace VerticalPlatform.Core.Services
 		}
 
 		/// <summary>The content item's SEO metadata; null when it has none.</summary>
+		public ContentMetadata GetContentMetadata(ContentType contentType, int contentId)
+		{
+			return GetContentMetadata((int)contentType, contentId);
+		}
+
 		public ContentMetadata GetContentMetadata(int contentType, int contentId)
 		{
 			return Db.Single<ContentMetadata>("SELECT * FROM ContentMetadata WHERE ContentType = @type AND ContentId = @id", "@type", contentType, "@id", contentId);

@@ -47,6 +47,11 @@ namespace VerticalPlatform.Core.Services
 			return null;
 		}
 
+		public Action GetActionByActionId(int actionId)
+		{
+			return Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionId);
+		}
+
 		/// <summary>The site's action of the given type and name; null when there is none.</summary>
 		public Action GetAction(int siteId, ActionType actionType, string name)
 		{

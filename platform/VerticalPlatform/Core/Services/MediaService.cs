@@ -109,6 +109,14 @@ namespace VerticalPlatform.Core.Services
 			}
 		}
 
+		/// <summary>The absolute URL (on the site's primary host) of the article's thumbnail image ({code}_Medium.jpg) for sharing; empty when there is none.</summary>
+		public string GetArticleThumbnailImageForSharing(Site site, ContentType contentType, string imageCode)
+		{
+			string url = GetContentImage(site, contentType, imageCode, ThumbImagesSize.Medium);
+			object host = string.IsNullOrEmpty(url) ? null : VerticalPlatform.Core.Data.Db.Scalar("SELECT HttpAliasName FROM HttpAlias WHERE SiteId = @site ORDER BY IsPrimary DESC, Id LIMIT 1", "@site", site.Id);
+			return host == null ? string.Empty : "http://" + host + url;
+		}
+
 		/// <summary>The file name of a content item's image in one size: {id}_{size}.jpg.</summary>
 		public string GetContentImageFileName(int contentId, ThumbImagesSize size)
 		{

@@ -33,6 +33,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Author = 408,
 		Content = 410,
 		ArticleType = 411,
+		RevenueLine = 412,
 		Source = 409,
 		VendorLogo = 1001,
 		ProductDirectoryCategory = 1002,

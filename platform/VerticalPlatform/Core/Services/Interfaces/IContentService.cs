@@ -5,6 +5,6 @@ namespace VerticalPlatform.Core.Services.Interfaces
 {
 	public interface IContentService
 	{
-		ContentToContentCollection GetContentToContentByContentTypes(int siteId, ContentType contentType, ContentType associatedContentType, int contentId);
+		ContentToContentCollection GetContentToContentByContentTypes(int siteId, ContentType contentType, ContentType? associatedContentType, int contentId);
 	}
 }

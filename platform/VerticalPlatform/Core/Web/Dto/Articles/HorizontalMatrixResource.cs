@@ -2,7 +2,7 @@ namespace VerticalPlatform.Core.Web.Dto.Articles
 {
 	public class HorizontalMatrixResource : Resource
 	{
-		public int CategoryId { get; set; }
+		public string CategoryId { get; set; }
 		public string ProductIds { get; set; }
 		public bool DisplayCatalogNumber { get; set; }
 		public bool HideProductDescription { get; set; }
