@@ -15,6 +15,7 @@ namespace ObmeMex.Tests
 		private const string Template = "~/Templates/Default.ascx";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
+		private static int[] _registrationForm;
 
 		public SitePartsTests(ProgramFixture program)
 		{
@@ -23,7 +24,8 @@ namespace ObmeMex.Tests
 			{
 				int home = AddPage("Home", "/", "Parts Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
-				AddPage("LoginRegister", "/login-register", "Log in");
+				AddModule(AddPage("LoginRegister", "/login-register", "Log in"), "LoginRegister", "ContentPane", "Login");
+				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
 				AddPage("PageNotFoundError", "/page-not-found", "Not found");
 				AddPage("SearchResults", "/sp4-search", "Search");
 			}
@@ -141,17 +143,10 @@ namespace ObmeMex.Tests
 			foreach (string module in new[] { "Breadcrumb", "HeaderImage", "HeaderTitle", "Login", "NavigationMenu", "Search", "SubHomes" })
 				AddModule(page, module);
 			// Stands in for what the build does not have: a category module providing the breadcrumb from the query
-			// (no IBreadcrumbProvider module is in the build) and the sign-in (SecurityManager reads the request's user).
+			// (no IBreadcrumbProvider module is in the build).
 			string fake = WebFile("sp4fake.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
 <%@ Implements Interface=""MelraDex.Web.Providers.IBreadcrumbProvider"" %>
 <script runat=""server"">
-protected override void OnInit(System.EventArgs e) {
-	base.OnInit(e);
-	if (Request.QueryString[""user""] == null) return;
-	Context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(Request.QueryString[""user""]), new string[0]);
-	MelraDex.Web.SiteContext.Current.CurrentUser.DisplayName = ""Ann Sp4"";
-	MelraDex.Web.SiteContext.Current.CurrentUser.Country = new VerticalPlatform.Core.Data.Entities.Country { Id = 1, Name = ""Canada"", IsoCode = ""CA"" };
-}
 public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
 	var manager = new ObmeMex.BreadCrumb.BreadcrumbManager(Request, Response);
 	manager.PopulateBreadcrumbItemsUsingQueryString();
@@ -178,7 +173,10 @@ public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
 				Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
 				Assert.Matches("<ul class=\"subHomesMenu\">\\s*<li><a title=\"Home\" href=\"/\">Home</a></li><li class=\"active\"><a title=\"Cells Sp4\" href=\"/\\?shid=" + cells + "\">Cells Sp4</a></li>\\s*</ul>", body);
 
-				body = Body("/sp4-section/header" + query + "&user=5");
+				Browser browser = SignInTests.Register(_program, Host, _registrationForm, "/login-register?urfd=1", "ann@sp4.example", "Secret-4", "Ann Sp4");
+				int canada = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Canada', 'CA')");
+				_program.Sql("UPDATE PublicUserProfile SET CountryId = @c WHERE PublicUserId = (SELECT Id FROM PublicUser WHERE Email = 'ann@sp4.example')", "@c", canada);
+				body = browser.Body("/sp4-section/header" + query);
 				Assert.Contains("<h1 class=\"primary header\">Header Sp4</h1>", body);
 				Assert.Contains("<li class=\"active\"><a title=\"Home\"", body);
 				Assert.Contains("Welcome Ann Sp4<a id=\"lnkFlag\" class=\"countryFlag\" title=\"Canada\">", body);
@@ -202,35 +200,25 @@ public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
 				"@s", _siteId, "@f", (int)ContentType.Form, "@fi", (int)ContentType.File, "@id", file);
 			_program.Sql("INSERT INTO ContentToContentSetting (ContentToContentId, SettingName, SettingValue) VALUES (@l, 'IsRequiredToSubmitLeadToDownload', 'True')", "@l", link);
 			string pdf = WebFile("Media/sp4/Documents/sp4lead.pdf", "%PDF lead 3");
-			// Stands in for the sign-in, which the build does not have (SecurityManager reads the request's user):
-			// runs DocumentHandler for the path as the given user.
-			string handler = WebFile("sp4signeddoc.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4SignedDoc"" %>
-using System.Web;
-public class Sp4SignedDoc : IHttpHandler {
-	public bool IsReusable { get { return false; } }
-	public void ProcessRequest(HttpContext context) {
-		context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(context.Request.QueryString[""user""]), new string[0]);
-		context.RewritePath(context.Request.QueryString[""path""]);
-		new ObmeMex.Handlers.DocumentHandler().ProcessRequest(context);
-	}
-}");
 			try
 			{
 				HttpResponseMessage response = Get("/Media/sp4/Documents/sp4lead.pdf");
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("/login-register?ru=%2fMedia%2fsp4%2fDocuments%2fsp4lead.pdf", response.Headers.Location.OriginalString);
 
-				string path = "/sp4signeddoc.ashx?user=6&path=/Media/sp4/Documents/sp4lead.pdf";
-				response = Get(path);
+				Browser browser = SignInTests.Register(_program, Host, _registrationForm, "/login-register?urfd=1", "doc@sp4.example", "Secret-4", "Doc");
+				response = browser.Get("/Media/sp4/Documents/sp4lead.pdf");
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("/sp4-lead-form?ltid=" + action + "&cids=88", response.Headers.Location.OriginalString);
 
-				_program.Sql("INSERT INTO Lead (SiteId, UserId, LeadFormId) VALUES (@s, 6, 88)", "@s", _siteId);
-				Assert.Equal("%PDF lead 3", Body(path, "application/pdf"));
+				_program.Sql("INSERT INTO Lead (SiteId, UserId, LeadFormId) VALUES (@s, (SELECT Id FROM PublicUser WHERE Email = 'doc@sp4.example'), 88)", "@s", _siteId);
+				response = browser.Get("/Media/sp4/Documents/sp4lead.pdf");
+				Assert.Equal("application/pdf", response.Content.Headers.ContentType.MediaType);
+				Assert.Equal("%PDF lead 3", response.Content.ReadAsStringAsync().Result);
 			}
 			finally
 			{
-				Remove(handler, pdf);
+				Remove(pdf);
 			}
 		}
 

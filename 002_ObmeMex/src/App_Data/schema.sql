@@ -480,7 +480,8 @@ CREATE TABLE Country (
   Flag3 INTEGER NOT NULL DEFAULT 0,
   Flag4 INTEGER NOT NULL DEFAULT 0,
   CultureName TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  RegionId INTEGER
 );
 
 -- A vendor's price of a product in a country.
@@ -616,7 +617,8 @@ CREATE TABLE Field (
   Id INTEGER PRIMARY KEY,
   FieldType INTEGER NOT NULL DEFAULT 0,
   FieldText TEXT,
-  PredefinedFieldId INTEGER
+  PredefinedFieldId INTEGER,
+  FieldContentType INTEGER
 );
 
 CREATE TABLE FieldOption (
@@ -880,4 +882,58 @@ CREATE TABLE ProductTrackingInfo (
   UserAgentName TEXT,
   UserLanguages TEXT,
   ReferringUrl TEXT
+);
+
+-- Registered visitors (UserService); Password holds a salted hash.
+CREATE TABLE PublicUser (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Email TEXT NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE PublicUserLogin (
+  Id INTEGER PRIMARY KEY,
+  PublicUserId INTEGER NOT NULL,
+  SiteId INTEGER NOT NULL,
+  Email TEXT NOT NULL,
+  Password TEXT,
+  PasswordResetKey TEXT,
+  PasswordResetTimestamp TEXT,
+  IsLocked INTEGER NOT NULL DEFAULT 0,
+  FailedAttemptCount INTEGER NOT NULL DEFAULT 0,
+  LastLoginAttempt TEXT
+);
+
+CREATE TABLE PublicUserProfile (
+  Id INTEGER PRIMARY KEY,
+  PublicUserId INTEGER NOT NULL,
+  Salutation INTEGER,
+  FirstName TEXT,
+  LastName TEXT,
+  Company TEXT,
+  AddressLine1 TEXT,
+  AddressLine2 TEXT,
+  City TEXT,
+  State TEXT,
+  CountryId INTEGER,
+  PostalCode TEXT,
+  PhoneNumber TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE PublicUserField (
+  Id INTEGER PRIMARY KEY,
+  PublicUserId INTEGER NOT NULL,
+  FieldId INTEGER NOT NULL,
+  FieldValue TEXT,
+  IsFieldOption INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE PublicUserFieldOption (
+  Id INTEGER PRIMARY KEY,
+  PublicUserFieldId INTEGER NOT NULL,
+  FieldOptionId INTEGER NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );

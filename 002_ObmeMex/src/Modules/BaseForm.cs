@@ -2071,7 +2071,7 @@ namespace ObmeMex.Modules
 
             string script = "~/Modules/BaseForm.js";
             // The script is registered only if the file exists on disk.
-            if (File.Exists(HttpContext.Current.Server.MapPath(script)))
+            if (System.IO.File.Exists(HttpContext.Current.Server.MapPath(script)))
             {
                 PageBase basePage = Page as PageBase;
                 if (basePage != null)

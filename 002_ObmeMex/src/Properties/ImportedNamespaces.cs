@@ -44,6 +44,27 @@ namespace MelraDex.Web.Services
 namespace MelraDex.Web.UI.Pages
 {
 }
+namespace VerticalPlatform.Caching
+{
+}
+namespace VerticalPlatform.UI.Forms.Core.Data
+{
+}
+namespace VerticalPlatform.Messaging.Services
+{
+}
+namespace VerticalPlatform.Core.Security
+{
+}
+namespace VerticalPlatform.UI.Forms.Controls
+{
+}
+namespace VerticalPlatform.UI.Forms.Controls.Components
+{
+}
+namespace VerticalPlatform.UI.Forms.FormComponents
+{
+}
 namespace VerticalPlatform.Core.Constants
 {
 }

@@ -1,19 +1,112 @@
+using System;
+using System.Globalization;
 using System.Web;
+using System.Web.Security;
+using VerticalPlatform.Core.Data.Entities;
 
 namespace MelraDex.Web
 {
-	/// <summary>The signed-in user of the current request.</summary>
+	/// <summary>
+	/// The signed-in user. Sign-in is an encrypted forms-authentication ticket in the cookie CookieName: the ticket's
+	/// name is the user's id, its user data "{siteId}|{display name}". Made with a user, it signs that user in
+	/// (SetAuthenticatedCookie); made without, it reads the current request's sign-in.
+	/// </summary>
 	public class SecurityManager
 	{
-		/// <summary>The signed-in user's id (the identity's name); 0 when signed out.</summary>
+		public const string CookieName = ".VPAUTH";
+		private const string ItemKey = "MelraDex.Web.SecurityManager";
+		private readonly int _userId;
+		private readonly int _siteId;
+		private readonly bool _persistent;
+		private string _displayName;
+
+		public SecurityManager()
+		{
+			FormsAuthenticationTicket ticket = CurrentTicket();
+			if (ticket != null)
+			{
+				string[] data = (ticket.UserData ?? string.Empty).Split(new[] { '|' }, 2);
+				int.TryParse(ticket.Name, out _userId);
+				int.TryParse(data[0], out _siteId);
+				_displayName = data.Length > 1 ? data[1] : null;
+				_persistent = ticket.IsPersistent;
+			}
+		}
+
+		public SecurityManager(int userId, int siteId, string displayName)
+		{
+			_userId = userId;
+			_siteId = siteId;
+			_displayName = displayName;
+		}
+
+		/// <summary>Greets the user by the profile's first name, else by the e-mail.</summary>
+		public SecurityManager(PublicUser user, PublicUserProfile profile)
+			: this(user.Id, user.SiteId, profile != null && !string.IsNullOrEmpty(profile.FirstName) ? profile.FirstName : user.Email)
+		{
+		}
+
+		/// <summary>The signed-in user's id; 0 when signed out.</summary>
 		public int UserId
 		{
-			get { int id; return IsAuthenticated && int.TryParse(HttpContext.Current.User.Identity.Name, out id) ? id : 0; }
+			get { return _userId; }
 		}
 
 		public bool IsAuthenticated
 		{
-			get { return HttpContext.Current.User != null && HttpContext.Current.User.Identity.IsAuthenticated; }
+			get { return _userId != 0; }
+		}
+
+		public string DisplayName
+		{
+			get { return _displayName; }
+			set { _displayName = value; }
+		}
+
+		/// <summary>The request's valid sign-in of the current site (the one set during the request first); null when none.</summary>
+		private static FormsAuthenticationTicket CurrentTicket()
+		{
+			HttpContext context = HttpContext.Current;
+			var ticket = context.Items[ItemKey] as FormsAuthenticationTicket;
+			HttpCookie cookie = context.Request.Cookies[CookieName];
+			if (ticket == null && cookie != null && !string.IsNullOrEmpty(cookie.Value))
+			{
+				try
+				{
+					ticket = FormsAuthentication.Decrypt(cookie.Value);
+				}
+				catch (Exception)
+				{
+					ticket = null;
+				}
+			}
+
+			int siteId = SiteContext.Current == null ? 0 : SiteContext.Current.Site.Id;
+			return ticket != null && !ticket.Expired && ticket.UserData.StartsWith(siteId.ToString(CultureInfo.InvariantCulture) + "|", StringComparison.Ordinal) ? ticket : null;
+		}
+
+		/// <summary>Signs the user in: sets the sign-in cookie (kept after the browser closes when persistent), which
+		/// also holds for the rest of the request.</summary>
+		public void SetAuthenticatedCookie(bool persistent)
+		{
+			FormsAuthentication.Initialize();
+			int siteId = _siteId != 0 ? _siteId : SiteContext.Current.Site.Id;
+			var ticket = new FormsAuthenticationTicket(1, UserId.ToString(CultureInfo.InvariantCulture), DateTime.Now, DateTime.Now.Add(FormsAuthentication.Timeout),
+				persistent, siteId.ToString(CultureInfo.InvariantCulture) + "|" + _displayName, "/");
+			var cookie = new HttpCookie(CookieName, FormsAuthentication.Encrypt(ticket)) { HttpOnly = true, Path = "/" };
+			if (persistent)
+			{
+				cookie.Expires = ticket.Expiration;
+			}
+
+			HttpContext.Current.Response.Cookies.Set(cookie);
+			HttpContext.Current.Items[ItemKey] = ticket;
+		}
+
+		/// <summary>Renews the current user's sign-in with the display name set since.</summary>
+		public void UpdateAuthenticatedCookie()
+		{
+			new SecurityManager(_userId, _siteId, _displayName).SetAuthenticatedCookie(_persistent);
 		}
 	}
 }

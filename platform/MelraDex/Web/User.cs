@@ -1,10 +1,14 @@
 using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
 
 namespace MelraDex.Web
 {
 	/// <summary>The current visitor as the site sees them.</summary>
 	public class User
 	{
+		private string _displayName;
+		private Country _country;
+
 		public GeoLocation Location { get; set; } = GeoLocation.World;
 		public bool Authenticated
 		{
@@ -12,8 +16,30 @@ namespace MelraDex.Web
 		}
 
 		public bool PartiallyAuthenticated { get; set; }
-		public string DisplayName { get; set; }
-		/// <summary>The visitor's country; Id 0 while unknown.</summary>
-		public Country Country { get; set; } = new Country();
+
+		/// <summary>The name the signed-in user is greeted by (kept in the sign-in).</summary>
+		public string DisplayName
+		{
+			get { return _displayName ?? new SecurityManager().DisplayName; }
+			set { _displayName = value; }
+		}
+
+		/// <summary>The visitor's country: a signed-in user's profile country; Id 0 while unknown.</summary>
+		public Country Country
+		{
+			get
+			{
+				if (_country == null)
+				{
+					int userId = new SecurityManager().UserId;
+					PublicUserProfile profile = userId == 0 ? null : ServiceFactory.CreateService<UserService>().GetUserProfile(userId);
+					_country = (profile != null && profile.CountryId.HasValue ? ServiceFactory.CreateService<LocationService>().GetCountry(profile.CountryId.Value) : null) ?? new Country();
+				}
+
+				return _country;
+			}
+
+			set { _country = value; }
+		}
 	}
 }

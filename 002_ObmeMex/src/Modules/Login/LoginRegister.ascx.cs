@@ -17,6 +17,7 @@ using VerticalPlatform.UI.Forms.Controls.Components;
 using VerticalPlatform.UI.Forms.Core;
 using VerticalPlatform.UI.Forms.FormComponents;
 using MelraDex.Web;
+using Page = System.Web.UI.Page;
 
 namespace ObmeMex.Modules.Login
 {

@@ -21,6 +21,15 @@ namespace VerticalPlatform.Core.Collections
 			return new System.Collections.ObjectModel.Collection<T>(collection);
 		}
 
+		/// <summary>Adds the items; nothing when there are none (null).</summary>
+		public new void AddRange(IEnumerable<T> items)
+		{
+			if (items != null)
+			{
+				base.AddRange(items);
+			}
+		}
+
 		/// <summary>The items themselves (as System.Collections.ObjectModel.Collection names them for subclasses).</summary>
 		protected IList<T> Items
 		{

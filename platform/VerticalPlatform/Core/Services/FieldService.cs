@@ -11,6 +11,11 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Field>("SELECT * FROM Field WHERE Id = @id", "@id", fieldId);
 		}
 
+		public FieldOption GetFieldOption(int fieldOptionId)
+		{
+			return Db.Single<FieldOption>("SELECT * FROM FieldOption WHERE Id = @id", "@id", fieldOptionId);
+		}
+
 		public FieldOptionCollection GetFieldOptions(int fieldId)
 		{
 			return Db.QueryInto<FieldOptionCollection, FieldOption>("SELECT * FROM FieldOption WHERE FieldId = @id ORDER BY SortOrder, Id", "@id", fieldId);

@@ -1,19 +1,194 @@
+using System;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using VerticalPlatform.Core.Data;
 using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;
 
 namespace VerticalPlatform.Core.Services
 {
 	public class UserService
 	{
+		private const int SaltBytes = 16;
+		private const int HashBytes = 32;
+		private const int HashIterations = 10000;
+
 		public CountryCollection GetEnabledCountries()
 		{
 			return Db.QueryInto<CountryCollection, Country>("SELECT * FROM Country WHERE Enabled = 1 ORDER BY Name");
 		}
 
+		/// <summary>The enabled countries of a region.</summary>
+		public CountryCollection GetCountries(int regionId)
+		{
+			return Db.QueryInto<CountryCollection, Country>("SELECT * FROM Country WHERE Enabled = 1 AND RegionId = @region ORDER BY Name", "@region", regionId);
+		}
+
 		public SalutationCollection GetSalutations()
 		{
 			return Db.QueryInto<SalutationCollection, Salutation>("SELECT * FROM Salutation ORDER BY Id");
+		}
+
+		/// <summary>The user's profile; null when the user has none.</summary>
+		public PublicUserProfile GetUserProfile(int publicUserId)
+		{
+			return Db.Single<PublicUserProfile>("SELECT * FROM PublicUserProfile WHERE PublicUserId = @id", "@id", publicUserId);
+		}
+
+		/// <summary>The site's login of that e-mail (case-insensitive); null when there is none.</summary>
+		public PublicUserLogin GetPublicUserLogin(string email, int siteId)
+		{
+			return Db.Single<PublicUserLogin>("SELECT * FROM PublicUserLogin WHERE SiteId = @siteId AND lower(Email) = lower(@email)", "@siteId", siteId, "@email", email);
+		}
+
+		public void SavePublicUserLogin(PublicUserLogin login)
+		{
+			Db.Execute("UPDATE PublicUserLogin SET Email = @email, Password = @password, PasswordResetKey = @key, PasswordResetTimestamp = @time, IsLocked = @locked, FailedAttemptCount = @failed, LastLoginAttempt = @last WHERE Id = @id",
+				"@email", login.Email, "@password", login.Password, "@key", login.PasswordResetKey, "@time", login.PasswordResetTimestamp, "@locked", login.IsLocked,
+				"@failed", login.FailedAttemptCount, "@last", login.LastLoginAttempt, "@id", login.Id);
+		}
+
+		/// <summary>Whether the password matches the pattern; any password passes an empty pattern.</summary>
+		public bool ValidatePasswordRegex(string password, string regex)
+		{
+			return string.IsNullOrEmpty(regex) || (password != null && Regex.IsMatch(password, regex));
+		}
+
+		/// <summary>A salted PBKDF2 hash of the password: "{iterations}.{salt}.{hash}", salt and hash in Base64.</summary>
+		public string HashPassword(string password)
+		{
+			var salt = new byte[SaltBytes];
+			using (var random = RandomNumberGenerator.Create())
+			{
+				random.GetBytes(salt);
+			}
+
+			return HashPassword(password, salt, HashIterations);
+		}
+
+		private static string HashPassword(string password, byte[] salt, int iterations)
+		{
+			using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, iterations))
+			{
+				return iterations + "." + Convert.ToBase64String(salt) + "." + Convert.ToBase64String(pbkdf2.GetBytes(HashBytes));
+			}
+		}
+
+		/// <summary>Whether the password is the login's (its hash matches the stored one).</summary>
+		public bool Authenticate(PublicUserLogin login, string password)
+		{
+			string[] parts = (login.Password ?? string.Empty).Split('.');
+			return parts.Length == 3 && password != null && HashPassword(password, Convert.FromBase64String(parts[1]), int.Parse(parts[0])) == login.Password;
+		}
+
+		/// <summary>
+		/// Records a sign-in attempt. A success clears the failed count; a failure counts, restarting the count
+		/// when the last attempt is older than resetAfterMinutes (when above 0), and locks the login once the count
+		/// reaches attemptsAllowed (when above 0). True when this attempt locked it.
+		/// </summary>
+		public bool UpdateLastLoginAttempt(bool isSuccess, string email, int siteId, int attemptsAllowed, int resetAfterMinutes)
+		{
+			PublicUserLogin login = GetPublicUserLogin(email, siteId);
+			if (login == null)
+			{
+				return false;
+			}
+
+			bool locked = false;
+			if (isSuccess)
+			{
+				login.FailedAttemptCount = 0;
+			}
+			else
+			{
+				if (resetAfterMinutes > 0 && login.LastLoginAttempt.HasValue && login.LastLoginAttempt.Value.AddMinutes(resetAfterMinutes) < DateTime.Now)
+				{
+					login.FailedAttemptCount = 0;
+				}
+
+				login.FailedAttemptCount++;
+				locked = !login.IsLocked && attemptsAllowed > 0 && login.FailedAttemptCount >= attemptsAllowed;
+				login.IsLocked = login.IsLocked || locked;
+			}
+
+			login.LastLoginAttempt = DateTime.Now;
+			SavePublicUserLogin(login);
+			return locked;
+		}
+
+		/// <summary>Saves a new user with login, profile and field values; ServiceException when the e-mail is already registered on the site.</summary>
+		public void SaveUserRegistration(PublicUserInformation information)
+		{
+			if (GetPublicUserLogin(information.Login.Email, information.Login.SiteId) != null)
+			{
+				throw new ServiceException("The email address " + information.Login.Email + " is already registered.");
+			}
+
+			PublicUser user = information.User;
+			user.Id = Db.Insert("INSERT INTO PublicUser (SiteId, Email, Enabled) VALUES (@siteId, @email, @enabled)", "@siteId", user.SiteId, "@email", user.Email, "@enabled", user.Enabled);
+			PublicUserLogin login = information.Login;
+			login.PublicUserId = user.Id;
+			login.Id = Db.Insert("INSERT INTO PublicUserLogin (PublicUserId, SiteId, Email, Password) VALUES (@user, @siteId, @email, @password)",
+				"@user", user.Id, "@siteId", login.SiteId, "@email", login.Email, "@password", login.Password);
+			if (information.Profile != null)
+			{
+				information.Profile.PublicUserId = user.Id;
+				SavePublicUserProfile(information.Profile);
+			}
+
+			foreach (PublicUserFieldInformation field in information.Fields)
+			{
+				field.UserField.PublicUserId = user.Id;
+				field.UserField.Id = Db.Insert("INSERT INTO PublicUserField (PublicUserId, FieldId, FieldValue, IsFieldOption, Enabled) VALUES (@user, @field, @value, @isOption, @enabled)",
+					"@user", user.Id, "@field", field.UserField.FieldId, "@value", field.UserField.FieldValue, "@isOption", field.UserField.IsFieldOption, "@enabled", field.UserField.Enabled);
+				foreach (PublicUserFieldOption option in field.UserFieldOptions)
+				{
+					option.PublicUserFieldId = field.UserField.Id;
+					option.Id = Db.Insert("INSERT INTO PublicUserFieldOption (PublicUserFieldId, FieldOptionId, Enabled) VALUES (@field, @option, @enabled)",
+						"@field", option.PublicUserFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled);
+				}
+			}
+		}
+
+		/// <summary>Inserts the profile (Id 0) or updates it.</summary>
+		public void SavePublicUserProfile(PublicUserProfile profile)
+		{
+			object[] values =
+			{
+				"@user", profile.PublicUserId, "@salutation", profile.Salutation, "@first", profile.FirstName, "@last", profile.LastName, "@company", profile.Company,
+				"@address1", profile.AddressLine1, "@address2", profile.AddressLine2, "@city", profile.City, "@state", profile.State, "@country", profile.CountryId,
+				"@postal", profile.PostalCode, "@phone", profile.PhoneNumber, "@enabled", profile.Enabled, "@id", profile.Id,
+			};
+			if (profile.Id == 0)
+			{
+				profile.Id = Db.Insert("INSERT INTO PublicUserProfile (PublicUserId, Salutation, FirstName, LastName, Company, AddressLine1, AddressLine2, City, State, CountryId, PostalCode, PhoneNumber, Enabled) " +
+					"VALUES (@user, @salutation, @first, @last, @company, @address1, @address2, @city, @state, @country, @postal, @phone, @enabled)", values);
+			}
+			else
+			{
+				Db.Execute("UPDATE PublicUserProfile SET PublicUserId = @user, Salutation = @salutation, FirstName = @first, LastName = @last, Company = @company, AddressLine1 = @address1, " +
+					"AddressLine2 = @address2, City = @city, State = @state, CountryId = @country, PostalCode = @postal, PhoneNumber = @phone, Enabled = @enabled WHERE Id = @id", values);
+			}
+		}
+
+		/// <summary>A random password of letters and digits (also the password-reset key).</summary>
+		public string GenerateRandomPassword()
+		{
+			const string characters = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz23456789";
+			var bytes = new byte[12];
+			using (var random = RandomNumberGenerator.Create())
+			{
+				random.GetBytes(bytes);
+			}
+
+			var password = new char[bytes.Length];
+			for (int i = 0; i < bytes.Length; i++)
+			{
+				password[i] = characters[bytes[i] % characters.Length];
+			}
+
+			return new string(password);
 		}
 	}
 }

@@ -42,5 +42,9 @@ namespace VerticalPlatform.Core.Data.Entities
 		ArticleDetail = 1004,
 		Url = 1005,
 		SpecificationType = 1006,
+		Users = 501,
+		PublicUser = 501,
+		Leads = 502,
+		Reviews = 503,
 	}
 }

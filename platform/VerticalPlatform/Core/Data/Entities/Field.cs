@@ -7,5 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public FieldType FieldType { get; set; }
 		public string FieldText { get; set; }
 		public int? PredefinedFieldId { get; set; }
+		/// <summary>Whose data the field holds (ContentType.Users or ContentType.Leads).</summary>
+		public ContentType? FieldContentType { get; set; }
 	}
 }

@@ -208,5 +208,9 @@ namespace VerticalPlatform.Core.Data.Entities
 		DisplayProductNameImgAsLink = 1290,
 		DefaultSearchAspectId = 1291,
 		CloseMatchOnly = 1292,
+		OldAttemptCount = 701,
+		AttemptCount = 702,
+		AccountLockEMail = 703,
+		UserRegistrationFieldsV2 = 704,
 	}
 }

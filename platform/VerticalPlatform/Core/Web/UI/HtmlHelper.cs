@@ -18,20 +18,6 @@ namespace VerticalPlatform.Core.Web.UI
 			return text.Length <= maxLength ? html : text.Substring(0, maxLength) + suffix;
 		}
 
-		/// <summary>Whether a URL stays on the site: a path on this host, or an absolute URL to one of the site's host names.</summary>
-		public static bool IsLocalUrl(this string url, int siteId)
-		{
-			System.Uri uri;
-			if (string.IsNullOrEmpty(url) || !System.Uri.TryCreate(url, System.UriKind.RelativeOrAbsolute, out uri))
-			{
-				return false;
-			}
-
-			return uri.IsAbsoluteUri
-				? System.Convert.ToInt32(VerticalPlatform.Core.Data.Db.Scalar("SELECT COUNT(*) FROM HttpAlias WHERE SiteId = @siteId AND lower(HttpAliasName) = lower(@host)", "@siteId", siteId, "@host", uri.Host)) > 0
-				: url.StartsWith("/") && !url.StartsWith("//");
-		}
-
 		/// <summary>The text of an HTML document: head, scripts and styles dropped, breaks and block ends as new lines, tags removed, entities decoded.</summary>
 		public static string ConvertHtmlToPlaintext(string html)
 		{

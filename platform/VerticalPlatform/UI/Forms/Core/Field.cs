@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using VerticalPlatform.Core.Data.Entities;
 
 namespace VerticalPlatform.UI.Forms.Core
@@ -15,5 +17,16 @@ namespace VerticalPlatform.UI.Forms.Core
 		public string RequiredErrorMessage { get; set; }
 		public string RegularExpression { get; set; }
 		public string RegularExpressionMessage { get; set; }
+		public string PlaceHolder { get; set; }
+		public int ContentTypeId { get; set; }
+
+		/// <summary>The field's definition for client script; isDynamic marks an input added beside it (an "other" box).</summary>
+		public string ToJson(bool isDynamic)
+		{
+			JObject json = JObject.FromObject(this);
+			json.Remove("Children");
+			json["IsDynamic"] = isDynamic;
+			return json.ToString(Formatting.None);
+		}
 	}
 }

@@ -1,0 +1,97 @@
+using System.IO;
+using File = System.IO.File;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 7: registration, sign-in and the forgotten password through LoginRegister.</summary>
+	[Collection("program")]
+	public class SignInTests
+	{
+		private const string Host = "signin.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+		private static int[] _form;
+
+		public SignInTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "si7", out _siteId))
+			{
+				int home = AddPage("Home", "/", "Sign-in Home");
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
+				AddModule(home, "Login", "Header");
+				int login = AddPage("LoginRegister", "/si7-login", "Sign in");
+				int module = AddModule(login, "LoginRegister", "Login");
+				foreach (string setting in new[] { "DisplayLoginRegisterPasswordReset", "LoginRegisterModuleIsShowRegisterLink" })
+					_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, 'True')", "@m", module, "@n", setting);
+				_form = RegistrationForm(_program, _siteId);
+			}
+		}
+
+		private int AddPage(string name, string url, string title)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@t", title, "@u", url);
+		}
+
+		private int AddModule(int pageId, string name, string folder)
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/" + folder + "/" + name + ".ascx");
+			return _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@pg, @d, 'ContentPane')", "@pg", pageId, "@d", definition);
+		}
+
+		/// <summary>The site's registration form (e-mail, password, confirmation, first name, submit); returns the fields' ids in that order.</summary>
+		public static int[] RegistrationForm(ProgramFixture program, int siteId)
+		{
+			int[] ids = new[] { 13, 18, 20, 2, 9 }.Select(predefined => program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (@t, 'Register', @p)",
+				"@t", predefined == 9 ? (int)FieldType.Button : (int)FieldType.TextBox, "@p", predefined)).ToArray();
+			string fields = string.Join(",", ids.Select((id, i) => "{\"Type\":\"Field\",\"Id\":" + id + ",\"FieldType\":" + (i == 4 ? (int)FieldType.Button : (int)FieldType.TextBox) + ",\"IsRequired\":" + (i < 3 ? "true" : "false") + "}"));
+			program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, @v)", "@s", siteId, "@t", (int)ParameterType.UserRegistrationFieldsV2,
+				"@v", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Join\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + fields + "]}]}]}");
+			return ids;
+		}
+
+		/// <summary>Registers through the site's LoginRegister page (at loginUrl) and returns the browser, signed in.</summary>
+		public static Browser Register(ProgramFixture program, string host, int[] form, string loginUrl, string email, string password, string firstName)
+		{
+			var browser = new Browser(program, host);
+			string page = browser.Body(loginUrl);
+			HttpResponseMessage response = browser.PostBack(loginUrl, page, "btn_p_0_0_p_0_" + form[4],
+				"ctl_" + form[0] + "=" + email, "ctl_" + form[1] + "=" + password, "ctl_" + form[2] + "=" + password, "ctl_" + form[3] + "=" + firstName);
+			Assert.True(response.StatusCode == HttpStatusCode.Found, response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result);
+			return browser;
+		}
+
+		[Fact]
+		public void RegisteredUserSignsOutAndInAgainAndAWrongPasswordIsRefused()
+		{
+			var browser = Register(_program, Host, _form, "/si7-login?ru=%2fsi7-login%3fx%3d1", "ann@si7.example", "Secret-77", "Ann");
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUserLogin l JOIN PublicUser u ON u.Id = l.PublicUserId JOIN PublicUserProfile p ON p.PublicUserId = u.Id " +
+				"WHERE l.Email = 'ann@si7.example' AND u.SiteId = @s AND p.FirstName = 'Ann' AND l.Password NOT LIKE '%Secret-77%'", "@s", _siteId));
+			Assert.Contains(">Sign Out</a>", browser.Body("/"));
+			Assert.Contains("Thank you for registering", Mail("ann@si7.example"));
+
+			var signedOut = new Browser(_program, Host);
+			Assert.Contains(">Sign In</a>", signedOut.Body("/"));
+			string page = signedOut.Body("/si7-login?ru=%2f");
+			Assert.Contains("Not a valid user.", Browser.Read(signedOut.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=ann@si7.example", "txtPassword=Secret-78")));
+			Assert.Contains(">Sign In</a>", signedOut.Body("/"));
+
+			HttpResponseMessage response = signedOut.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=ANN@si7.example", "txtPassword=Secret-77");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal("/", response.Headers.Location.OriginalString);
+			Assert.Contains(">Sign Out</a>", signedOut.Body("/"));
+		}
+
+		/// <summary>The newest e-mail in the pickup folder sent to the address.</summary>
+		public static string Mail(string to)
+		{
+			return new DirectoryInfo(Path.Combine(ProgramFixture.Web, "App_Data/mail")).GetFiles("*.eml").OrderByDescending(f => f.LastWriteTimeUtc)
+				.Select(f => File.ReadAllText(f.FullName)).First(text => text.Contains("To: " + to));
+		}
+	}
+}
