@@ -22,6 +22,12 @@ namespace VerticalPlatform.Core.Services
 			return new Lead { SiteId = siteId, ContentType = ContentType.Product, ContentId = productId, LeadTypeId = leadTypeId, IP = ip, IPNumeric = ipNumeric, UserId = userId, VendorId = vendorId };
 		}
 
+		/// <summary>The leads ("1,2").</summary>
+		public LeadCollection GetLeads(string leadIds)
+		{
+			return Db.QueryInto<LeadCollection, Lead>("SELECT * FROM Lead WHERE ',' || @ids || ',' LIKE '%,' || Id || ',%' ORDER BY Id", "@ids", leadIds);
+		}
+
 		public void SaveLeads(LeadCollection leads)
 		{
 			foreach (Lead lead in leads)

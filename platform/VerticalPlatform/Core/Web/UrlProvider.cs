@@ -83,6 +83,13 @@ namespace VerticalPlatform.Core.Web
 			return GenerateNavigateUrl(contentType, contentId, parameters, siteId);
 		}
 
+		/// <summary>The site's address on its primary host name ("http://host"); null when the site has no host name.</summary>
+		public static string GetSiteUrl(int siteId)
+		{
+			object host = Db.Scalar("SELECT HttpAliasName FROM HttpAlias WHERE SiteId = @site ORDER BY IsPrimary DESC, Id LIMIT 1", "@site", siteId);
+			return host == null ? null : "http://" + host;
+		}
+
 		/// <summary>The absolute URL (http://{primary host name of its site}{fixed URL}) of content of any site; null when it has no URL.</summary>
 		public static string GenerateFullNavigateUrl(ContentType contentType, int contentId, StringDictionary parameters)
 		{
