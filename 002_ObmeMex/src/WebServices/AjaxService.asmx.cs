@@ -22,6 +22,7 @@ using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Helpers;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Request;
 using VerticalPlatform.Core.Web;
 using VerticalPlatform.Core.Web.Dto.Articles;
 using VerticalPlatform.Core.Web.Dto.Navigation;
@@ -1383,7 +1384,7 @@ namespace ObmeMex.WebServices
         private static string GeneratePrinterFriendlyArticleHtml(int articleId, int siteId, string pageName, string pageTitle)
         {
             ArticleService service = ServiceFactory.CreateService<ArticleService>();
-            Article article = service.GetArticleConfigurationEntity(articleId);
+            var article = service.GetArticleConfigurationEntity(articleId);
 
             StringWriter stringWriter = new StringWriter(CultureInfo.CurrentCulture);
             HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);

@@ -46,6 +46,22 @@ namespace VerticalPlatform.Core.Helpers
 			}
 		}
 
+		/// <summary>The whole numbers of a comma separated list ("1, 2,x,3" gives 1, 2, 3); an empty list gives none.</summary>
+		public static List<int> GetIntegerListFromCommaSeparatedList(string list)
+		{
+			var numbers = new List<int>();
+			foreach (string item in (list ?? string.Empty).Split(','))
+			{
+				int number;
+				if (int.TryParse(item.Trim(), out number))
+				{
+					numbers.Add(number);
+				}
+			}
+
+			return numbers;
+		}
+
 		/// <summary>The items joined with commas ("1,2,3").</summary>
 		public static string GetCommaSeparatedString<T>(this IEnumerable<T> items)
 		{

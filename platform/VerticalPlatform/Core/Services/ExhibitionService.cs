@@ -32,7 +32,7 @@ namespace VerticalPlatform.Core.Services
 
 		public ExhibitionVendor GetExhibitionVendorById(int exhibitionVendorId)
 		{
-			return Db.Single<ExhibitionVendor>("SELECT * FROM ExhibitionVendor WHERE Id = @id", "@id", exhibitionVendorId);
+			return Db.Single<ExhibitionVendor>("SELECT v.*, c.ExhibitionId FROM ExhibitionVendor v LEFT JOIN ExhibitionCategory c ON c.Id = v.ExhibitionCategoryId WHERE v.Id = @id", "@id", exhibitionVendorId);
 		}
 
 		public ExhibitionVendorCollection GetExhibitionVendorsByExhibitionCategoryIdList(int exhibitionCategoryId)

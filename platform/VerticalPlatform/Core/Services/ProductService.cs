@@ -674,7 +674,7 @@ namespace VerticalPlatform.Core.Services
 			return dictionary;
 		}
 
-		private class CompressionGroupRow : CompressionGroup
+		private class CompressionGroupRow : ProductCompressionGroup
 		{
 			public int ParentProductId { get; set; }
 			public int ProductCount { get; set; }
@@ -700,7 +700,7 @@ namespace VerticalPlatform.Core.Services
 			return collection;
 		}
 
-		private class ChildGroupRow : CompressionGroup
+		private class ChildGroupRow : ProductCompressionGroup
 		{
 			public int ChildProductId { get; set; }
 		}

@@ -20,6 +20,12 @@ namespace VerticalPlatform.Elastic.Core
 				["sort"] = Sort(request),
 				["aggs"] = new JObject()
 			};
+			if (!string.IsNullOrEmpty(request.DiscardProductIds))
+			{
+				var discarded = new JObject { ["terms"] = new JObject { ["contentId"] = new JArray(request.DiscardProductIds.Split(',').Select(int.Parse)) } };
+				((JArray)body["query"]["function_score"]["query"]["bool"]["filter"]).Add(new JObject { ["bool"] = new JObject { ["must_not"] = discarded } });
+			}
+
 			if (request.IncludeTotalProductData)
 			{
 				body["aggs"]["hit"] = Terms("contentId", 100000);

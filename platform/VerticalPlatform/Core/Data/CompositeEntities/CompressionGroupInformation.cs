@@ -5,7 +5,7 @@ namespace VerticalPlatform.Core.Data.CompositeEntities
 	/// <summary>A compression group with one of its child products.</summary>
 	public class CompressionGroupInformation
 	{
-		public CompressionGroup CompressionGroup { get; set; }
+		public ProductCompressionGroup CompressionGroup { get; set; }
 		public int ProductId { get; set; }
 	}
 }

@@ -4,7 +4,7 @@ namespace VerticalPlatform.Core.Data.CompositeEntities
 {
 	public class ProductCompressionGroupInformation
 	{
-		public CompressionGroup CompressionGroup { get; set; }
+		public ProductCompressionGroup CompressionGroup { get; set; }
 		public int ProductCount { get; set; }
 	}
 }

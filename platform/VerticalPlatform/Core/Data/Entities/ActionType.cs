@@ -7,6 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		LeadForm = 2,
 		Lead = 2,
 		ClickThrough = 3,
+		Click = 3,
 		Medium = 4,
 		WebSite = 1001,
 		Website = 1001,

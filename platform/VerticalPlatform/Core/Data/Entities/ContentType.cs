@@ -3,6 +3,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	/// <summary>Kinds of content; the number is what the tables store.</summary>
 	public enum ContentType
 	{
+		Unknown = 0,
 		Page = 1,
 		Site = 2,
 		Category = 3,

@@ -13,6 +13,11 @@ namespace VerticalPlatform.Core.Data.Entities
 			Flag4 = flag4;
 		}
 
+		public GeoLocation(long flag1, long flag2, long flag3, long flag4)
+			: this(flag1, flag2, flag3, flag4, 0)
+		{
+		}
+
 		public long Flag1 { get; set; }
 		public long Flag2 { get; set; }
 		public long Flag3 { get; set; }

@@ -7,5 +7,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Product = 1001,
 		Service = 1002,
 		Column = 2,
+		VerticalMatrix = 3,
 	}
 }

@@ -1,6 +1,6 @@
 namespace VerticalPlatform.Core.Data.Entities
 {
-	public class CompressionGroup
+	public class ProductCompressionGroup
 	{
 		public int Id { get; set; }
 		public string GroupTitle { get; set; }
