@@ -30,6 +30,7 @@ namespace ObmeMex.Tests
 				foreach (string setting in new[] { "DisplayLoginRegisterPasswordReset", "LoginRegisterModuleIsShowRegisterLink" })
 					_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, 'True')", "@m", module, "@n", setting);
 				_form = RegistrationForm(_program, _siteId);
+				AddModule(AddPage("PasswordReset", "/si7-reset", "Reset"), "PasswordReset", "User");
 			}
 		}
 
@@ -85,6 +86,31 @@ namespace ObmeMex.Tests
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 			Assert.Equal("/", response.Headers.Location.OriginalString);
 			Assert.Contains(">Sign Out</a>", signedOut.Body("/"));
+		}
+
+		[Fact]
+		public void ForgottenPasswordMailsAResetLinkWhoseKeySetsANewPasswordOnce()
+		{
+			Register(_program, Host, _form, "/si7-login", "bob@si7.example", "Old-pass-1", "Bob");
+			var browser = new Browser(_program, Host);
+			string page = browser.Body("/si7-login");
+			Assert.Contains("No matching user found.", Browser.Read(browser.PostBack("/si7-login", page, "btnForgotPassword", "txtForgotPasswordEmail=nobody@si7.example")));
+			Assert.Contains("Your password reset details sent to bob@si7.example.", Browser.Read(browser.PostBack("/si7-login", page, "btnForgotPassword", "txtForgotPasswordEmail=bob@si7.example")));
+			string key = System.Text.RegularExpressions.Regex.Match(Mail("bob@si7.example"), "/si7-reset\\?pwrk=(\\w+)").Groups[1].Value;
+			Assert.NotEqual(string.Empty, key);
+
+			string reset = "/si7-reset?pwrk=" + key;
+			string form = browser.Body(reset);
+			Assert.Contains("Invalid password reset key.", Browser.Read(browser.PostBack("/si7-reset?pwrk=x" + key, browser.Body("/si7-reset?pwrk=x" + key), "btnOk",
+				"txtEmail=bob@si7.example", "txtPassword=New-pass-2", "txtConfirmPass=New-pass-2")));
+			HttpResponseMessage response = browser.PostBack(reset, form, "btnOk", "txtEmail=bob@si7.example", "txtPassword=New-pass-2", "txtConfirmPass=New-pass-2");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Contains("Password reset key has expired.", Browser.Read(browser.PostBack(reset, form, "btnOk", "txtEmail=bob@si7.example", "txtPassword=New-pass-3", "txtConfirmPass=New-pass-3")));
+
+			page = browser.Body("/si7-login?ru=%2f");
+			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=bob@si7.example", "txtPassword=Old-pass-1")));
+			Assert.Equal(HttpStatusCode.Found, browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=bob@si7.example", "txtPassword=New-pass-2").StatusCode);
+			Assert.Contains(">Sign Out</a>", browser.Body("/"));
 		}
 
 		/// <summary>The newest e-mail in the pickup folder sent to the address.</summary>

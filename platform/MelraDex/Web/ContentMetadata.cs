@@ -12,5 +12,7 @@ namespace MelraDex.Web
 		public int ContentId { get; set; }
 		public string NoIndex { get; set; }
 		public MetaReferrerPolicyType ReferrerType { get; set; }
+		public int SiteId { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

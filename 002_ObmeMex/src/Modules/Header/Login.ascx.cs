@@ -67,7 +67,7 @@ namespace ObmeMex.Modules.Header
         {
             base.OnLoad(e);
 
-            User user = SiteContext.Current.CurrentUser;
+            MelraDex.Web.User user = SiteContext.Current.CurrentUser;
 
             RenderWelcomeNote(user);
 
@@ -90,7 +90,7 @@ namespace ObmeMex.Modules.Header
             }
         }
 
-        private void RenderWelcomeNote(User currentUser)
+        private void RenderWelcomeNote(MelraDex.Web.User currentUser)
         {
             using (var stringWriter = new StringWriter(CultureInfo.InvariantCulture))
             using (HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter))

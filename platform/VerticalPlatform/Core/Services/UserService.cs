@@ -49,6 +49,14 @@ namespace VerticalPlatform.Core.Services
 				"@failed", login.FailedAttemptCount, "@last", login.LastLoginAttempt, "@id", login.Id);
 		}
 
+		/// <summary>Saves the login's new password and drops its reset key, so the key works once.</summary>
+		public void ResetPublicUserPassword(PublicUserLogin login)
+		{
+			login.PasswordResetKey = null;
+			login.PasswordResetTimestamp = null;
+			SavePublicUserLogin(login);
+		}
+
 		/// <summary>Whether the password matches the pattern; any password passes an empty pattern.</summary>
 		public bool ValidatePasswordRegex(string password, string regex)
 		{

@@ -52,5 +52,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		PublicUser = 501,
 		Leads = 502,
 		Reviews = 503,
+		PasswordReset = 504,
 	}
 }
