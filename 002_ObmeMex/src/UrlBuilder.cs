@@ -477,7 +477,7 @@ namespace ObmeMex
         /// </summary>
         /// <param name="forumThreadId"></param>
         /// <returns></returns>
-        internal static string GetForumThreadPostPageUrl(int? forumTopicId, int? forumThreadId, int? forumThreadPostId, bool isReply)
+        internal static string GetForumThreadPostPageUrl(int? forumTopicId = null, int? forumThreadId = null, int? forumThreadPostId = null, bool isReply = false)
         {
             StringDictionary stringDictionary = new StringDictionary();
             if (forumTopicId != null)

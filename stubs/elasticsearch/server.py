@@ -111,7 +111,7 @@ def build_site_documents(index):
             (PRODUCT, "Product", "SELECT p.Id, p.Name, p.Keywords AS Text, p.HasImage, (SELECT group_concat(VendorId) FROM ProductVendor v WHERE v.ProductId = p.Id "
                       "AND v.Enabled = 1) AS Vendors FROM Product p WHERE p.SiteId = ? AND p.Enabled = 1"),
             (VENDOR, "Vendor", "SELECT Id, Name, Description AS Text, HasImage, Id AS Vendors FROM Vendor WHERE SiteId = ? AND Enabled = 1"),
-            (FORUM_THREAD, "ForumThread", "SELECT h.Id, h.Title AS Name FROM ForumThread h JOIN ForumTopic t ON t.Id = h.ForumTopicId "
+            (FORUM_THREAD, "ForumThread", "SELECT h.Id, h.Title AS Name FROM ForumThread h JOIN ForumTopic t ON t.Id = h.TopicId "
                            "WHERE t.SiteId = ? AND h.Enabled = 1"),
         ]
         docs = []

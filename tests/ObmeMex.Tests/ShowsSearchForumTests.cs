@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -14,6 +16,7 @@ namespace ObmeMex.Tests
 		private const string Host = "shows9.local";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
+		private static int[] _registrationForm;
 
 		public ShowsSearchForumTests(ProgramFixture program)
 		{
@@ -21,7 +24,28 @@ namespace ObmeMex.Tests
 			if (_program.NewSite(Host, "sh9", out _siteId))
 			{
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Sh9"), "@s", _siteId);
+				AddModule(AddPage("LoginRegister", "/login-sh9", "Sign in"), "Login", "LoginRegister");
+				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
+				AddModule(AddPage("ForumTopic", "/forum-sh9", "Forum"), "Forum", "ForumTopic");
+				AddModule(AddPage("ForumThread", "/threads-sh9", "Threads"), "Forum", "ForumThread");
+				AddModule(AddPage("ForumMostRecentPosts", "/recent-sh9", "Recent"), "Forum", "ForumRecentThreadList");
+				AddModule(AddPage("ForumPosts", "/posts-sh9", "Posts"), "Forum", "ForumThreadPostList");
+				AddModule(AddPage("ForumThreadPostDetail", "/post-sh9", "Post"), "Forum", "ForumThreadPostDetail");
+				AddModule(AddPage("ForumUserProfile", "/member-sh9", "Member"), "Forum", "ForumUserProfile");
+				AddModule(AddPage("ForumThreadPost", "/newpost-sh9", "New post"), "Forum", "ForumThreadPost");
 			}
+		}
+
+		/// <summary>Registers a user through the site's sign-in page; the browser is signed in.</summary>
+		private Browser SignIn(string email, string firstName)
+		{
+			return SignInTests.Register(_program, Host, _registrationForm, "/login-sh9?urfd=1", email, "Secret-9", firstName);
+		}
+
+		/// <summary>The page as the reCAPTCHA widget leaves it once answered: its form carries the answer token.</summary>
+		private static string Answered(string page)
+		{
+			return page.Replace("</form>", "<input type=\"hidden\" name=\"g-recaptcha-response\" value=\"token-sh9\" /></form>");
 		}
 
 		private int AddPage(string name, string url, string title)
@@ -200,6 +224,151 @@ protected override void OnInit(System.EventArgs e) {
 			Match("<ul class=\"column1\">\\s*<li><a title=\"Primary Sh9\" href=\"/primary-sh9\"><div class=\"trunkTitle\">\\s*Primary Sh9&nbsp;<span>\\(2\\)</span>\\s*</div></a></li>\\s*</ul>\\s*"
 				+ "<ul class=\"column2\">\\s*<li><a title=\"Secondary Sh9\" href><div class=\"trunkTitle\">\\s*Secondary Sh9&nbsp;<span>\\(1\\)</span>", body);
 			Assert.DoesNotContain("Empty Sh9", body);
+		}
+
+		[Fact]
+		public void CategoryFilterPanelsOfferTheSearchOptionsAndCarryTheNarrowedMatrixLink()
+		{
+			int page = AddPage("SearchCategory", "/panel-sh9", "Panel");
+			AddModule(page, "ContentSearch", "SearchCategoryPanel", "SearchPanelContentType", "3", "EnableAppliedFilters", "True");
+			AddModule(page, "ContentSearch", "HorizontalSearchCategoryPanel", "SearchPanelContentType", "3");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Antibodies', 1)", "@s", _siteId);
+			int host = _program.Sql("INSERT INTO SearchGroup (Name, Description) VALUES ('Host', 'Host species')");
+			int rabbit = _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder) VALUES (@g, 'Rabbit', 1)", "@g", host);
+			int mouse = _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder) VALUES (@g, 'Mouse', 2)", "@g", host);
+			_program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder, Enabled) VALUES (@g, 'Goat', 3, 0)", "@g", host);
+			_program.Sql("INSERT INTO CategorySearchGroup (CategoryId, SearchGroupId, SearchSortOrder, DisplayName) VALUES (@c, @g, 1, 'Host animal')", "@c", category, "@g", host);
+			int aspect = _program.Sql("INSERT INTO CategorySearchAspect (CategoryId, AspectName) VALUES (@c, 'Target')", "@c", category);
+			FixedUrl(ContentType.Category, category, "/antibodies-sh9");
+
+			string body = Body("/panel-sh9?catid=" + category + "&search=kinase&soids=" + rabbit + "," + rabbit + "&mtsoids=" + rabbit + "&said=" + aspect);
+			foreach (string panel in new[] { "searchCategoryPanel", "horizontalSearchCategoryPanel" })
+			{
+				string part = body.Substring(body.IndexOf("<div class=\"" + panel + "\">"));
+				Match("^[^$]*?<h3>Rabbit Target kinase Antibodies</h3>", part);
+				Match("<input type=\"hidden\" id=\"hdnCategoryUrl\" value=\"/antibodies-sh9\" /><input type=\"hidden\" id=\"hdnSearchOptions\" value=\"" + rabbit + "\" />"
+					+ "<input type=\"hidden\" id=\"hdnSearchText\" value=\"kinase\" /><input type=\"hidden\" id=\"hdnSearchAspect\" value=\"" + aspect + "\" />", part);
+				Match("(?s)<h5 title=\"Host species\">\\s*Host animal\\s*</h5>.*?<ul id=\"gid_" + host + "\" class=\"option-list search-options-list\">.*?id=\"oid_" + rabbit + "\".*?id=\"oid_" + mouse + "\"", part);
+				Assert.Contains("<input class=\"searchAspect\" type=\"radio\" name=\"said\" value=\"" + aspect + "\" /><span>Target</span>", part);
+			}
+
+			Assert.DoesNotContain("Goat", body);
+			Match("(?s)Selected Filters.*?<p>\\s*Host: \\s*</p><div class=\"filterGroupOptions\">\\s*<span><a href=\"#\" id=\"filterId_" + rabbit + "\"", body);
+		}
+
+		[Fact]
+		public void ForumShowsTopicsThreadsRecentAndListedThreadsPostsOnePostAndProfile()
+		{
+			int list = AddPage("ForumList", "/list-sh9", "List");
+			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title, Description) VALUES (@s, 'Validation', 'Antibody validation talk')", "@s", _siteId);
+			_program.Sql("INSERT INTO ForumTopic (SiteId, Title, Enabled) VALUES (@s, 'Closed topic', 0)", "@s", _siteId);
+			_program.Sql("INSERT INTO PublicUserProfile (PublicUserId, FirstName, Created) VALUES (501, 'Ann', '2025-03-01')");
+			_program.Sql("INSERT INTO PublicUserNickname (PublicUserId, Nickname) VALUES (501, 'annie')");
+			int thread = _program.Sql("INSERT INTO ForumThread (TopicId, Title, UserId) VALUES (@t, 'Western blot bands', 501)", "@t", topic);
+			int quiet = _program.Sql("INSERT INTO ForumThread (TopicId, Title, UserId, Modified) VALUES (@t, 'Old question', 501, '2020-01-01')", "@t", topic);
+			_program.Sql("INSERT INTO ForumThread (TopicId, Title, Enabled) VALUES (@t, 'Hidden thread', 0)", "@t", topic);
+			int first = _program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, UserId, Subject, Post, Created, Modified) VALUES (@h, 501, 'Western blot bands', 'I see [b]two[/b] bands', datetime('now', '-1 hour'), datetime('now', '-1 hour'))", "@h", thread);
+			_program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, Subject, Post) VALUES (@h, 'Re: Western blot bands', '[q]two bands[/q]Block longer')", "@h", thread);
+			_program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, UserId, Subject, Post, Created, Modified) VALUES (@h, 501, 'Old', 'Old post', '2020-01-01', '2020-01-01')", "@h", quiet);
+			FixedUrl(ContentType.ForumTopic, topic, "/threads-sh9?ftid=" + topic);
+			FixedUrl(ContentType.ForumThread, thread, "/posts-sh9?fthid=" + thread);
+			AddModule(list, "Forum", "ForumThreadList", "ForumThreadListForumTopics", topic.ToString(), "ForumThreadListDefaultSortingProperty", "1|asc", "ForumThreadListSortingProperties", "1,3", "FourmThreadListDisplaySettings", "1,2,4");
+
+			string body = Body("/forum-sh9");
+			Match("Most Recent Posts</a><div class=\"discussions\">\\s*<span>Discussions:</span>1", body);
+			Match("<a class=\"forumTopicLink\" href=\"/threads-sh9\\?ftid=" + topic + "\">Validation</a><div class=\"discussions\">\\s*<span>Discussions:</span>2\\s*</div>", body);
+			Assert.DoesNotContain("Closed topic", body);
+
+			body = Body("/threads-sh9?ftid=" + topic);
+			Assert.Contains("<p class=\"topicDescription\">Antibody validation talk</p>", body);
+			Match("(?s)<a [^>]*href=\"/posts-sh9\\?fthid=" + thread + "\">Western blot bands</a>.*?>\\s*2\\s*</div>.*?>\\s*annie\\s*</div>.*?Old question", body);
+			Assert.DoesNotContain("Hidden thread", body);
+
+			body = Body("/recent-sh9");
+			Assert.Contains(">Western blot bands</a>", body);
+			Assert.DoesNotContain("Old question", body);
+			Assert.Contains("Showing 1 - 1 results.", body);
+
+			body = Body("/list-sh9");
+			Match("(?s)Old question.*?Western blot bands", body);
+
+			body = Body("/posts-sh9?fthid=" + thread);
+			Match("(?s)<blockquote>two bands</blockquote>Block longer.*?<a [^>]*href=\"/member-sh9\\?ui=501\">Ann</a></div>\\s*<div [^>]*>annie</div>\\s*<div [^>]*>Posts : 2</div>.*?I see <b>two</b> bands", body);
+
+			body = Body("/post-sh9?fthid=" + thread + "&ftpid=" + first);
+			Match("<div id=\"[^\"]*divPost\" class=\"post\">I see <b>two</b> bands</div>", body);
+
+			body = Body("/member-sh9?ui=501");
+			Assert.Contains("Ann", body);
+			Assert.Contains("annie", body);
+			Assert.Contains("Old post", body);
+		}
+
+		[Fact]
+		public void SignedInUserStartsAThreadAndRepliesWithAQuoteOnlyAfterTheRecaptchaCheckPasses()
+		{
+			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title) VALUES (@s, 'Posting Sh9')", "@s", _siteId);
+			Browser browser = SignIn("poster@sh9.example", "Poster");
+			string url = "/newpost-sh9?ftid=" + topic;
+			string page = browser.Body(url);
+			Assert.Contains("data-sitekey=\"local-site-key\"", page);
+
+			// The reCAPTCHA widget adds its answer to the form as g-recaptcha-response; without it the check fails and nothing is stored.
+			Assert.Contains("Please confirm that you are not a robot.", Browser.Read(browser.PostBack(url, page, "btnSaveThreadPost", "txtSubject=Unchecked Sh9")));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM ForumThread WHERE TopicId = @t", "@t", topic));
+
+			HttpResponseMessage response = browser.PostBack(url, Answered(page), "btnSaveThreadPost", "txtSubject=Blocking buffers Sh9");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			int user = Convert.ToInt32(_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'poster@sh9.example'"));
+			_program.Sql("INSERT INTO PublicUserNickname (PublicUserId, Nickname) VALUES (@u, 'Poster')", "@u", user);
+			int thread = Convert.ToInt32(_program.Scalar("SELECT Id FROM ForumThread WHERE TopicId = @t AND Title = 'Blocking buffers Sh9' AND UserId = @u", "@t", topic, "@u", user));
+			Assert.Equal("/newpost-sh9?fthid=" + thread + "&irpl=False", response.Headers.Location.OriginalString);
+			FixedUrl(ContentType.ForumThread, thread, "/posts-sh9?fthid=" + thread);
+
+			url = response.Headers.Location.OriginalString;
+			page = browser.Body(url);
+			response = browser.PostBack(url, Answered(page), "btnSave", "txtSubject=Blocking buffers Sh9", "txtBody=Milk or BSA?", "chkReceiveEmail=on");
+			Assert.Equal("/posts-sh9?fthid=" + thread, response.Headers.Location.OriginalString);
+			int post = Convert.ToInt32(_program.Scalar("SELECT Id FROM ForumThreadPost WHERE ForumThreadId = @h AND UserId = @u AND Post = 'Milk or BSA?'", "@h", thread, "@u", user));
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM UserForumThread WHERE ForumThreadId = @h AND UserId = @u AND ReceiveEmailAlert = 1", "@h", thread, "@u", user));
+
+			url = "/newpost-sh9?fthid=" + thread + "&ftpid=" + post + "&irpl=False";
+			page = browser.Body(url);
+			Assert.Contains("Re: Blocking buffers Sh9", page);
+			Match("\\[q\\]\\[b\\]Original Message\\[/b\\]\\[br\\]\\[b\\]From:\\[/b\\]Poster\\[br\\]\\[b\\]Date:\\[/b\\][^\\[]+\\[br\\]Milk or BSA\\?\\[br\\]\\[/q\\]", page);
+			Match("name=\"([^\"]*txtBody)\"", page);
+			response = browser.PostBack(url, Answered(page), "btnSave", "txtBody=" + Regex.Match(page, "<textarea[^>]*txtBody[^>]*>\\s*([^<]*)</textarea>").Groups[1].Value.Replace("&#39;", "'") + " BSA works");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ForumThreadPost WHERE ForumThreadId = @h AND Subject = 'Re: Blocking buffers Sh9' AND Post LIKE '[q][b]Original Message[/b][br][b]From:[/b]Poster[br]%Milk or BSA?[br][/q] BSA works'", "@h", thread));
+		}
+
+		[Fact]
+		public void FeedbackRefusesAnEmptyRequiredFieldAndMailsACompleteMessage()
+		{
+			AddModule(AddPage("Feedback", "/feedback-sh9", "Feedback"), "Feedback", "Feedback", "FeedbackEmailAddress", "desk@sh9.example", "FeedbackMessage", "Tell us", "FeedbackThankYouMessage", "Thanks sh9");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Feedback Topic Sh9')", "@s", _siteId);
+			FixedUrl(ContentType.Category, category, "/feedback-topic-sh9");
+			var browser = new Browser(_program, Host);
+			string url = "/feedback-sh9?catid=" + category;
+			string page = browser.Body(url);
+			Assert.Contains("value=\"Feedback Topic Sh9\"", page);
+
+			string refused = Browser.Read(browser.PostBack(url, page, "btnSend", "txtFrom=visitor@sh9.example", "txtSubject=", "txtMessage=Hello sh9"));
+			Match("<span id=\"[^\"]*rfvSubject\"[^>]*>Please enter a subject</span>", refused);
+			Assert.DoesNotContain("Thanks sh9", refused);
+
+			string token = Guid.NewGuid().ToString("N");
+			string sent = Browser.Read(browser.PostBack(url, page, "btnSend", "txtFrom=visitor@sh9.example", "txtMessage=Hello sh9 & co " + token));
+			Match("(?s)<div id=\"[^\"]*msgContent\" class=\"message\">Thanks sh9</div>", sent);
+			string mail = System.IO.Directory.GetFiles(System.IO.Path.Combine(Web, "App_Data/mail"), "*.eml").Select(System.IO.File.ReadAllText).Single(text => text.Contains(token));
+			Assert.Contains("Subject: Feedback Topic Sh9: " + Host, mail);
+			Assert.Contains("Hello sh9 &amp; co", mail);
+			Assert.Contains("desk@sh9.example", mail);
+			Assert.Contains("visitor@sh9.example", mail);
+
+			HttpResponseMessage ok = browser.PostBack(url, sent, "btnOk");
+			Assert.Equal(HttpStatusCode.Found, ok.StatusCode);
+			Assert.Equal("/feedback-topic-sh9", ok.Headers.Location.OriginalString);
 		}
 	}
 }

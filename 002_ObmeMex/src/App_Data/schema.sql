@@ -325,22 +325,54 @@ CREATE TABLE Url (
   NewWindow INTEGER NOT NULL DEFAULT 0
 );
 
+-- A site's forum: topics, their threads and the threads' posts (UserId: the public user; Post: text with [b], [q], [br]
+-- codes); UserForumThread: a user's e-mail alerts for a thread; PublicUserNickname: a user's forum name.
 CREATE TABLE ForumTopic (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL DEFAULT 0,
-  Title TEXT
+  Title TEXT,
+  Description TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  SortOrder INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ForumThread (
   Id INTEGER PRIMARY KEY,
-  ForumTopicId INTEGER NOT NULL DEFAULT 0,
+  TopicId INTEGER NOT NULL DEFAULT 0,
   Title TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  UserId INTEGER,
+  Status INTEGER NOT NULL DEFAULT 0,
+  IsPublicUser INTEGER NOT NULL DEFAULT 1,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Created TEXT NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  Modified TEXT NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE ForumThreadPost (
   Id INTEGER PRIMARY KEY,
-  Subject TEXT
+  ForumThreadId INTEGER NOT NULL DEFAULT 0,
+  UserId INTEGER,
+  Subject TEXT,
+  Post TEXT,
+  Status INTEGER NOT NULL DEFAULT 0,
+  IsPublicUser INTEGER NOT NULL DEFAULT 1,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Created TEXT NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  Modified TEXT NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE UserForumThread (
+  Id INTEGER PRIMARY KEY,
+  UserId INTEGER NOT NULL,
+  ForumThreadId INTEGER NOT NULL,
+  ReceiveEmailAlert INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE PublicUserNickname (
+  Id INTEGER PRIMARY KEY,
+  PublicUserId INTEGER NOT NULL,
+  Nickname TEXT
 );
 
 -- Products (antibody-search API and the product modules). Rank 3 or 4 marks a featured product.
@@ -413,6 +445,7 @@ CREATE TABLE CategorySpecificationType (
 CREATE TABLE SearchGroup (
   Id INTEGER PRIMARY KEY,
   Name TEXT,
+  Description TEXT,
   ParentSearchGroupId INTEGER
 );
 
@@ -441,7 +474,10 @@ CREATE TABLE CategorySearchGroup (
   SendToMatrix INTEGER NOT NULL DEFAULT 0,
   CssWidth REAL NOT NULL DEFAULT 0,
   DisplayOptions INTEGER NOT NULL DEFAULT 1,
-  IncludeAllOptions INTEGER NOT NULL DEFAULT 1
+  IncludeAllOptions INTEGER NOT NULL DEFAULT 1,
+  DisplayName TEXT,
+  FilterSearchOptions INTEGER NOT NULL DEFAULT 0,
+  ExpandOnLoad INTEGER NOT NULL DEFAULT 0
 );
 
 -- The options a category offers of a search group that does not include all its options.
@@ -919,7 +955,8 @@ CREATE TABLE PublicUserProfile (
   CountryId INTEGER,
   PostalCode TEXT,
   PhoneNumber TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Created TEXT NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE PublicUserField (

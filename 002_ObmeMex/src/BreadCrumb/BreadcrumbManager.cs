@@ -539,7 +539,7 @@ namespace ObmeMex.BreadCrumb
         /// A topic id of zero or below adds no topic step; a thread step needs a positive thread
         /// id.
         /// </summary>
-        public void PopulateBreadcrumbItemsUsingForumIds(int topicId, int? threadId, int? postId)
+        public void PopulateBreadcrumbItemsUsingForumIds(int topicId, int? threadId = null, int? postId = null)
         {
             ForumService forumService = ServiceFactory.CreateService<ForumService>();
             var item = new ForumItem();

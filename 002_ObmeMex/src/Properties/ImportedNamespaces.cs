@@ -143,3 +143,24 @@ namespace VerticalPlatform.Core.Data.Entities.Enumerations
 namespace VerticalPlatform.Core.Data.SqlClient
 {
 }
+namespace MelraDex.Web.BreadCrumb
+{
+}
+namespace MelraDex.Web.Setting
+{
+}
+namespace MelraDex.Web.Site.Configuration
+{
+}
+namespace MelraDex.Web.Security
+{
+}
+namespace VerticalPlatform.Core.Data.Entities.Providers
+{
+}
+namespace VerticalPlatform.Core.Data.Helpers
+{
+}
+namespace VerticalPlatform.Core.Enums
+{
+}

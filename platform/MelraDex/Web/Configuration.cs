@@ -26,6 +26,29 @@ namespace MelraDex.Web
 			get { return ConfigurationManager.AppSettings["BrightcoveAccountId"]; }
 		}
 
+		/// <summary>The secret key of the HMAC that signs a request's access code (shown to a blocked visitor, quoted in feedback).</summary>
+		public static string AccessCodeHMACSecretKey
+		{
+			get { return ConfigurationManager.AppSettings["AccessCodeHMACSecretKey"]; }
+		}
+
+		/// <summary>The reCAPTCHA site key (shown in the widget) and secret (sent to the verification service).</summary>
+		public static string RecaptchaPublicKey
+		{
+			get { return ConfigurationManager.AppSettings["RecaptchaPublicKey"]; }
+		}
+
+		public static string RecaptchaPrivateKey
+		{
+			get { return ConfigurationManager.AppSettings["RecaptchaPrivateKey"]; }
+		}
+
+		/// <summary>The reCAPTCHA verification service (the environment variable of that name overrides the appSetting; Google's by default).</summary>
+		public static string RecaptchaVerifyUrl
+		{
+			get { return System.Environment.GetEnvironmentVariable("RecaptchaVerifyUrl") ?? ConfigurationManager.AppSettings["RecaptchaVerifyUrl"] ?? "https://www.google.com/recaptcha/api/siteverify"; }
+		}
+
 		/// <summary>Pattern of the referrer origins ("https://host:port") the API answers with a CORS header.</summary>
 		public static string AllowedApiDomainsRegex
 		{

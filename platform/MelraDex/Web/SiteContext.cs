@@ -46,6 +46,15 @@ namespace MelraDex.Web
 		/// <summary>Values for the page's web-analytics code; null until a module or page sets them.</summary>
 		public WebAnalytics WebAnalyticsData { get; set; }
 		public bool IsSearchResultsExist { get; set; }
+		/// <summary>The site's root URL for the request ("http://host/").</summary>
+		public System.Uri BaseUrl
+		{
+			get { return new System.Uri(HttpContext.Current.Request.Url.GetLeftPart(System.UriPartial.Authority) + VirtualPathUtility.ToAbsolute("~/")); }
+		}
+
+		/// <summary>The access code of the request, when the platform gave it one to quote in feedback; null otherwise.</summary>
+		public string RequestInfoAccessCode { get; set; }
+
 		/// <summary>A description of the page's content that a module sets (a category's, say).</summary>
 		public string Description { get; set; }
 		/// <summary>The entries the page's search result modules add for the search header.</summary>

@@ -8,14 +8,14 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using MelraDex.Web.UI;
-using MelraDex.Core;
-using MelraDex.Core.Data;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Extensibility;
-using MelraDex.Core.Helpers;
-using MelraDex.Core.Services;
-using MelraDex.Core.Data.Entities.Providers;
+using VerticalPlatform.Core;
+using VerticalPlatform.Core.Data;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Extensibility;
+using VerticalPlatform.Core.Helpers;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Data.Entities.Providers;
 using MelraDex.Web;
 
 namespace ObmeMex.Modules.ContentSearch

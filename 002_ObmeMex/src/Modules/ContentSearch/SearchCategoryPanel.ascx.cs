@@ -293,7 +293,7 @@ namespace ObmeMex.Modules.ContentSearch
                     int option;
                     if (int.TryParse(childOption, out option))
                     {
-                        SearchOption so = searchOptions.FirstOrDefault(x => x.Id == option);
+                        var so = searchOptions.FirstOrDefault(x => x.Id == option);
                         if (so != null)
                         {
                             searchOptionHasChildren[searchOption.ContentId].Add(so);

@@ -16,6 +16,7 @@ namespace ObmeMex.Modules.ContentSearch
     using VerticalPlatform.Core.Data.Helpers;
     using VerticalPlatform.Core.Enums;
     using VerticalPlatform.Core.Services;
+    using VerticalPlatform.Core.Services.Request;
     using VerticalPlatform.Elastic.Core.QueryBuilders.Document;
     using MelraDex.Web;
 

@@ -4,12 +4,12 @@ using System.Globalization;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.CompositeEntities;
-using MelraDex.Core.Data.Dao.Implementations;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Entities.Parameters;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Dao.Implementations;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Services;
 using MelraDex.Web;
 using MelraDex.Web.BreadCrumb;
 using MelraDex.Web.Helpers;
@@ -163,7 +163,7 @@ namespace ObmeMex.Modules.Forum
 			// A missing "ftid" leaves the id at 0 and the module renders no topic content.
 			if (_topicId != 0)
 			{
-				ForumTopic forumTopic = _forumService.GetForumTopic(_topicId);
+				var forumTopic = _forumService.GetForumTopic(_topicId);
 
 				// A disabled topic renders nothing: no description, title, list or posting link.
 				if (forumTopic.Enabled == true)

@@ -8,10 +8,10 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Net;
 
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Services;
-using MelraDex.Core.Data.Dto;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Data.Dto;
 
 using MelraDex.Web;
 using MelraDex.Web.Helpers;
@@ -46,7 +46,7 @@ namespace ObmeMex.Modules.Forum
 
         public string RecaptchaEndPoint
         {
-            get { return "https://www.google.com/recaptcha/api/siteverify?secret=" + RecaptchaPrivateKey + "&response="; }
+            get { return MelraDex.Web.Configuration.RecaptchaVerifyUrl + "?secret=" + RecaptchaPrivateKey + "&response="; }
         }
 
         protected override void OnLoad(EventArgs e)
@@ -59,7 +59,7 @@ namespace ObmeMex.Modules.Forum
             {
                 _forumTopicId = int.Parse(Request.QueryString["ftid"], CultureInfo.InvariantCulture);
 
-                ForumTopic forumTopic = _forumService.GetForumTopic(_forumTopicId);
+                var forumTopic = _forumService.GetForumTopic(_forumTopicId);
 
                 if (forumTopic != null)
                 {
@@ -75,7 +75,7 @@ namespace ObmeMex.Modules.Forum
             {
                 _forumThreadId = int.Parse(Request.QueryString["fthid"], CultureInfo.InvariantCulture);
 
-                ForumThread forumThread = _forumService.GetForumThread(_forumThreadId);
+                var forumThread = _forumService.GetForumThread(_forumThreadId);
 
                 SiteContext.Current.CurrentPage.Title = forumThread.Title;
                 this.Title = forumThread.Title;
@@ -121,7 +121,7 @@ namespace ObmeMex.Modules.Forum
             if (!string.IsNullOrEmpty(Request.QueryString["ftpid"]) && !IsPostBack)
             {
                 int forumThreadPostIdReply = int.Parse(Request.QueryString["ftpid"], CultureInfo.InvariantCulture);
-                MelraDex.Core.Data.Entities.ForumThreadPost forumThreadPostReply = _forumService.GetForumThreadPost(forumThreadPostIdReply);
+                VerticalPlatform.Core.Data.Entities.ForumThreadPost forumThreadPostReply = _forumService.GetForumThreadPost(forumThreadPostIdReply);
                 txtSubject.Text = "Re: " + forumThreadPostReply.Subject;
 
                 bool initializeReplyWithOriginalMessage = true;
@@ -161,7 +161,7 @@ namespace ObmeMex.Modules.Forum
 			}
 		}
 
-		private void QuoteMessageToReply(MelraDex.Core.Data.Entities.ForumThreadPost threadPost)
+		private void QuoteMessageToReply(VerticalPlatform.Core.Data.Entities.ForumThreadPost threadPost)
 		{
             string sender = string.Empty;
             string reply = string.Empty;
@@ -217,7 +217,7 @@ namespace ObmeMex.Modules.Forum
 
                 if (_forumThreadId == 0)
                 {
-                    ForumThread forumThread = new ForumThread();
+                    var forumThread = new VerticalPlatform.Core.Data.Entities.ForumThread();
                     forumThread.TopicId = _forumTopicId;
 
                     if (forumUserId == 0)
@@ -293,7 +293,7 @@ namespace ObmeMex.Modules.Forum
 
                         builder.Replace("&gt;", ">");
 
-                        MelraDex.Core.Data.Entities.ForumThreadPost forumThreadPost = new MelraDex.Core.Data.Entities.ForumThreadPost();
+                        VerticalPlatform.Core.Data.Entities.ForumThreadPost forumThreadPost = new VerticalPlatform.Core.Data.Entities.ForumThreadPost();
                         forumThreadPost.ForumThreadId = _forumThreadId;
 
                         if (forumUserId == 0)
@@ -339,7 +339,7 @@ namespace ObmeMex.Modules.Forum
 
                 if (_forumThreadId == 0)
                 {
-                    ForumThread forumThread = new ForumThread();
+                    var forumThread = new VerticalPlatform.Core.Data.Entities.ForumThread();
                     forumThread.TopicId = _forumTopicId;
 
                     if (forumUserId == 0)
@@ -406,7 +406,7 @@ namespace ObmeMex.Modules.Forum
 		{
 			ObmeMex.BreadCrumb.BreadcrumbManager _breadCrumbManager = new ObmeMex.BreadCrumb.BreadcrumbManager(Request, Response);
 
-			ForumThread forumThread = _forumService.GetForumThread(_forumThreadId);
+			var forumThread = _forumService.GetForumThread(_forumThreadId);
 			if (forumThread != null)
 			{
 				_forumTopicId = forumThread.TopicId;

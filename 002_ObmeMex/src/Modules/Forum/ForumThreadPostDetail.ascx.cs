@@ -5,9 +5,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Services;
 
 using MelraDex.Web;
 using MelraDex.Web.Helpers;
@@ -39,8 +39,8 @@ namespace ObmeMex.Modules.Forum
 				_threadPostId = threadPostId;
 
 				ForumService forumService = ServiceFactory.CreateService<ForumService>();
-				MelraDex.Core.Data.Entities.ForumThreadPost forumThreadPost = forumService.GetForumThreadPost(threadPostId);
-				ForumThread forumThread = forumService.GetForumThread(_threadId);
+				VerticalPlatform.Core.Data.Entities.ForumThreadPost forumThreadPost = forumService.GetForumThreadPost(threadPostId);
+				var forumThread = forumService.GetForumThread(_threadId);
 				if (forumThreadPost != null && forumThread != null)
 				{
 					_topicId = forumThread.TopicId;

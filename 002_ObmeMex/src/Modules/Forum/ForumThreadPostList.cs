@@ -96,7 +96,7 @@ namespace ObmeMex.Modules.Forum
                     // fails the request instead of being ignored.
                     int threadId = int.Parse(Request.QueryString["fthid"], System.Globalization.CultureInfo.InvariantCulture);
 
-                    ForumThread forumThread = this._forumService.GetForumThread(threadId);
+                    var forumThread = this._forumService.GetForumThread(threadId);
                     // An unknown thread id stops here, leaving the links, repeater and pager
                     // unbound and _topicId at zero.
                     if (forumThread == null)
@@ -196,7 +196,7 @@ namespace ObmeMex.Modules.Forum
         /// </summary>
         protected void rptrForumThreadPost_ItemDataBound(object sender, RepeaterItemEventArgs e)
         {
-            ForumThreadPost forumThreadPost = e.Item.DataItem as ForumThreadPost;
+            var forumThreadPost = e.Item.DataItem as VerticalPlatform.Core.Data.Entities.ForumThreadPost;
 
             if (forumThreadPost != null)
             {

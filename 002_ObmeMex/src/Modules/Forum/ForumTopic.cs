@@ -138,7 +138,7 @@ namespace ObmeMex.Modules.Forum
                 writer.RenderEndTag();
 
                 //get last post
-                ForumThreadPost mostRecentPost = _forumService.GetMostRecentPostForTopic(topic.Id);
+                var mostRecentPost = _forumService.GetMostRecentPostForTopic(topic.Id);
                 //if exist
                 if (mostRecentPost != null)
                 {
@@ -192,13 +192,13 @@ namespace ObmeMex.Modules.Forum
             int noOfDays = this._forumMostRecentDays;
             //get most recent forumthread
             ForumThreadCollection mostRecentPostForThreads = _forumService.GetMostRecentForumThreadBySiteIdNoofDays(SiteId, noOfDays);              
-            ForumThread mostRecentPostForThread=  mostRecentPostForThreads.FirstOrDefault();
+            var mostRecentPostForThread=  mostRecentPostForThreads.FirstOrDefault();
             
             
             if (mostRecentPostForThread != null)
             {
                 //get last post
-                ForumThreadPost mostRecentPost = _forumService.GetMostRecentPostForThread(mostRecentPostForThread.Id);
+                var mostRecentPost = _forumService.GetMostRecentPostForThread(mostRecentPostForThread.Id);
 
                 //render Discussions number
                 writer.AddAttribute(HtmlTextWriterAttribute.Class, "discussions");

@@ -3,9 +3,9 @@ using System.Globalization;
 using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Dao.Implementations;
-using MelraDex.Core.Services;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Dao.Implementations;
+using VerticalPlatform.Core.Services;
 using MelraDex.Web.BreadCrumb;
 using MelraDex.Web.Helpers;
 using MelraDex.Web.Providers;
@@ -134,7 +134,7 @@ namespace ObmeMex.Modules.Forum
 			bool isAlternate = false;
 			// Rows alternate "postHistoryItem" and "postHistoryItem alternate", starting with the
 			// plain class on the first row.
-			foreach (MelraDex.Core.Data.Entities.ForumThreadPost post in postList)
+			foreach (VerticalPlatform.Core.Data.Entities.ForumThreadPost post in postList)
 			{
 				if (isAlternate)
 				{
@@ -151,7 +151,7 @@ namespace ObmeMex.Modules.Forum
 				postHistoryListWriter.RenderBeginTag(HtmlTextWriterTag.Div);
 
 				// One thread lookup per post, so a page of 20 posts makes 20 extra service calls.
-				MelraDex.Core.Data.Entities.ForumThread forumThread = _forumService.GetForumThread(post.ForumThreadId);
+				VerticalPlatform.Core.Data.Entities.ForumThread forumThread = _forumService.GetForumThread(post.ForumThreadId);
 
 				postHistoryListWriter.AddAttribute(HtmlTextWriterAttribute.Class, "forumThreadLink");
 				postHistoryListWriter.AddAttribute(HtmlTextWriterAttribute.Href, UrlBuilder.GetForumThreadPostListPageUrl(forumThread.Id));
@@ -193,7 +193,7 @@ namespace ObmeMex.Modules.Forum
 
 		private void DisplayUserInformation()
 		{
-			MelraDex.Core.Data.Entities.PublicUserProfile publicUserProfile = _userService.GetPublicUserProfileByUserId(_publicUserId);
+			VerticalPlatform.Core.Data.Entities.PublicUserProfile publicUserProfile = _userService.GetPublicUserProfileByUserId(_publicUserId);
 
 			// An unknown user leaves all profile literals at their markup defaults. The post list
 			// is still rendered.
@@ -203,7 +203,7 @@ namespace ObmeMex.Modules.Forum
 
 				ltlUserName.Text = _forumService.ValidateName(publicUserProfile.FirstName);
 
-				MelraDex.Core.Data.Entities.PublicUserNickname publicUserNickname = _userService.GetPublicUserNicknameByPublicUserId(publicUserProfile.PublicUserId);
+				VerticalPlatform.Core.Data.Entities.PublicUserNickname publicUserNickname = _userService.GetPublicUserNicknameByPublicUserId(publicUserProfile.PublicUserId);
 				// The nickname literal and its surrounding span are shown or hidden together.
 				if (publicUserNickname != null)
 				{

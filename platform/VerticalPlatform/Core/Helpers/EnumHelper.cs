@@ -6,6 +6,12 @@ namespace VerticalPlatform.Core.Helpers
 	/// <summary>Display texts of enum members.</summary>
 	public static class EnumHelper
 	{
+		/// <summary>A forum thread sorting property's name in words ("LatestDate": "Latest Date").</summary>
+		public static string GetForumThreadSortingPropertyText(VerticalPlatform.Core.Data.Entities.ForumThreadSortingProperty property)
+		{
+			return Regex.Replace(property.ToString(), "(?<=[a-z])(?=[A-Z])", " ");
+		}
+
 		/// <summary>A content type's name in words ("ProductDirectory": "Product Directory").</summary>
 		public static string GetContentTypeName(VerticalPlatform.Core.Data.Entities.ContentType contentType)
 		{

@@ -178,9 +178,9 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<SubHome>("SELECT * FROM SubHome WHERE SiteId = @siteId AND Id = @id", "@siteId", siteId, "@id", subHomeId);
 		}
 
-		public Collection<SubHome> GetSubHomesBySiteId(int siteId)
+		public SubHomeCollection GetSubHomesBySiteId(int siteId)
 		{
-			return new Collection<SubHome>(Db.Query<SubHome>("SELECT * FROM SubHome WHERE SiteId = @siteId", "@siteId", siteId));
+			return Db.QueryInto<SubHomeCollection, SubHome>("SELECT * FROM SubHome WHERE SiteId = @siteId", "@siteId", siteId);
 		}
 
 		public CategoryParameterCollection GetCategoryParametersByCategoryId(int categoryId)

@@ -121,6 +121,13 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<ContentToContentSetting>("SELECT * FROM ContentToContentSetting WHERE ContentToContentId = @id AND SettingName = @name", "@id", contentToContentId, "@name", settingName);
 		}
 
+		/// <summary>The items' ("1,2") parameters of the name.</summary>
+		public ContentParameterCollection GetContentParametersByContentTypeParameterTypeContentIds(ContentType contentType, string parameterName, string contentIds)
+		{
+			return Db.QueryInto<ContentParameterCollection, ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentParameterName = @name " +
+				"AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id", "@type", contentType, "@name", parameterName, "@ids", contentIds);
+		}
+
 		/// <summary>The content item's SEO metadata; null when it has none.</summary>
 		public ContentMetadata GetContentMetadata(ContentType contentType, int contentId)
 		{

@@ -86,6 +86,12 @@ namespace VerticalPlatform.Core.Services
 			return Post(request.Index, CategoryProductQueryBuilder.Featured(request, vendorIds));
 		}
 
+		/// <summary>The vendor buckets (vendor id, product count) of the category search's products, at most request.Size.</summary>
+		public List<AggregationBucketDocument> SearchUniqueVendors(CategorySearchInformation request)
+		{
+			return SearchCompressedVendors(request, request.Size).Aggregations.Vendors.Buckets;
+		}
+
 		public List<SiteSearchCommonResultDocument> SearchSiteWideFilteredArticles(SiteSearchInformation request)
 		{
 			return SiteSearch(request, "Article").Select(h => h.Item1).ToList();

@@ -60,6 +60,32 @@ namespace VerticalPlatform.Core.Services
 				"@id", categorySearchGroupId, "@vendors", vendorIds);
 		}
 
+		public SearchGroupCollection GetSearchGroupsByParentSearchGroupId(int parentSearchGroupId)
+		{
+			return Db.QueryInto<SearchGroupCollection, SearchGroup>("SELECT * FROM SearchGroup WHERE ParentSearchGroupId = @id ORDER BY Id", "@id", parentSearchGroupId);
+		}
+
+		/// <summary>
+		/// A matrix title: the adjective, the options' names, the search aspect's name (when included) and search text, the category's
+		/// name, then "from" and the vendors' names; e.g. "Rabbit Monoclonal kinase Antibodies from Acme, Bio".
+		/// </summary>
+		public string BuildMatrixTitle(string searchAdjectiveToken, Category searchCategory, SearchOptionCollection searchOptions, VendorCollection vendors, string searchText, int searchAspectId, bool includeSearchAspect)
+		{
+			var words = new System.Collections.Generic.List<string> { searchAdjectiveToken };
+			words.AddRange(searchOptions.Select(o => o.Name));
+			CategorySearchAspect aspect = includeSearchAspect && searchAspectId > 0
+				? Db.Single<CategorySearchAspect>("SELECT * FROM CategorySearchAspect WHERE Id = @id", "@id", searchAspectId) : null;
+			words.Add(aspect == null ? null : aspect.AspectName);
+			words.Add(searchText);
+			words.Add(searchCategory.Name);
+			if (vendors != null && vendors.Count > 0)
+			{
+				words.Add("from " + string.Join(", ", vendors.Select(v => v.Name)));
+			}
+
+			return string.Join(" ", words.Where(w => !string.IsNullOrEmpty(w)));
+		}
+
 		public CategorySearchAspectCollection GetSearchAspectsByCategoryId(int categoryId)
 		{
 			return Db.QueryInto<CategorySearchAspectCollection, CategorySearchAspect>("SELECT * FROM CategorySearchAspect WHERE CategoryId = @id ORDER BY Id", "@id", categoryId);

@@ -47,6 +47,15 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Page>("SELECT * FROM Page WHERE SiteId = @siteId AND Name = @name", "@siteId", siteId, "@name", pageName);
 		}
 
+		/// <summary>The HMAC-SHA256 of the value with the key, as lowercase hex.</summary>
+		public string GetHmacKey(string value, string key)
+		{
+			using (var hmac = new System.Security.Cryptography.HMACSHA256(System.Text.Encoding.UTF8.GetBytes(key ?? string.Empty)))
+			{
+				return System.BitConverter.ToString(hmac.ComputeHash(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty))).Replace("-", string.Empty).ToLowerInvariant();
+			}
+		}
+
 		public SiteParameterCollection GetSiteParameterListBySiteId(int siteId)
 		{
 			return Db.QueryInto<SiteParameterCollection, SiteParameter>("SELECT * FROM SiteParameter WHERE SiteId = @id", "@id", siteId);

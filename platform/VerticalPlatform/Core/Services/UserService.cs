@@ -198,5 +198,22 @@ namespace VerticalPlatform.Core.Services
 
 			return new string(password);
 		}
+
+		/// <summary>The user (the signed-in user's id is the public user's id); null when there is none.</summary>
+		public PublicUser GetPublicUser(int userId)
+		{
+			return Db.Single<PublicUser>("SELECT * FROM PublicUser WHERE Id = @id", "@id", userId);
+		}
+
+		/// <summary>The profile of the public user (the user's id is the public user's id); null when there is none.</summary>
+		public PublicUserProfile GetPublicUserProfileByUserId(int userId)
+		{
+			return Db.Single<PublicUserProfile>("SELECT * FROM PublicUserProfile WHERE PublicUserId = @id", "@id", userId);
+		}
+
+		public PublicUserNickname GetPublicUserNicknameByPublicUserId(int publicUserId)
+		{
+			return Db.Single<PublicUserNickname>("SELECT * FROM PublicUserNickname WHERE PublicUserId = @id", "@id", publicUserId);
+		}
 	}
 }

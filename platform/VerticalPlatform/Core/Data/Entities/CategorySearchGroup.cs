@@ -13,5 +13,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		public double CssWidth { get; set; }
 		/// <summary>The category offers all options of the group; else only those linked to it (CategorySearchGroupSearchOption).</summary>
 		public bool IncludeAllOptions { get; set; }
+		public string DisplayName { get; set; }
+		public bool FilterSearchOptions { get; set; }
+		public bool ExpandOnLoad { get; set; }
 	}
 }

@@ -24,6 +24,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		ProductDirectory = 905,
 		MediaLibrary = 906,
 		YouTube = 907,
+		SearchCategory = 3,
+		Supplier = 909,
 		Form = 401,
 		File = 402,
 		Media = 403,

@@ -17,5 +17,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string PostalCode { get; set; }
 		public string PhoneNumber { get; set; }
 		public bool Enabled { get; set; }
+		public System.DateTime Created { get; set; }
 	}
 }

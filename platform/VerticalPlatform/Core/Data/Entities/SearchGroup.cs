@@ -5,6 +5,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		public int Id { get; set; }
 		public string Name { get; set; }
+		public string Description { get; set; }
 		public int? ParentSearchGroupId { get; set; }
 	}
 }

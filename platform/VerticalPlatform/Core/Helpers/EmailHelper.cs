@@ -1,0 +1,20 @@
+using System.Net.Mail;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Services;
+
+namespace VerticalPlatform.Core.Helpers
+{
+	public static class EmailHelper
+	{
+		/// <summary>Mails the site's administrator (the site's SiteAdminEmail parameter); nothing when the site names none.</summary>
+		public static void SendMailtoSiteAdmin(int siteId, string from, string subject, string body, bool isBodyHtml)
+		{
+			SiteParameter admin = ServiceFactory.CreateService<SiteService>().GetSiteParameter(siteId, ParameterType.SiteAdminEmail);
+			if (admin != null && !string.IsNullOrEmpty(admin.ParameterValue))
+			{
+				ServiceFactory.CreateService<EmailService>().SendMail(new MailAddress(from), new MailAddressCollection { admin.ParameterValue }, subject, body, isBodyHtml, false, null);
+			}
+		}
+	}
+}
