@@ -187,5 +187,35 @@ namespace ObmeMex.Tests
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
 		}
+
+		[Fact]
+		public void LinkedAndModelProductTables()
+		{
+			int page = AddPage("ProductTables", "/tables-pv10", "Tables");
+			AddModule(page, "ProductDetail", "LinkedProducts");
+			AddModule(page, "ProductDetail", "ModelProduct");
+			AddPage("LeadForm", "/lead-tb10", "Lead");
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Tb10')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Tb10')", "@s", _siteId);
+			int product = Product("Pipette Tb10", vendor, category);
+			_program.Sql("UPDATE Product SET HasRelated = 1, HasModel = 1 WHERE Id = @p", "@p", product);
+			int tips = Product("Tips Tb10", vendor, category);
+			int site = _program.Sql("INSERT INTO Url (UrlText) VALUES ('http://lab.example/tips')");
+			_program.Sql("UPDATE Product SET UrlId = @u WHERE Id = @p", "@u", site, "@p", tips);
+			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@m, @p)", "@m", product, "@p", tips);
+			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId, Enabled) VALUES (@m, @p, 0)", "@m", product, "@p", Product("Old Tb10", vendor, category));
+			int volume = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Volume')");
+			foreach (string[] model in new[] { new[] { "P10", "PT-10", "10 ul" }, new[] { "P200", "PT-200", "200 ul" } })
+			{
+				int id = _program.Sql("INSERT INTO Model (ProductId, Name, CatalogNumber) VALUES (@p, @n, @c)", "@p", product, "@n", model[0], "@c", model[1]);
+				_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @m, @s, @v)", "@t", (int)ContentType.Model, "@m", id, "@s", volume, "@v", model[2]);
+			}
+
+			string body = _program.Body("/tables-pv10?pid=" + product + "&catid=" + category, Host);
+			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-tb10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
+			Assert.DoesNotContain("Old Tb10", body);
+			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);
+		}
 	}
 }

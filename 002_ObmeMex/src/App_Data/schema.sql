@@ -322,7 +322,8 @@ CREATE TABLE Url (
   Id INTEGER PRIMARY KEY,
   UrlText TEXT NOT NULL,
   UrlName TEXT,
-  NewWindow INTEGER NOT NULL DEFAULT 0
+  NewWindow INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 -- A site's forum: topics, their threads and the threads' posts (UserId: the public user; Post: text with [b], [q], [br]
@@ -386,7 +387,9 @@ CREATE TABLE Product (
   SearchRank INTEGER NOT NULL DEFAULT 0,
   HasImage INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1,
-  HasModel INTEGER NOT NULL DEFAULT 0
+  HasModel INTEGER NOT NULL DEFAULT 0,
+  HasRelated INTEGER NOT NULL DEFAULT 0,
+  UrlId INTEGER
 );
 
 -- A vendor making (IsManufacturer) or selling a product.
@@ -973,4 +976,14 @@ CREATE TABLE PublicUserFieldOption (
   PublicUserFieldId INTEGER NOT NULL,
   FieldOptionId INTEGER NOT NULL,
   Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- A model (variant) of a product; its specifications have ContentType Model.
+CREATE TABLE Model (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  Name TEXT,
+  CatalogNumber TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  SortOrder INTEGER NOT NULL DEFAULT 0
 );

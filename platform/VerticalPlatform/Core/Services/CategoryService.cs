@@ -254,5 +254,21 @@ namespace VerticalPlatform.Core.Services
 				"AND (SELECT COUNT(DISTINCT SearchOptionId) FROM ProductSearchOption WHERE ProductId = p.Id AND ',' || @options || ',' LIKE '%,' || SearchOptionId || ',%') = @optionCount",
 				"@cat", category.Id, "@vendors", vendorIds ?? string.Empty, "@text", searchText ?? string.Empty, "@options", options, "@optionCount", optionCount)) > 0;
 		}
+
+		/// <summary>For each listed product ("1,2") placed in a category, its category of the highest id.</summary>
+		public Dictionary<int, Category> GetMaxCategoriesByproductIds(string productIds)
+		{
+			var categories = new Dictionary<int, Category>();
+			foreach (string productId in productIds.Split(','))
+			{
+				Category category = Db.Single<Category>("SELECT * FROM Category WHERE Id = (SELECT MAX(CategoryId) FROM ProductCategoryLink WHERE ProductId = @id)", "@id", productId);
+				if (category != null)
+				{
+					categories[int.Parse(productId, System.Globalization.CultureInfo.InvariantCulture)] = category;
+				}
+			}
+
+			return categories;
+		}
 	}
 }

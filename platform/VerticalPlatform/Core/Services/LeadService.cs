@@ -208,5 +208,16 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<ActionCollection, Action>("SELECT * FROM Action WHERE SiteId = @site ORDER BY Id", "@site", siteId);
 		}
+
+		/// <summary>The default action of the first content item (model first) that has one.</summary>
+		public ActionInformation GetModelDefaultActionInformation(Dictionary<ContentType, int> contents)
+		{
+			return GetActionContentInformation(contents, "IsDefault");
+		}
+
+		public string CreateClickthroughLinkId(int productId, int actionId, int moduleInstanceId, bool isContactLink, bool isFeatured, int modelId)
+		{
+			return CreateClickthroughLinkId(productId, actionId, moduleInstanceId, isContactLink, isFeatured) + "_m" + modelId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
 	}
 }

@@ -712,5 +712,31 @@ namespace VerticalPlatform.Core.Services
 				"AND NOT EXISTS (SELECT 1 FROM Specification ps JOIN ProductCompressionGroup pg ON pg.ParentProductId = ps.ContentId WHERE pg.ChildProductId = s.ContentId AND ps.ContentType = s.ContentType AND ps.SpecificationTypeId = s.SpecificationTypeId AND ps.SpecificationValue = s.SpecificationValue) ORDER BY s.Id",
 				"@type", ContentType.Product, "@id", productId, "@specs", specificationTypeIds ?? string.Empty);
 		}
+
+
+		/// <summary>The product's website URL; null when it has none.</summary>
+		public Url GetProductUrl(int productId, GeoLocation location)
+		{
+			return Db.Single<Url>("SELECT u.* FROM Url u JOIN Product p ON p.UrlId = u.Id WHERE p.Id = @id", "@id", productId);
+		}
+
+		/// <summary>The products linked to the product, in their order.</summary>
+		public ProductToProductCollection GetProductToProductByProductId(int productId)
+		{
+			return Db.QueryInto<ProductToProductCollection, ProductToProduct>("SELECT * FROM ProductToProduct WHERE MainProductId = @id ORDER BY SortOrder, Id", "@id", productId);
+		}
+
+		/// <summary>The product's models, in their order.</summary>
+		public ModelCollection GetModelByProductId(int productId)
+		{
+			return Db.QueryInto<ModelCollection, Model>("SELECT * FROM Model WHERE ProductId = @id ORDER BY SortOrder, Id", "@id", productId);
+		}
+
+		/// <summary>The specifications of all the product's models.</summary>
+		public SpecificationCollection GetAllModelSpecificationByProductId(int productId)
+		{
+			return Db.QueryInto<SpecificationCollection, Specification>("SELECT s.* FROM Specification s JOIN Model m ON m.Id = s.ContentId WHERE s.ContentType = @type AND m.ProductId = @id ORDER BY s.Id",
+				"@type", ContentType.Model, "@id", productId);
+		}
 	}
 }

@@ -15,5 +15,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Questionnaire = 1003,
 		ClickThroughText = 3,
 		CTR = 3,
+		Redirect = 3,
 	}
 }

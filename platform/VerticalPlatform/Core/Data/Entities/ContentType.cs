@@ -55,5 +55,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Leads = 502,
 		Reviews = 503,
 		PasswordReset = 504,
+		Model = 1091,
 	}
 }

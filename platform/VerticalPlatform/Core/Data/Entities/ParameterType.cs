@@ -226,5 +226,12 @@ namespace VerticalPlatform.Core.Data.Entities
 		AttemptCount = 702,
 		AccountLockEMail = 703,
 		UserRegistrationFieldsV2 = 704,
+		DirectClickThrough = 1025,
+		SecondaryLeadButtonCaption = 1026,
+		PrimaryLeadButtonCaption = 1027,
+		DirectClick = 1028,
+		SecondaryLeadCaption = 1029,
+		DirectClickButtonCaption = 1030,
+		LeadCaptionText = 1031,
 	}
 }

@@ -13,5 +13,13 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SiteId { get; set; }
 		public string Keywords { get; set; }
 		public bool HasModel { get; set; }
+		public bool HasRelated { get; set; }
+		public int? UrlId { get; set; }
+
+		/// <summary>A shallow copy.</summary>
+		public Product Clone()
+		{
+			return (Product)MemberwiseClone();
+		}
 	}
 }

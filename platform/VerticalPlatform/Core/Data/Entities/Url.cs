@@ -7,5 +7,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string UrlText { get; set; }
 		public string UrlName { get; set; }
 		public bool NewWindow { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

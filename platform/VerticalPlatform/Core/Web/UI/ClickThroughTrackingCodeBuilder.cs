@@ -25,9 +25,9 @@ namespace VerticalPlatform.Core.Web.UI
 			BeginTrackingScript(0);
 		}
 
-		public void AddTrackingObject(Category category, Product product, Vendor vendor, int matrixPosition, Article article)
+		public void AddTrackingObject(Category category, Product product, Vendor vendor, int matrixPosition, Model model)
 		{
-			AddTrackingObject(category, product, vendor, matrixPosition, article, 0, false, 0);
+			AddTrackingObject(category, product, vendor, matrixPosition, model, 0, false, 0);
 		}
 
 		public void AddTrackingObject(Action action)
@@ -35,14 +35,19 @@ namespace VerticalPlatform.Core.Web.UI
 			AddTrackingObject(action, false, false);
 		}
 
-		public void AddTrackingObject(Category category, Product product, Vendor vendor, int matrixPosition, Article article, int vendorGroupPosition, bool featuredOutsideFeaturedBlock, int matrixVendorPosition)
+		public void AddTrackingObject(Category category, Product product, Vendor vendor, int matrixPosition, Model model, int vendorGroupPosition, bool featuredOutsideFeaturedBlock, int matrixVendorPosition)
 		{
-			_trackingObjects.Add(new { CategoryId = category?.Id, ProductId = product?.Id, VendorId = vendor?.Id, MatrixPosition = matrixPosition, ArticleId = article?.Id, VendorGroupPosition = vendorGroupPosition, FeaturedOutsideFeaturedBlock = featuredOutsideFeaturedBlock, MatrixVendorPosition = matrixVendorPosition });
+			_trackingObjects.Add(new { CategoryId = category?.Id, ProductId = product?.Id, VendorId = vendor?.Id, MatrixPosition = matrixPosition, ModelId = model?.Id, VendorGroupPosition = vendorGroupPosition, FeaturedOutsideFeaturedBlock = featuredOutsideFeaturedBlock, MatrixVendorPosition = matrixVendorPosition });
 		}
 
 		public void AddTrackingObject(Action action, bool isContactLink, bool isFeatured)
 		{
 			_trackingObjects.Add(new { ActionId = action.Id, action.ActionType, action.Title, IsContactLink = isContactLink, IsFeatured = isFeatured });
+		}
+
+		public void AddTrackingObject(Action action, bool isContactLink)
+		{
+			AddTrackingObject(action, isContactLink, false);
 		}
 
 		public void EndTrackingScript()
