@@ -18,6 +18,8 @@ namespace ObmeMex.Tests
 			if (_program.NewSite(Host, "pv10", out _siteId))
 			{
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Pv10"), "@s", _siteId);
+				AddPage("LeadForm", "/lead-pv10", "Lead");
+				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			}
 		}
 
@@ -126,7 +128,6 @@ namespace ObmeMex.Tests
 		{
 			int page = AddPage("ProductRelated", "/related-pv10", "Related");
 			AddModule(page, "RelatedProduct", "RelatedProduct", "RelatedProductModulePageSize", "2");
-			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Bio Rel10')", "@s", _siteId);
 			int other = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Other Rel10')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kits Rel10')", "@s", _siteId);
@@ -153,9 +154,7 @@ namespace ObmeMex.Tests
 			foreach (string module in new[] { "ProductImageGallery", "ProductDescription", "ProductRating", "Questionnaire", "ProductContactInformation", "StickyHeaders", "ProductCategoryMatrixLink", "SelectedProducts" })
 				_program.Sql("UPDATE ModuleInstance SET ParentId = @c WHERE Id = @m", "@c", container,
 					"@m", AddModule(page, "ProductDetail", module, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
-			AddPage("LeadForm", "/lead-pv10", "Lead");
 			AddPage("ReviewTypeList", "/review-types-pv10", "Review types");
-			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int ask = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskPd10', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
 			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'AskPd10')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Cell Pd10')", "@s", _siteId);
@@ -194,8 +193,6 @@ namespace ObmeMex.Tests
 			int page = AddPage("ProductTables", "/tables-pv10", "Tables");
 			AddModule(page, "ProductDetail", "LinkedProducts");
 			AddModule(page, "ProductDetail", "ModelProduct");
-			AddPage("LeadForm", "/lead-tb10", "Lead");
-			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Tb10')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Tb10')", "@s", _siteId);
 			int product = Product("Pipette Tb10", vendor, category);
@@ -213,7 +210,7 @@ namespace ObmeMex.Tests
 			}
 
 			string body = _program.Body("/tables-pv10?pid=" + product + "&catid=" + category, Host);
-			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-tb10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
+			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Tb10", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);
 		}
