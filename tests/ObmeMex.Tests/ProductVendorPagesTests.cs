@@ -199,7 +199,7 @@ namespace ObmeMex.Tests
 			_program.Sql("UPDATE Product SET HasRelated = 1, HasModel = 1 WHERE Id = @p", "@p", product);
 			int tips = Product("Tips Tb10", vendor, category);
 			int site = _program.Sql("INSERT INTO Url (UrlText) VALUES ('http://lab.example/tips')");
-			_program.Sql("UPDATE Product SET UrlId = @u WHERE Id = @p", "@u", site, "@p", tips);
+			_program.Sql("INSERT INTO Website (ContactId, UrlId) VALUES (@c, @u)", "@c", _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", vendor), "@u", site);
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@m, @p)", "@m", product, "@p", tips);
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId, Enabled) VALUES (@m, @p, 0)", "@m", product, "@p", Product("Old Tb10", vendor, category));
 			int volume = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Volume')");

@@ -388,8 +388,7 @@ CREATE TABLE Product (
   HasImage INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1,
   HasModel INTEGER NOT NULL DEFAULT 0,
-  HasRelated INTEGER NOT NULL DEFAULT 0,
-  UrlId INTEGER
+  HasRelated INTEGER NOT NULL DEFAULT 0
 );
 
 -- A vendor making (IsManufacturer) or selling a product.

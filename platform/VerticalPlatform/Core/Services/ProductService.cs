@@ -714,18 +714,6 @@ namespace VerticalPlatform.Core.Services
 		}
 
 
-		/// <summary>The product's website URL; null when it has none.</summary>
-		public Url GetProductUrl(int productId, GeoLocation location)
-		{
-			return Db.Single<Url>("SELECT u.* FROM Url u JOIN Product p ON p.UrlId = u.Id WHERE p.Id = @id", "@id", productId);
-		}
-
-		/// <summary>The products linked to the product, in their order.</summary>
-		public ProductToProductCollection GetProductToProductByProductId(int productId)
-		{
-			return Db.QueryInto<ProductToProductCollection, ProductToProduct>("SELECT * FROM ProductToProduct WHERE MainProductId = @id ORDER BY SortOrder, Id", "@id", productId);
-		}
-
 		/// <summary>The product's models, in their order.</summary>
 		public ModelCollection GetModelByProductId(int productId)
 		{

@@ -14,7 +14,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Keywords { get; set; }
 		public bool HasModel { get; set; }
 		public bool HasRelated { get; set; }
-		public int? UrlId { get; set; }
 
 		/// <summary>A shallow copy.</summary>
 		public Product Clone()
