@@ -152,6 +152,7 @@ protected override void OnInit(System.EventArgs e) {
 		public void SiteSearchShowsIndexAndSqlResultsWithHeaderNotifierAndSpecialisedLinks()
 		{
 			int page = AddPage("SearchResults", "/search-sh9", "Search");
+			AddModule(page, "Header", "Breadcrumb");
 			AddModule(page, "ContentSearch", "SearchHeader", "SearchHeaderDisplayCount", "True", "EnableNoSearchPerformedMessage", "True", "NoSearchPerformedMessage", "Type a search term");
 			int articles = AddModule(page, "ContentSearch", "ElasticSearchResult", "ElasticSearchResultContentType", "6", "ElasticSearchNumberOfResults", "1", "ElasticSearchTotalResults", "5", "SearchHeaderLinkText", "Articles");
 			AddModule(page, "ContentSearch", "ElasticSearchResult", "ElasticSearchResultContentType", "3", "ShowDefaultElasticSearchResultTitle", "True");
@@ -170,6 +171,7 @@ protected override void OnInit(System.EventArgs e) {
 			FixedUrl(ContentType.Category, category, "/c/kinase");
 
 			string body = Body("/search-sh9?search=kinase");
+			Match("<div class=\"breadcrumb\"><ul>\\s*<li><a href=\"/\" title=\"Home Sh9\">Home Sh9</a></li><li>Search</li>", body);
 			Match("<li><a title=\"All \\(4\\)\" href=\"#All\">All \\(4\\)\\s*</a></li><li><a title=\"Articles \\(2\\)\" href=\"#" + articles + "-Articles\">", body);
 			Assert.Contains("<a name=\"" + articles + "-Articles\" class=\"searchResultPlaceHolder\"></a>", body);
 			Match("(?s)<div class=\"searchResults\"><ul>\\s*<li>[^/]*<a href=\"/a/guide\">Kinase guide</a>.*?</ul><input [^>]*value=\"More...\"[^>]*/><ul style=\"display:none\">\\s*<li>[^/]*<a href=\"/a/review\">Kinase review</a>", body);
