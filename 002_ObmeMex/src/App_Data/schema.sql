@@ -940,7 +940,17 @@ CREATE TABLE PublicUserLogin (
   PasswordResetTimestamp TEXT,
   IsLocked INTEGER NOT NULL DEFAULT 0,
   FailedAttemptCount INTEGER NOT NULL DEFAULT 0,
-  LastLoginAttempt TEXT
+  LastLoginAttempt TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- Why a user unsubscribed (UserFields: the subscription field ids left, "1,2").
+CREATE TABLE PublicUserEmailOptOut (
+  Id INTEGER PRIMARY KEY,
+  PublicUserId INTEGER NOT NULL,
+  Feedback TEXT,
+  UserFields TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE PublicUserProfile (

@@ -103,6 +103,18 @@ namespace MelraDex.Web
 			HttpContext.Current.Items[ItemKey] = ticket;
 		}
 
+		/// <summary>
+		/// The text encrypted as the sign-in cookie (CookieName) holds it: a ticket named by the text before its first '|', the rest
+		/// its user data. A sign-in ("{user id}|{site id}|{display name}") so encrypted signs the user in when sent as the cookie.
+		/// </summary>
+		public static string Encrypt(string text)
+		{
+			FormsAuthentication.Initialize();
+			string[] parts = text.Split(new[] { '|' }, 2);
+			return FormsAuthentication.Encrypt(new FormsAuthenticationTicket(1, parts[0], DateTime.Now, DateTime.Now.Add(FormsAuthentication.Timeout), false,
+				parts.Length > 1 ? parts[1] : string.Empty, "/"));
+		}
+
 		/// <summary>Renews the current user's sign-in with the display name set since.</summary>
 		public void UpdateAuthenticatedCookie()
 		{

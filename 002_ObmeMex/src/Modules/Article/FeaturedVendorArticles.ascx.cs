@@ -367,7 +367,7 @@ namespace ObmeMex.Modules.Article
             htmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, "featuredVendorArticleListRating");
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.Div);
 
-            htmlWriter.Write(ArticleRating.GetArticleRatingHtml(_articleService.GetArticleRating(vendorArticleInfo.Article.Id)));
+            htmlWriter.Write(Articles.ArticleRating.GetArticleRatingHtml(_articleService.GetArticleRating(vendorArticleInfo.Article.Id)));
 
             htmlWriter.RenderEndTag(); // end div
         }

@@ -444,7 +444,7 @@ namespace ObmeMex.Modules.Article
         private void DisplayRating(int articleId, int? sectionId, HtmlTextWriter htmlWriter)
         {
             int rating = this._articleService.GetArticleRating(articleId, sectionId);
-            htmlWriter.Write(ArticleRating.GetArticleRatingHtml(rating));
+            htmlWriter.Write(Articles.ArticleRating.GetArticleRatingHtml(rating));
         }
 
         /// <summary>

@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Net.Mail;
 using System.Net.Configuration;
+using System.Web;
 using System.Web.Hosting;
 using VerticalPlatform.Core.Data.Entities;
 
@@ -38,6 +40,43 @@ namespace VerticalPlatform.Core.Services
 
 				client.Send(message);
 			}
+		}
+
+		/// <summary>
+		/// Sends a reader's note and a link to a page of the site's content to friends ("a@x.com, b@y.com"), from the reader:
+		/// the reader's name, the site's invitation (message), the note (HTML) and the link named by the content's title.
+		/// </summary>
+		public void SendEmailToFriend(string fromEmail, string toEmails, string content, string name, ContentType contentType, string contentId, string siteId, string message, string url)
+		{
+			int id;
+			int.TryParse(contentId, out id);
+			string title = null;
+			if (contentType == ContentType.Article)
+			{
+				Article article = ServiceFactory.CreateService<ArticleService>().GetArticle(id);
+				title = article == null ? null : article.Title;
+			}
+			else if (contentType == ContentType.Product)
+			{
+				Product product = ServiceFactory.CreateService<ProductService>().GetProduct(id);
+				title = product == null ? null : product.Name;
+			}
+			else if (contentType == ContentType.Vendor)
+			{
+				Vendor vendor = ServiceFactory.CreateService<ProductService>().GetVendor(id);
+				title = vendor == null ? null : vendor.Name;
+			}
+
+			title = title ?? url;
+			var recipients = new MailAddressCollection();
+			foreach (string to in toEmails.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				recipients.Add(new MailAddress(to.Trim()));
+			}
+
+			string body = "<p>" + HttpUtility.HtmlEncode(name) + " " + HttpUtility.HtmlEncode(message ?? string.Empty) + "</p><p>" + content + "</p><p><a href=\"" + HttpUtility.HtmlAttributeEncode(url) + "\">"
+				+ HttpUtility.HtmlEncode(title) + "</a></p>";
+			SendMail(new MailAddress(fromEmail, name), recipients, name + " sent you " + title, body, true, false, null);
 		}
 
 		/// <summary>Welcomes a newly registered user with the sign-in e-mail, the password and the profile page's URL.</summary>

@@ -36,6 +36,21 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<HttpAliasCollection, HttpAlias>("SELECT * FROM HttpAlias WHERE SiteId = @siteId ORDER BY Id", "@siteId", siteId);
 		}
 
+		/// <summary>Whether the site keeps a sign-in after the browser closes (its PersistLogin parameter is "True").</summary>
+		public bool PersistLogin(int siteId)
+		{
+			SiteParameter parameter = GetSiteParameter(siteId, ParameterType.PersistLogin);
+			return parameter != null && string.Equals(parameter.ParameterValue, bool.TrueString, System.StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>The days a kept sign-in cookie lasts (the site's AuthenticationCookieExpirationPeriod parameter); 0 when not set.</summary>
+		public int GetAuthenticationCookieExpirationPeriod(int siteId)
+		{
+			SiteParameter parameter = GetSiteParameter(siteId, ParameterType.AuthenticationCookieExpirationPeriod);
+			int days;
+			return parameter != null && int.TryParse(parameter.ParameterValue, out days) ? days : 0;
+		}
+
 		public SiteParameter GetSiteParameter(int siteId, ParameterType parameterType)
 		{
 			return Db.Single<SiteParameter>("SELECT * FROM SiteParameter WHERE SiteId = @siteId AND ParameterType = @type", "@siteId", siteId, "@type", parameterType);

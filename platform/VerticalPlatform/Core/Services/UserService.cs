@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using VerticalPlatform.Core.Data;
@@ -42,8 +43,84 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<PublicUserLogin>("SELECT * FROM PublicUserLogin WHERE SiteId = @siteId AND lower(Email) = lower(@email)", "@siteId", siteId, "@email", email);
 		}
 
+		/// <summary>Whether the site's login of that e-mail is locked (after too many failed sign-ins).</summary>
+		public bool IsUserLocked(string email, int siteId)
+		{
+			PublicUserLogin login = GetPublicUserLogin(email, siteId);
+			return login != null && login.IsLocked;
+		}
+
+		/// <summary>The sign-in of an enabled login of the site with that e-mail and password, as SecurityManager.Encrypt takes it
+		/// ("{user id}|{site id}|{display name}"); empty when they do not match.</summary>
+		public string Authenticate(string email, string password, int siteId)
+		{
+			PublicUserLogin login = GetPublicUserLogin(email, siteId);
+			PublicUser user = login == null ? null : GetPublicUser(login.PublicUserId);
+			return user != null && user.Enabled && login.Enabled && Authenticate(login, password) ? SignIn(user) : string.Empty;
+		}
+
+		/// <summary>
+		/// Registers a user from a registration form's values; the sign-in as Authenticate gives it, or "-1" when the e-mail
+		/// is already registered on the site.
+		/// </summary>
+		public string RegisterPublicUser(int siteId, PublicUserFieldCollection fields, PublicUserProfile profile, PublicUserLogin login, PublicUserFieldInformationCollection fieldInformation)
+		{
+			var information = new PublicUserInformation { User = new PublicUser { SiteId = siteId, Email = login.Email, Enabled = true }, Login = login, Profile = profile };
+			login.SiteId = siteId;
+			profile.Enabled = true;
+			information.Fields.AddRange(fieldInformation);
+			information.Fields.AddRange(fields.Select(field => new PublicUserFieldInformation { UserField = field }));
+			try
+			{
+				SaveUserRegistration(information);
+			}
+			catch (ServiceException)
+			{
+				return "-1";
+			}
+
+			return SignIn(information.User);
+		}
+
+		private string SignIn(PublicUser user)
+		{
+			PublicUserProfile profile = GetUserProfile(user.Id);
+			return user.Id + "|" + user.SiteId + "|" + (profile != null && !string.IsNullOrEmpty(profile.FirstName) ? profile.FirstName : user.Email);
+		}
+
+		public PublicUser GetPublicUser(int publicUserId)
+		{
+			return Db.Single<PublicUser>("SELECT * FROM PublicUser WHERE Id = @id", "@id", publicUserId);
+		}
+
+		/// <summary>The site's user of that e-mail (case-insensitive); null when none.</summary>
+		public PublicUser GetPublicUser(int siteId, string email)
+		{
+			return Db.Single<PublicUser>("SELECT * FROM PublicUser WHERE SiteId = @siteId AND lower(Email) = lower(@email)", "@siteId", siteId, "@email", email);
+		}
+
+		/// <summary>Ends the user's subscription of that subscription field (the user's value of it).</summary>
+		public void DeleteUserSubscriptions(int publicUserId, int fieldId)
+		{
+			Db.Execute("DELETE FROM PublicUserFieldOption WHERE PublicUserFieldId IN (SELECT Id FROM PublicUserField WHERE PublicUserId = @user AND FieldId = @field)", "@user", publicUserId, "@field", fieldId);
+			Db.Execute("DELETE FROM PublicUserField WHERE PublicUserId = @user AND FieldId = @field", "@user", publicUserId, "@field", fieldId);
+		}
+
+		public void SavePublicUserEmailOptOut(PublicUserEmailOptOut optOut)
+		{
+			optOut.Id = Db.Insert("INSERT INTO PublicUserEmailOptOut (PublicUserId, Feedback, UserFields, Enabled) VALUES (@user, @feedback, @fields, @enabled)",
+				"@user", optOut.PublicUserId, "@feedback", optOut.Feedback, "@fields", optOut.UserFields, "@enabled", optOut.Enabled);
+		}
+
+		/// <summary>Inserts the login (Id 0) or updates it.</summary>
 		public void SavePublicUserLogin(PublicUserLogin login)
 		{
+			if (login.Id == 0)
+			{
+				login.Id = Db.Insert("INSERT INTO PublicUserLogin (PublicUserId, SiteId, Email, Password, Enabled) VALUES (@user, @siteId, @email, @password, @enabled)",
+					"@user", login.PublicUserId, "@siteId", login.SiteId, "@email", login.Email, "@password", login.Password, "@enabled", login.Enabled);
+			}
+
 			Db.Execute("UPDATE PublicUserLogin SET Email = @email, Password = @password, PasswordResetKey = @key, PasswordResetTimestamp = @time, IsLocked = @locked, FailedAttemptCount = @failed, LastLoginAttempt = @last WHERE Id = @id",
 				"@email", login.Email, "@password", login.Password, "@key", login.PasswordResetKey, "@time", login.PasswordResetTimestamp, "@locked", login.IsLocked,
 				"@failed", login.FailedAttemptCount, "@last", login.LastLoginAttempt, "@id", login.Id);

@@ -90,6 +90,14 @@ namespace VerticalPlatform.Core.Web
 			return host == null ? null : "http://" + host;
 		}
 
+		/// <summary>The absolute URL of the site's page of that name; null when the site has no such page or no host name.</summary>
+		public static string GenerateFullNavigateUrl(string pageName, StringDictionary parameters, int siteId)
+		{
+			string siteUrl = GetSiteUrl(siteId);
+			string pageUrl = GenerateNavigateUrl(pageName, parameters, siteId);
+			return siteUrl == null || pageUrl == null ? null : siteUrl + pageUrl;
+		}
+
 		/// <summary>The absolute URL (http://{primary host name of its site}{fixed URL}) of content of any site; null when it has no URL.</summary>
 		public static string GenerateFullNavigateUrl(ContentType contentType, int contentId, StringDictionary parameters)
 		{

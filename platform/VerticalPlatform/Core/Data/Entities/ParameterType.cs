@@ -97,6 +97,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		SecondaryLeadButtonText = 1208,
 		GuidedBrowsesSelectOption = 1209,
 		ResultsEqualFilter = 1210,
+		PersistLogin = 1211,
+		AuthenticationCookieExpirationPeriod = 1212,
 		VendorInternationalOfficeFirst = 1019,
 		VendorNameForVendorProfilePopup = 1020,
 		VendorShowAddress = 1021,

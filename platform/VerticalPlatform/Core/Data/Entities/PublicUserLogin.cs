@@ -10,6 +10,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SiteId { get; set; }
 		public string Email { get; set; }
 		public string Password { get; set; }
+		public bool Enabled { get; set; }
 		public string PasswordResetKey { get; set; }
 		public DateTime? PasswordResetTimestamp { get; set; }
 		public bool IsLocked { get; set; }

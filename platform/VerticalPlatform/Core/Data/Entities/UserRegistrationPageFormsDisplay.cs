@@ -12,5 +12,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		LoginFormOnly = 2,
 		PasswordResetOnly = 4,
 		All = 7,
+		RegisterModal = 8,
 	}
 }
