@@ -88,11 +88,6 @@ namespace VerticalPlatform.Core.Services
 			return user.Id + "|" + user.SiteId + "|" + (profile != null && !string.IsNullOrEmpty(profile.FirstName) ? profile.FirstName : user.Email);
 		}
 
-		public PublicUser GetPublicUser(int publicUserId)
-		{
-			return Db.Single<PublicUser>("SELECT * FROM PublicUser WHERE Id = @id", "@id", publicUserId);
-		}
-
 		/// <summary>The site's user of that e-mail (case-insensitive); null when none.</summary>
 		public PublicUser GetPublicUser(int siteId, string email)
 		{
