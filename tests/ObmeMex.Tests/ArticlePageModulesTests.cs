@@ -15,6 +15,7 @@ namespace ObmeMex.Tests
 		private const string Template = "~/Templates/Default.ascx";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
+		private static int[] _registrationForm;
 
 		public ArticlePageModulesTests(ProgramFixture program)
 		{
@@ -24,6 +25,9 @@ namespace ObmeMex.Tests
 				int home = AddPage("Home", "/", "Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
 				AddPage("PageNotFoundError", "/page-not-found", "Not found");
+				AddModulePage("/login-register", "Login/LoginRegister");
+				_program.Sql("UPDATE Page SET Name = 'LoginRegister' WHERE Url = '/login-register' AND SiteId = @s", "@s", _siteId);
+				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
 			}
 		}
 
@@ -203,6 +207,113 @@ namespace ObmeMex.Tests
 				"ArticleListDefaultSortByItem", "1-desc", "ArticleListAutoFilter", "3", "ArticleListEnableElasticsearch", "True", "LoadDefaultArticlesWhenEmpty", "False");
 			Assert.Equal("N1 a11|N2 a11", titles(Body("/a11-list-es")));
 			Assert.Equal("N1 a11|N3 a11", titles(Body("/a11-list-es?vendor=" + vendor)));
+		}
+
+		[Fact]
+		public void SignedInReaderCommentsAndRepliesAndTheCommentsPageShowsTheThread()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Discussed a11')");
+			_program.Sql("INSERT INTO ArticleTypeParameter (ArticleTypeId, ParameterType, Value) VALUES (@t, @p, 'True')", "@t", type, "@p", (int)ParameterType.CanUserComment);
+			int article = Article("Commented a11", type);
+			FixedUrl(ContentType.Article, article, "/commented-a11");
+			AddModulePage("/a11-comment", "Article/ArticleComment");
+			AddModulePage("/a11-comments", "Article/ArticleCommentList");
+			_program.Sql("UPDATE Page SET Name = 'ArticleComment' WHERE Url = '/a11-comment' AND SiteId = @s", "@s", _siteId);
+			Browser browser = SignInTests.Register(_program, Host, _registrationForm, "/login-register?urfd=1", "cat@a11.example", "Secret-11", "Cat");
+
+			string form = "/a11-comment?aid=" + article;
+			string page = browser.Body(form);
+			string name = Regex.Match(page, "<input [^>]*txtCmtUserName[^>]*>").Value;
+			Assert.True(name.Contains("value=\"Cat\"") && name.Contains("readonly="), name);
+			var response = browser.PostBack(form, page, "btnPostComment", "txtCmtEmail=cat@a11.example", "txtCmtComment=First line a11\r\nSecond line");
+			Assert.Equal("/commented-a11", response.Headers.Location.OriginalString);
+			int comment = Convert.ToInt32(_program.Scalar("SELECT Id FROM ArticleComment WHERE ArticleId = @a AND Nickname = 'Cat' AND UserId > 0 AND ReplyToId IS NULL", "@a", article));
+			string reply = "/a11-comment?aid=" + article + "&asid=0&cmtid=" + comment;
+			browser.PostBack(reply, browser.Body(reply), "btnPostComment", "txtCmtComment=Reply a11");
+
+			string list = Body("/a11-comments?aid=" + article);
+			Assert.Matches("<div class=\"commentTree\"><a id=\"cmt_" + comment + "\"></a><div class=\"comment\"><div class=\"commentUser\"><span class=\"name\">Cat</span>.*?"
+				+ "<div class=\"commentText\">First line a11<br />Second line</div><div class=\"commentAction\"><a href=\"/a11-comment\\?[^\"]*cmtid=" + comment + "\">reply</a>.*?"
+				+ "<div class=\"commentTree\"><a id=\"cmt_\\d+\"></a><div class=\"comment\">.*?<div class=\"commentText\">Reply a11</div>", list);
+		}
+
+		[Fact]
+		public void ContentSharingBarSharesTheContentsAddress()
+		{
+			int article = Article("Shared a11");
+			FixedUrl(ContentType.Article, article, "/shared-a11");
+			AddModulePage("/a11-share", "Page/ContentSharing", "SharingContentType", ((int)ContentType.Article).ToString(), "ContentSharingText", "Share a11", "ShareOnFacebook", "True");
+
+			string body = Body("/a11-share?aid=" + article);
+			Assert.Contains("data-url=\"http://" + Host + "/shared-a11\"", body);
+			Assert.Contains("class=\"fb-share-button\" data-href=\"http://" + Host + "/shared-a11\"", body);
+			Assert.Contains("value=\"" + article + "\"", Regex.Match(body, "<input [^>]*hdnContentId[^>]*>").Value);
+			Assert.Contains("Share a11", body);
+			Assert.DoesNotContain("contentShareModuleText", Body("/a11-share"));
+		}
+
+		[Fact]
+		public void ProductTrackingRecordsAnAllowedSignedClickAndRedirectsToTheActionsAddress()
+		{
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, 'Tracked a11', 1)", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Maker a11')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, Enabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", vendor);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Tracks a11')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Buy a11')", "@s", _siteId, "@t", (int)ActionType.ClickThrough);
+			_program.Sql("INSERT INTO ActionContent (ActionId, ContentType, ContentId) VALUES (@a, @t, @p)", "@a", action, "@t", (int)ContentType.Product, "@p", product);
+			_program.Sql("INSERT INTO ActionUrl (ActionId, ContentType, ContentId, Url) VALUES (@a, @t, @p, 'http://maker.example/buy-a11')", "@a", action, "@t", (int)ContentType.Product, "@p", product);
+			AddModulePage("/a11-track", "Page/ProductTracking", "ProductTrackingAllowedUrls", "http://partner.example");
+			string query = "pid=" + product + "&catid=" + category + "&vendor=" + vendor + "&ltid=" + action + "&source=feed&isoc=US";
+			string hash;
+			using (var md5 = System.Security.Cryptography.MD5.Create())
+				hash = BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes("catid" + category + "isocUSltid" + action + "pid" + product + "sourcefeedvendor" + vendor))).Replace("-", "");
+			Func<string, string, string> redirect = (q, referrer) =>
+			{
+				using (var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }))
+				{
+					var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, _program.BaseUrl + "/a11-track?" + q);
+					request.Headers.Host = Host;
+					request.Headers.Referrer = new Uri(referrer);
+					return client.SendAsync(request).Result.Headers.Location.OriginalString;
+				}
+			};
+
+			Assert.Equal("/", redirect(query + "&hash=" + hash.Substring(1), "http://partner.example/list"));
+			Assert.Equal("/", redirect(query + "&hash=" + hash, "http://other.example/list"));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM ProductTrackingInfo WHERE ProductId = @p", "@p", product));
+			Assert.Equal("http://maker.example/buy-a11", redirect(query + "&hash=" + hash, "http://partner.example/list"));
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ProductTrackingInfo WHERE ProductId = @p AND CategoryId = @c AND VendorId = @v AND ActionId = @a AND Source = 'feed' "
+				+ "AND IsoCode = 'US' AND ReferringUrl = 'http://partner.example/list'", "@p", product, "@c", category, "@v", vendor, "@a", action));
+		}
+
+		[Fact]
+		public void EbookLeadPickerSavesLeadsForTheTickedEbooksOfASignedInUserAndLinksTheirDownloads()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Ebook a11')");
+			AddModulePage("/a11-ebooks", "Article/RelatedArticle", "RelatedArticleModuleArticleTypes", type.ToString(), "RelatedArticleThumbnailSize", "0",
+				"RelatedArticleFirstPageText", "Pick ebooks a11", "RelatedArticlePostbackText", "Thanks a11");
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, 'Ebook product a11', 1)", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Publisher a11')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled, Enabled) VALUES (@p, @v, 1, 1, 1)", "@p", product, "@v", vendor);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Ebook lead a11')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int ebook = Article("Guide ebook a11", type);
+			Section(ebook, null, null, 1, null, ResourceType.LeadForm, "ContentIds", product.ToString(), "LeadTypeId", action.ToString(), "DownloadContentUrl", "http://files.example/guide-a11.pdf");
+			int plain = Article("Plain ebook a11", type);
+
+			Assert.DoesNotContain("chk_pro_", Body("/a11-ebooks"));
+			Browser browser = SignInTests.Register(_program, Host, _registrationForm, "/login-register?urfd=1", "dan@a11.example", "Secret-11", "Dan");
+			string page = browser.Body("/a11-ebooks");
+			Assert.Contains("Pick ebooks a11", page);
+			Assert.Contains("chk_pro_" + ebook, page);
+			Assert.DoesNotContain("chk_pro_" + plain, page);
+			string target = Regex.Match(page, "__doPostBack\\(&#39;([^&]*btnRequestInfo)&#39;").Groups[1].Value;
+			string answer = Browser.Read(browser.PostBack("/a11-ebooks", page, null, "__EVENTTARGET=" + target, "chk_pro_" + ebook + "=on"));
+
+			Assert.Contains("Thanks a11", answer);
+			Assert.Contains("href=\"http://files.example/guide-a11.pdf\" target=\"_blank\"> Guide ebook a11 </a>", answer);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE SiteId = @s AND UserId > 0 AND ContentType = @ct AND ContentId = @p AND VendorId = @v AND LeadTypeId = @a",
+				"@s", _siteId, "@ct", (int)ContentType.Product, "@p", product, "@v", vendor, "@a", action));
 		}
 
 		[Fact]

@@ -17,6 +17,12 @@ namespace MelraDex.Web
 
 		public bool PartiallyAuthenticated { get; set; }
 
+		/// <summary>The signed-in user's id; 0 for a visitor who is not signed in.</summary>
+		public int UserId
+		{
+			get { return new SecurityManager().UserId; }
+		}
+
 		/// <summary>The name the signed-in user is greeted by (kept in the sign-in).</summary>
 		public string DisplayName
 		{

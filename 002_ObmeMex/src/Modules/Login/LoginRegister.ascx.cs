@@ -193,12 +193,12 @@ namespace ObmeMex.Modules.Login
                 }
                 else
                 {
-                    Page.ClientScript.RegisterStartupScript(typeof(Page), "VP.Forms.LoginRegister.SelectTab", "$(document).ready(function() {VP.Forms.LoginRegister.ShowRegisterTab();});", true);
+                    Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "VP.Forms.LoginRegister.SelectTab", "$(document).ready(function() {VP.Forms.LoginRegister.ShowRegisterTab();});", true);
                 }
             }
             else
             {
-                Page.ClientScript.RegisterStartupScript(typeof(Page), "VP.Forms.LoginRegister.UserValidationError", "$(\".formList\").prepend(\"<li id='errorMessage'>Validation Failed.</li>\")", true);
+                Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "VP.Forms.LoginRegister.UserValidationError", "$(\".formList\").prepend(\"<li id='errorMessage'>Validation Failed.</li>\")", true);
             }
         }
 
