@@ -142,52 +142,34 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/trunk-sp4', @ct, @t)", "@s", _siteId, "@ct", (int)ContentType.Category, "@t", trunk);
 			foreach (string module in new[] { "Breadcrumb", "HeaderImage", "HeaderTitle", "Login", "NavigationMenu", "Search", "SubHomes" })
 				AddModule(page, module);
-			// Stands in for what the build does not have: a category module providing the breadcrumb from the query
-			// (no IBreadcrumbProvider module is in the build).
-			string fake = WebFile("sp4fake.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
-<%@ Implements Interface=""MelraDex.Web.Providers.IBreadcrumbProvider"" %>
-<script runat=""server"">
-public MelraDex.Web.Providers.Breadcrumb GetBreadcrumb() {
-	var manager = new ObmeMex.BreadCrumb.BreadcrumbManager(Request, Response);
-	manager.PopulateBreadcrumbItemsUsingQueryString();
-	var breadcrumb = new MelraDex.Web.Providers.Breadcrumb();
-	breadcrumb.NavigationLinkList.AddRange(manager.GetNavigationLinks());
-	return breadcrumb;
-}
-</script>");
-			try
-			{
-				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sp4Fake', '~/sp4fake.ascx')");
-				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
-				string query = "?catid=" + child + "&pcatid=" + trunk;
+			string query = "?catid=" + child + "&pcatid=" + trunk;
 
-				string body = Body("/sp4-section/header" + query + "&shid=" + cells);
-				Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/\\?shid=" + cells + "\" title=\"Cells Sp4\">Cells Sp4</a></li>"
-					+ "<li><a href=\"/sp4-section\" title=\"Section Sp4\">Section Sp4</a></li><li><a href=\"/sp4-section/header\" title=\"Header Sp4\">Header Sp4</a></li>"
-					+ "<li><a href=\"/trunk-sp4\" title=\"Trunk Sp4\">Trunk Sp4</a></li><li>Child Sp4</li>\\s*</ul>", body);
-				Assert.Matches("<span[^>]*>" + Host + "</span>", body);
-				Assert.Contains("<h1 class=\"primary header\">Cells Sp4</h1>", body);
-				Assert.Matches(">Sign In</a>\\s*<a[^>]*href=\"/login-register\\?ru=[^\"]*&amp;urfd=1\"[^>]*>Register</a>", body);
-				Assert.DoesNotContain("My Account", body);
-				Assert.Matches("(?s)Parts Home.*Sections.*Header Sp4", body.Substring(body.IndexOf("navigationMenu")));
-				Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
-				Assert.Matches("<ul class=\"subHomesMenu\">\\s*<li><a title=\"Home\" href=\"/\">Home</a></li><li class=\"active\"><a title=\"Cells Sp4\" href=\"/\\?shid=" + cells + "\">Cells Sp4</a></li>\\s*</ul>", body);
+			string body = Body("/sp4-section/header" + query + "&shid=" + cells);
+			Assert.Matches("<span[^>]*>" + Host + "</span>", body);
+			Assert.Contains("<h1 class=\"primary header\">Cells Sp4</h1>", body);
+			Assert.Matches(">Sign In</a>\\s*<a[^>]*href=\"/login-register\\?ru=[^\"]*&amp;urfd=1\"[^>]*>Register</a>", body);
+			Assert.DoesNotContain("My Account", body);
+			Assert.Matches("(?s)Parts Home.*Sections.*Header Sp4", body.Substring(body.IndexOf("navigationMenu")));
+			Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
+			Assert.Matches("<ul class=\"subHomesMenu\">\\s*<li><a title=\"Home\" href=\"/\">Home</a></li><li class=\"active\"><a title=\"Cells Sp4\" href=\"/\\?shid=" + cells + "\">Cells Sp4</a></li>\\s*</ul>", body);
 
-				Browser browser = SignInTests.Register(_program, Host, _registrationForm, "/login-register?urfd=1", "ann@sp4.example", "Secret-4", "Ann Sp4");
-				int canada = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Canada', 'CA')");
-				_program.Sql("UPDATE PublicUserProfile SET CountryId = @c WHERE PublicUserId = (SELECT Id FROM PublicUser WHERE Email = 'ann@sp4.example')", "@c", canada);
-				body = browser.Body("/sp4-section/header" + query);
-				Assert.Contains("<h1 class=\"primary header\">Header Sp4</h1>", body);
-				Assert.Contains("<li class=\"active\"><a title=\"Home\"", body);
-				Assert.Contains("Welcome Ann Sp4<a id=\"lnkFlag\" class=\"countryFlag\" title=\"Canada\">", body);
-				Assert.Matches("<a [^>]*href=\"/sp4-profile\"[^>]*>My Account</a>", body);
-				Assert.Matches("<a [^>]*title=\"Sign Out\"[^>]*>Sign Out</a>", body);
-				Assert.DoesNotContain(">Register</a>", body);
-			}
-			finally
-			{
-				Remove(fake);
-			}
+			Browser browser = SignInTests.Register(_program, Host, _registrationForm, "/login-register?urfd=1", "ann@sp4.example", "Secret-4", "Ann Sp4");
+			int canada = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Canada', 'CA')");
+			_program.Sql("UPDATE PublicUserProfile SET CountryId = @c WHERE PublicUserId = (SELECT Id FROM PublicUser WHERE Email = 'ann@sp4.example')", "@c", canada);
+			body = browser.Body("/sp4-section/header" + query);
+			Assert.Contains("<h1 class=\"primary header\">Header Sp4</h1>", body);
+			Assert.Contains("<li class=\"active\"><a title=\"Home\"", body);
+			Assert.Contains("Welcome Ann Sp4<a id=\"lnkFlag\" class=\"countryFlag\" title=\"Canada\">", body);
+			Assert.Matches("<a [^>]*href=\"/sp4-profile\"[^>]*>My Account</a>", body);
+			Assert.Matches("<a [^>]*title=\"Sign Out\"[^>]*>Sign Out</a>", body);
+			Assert.DoesNotContain(">Register</a>", body);
+
+			// The category detail module provides the breadcrumb of the category in the query.
+			AddModule(page, "CategoryDetail", "ContentPane", "CategoryModules");
+			body = Body("/sp4-section/header" + query + "&shid=" + cells);
+			Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/\\?shid=" + cells + "\" title=\"Cells Sp4\">Cells Sp4</a></li>"
+				+ "<li><a href=\"/sp4-section\" title=\"Section Sp4\">Section Sp4</a></li><li><a href=\"/sp4-section/header\" title=\"Header Sp4\">Header Sp4</a></li>"
+				+ "<li><a href=\"/trunk-sp4\" title=\"Trunk Sp4\">Trunk Sp4</a></li><li>Child Sp4</li>\\s*</ul>", body);
 		}
 
 		[Fact]

@@ -270,5 +270,26 @@ namespace VerticalPlatform.Core.Services
 
 			return categories;
 		}
+
+		/// <summary>The listed enabled categories ("1,2"), in that order.</summary>
+		public CategoryCollection GetCategoriesByCategoryIds(string categoryIds)
+		{
+			var found = Db.Query<Category>("SELECT * FROM Category WHERE Enabled = 1 AND ',' || @ids || ',' LIKE '%,' || Id || ',%'", "@ids", categoryIds).ToDictionary(c => c.Id);
+			var categories = new CategoryCollection();
+			categories.AddRange(categoryIds.Split(',').Select(id => id.Trim()).Where(id => id.Length > 0).Select(id => int.Parse(id, System.Globalization.CultureInfo.InvariantCulture)).Where(found.ContainsKey).Select(id => found[id]));
+			return categories;
+		}
+
+		/// <summary>Up to count enabled direct subcategories of the category, by name.</summary>
+		public CategoryCollection GetChildCategoriesByCategoryId(int categoryId, int count)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN CategoryParent p ON p.SubcategoryId = c.Id WHERE p.CategoryId = @id AND c.Enabled = 1 ORDER BY c.Name, c.Id LIMIT @count", "@id", categoryId, "@count", count);
+		}
+
+		/// <summary>Up to count enabled direct subcategories of the category, in random order.</summary>
+		public CategoryCollection GetRandomChildCategoriesByCategoryId(int categoryId, int count)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN CategoryParent p ON p.SubcategoryId = c.Id WHERE p.CategoryId = @id AND c.Enabled = 1 ORDER BY RANDOM() LIMIT @count", "@id", categoryId, "@count", count);
+		}
 	}
 }

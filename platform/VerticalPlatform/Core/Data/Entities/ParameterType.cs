@@ -235,5 +235,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		SecondaryLeadCaption = 1029,
 		DirectClickButtonCaption = 1030,
 		LeadCaptionText = 1031,
+		CategoryQuickLinks = 1293,
 	}
 }
