@@ -115,7 +115,8 @@ CREATE TABLE Action (
   ActionType INTEGER NOT NULL,
   Name TEXT,
   Title TEXT,
-  AlternateLinkText TEXT
+  AlternateLinkText TEXT,
+  LandingPageId INTEGER
 );
 
 -- Type: CategoryType enum's number (1 = Trunk); MatrixType: MatrixType enum's number.
@@ -315,7 +316,8 @@ CREATE TABLE Lead (
   VendorId INTEGER NOT NULL DEFAULT 0,
   LeadTypeId INTEGER NOT NULL DEFAULT 0,
   IP TEXT,
-  IPNumeric INTEGER
+  IPNumeric INTEGER,
+  Origin INTEGER
 );
 
 CREATE TABLE Url (
@@ -995,4 +997,52 @@ CREATE TABLE Model (
   CatalogNumber TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1,
   SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+-- A site's lead form; Definition: the form as JSON (VerticalPlatform.UI.Forms.Core.Form.Deserialize).
+CREATE TABLE LeadForm (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL DEFAULT 0,
+  Title TEXT,
+  Definition TEXT,
+  ThankMsg TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- The lead form of an action for a content item (ContentType.Site/Home: the site's; LoggedIn: the form for signed-in users).
+CREATE TABLE LeadFormContent (
+  Id INTEGER PRIMARY KEY,
+  ActionId INTEGER NOT NULL,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  LoggedIn INTEGER NOT NULL DEFAULT 0,
+  LeadFormId INTEGER NOT NULL
+);
+
+CREATE TABLE LeadField (
+  Id INTEGER PRIMARY KEY,
+  LeadId INTEGER NOT NULL,
+  FieldId INTEGER NOT NULL,
+  FieldValue TEXT,
+  IsFieldOption INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE LeadFieldOption (
+  Id INTEGER PRIMARY KEY,
+  LeadFieldId INTEGER NOT NULL,
+  FieldOptionId INTEGER NOT NULL,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- Leads queued for the vendors' lead APIs (MessagingService.QueueRealTimeLeadDeploy); VendorApiType: its enum number.
+CREATE TABLE RealTimeLeadApiMessage (
+  Id INTEGER PRIMARY KEY,
+  VendorId INTEGER NOT NULL,
+  SiteId INTEGER NOT NULL,
+  LeadId INTEGER NOT NULL,
+  RefererUrl TEXT,
+  VendorLeadApiUrl TEXT,
+  VisitorKey TEXT,
+  VendorApiType INTEGER NOT NULL
 );

@@ -162,5 +162,9 @@ namespace VerticalPlatform.Core.Data.Helpers
 {
 }
 namespace VerticalPlatform.Core.Enums
+
+{
+}
+namespace VerticalPlatform.Core.Data.Specification
 {
 }

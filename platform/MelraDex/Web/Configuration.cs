@@ -20,6 +20,17 @@ namespace MelraDex.Web
 			}
 		}
 
+		/// <summary>Ids of the two legacy sites whose lead forms merge into existing users (appSettings DCSiteId, OWebSiteId); 0 when unset.</summary>
+		public static int DCSiteId
+		{
+			get { int id; return int.TryParse(ConfigurationManager.AppSettings["DCSiteId"], out id) ? id : 0; }
+		}
+
+		public static int OWebSiteId
+		{
+			get { int id; return int.TryParse(ConfigurationManager.AppSettings["OWebSiteId"], out id) ? id : 0; }
+		}
+
 		/// <summary>The video player account whose players and scripts the pages load.</summary>
 		public static string BrightcoveAccountId
 		{

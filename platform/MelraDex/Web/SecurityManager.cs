@@ -14,6 +14,8 @@ namespace MelraDex.Web
 	public class SecurityManager
 	{
 		public const string CookieName = ".VPAUTH";
+		public const string UserInfoCookieName = "UserInfo";
+		public const string ContentBehindLeadCookieName = ".VPLEAD";
 		private const string ItemKey = "MelraDex.Web.SecurityManager";
 		private readonly int _userId;
 		private readonly int _siteId;
@@ -113,6 +115,26 @@ namespace MelraDex.Web
 			string[] parts = text.Split(new[] { '|' }, 2);
 			return FormsAuthentication.Encrypt(new FormsAuthenticationTicket(1, parts[0], DateTime.Now, DateTime.Now.Add(FormsAuthentication.Timeout), false,
 				parts.Length > 1 ? parts[1] : string.Empty, "/"));
+		}
+
+		/// <summary>Drops the browser's cached user details (cookie UserInfoCookieName) so that they are read again.</summary>
+		public void ClearUserInfoCookie()
+		{
+			HttpContext.Current.Response.Cookies.Set(new HttpCookie(UserInfoCookieName, string.Empty) { Expires = DateTime.Now.AddDays(-1), Path = "/" });
+		}
+
+		/// <summary>Remembers (cookie ContentBehindLeadCookieName, encrypted) that the user submitted a lead for the content items ("1,2"), until expires (the browser session when null).</summary>
+		public static void SetContentBehindLeadInfoCookie(int userId, int siteId, string contentIds, DateTime? expires)
+		{
+			var ticket = new FormsAuthenticationTicket(1, userId.ToString(CultureInfo.InvariantCulture), DateTime.Now, expires ?? DateTime.Now.AddDays(1), expires.HasValue,
+				siteId.ToString(CultureInfo.InvariantCulture) + "|" + contentIds, "/");
+			var cookie = new HttpCookie(ContentBehindLeadCookieName, FormsAuthentication.Encrypt(ticket)) { HttpOnly = true, Path = "/" };
+			if (expires.HasValue)
+			{
+				cookie.Expires = expires.Value;
+			}
+
+			HttpContext.Current.Response.Cookies.Set(cookie);
 		}
 
 		/// <summary>Renews the current user's sign-in with the display name set since.</summary>

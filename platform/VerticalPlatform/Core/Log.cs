@@ -19,6 +19,11 @@ namespace VerticalPlatform.Core
 			Write("ERROR", message + Environment.NewLine + exception);
 		}
 
+		public static void Error(string message)
+		{
+			Write("ERROR", message);
+		}
+
 		public static void Warn(string message)
 		{
 			Write("WARN", message);

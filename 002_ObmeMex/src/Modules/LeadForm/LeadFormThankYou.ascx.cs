@@ -474,7 +474,6 @@ namespace ObmeMex.Modules.LeadForm
 
                 htmlTextWriter.RenderEndTag();
                 htmlTextWriter.RenderEndTag();
-                htmlTextWriter.RenderEndTag();
             }
             htmlTextWriter.RenderEndTag();
             htmlTextWriter.RenderEndTag();

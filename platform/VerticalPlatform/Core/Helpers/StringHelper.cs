@@ -13,6 +13,12 @@ namespace VerticalPlatform.Core.Helpers
 		}
 
 		/// <summary>Turns text into a URL/anchor-safe slug: each run of other characters becomes "-".</summary>
+		/// <summary>The text without the character at its end, when it ends with it.</summary>
+		public static string RemoveEndingCharacter(string text, char character)
+		{
+			return text != null && text.EndsWith(character.ToString(), StringComparison.Ordinal) ? text.Substring(0, text.Length - 1) : text;
+		}
+
 		public static string FormatUrl(string text)
 		{
 			return string.IsNullOrEmpty(text) ? string.Empty : Regex.Replace(text.Trim(), "[^a-zA-Z0-9]+", "-");

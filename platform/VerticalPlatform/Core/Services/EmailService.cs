@@ -94,6 +94,21 @@ namespace VerticalPlatform.Core.Services
 			SendToUser(login, site + " password reset", "To set a new password for " + login.Email + ", open " + resetUrl + "\n\n" + rootUrl + "\n");
 		}
 
+		/// <summary>Confirms the submitted leads to the user: the form's thank-you message and the vendor of each lead.</summary>
+		public void SendLeadConfirmationEmail(VerticalPlatform.Core.Data.Collections.LeadCollection leads, PublicUser user, LeadForm leadForm, string siteUrl)
+		{
+			var productService = ServiceFactory.CreateService<ProductService>();
+			var body = new System.Text.StringBuilder(VerticalPlatform.Core.Web.UI.HtmlHelper.GetPureText(leadForm.ThankMsg)).Append("\n\n");
+			foreach (Lead lead in leads)
+			{
+				Vendor vendor = productService.GetVendor(lead.VendorId);
+				body.Append("- ").Append(vendor == null ? string.Empty : vendor.Name).Append("\n");
+			}
+
+			var smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+			SendMail(new MailAddress(smtp.From), new MailAddressCollection { new MailAddress(user.Email) }, "Your request at " + siteUrl, body.ToString(), false, false, null);
+		}
+
 		/// <summary>A plain-text mail from the configured sender (system.net/mailSettings/smtp from) to the login's e-mail.</summary>
 		private void SendToUser(PublicUserLogin login, string subject, string body)
 		{

@@ -11,6 +11,12 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<Field>("SELECT * FROM Field WHERE Id = @id", "@id", fieldId);
 		}
 
+		/// <summary>The custom user fields: those of no predefined id that hold user data (FieldContentType Users).</summary>
+		public FieldCollection GetCustomUserFields(int siteId)
+		{
+			return Db.QueryInto<FieldCollection, Field>("SELECT * FROM Field WHERE PredefinedFieldId IS NULL AND FieldContentType = @users ORDER BY Id", "@users", ContentType.Users);
+		}
+
 		public FieldOption GetFieldOption(int fieldOptionId)
 		{
 			return Db.Single<FieldOption>("SELECT * FROM FieldOption WHERE Id = @id", "@id", fieldOptionId);

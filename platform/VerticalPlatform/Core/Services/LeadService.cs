@@ -32,8 +32,9 @@ namespace VerticalPlatform.Core.Services
 		{
 			foreach (Lead lead in leads)
 			{
-				lead.Id = Db.Insert("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadFormId, VendorId, LeadTypeId, IP, IPNumeric) VALUES (@s, @u, @ct, @c, @f, @v, @t, @ip, @ipn)",
-					"@s", lead.SiteId, "@u", lead.UserId, "@ct", lead.ContentType, "@c", lead.ContentId, "@f", lead.LeadFormId, "@v", lead.VendorId, "@t", lead.LeadTypeId, "@ip", lead.IP, "@ipn", lead.IPNumeric);
+				lead.Id = Db.Insert("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadFormId, VendorId, LeadTypeId, IP, IPNumeric, Origin) VALUES (@s, @u, @ct, @c, @f, @v, @t, @ip, @ipn, @origin)",
+					"@s", lead.SiteId, "@u", lead.UserId, "@ct", lead.ContentType, "@c", lead.ContentId, "@f", lead.LeadFormId, "@v", lead.VendorId, "@t", lead.LeadTypeId, "@ip", lead.IP, "@ipn", lead.IPNumeric,
+					"@origin", lead.Origin);
 			}
 		}
 
@@ -218,6 +219,98 @@ namespace VerticalPlatform.Core.Services
 		public string CreateClickthroughLinkId(int productId, int actionId, int moduleInstanceId, bool isContactLink, bool isFeatured, int modelId)
 		{
 			return CreateClickthroughLinkId(productId, actionId, moduleInstanceId, isContactLink, isFeatured) + "_m" + modelId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		public Action GetAction(int actionId)
+		{
+			return GetActionByActionId(actionId);
+		}
+
+		public Lead GetLead(int leadId)
+		{
+			return Db.Single<Lead>("SELECT * FROM Lead WHERE Id = @id", "@id", leadId);
+		}
+
+		public LeadForm GetLeadForm(int leadFormId)
+		{
+			return Db.Single<LeadForm>("SELECT * FROM LeadForm WHERE Id = @id", "@id", leadFormId);
+		}
+
+		/// <summary>The lead form of the action for the content item (ContentType.Home/Site: the site), for signed-in users or not; null when none is set.</summary>
+		public LeadForm GetLeadForm(int actionId, ContentType contentType, int contentId, bool loggedIn)
+		{
+			return Db.Single<LeadForm>("SELECT f.* FROM LeadForm f JOIN LeadFormContent c ON c.LeadFormId = f.Id WHERE c.ActionId = @action AND c.ContentType = @type AND c.ContentId = @id AND c.LoggedIn = @loggedIn ORDER BY c.Id LIMIT 1",
+				"@action", actionId, "@type", contentType, "@id", contentId, "@loggedIn", loggedIn);
+		}
+
+		/// <summary>The lead form for every action and site (a LeadFormContent row of action, type and content 0); null when none is set.</summary>
+		public LeadForm GetApplicationLeadForm(bool loggedIn)
+		{
+			return GetLeadForm(0, ContentType.Unknown, 0, loggedIn);
+		}
+
+		/// <summary>How long a lead opens the articles behind it (appSetting ArticleBehindProductLeadCookieDays, 30 days when unset): the time it ends.</summary>
+		public System.DateTime ArticleBehindProductLeadCookieExpirationTime
+		{
+			get
+			{
+				int days;
+				return System.DateTime.Now.AddDays(int.TryParse(System.Configuration.ConfigurationManager.AppSettings["ArticleBehindProductLeadCookieDays"], out days) ? days : 30);
+			}
+		}
+
+		/// <summary>
+		/// Saves a submission: the user (a new one when it has no id) with profile and field values, the login when
+		/// createLogin and the submission has one (its password hashed), then the leads for the user, each with the lead field values.
+		/// </summary>
+		public void SaveLeadInformation(PublicUserInformation userInformation, LeadInformation leadInformation, bool createLogin)
+		{
+			var userService = ServiceFactory.CreateService<UserService>();
+			PublicUser user = userInformation.User;
+			if (user.Id == 0)
+			{
+				user.Id = Db.Insert("INSERT INTO PublicUser (SiteId, Email, Enabled) VALUES (@siteId, @email, @enabled)", "@siteId", user.SiteId, "@email", user.Email, "@enabled", user.Enabled);
+			}
+
+			if (createLogin && userInformation.Login != null && userService.GetPublicUserLogin(userInformation.Login.Email, userInformation.Login.SiteId) == null)
+			{
+				PublicUserLogin login = userInformation.Login;
+				login.PublicUserId = user.Id;
+				login.Password = userService.HashPassword(login.Password);
+				login.Id = Db.Insert("INSERT INTO PublicUserLogin (PublicUserId, SiteId, Email, Password) VALUES (@user, @siteId, @email, @password)",
+					"@user", user.Id, "@siteId", login.SiteId, "@email", login.Email, "@password", login.Password);
+			}
+
+			if (userInformation.Profile != null)
+			{
+				userInformation.Profile.PublicUserId = user.Id;
+				userService.SavePublicUserProfile(userInformation.Profile);
+			}
+
+			foreach (PublicUserFieldInformation field in userInformation.Fields)
+			{
+				field.UserField.PublicUserId = user.Id;
+			}
+
+			userService.SavePublicUserFieldInformation(userInformation.Fields, createLogin);
+			foreach (Lead lead in leadInformation.Leads)
+			{
+				lead.UserId = user.Id;
+			}
+
+			SaveLeads(leadInformation.Leads);
+			foreach (Lead lead in leadInformation.Leads)
+			{
+				foreach (LeadFieldInformation field in leadInformation.Fields)
+				{
+					int leadFieldId = Db.Insert("INSERT INTO LeadField (LeadId, FieldId, FieldValue, IsFieldOption, Enabled) VALUES (@lead, @field, @value, @isOption, @enabled)",
+						"@lead", lead.Id, "@field", field.LeadField.FieldId, "@value", field.LeadField.FieldValue, "@isOption", field.LeadField.IsFieldOption, "@enabled", field.LeadField.Enabled);
+					foreach (LeadFieldOption option in field.LeadOptions)
+					{
+						Db.Execute("INSERT INTO LeadFieldOption (LeadFieldId, FieldOptionId, Enabled) VALUES (@field, @option, @enabled)", "@field", leadFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled);
+					}
+				}
+			}
 		}
 	}
 }

@@ -726,5 +726,85 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<SpecificationCollection, Specification>("SELECT s.* FROM Specification s JOIN Model m ON m.Id = s.ContentId WHERE s.ContentType = @type AND m.ProductId = @id ORDER BY s.Id",
 				"@type", ContentType.Model, "@id", productId);
 		}
+
+		/// <summary>The category's enabled products, by rank and name.</summary>
+		public ProductCollection GetProductsByCategoryId(int categoryId, GeoLocation location)
+		{
+			return Db.QueryInto<ProductCollection, Product>("SELECT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 ORDER BY p.Rank DESC, p.Name", "@cat", categoryId);
+		}
+
+		/// <summary>The category's enabled products that the vendor offers.</summary>
+		public ProductCollection GetProductsByCategoryIdVendorId(int categoryId, int vendorId, int siteId)
+		{
+			return Db.QueryInto<ProductCollection, Product>("SELECT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id JOIN ProductVendor pv ON pv.ProductId = p.Id " +
+				"WHERE l.CategoryId = @cat AND pv.VendorId = @vendor AND p.SiteId = @site AND p.Enabled = 1 ORDER BY p.Rank DESC, p.Name", "@cat", categoryId, "@vendor", vendorId, "@site", siteId);
+		}
+
+		/// <summary>The category's enabled products not among the given ones that other vendors offer.</summary>
+		public ProductCollection GetProductsForOtherVendors(int categoryId, ProductCollection products, GeoLocation location)
+		{
+			string ids = string.Join(",", (products ?? new ProductCollection()).Select(p => p.Id));
+			return Db.QueryInto<ProductCollection, Product>("SELECT DISTINCT p.* FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id JOIN ProductVendor pv ON pv.ProductId = p.Id " +
+				"WHERE l.CategoryId = @cat AND p.Enabled = 1 AND ',' || @ids || ',' NOT LIKE '%,' || p.Id || ',%' AND pv.VendorId NOT IN " +
+				"(SELECT VendorId FROM ProductVendor WHERE ',' || @ids || ',' LIKE '%,' || ProductId || ',%') ORDER BY p.Rank DESC, p.Name", "@cat", categoryId, "@ids", ids);
+		}
+
+		public Model GetModel(int modelId)
+		{
+			return Db.Single<Model>("SELECT * FROM Model WHERE Id = @id", "@id", modelId);
+		}
+
+		/// <summary>The product's vendors.</summary>
+		public VendorCollection GetVendorsByProductId(int productId)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT v.* FROM Vendor v JOIN ProductVendor pv ON pv.VendorId = v.Id WHERE pv.ProductId = @id ORDER BY pv.Id", "@id", productId);
+		}
+
+		/// <summary>The enabled vendors of the category's products.</summary>
+		public VendorCollection GetPublicVendorsByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT DISTINCT v.* FROM Vendor v JOIN ProductVendor pv ON pv.VendorId = v.Id JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId " +
+				"WHERE l.CategoryId = @cat AND v.Enabled = 1 ORDER BY v.Name", "@cat", categoryId);
+		}
+
+		/// <summary>The product standing for the vendor itself: the vendor's product of the vendor's name; null when it has none.</summary>
+		public Product GetDummyProductForVendor(int vendorId)
+		{
+			return Db.Single<Product>("SELECT p.* FROM Product p JOIN ProductVendor pv ON pv.ProductId = p.Id JOIN Vendor v ON v.Id = pv.VendorId WHERE v.Id = @id AND p.Name = v.Name ORDER BY p.Id LIMIT 1", "@id", vendorId);
+		}
+
+		public ProductParameter GetProductParameter(int productId, ParameterType parameterType)
+		{
+			return Db.Single<ProductParameter>("SELECT * FROM ProductParameter WHERE ProductId = @id AND ParameterType = @type", "@id", productId, "@type", parameterType);
+		}
+
+		public VendorParameterCollection GetVendorParametersByVendorId(int vendorId)
+		{
+			return Db.QueryInto<VendorParameterCollection, VendorParameter>("SELECT * FROM VendorParameter WHERE VendorId = @id ORDER BY Id", "@id", vendorId);
+		}
+
+		/// <summary>The lead-form tracking scripts (ParameterType.LeadFormTrackingScript) of the vendors of the category's products.</summary>
+		public VendorParameterCollection GetVendorTrackingScriptsForCategory(int categoryId)
+		{
+			return TrackingScripts("SELECT pv.VendorId FROM ProductVendor pv JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId WHERE l.CategoryId = @id", categoryId);
+		}
+
+		/// <summary>The lead-form tracking scripts of the products' ("1,2") vendors.</summary>
+		public VendorParameterCollection GetVendorTrackingScriptsForProducts(string productIds)
+		{
+			return TrackingScripts("SELECT VendorId FROM ProductVendor WHERE ',' || @id || ',' LIKE '%,' || ProductId || ',%'", productIds);
+		}
+
+		/// <summary>The lead-form tracking scripts of the vendors of the model's product.</summary>
+		public VendorParameterCollection GetVendorTrackingScriptsForModel(int modelId)
+		{
+			return TrackingScripts("SELECT pv.VendorId FROM ProductVendor pv JOIN Model m ON m.ProductId = pv.ProductId WHERE m.Id = @id", modelId);
+		}
+
+		private static VendorParameterCollection TrackingScripts(string vendorIds, object id)
+		{
+			return Db.QueryInto<VendorParameterCollection, VendorParameter>("SELECT * FROM VendorParameter WHERE ParameterType = @type AND VendorId IN (" + vendorIds + ") ORDER BY VendorId, Id",
+				"@type", ParameterType.LeadFormTrackingScript, "@id", id);
+		}
 	}
 }

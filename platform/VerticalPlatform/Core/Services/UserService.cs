@@ -37,6 +37,100 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<PublicUserProfile>("SELECT * FROM PublicUserProfile WHERE PublicUserId = @id", "@id", publicUserId);
 		}
 
+		/// <summary>The user with login, profile, nickname and field values; null when the site has no such user.</summary>
+		public PublicUserInformation GetUserInformation(int publicUserId, int siteId)
+		{
+			PublicUser user = Db.Single<PublicUser>("SELECT * FROM PublicUser WHERE Id = @id AND SiteId = @siteId", "@id", publicUserId, "@siteId", siteId);
+			if (user == null)
+			{
+				return null;
+			}
+
+			var information = new PublicUserInformation
+			{
+				User = user,
+				Login = Db.Single<PublicUserLogin>("SELECT * FROM PublicUserLogin WHERE PublicUserId = @id", "@id", publicUserId),
+				Profile = GetUserProfile(publicUserId) ?? new PublicUserProfile { PublicUserId = publicUserId, Enabled = true },
+				Nickname = Db.Single<PublicUserNickname>("SELECT * FROM PublicUserNickname WHERE PublicUserId = @id", "@id", publicUserId),
+			};
+			information.Fields.AddRange(GetPublicUserFieldInformation(publicUserId));
+			return information;
+		}
+
+		public Salutation GetSalutation(int salutationId)
+		{
+			return Db.Single<Salutation>("SELECT * FROM Salutation WHERE Id = @id", "@id", salutationId);
+		}
+
+		/// <summary>The user's value of the field; null when there is none.</summary>
+		public PublicUserField GetPublicUserField(int publicUserId, int fieldId)
+		{
+			return Db.Single<PublicUserField>("SELECT * FROM PublicUserField WHERE PublicUserId = @user AND FieldId = @field", "@user", publicUserId, "@field", fieldId);
+		}
+
+		/// <summary>The user's field values with their chosen options.</summary>
+		public PublicUserFieldInformationCollection GetPublicUserFieldInformation(int publicUserId)
+		{
+			var collection = new PublicUserFieldInformationCollection();
+			foreach (PublicUserField field in Db.Query<PublicUserField>("SELECT * FROM PublicUserField WHERE PublicUserId = @user ORDER BY Id", "@user", publicUserId))
+			{
+				var information = new PublicUserFieldInformation { UserField = field };
+				information.UserFieldOptions.AddRange(GetPublicUserFieldOptions(field.Id));
+				collection.Add(information);
+			}
+
+			return collection;
+		}
+
+		public PublicUserFieldOptionCollection GetPublicUserFieldOptions(int publicUserFieldId)
+		{
+			return Db.QueryInto<PublicUserFieldOptionCollection, PublicUserFieldOption>("SELECT * FROM PublicUserFieldOption WHERE PublicUserFieldId = @id ORDER BY Id", "@id", publicUserFieldId);
+		}
+
+		/// <summary>Inserts the field value (Id 0) or updates it.</summary>
+		public void SavePublicUserField(PublicUserField field)
+		{
+			if (field.Id == 0)
+			{
+				field.Id = Db.Insert("INSERT INTO PublicUserField (PublicUserId, FieldId, FieldValue, IsFieldOption, Enabled) VALUES (@user, @field, @value, @isOption, @enabled)",
+					"@user", field.PublicUserId, "@field", field.FieldId, "@value", field.FieldValue, "@isOption", field.IsFieldOption, "@enabled", field.Enabled);
+			}
+			else
+			{
+				Db.Execute("UPDATE PublicUserField SET PublicUserId = @user, FieldId = @field, FieldValue = @value, IsFieldOption = @isOption, Enabled = @enabled WHERE Id = @id",
+					"@user", field.PublicUserId, "@field", field.FieldId, "@value", field.FieldValue, "@isOption", field.IsFieldOption, "@enabled", field.Enabled, "@id", field.Id);
+			}
+		}
+
+		public void SavePublicUserFieldOption(PublicUserFieldOption option)
+		{
+			option.Id = Db.Insert("INSERT INTO PublicUserFieldOption (PublicUserFieldId, FieldOptionId, Enabled) VALUES (@field, @option, @enabled)",
+				"@field", option.PublicUserFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled);
+		}
+
+		public void DeletePublicUserFieldOptionByPublicUserFieldId(int publicUserFieldId)
+		{
+			Db.Execute("DELETE FROM PublicUserFieldOption WHERE PublicUserFieldId = @id", "@id", publicUserFieldId);
+		}
+
+		/// <summary>Saves the users' field values: each replaces the user's value of that field and its chosen options.
+		/// isLoggedOutForm: whether they came from a form for signed-out users; they are saved alike.</summary>
+		public void SavePublicUserFieldInformation(PublicUserFieldInformationCollection fields, bool isLoggedOutForm)
+		{
+			foreach (PublicUserFieldInformation information in fields ?? new PublicUserFieldInformationCollection())
+			{
+				PublicUserField existing = GetPublicUserField(information.UserField.PublicUserId, information.UserField.FieldId);
+				information.UserField.Id = existing == null ? 0 : existing.Id;
+				SavePublicUserField(information.UserField);
+				DeletePublicUserFieldOptionByPublicUserFieldId(information.UserField.Id);
+				foreach (PublicUserFieldOption option in information.UserFieldOptions)
+				{
+					option.PublicUserFieldId = information.UserField.Id;
+					SavePublicUserFieldOption(option);
+				}
+			}
+		}
+
 		/// <summary>The site's login of that e-mail (case-insensitive); null when there is none.</summary>
 		public PublicUserLogin GetPublicUserLogin(string email, int siteId)
 		{

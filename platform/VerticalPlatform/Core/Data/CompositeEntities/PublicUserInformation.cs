@@ -9,6 +9,7 @@ namespace VerticalPlatform.Core.Data.CompositeEntities
 		public PublicUser User { get; set; }
 		public PublicUserLogin Login { get; set; }
 		public PublicUserProfile Profile { get; set; }
+		public PublicUserNickname Nickname { get; set; }
 		public PublicUserFieldInformationCollection Fields { get; } = new PublicUserFieldInformationCollection();
 	}
 }

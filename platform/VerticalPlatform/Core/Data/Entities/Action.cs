@@ -9,5 +9,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public ActionType ActionType { get; set; }
 		public string Title { get; set; }
 		public string AlternateLinkText { get; set; }
+		/// <summary>The page a submitted lead of this action goes to; null for the thank-you page.</summary>
+		public int? LandingPageId { get; set; }
 	}
 }

@@ -56,5 +56,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Reviews = 503,
 		PasswordReset = 504,
 		Model = 1091,
+		Home = 2,
 	}
 }

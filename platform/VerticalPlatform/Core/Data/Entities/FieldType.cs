@@ -32,5 +32,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		ContentPicker = 17,
 		Time = 18,
 		Text = 19,
+		InformationText = 21,
+		Hint = 22,
+		LiteralText = 23,
 	}
 }

@@ -14,5 +14,17 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int LeadTypeId { get; set; }
 		public string IP { get; set; }
 		public long IPNumeric { get; set; }
+		public LeadStatus LeadStatus { get; set; }
+		public bool Archived { get; set; }
+		public bool Enabled { get; set; }
+		/// <summary>Where the lead came from; null when not recorded.</summary>
+		public LeadOriginType? Origin { get; set; }
+
+		/// <summary>The lead action (LeadTypeId).</summary>
+		public int ActionId
+		{
+			get { return LeadTypeId; }
+			set { LeadTypeId = value; }
+		}
 	}
 }

@@ -8,5 +8,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Service = 1002,
 		Column = 2,
 		VerticalMatrix = 3,
+		Dynamic = 4,
 	}
 }

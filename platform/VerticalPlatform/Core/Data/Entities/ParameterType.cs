@@ -236,5 +236,14 @@ namespace VerticalPlatform.Core.Data.Entities
 		DirectClickButtonCaption = 1030,
 		LeadCaptionText = 1031,
 		CategoryQuickLinks = 1293,
+		LeadFormTrackingScript = 705,
+		AggregatorCategoryProductLevelLead = 706,
+		DefaultVendorPage = 707,
+		ActionServiceLead = 708,
+		ProductLeadEnabled = 709,
+		CheckUTASubmittedVendorProducts = 710,
+		APIAndURLPassingEnabled = 711,
+		LeadApiUrl = 712,
+		RealTimeLeads = 713,
 	}
 }

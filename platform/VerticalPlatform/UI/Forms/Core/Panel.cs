@@ -5,5 +5,7 @@ namespace VerticalPlatform.UI.Forms.Core
 	{
 		public bool Collapsible { get; set; }
 		public int Columns { get; set; }
+		/// <summary>Shown to signed-in users only.</summary>
+		public bool LoggedIn { get; set; }
 	}
 }

@@ -1,0 +1,8 @@
+namespace VerticalPlatform.Messaging.Models
+{
+	public enum VendorApiType
+	{
+		VendorApiIntergration = 1,
+		ClientApi = 2,
+	}
+}

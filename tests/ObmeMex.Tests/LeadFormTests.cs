@@ -1,0 +1,84 @@
+using System.Net;
+using System.Net.Http;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 7: the stored lead form of an action, its validation, the stored lead and the thank-you page.</summary>
+	[Collection("program")]
+	public class LeadFormTests
+	{
+		private const string Host = "leads.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public LeadFormTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "lf7", out _siteId))
+			{
+				AddModule(AddPage("LeadForm", "/lf7-form"), "LeadForm");
+				AddModule(AddPage("LeadFormThankYou", "/lf7-thanks"), "LeadFormThankYou");
+			}
+		}
+
+		private int AddPage(string name, string url)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
+		}
+
+		private void AddModule(int pageId, string name)
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/LeadForm/" + name + ".ascx");
+			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@pg, @d, 'ContentPane')", "@pg", pageId, "@d", definition);
+		}
+
+		private int Field(FieldType type, int? predefined, string text)
+		{
+			return _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId, FieldContentType) VALUES (@t, @x, @p, @c)",
+				"@t", (int)type, "@x", text, "@p", predefined, "@c", predefined == null ? (int?)ContentType.Leads : null);
+		}
+
+		[Fact]
+		public void VendorLeadFormValidatesStoresTheLeadAndThanksWithTheVendor()
+		{
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Acme Lf7')", "@s", _siteId);
+			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '8')", "@v", vendor, "@t", (int)ParameterType.VendorProfileDisplaySettings);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int email = Field(FieldType.TextBox, 13, "Email"), comments = Field(FieldType.TextArea, null, "Comments"), submit = Field(FieldType.Button, 17, "Send");
+			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Acme\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
+				+ "{\"Type\":\"Field\",\"FieldType\":8,\"FieldText\":\"Your email\"},{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":1,\"IsRequired\":true},"
+				+ "{\"Type\":\"Field\",\"FieldType\":8,\"FieldText\":\"Comments\"},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":2,\"IsRequired\":true,\"RequiredErrorMessage\":\"Say something\"},"
+				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}";
+			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, '<p>Thanks from Lf7</p>')", "@s", _siteId, "@d", definition);
+			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @v, @f)", "@a", action, "@t", (int)ContentType.Vendor, "@v", vendor, "@f", form);
+
+			string url = "/lf7-form?ltid=" + action + "&ctid=" + (int)ContentType.Vendor + "&cids=" + vendor;
+			var browser = new Browser(_program, Host);
+			string page = browser.Body(url);
+			Assert.Contains("<h1>Ask Acme</h1>", page);
+			Assert.Matches("<label for=\"[^\"]*ctl_" + email + "\"[^>]*>Your email <strong>\\*</strong></label>", page);
+			Assert.Matches("<textarea [^>]*name=\"[^\"]*ctl_" + comments + "\"", page);
+			Assert.Contains("'Say something'", page);
+			string button = "btn_p_0_0_p_0_" + submit;
+
+			string refused = Browser.Read(browser.PostBack(url, page, button, "ctl_" + email + "=eve@lf7.example"));
+			Assert.Contains("VP.Forms.BaseForm.ShowPageError('Validation Failed.');", refused);
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE SiteId = @s", "@s", _siteId));
+
+			HttpResponseMessage response = browser.PostBack(url, page, button, "ctl_" + email + "=eve@lf7.example", "ctl_" + comments + "=Price please");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			long lead = (long)_program.Scalar("SELECT l.Id FROM Lead l JOIN PublicUser u ON u.Id = l.UserId JOIN LeadField f ON f.LeadId = l.Id " +
+				"WHERE l.SiteId = @s AND l.VendorId = @v AND l.ContentType = @t AND l.LeadTypeId = @a AND u.Email = 'eve@lf7.example' AND f.FieldId = @c AND f.FieldValue = 'Price please'",
+				"@s", _siteId, "@v", vendor, "@t", (int)ContentType.Vendor, "@a", action, "@f", form, "@c", comments);
+			string thanks = response.Headers.Location.OriginalString;
+			Assert.StartsWith("/lf7-thanks?", thanks);
+			foreach (string parameter in new[] { "lids=" + lead, "s=1", "fid=" + form, "ctid=5", "ltid=" + action })
+				Assert.Contains(parameter, thanks.Substring(thanks.IndexOf('?')).Split('?', '&'));
+			string body = browser.Body(thanks);
+			Assert.Contains("<p>Thanks from Lf7</p>", body);
+			Assert.Contains(">Acme Lf7<", body);
+		}
+	}
+}
