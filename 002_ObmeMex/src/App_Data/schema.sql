@@ -149,7 +149,9 @@ CREATE TABLE CategoryParent (
 -- A fixed guided browse (a prebuilt browse page) of a category.
 CREATE TABLE FixedGuidedBrowse (
   Id INTEGER PRIMARY KEY,
-  CategoryId INTEGER NOT NULL
+  CategoryId INTEGER NOT NULL,
+  Name TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE Vendor (
@@ -496,6 +498,24 @@ CREATE TABLE SearchOptionParent (
   Id INTEGER PRIMARY KEY,
   SearchOptionId INTEGER NOT NULL,
   ParentSearchOptionId INTEGER NOT NULL
+);
+
+-- A search group of a guided browse (GuidedBrowseType, NavigationLevel: the enums' numbers).
+CREATE TABLE GuidedBrowseSearchGroup (
+  Id INTEGER PRIMARY KEY,
+  GuidedBrowseId INTEGER NOT NULL,
+  GuidedBrowseType INTEGER NOT NULL,
+  SearchGroupId INTEGER NOT NULL,
+  NavigationLevel INTEGER NOT NULL DEFAULT 1,
+  IncludeAllOptions INTEGER NOT NULL DEFAULT 1,
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  SortOrder INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE GuidedBrowseSearchGroupSearchOption (
+  Id INTEGER PRIMARY KEY,
+  GuidedBrowseSearchGroupId INTEGER NOT NULL,
+  SearchOptionId INTEGER NOT NULL
 );
 
 CREATE TABLE CategorySearchAspect (

@@ -7,6 +7,12 @@ namespace VerticalPlatform.Core.Helpers
 {
 	public static class EmailHelper
 	{
+		/// <summary>Mails a forum post reported as abuse or spam to the forum's abuse address.</summary>
+		public static void SendMailtoForumAbuse(string from, string to, string subject, string body, bool isBodyHtml)
+		{
+			ServiceFactory.CreateService<EmailService>().SendMail(new MailAddress(from), new MailAddressCollection { to }, subject, body, isBodyHtml, false, null);
+		}
+
 		/// <summary>Mails the site's administrator (the site's SiteAdminEmail parameter); nothing when the site names none.</summary>
 		public static void SendMailtoSiteAdmin(int siteId, string from, string subject, string body, bool isBodyHtml)
 		{

@@ -37,6 +37,24 @@ namespace VerticalPlatform.Core.Services
 		private const string CommonChildOfParents = "(SELECT COUNT(DISTINCT p.ParentSearchOptionId) FROM SearchOptionParent p WHERE p.SearchOptionId = o.Id AND ',' || @parents || ',' LIKE '%,' || p.ParentSearchOptionId || ',%')"
 			+ " = (length(',' || @parents || ',') - length(replace(',' || @parents || ',', ',', '')) - 1)";
 
+		public FixedGuidedBrowse GetFixedGuidedBrowse(int fixedGuidedBrowseId)
+		{
+			return Db.Single<FixedGuidedBrowse>("SELECT * FROM FixedGuidedBrowse WHERE Id = @id", "@id", fixedGuidedBrowseId);
+		}
+
+		/// <summary>The search groups of a guided browse of that type, in order.</summary>
+		public GuidedBrowseSearchGroupCollection GetGuidedBrowseSearchGroupsByGuidedBrowseId(int guidedBrowseId, GuidedBrowseType guidedBrowseType)
+		{
+			return Db.QueryInto<GuidedBrowseSearchGroupCollection, GuidedBrowseSearchGroup>("SELECT * FROM GuidedBrowseSearchGroup WHERE GuidedBrowseId = @id AND GuidedBrowseType = @type ORDER BY SortOrder, Id",
+				"@id", guidedBrowseId, "@type", guidedBrowseType);
+		}
+
+		public GuidedBrowseSearchGroupSearchOptionCollection GetGuidedBrowseSearchGroupSearchOptionsByGuidedBrowseSearchGroupId(int guidedBrowseSearchGroupId)
+		{
+			return Db.QueryInto<GuidedBrowseSearchGroupSearchOptionCollection, GuidedBrowseSearchGroupSearchOption>("SELECT * FROM GuidedBrowseSearchGroupSearchOption WHERE GuidedBrowseSearchGroupId = @id ORDER BY Id",
+				"@id", guidedBrowseSearchGroupId);
+		}
+
 		public SearchGroup GetSearchGroup(int searchGroupId)
 		{
 			return Db.Single<SearchGroup>("SELECT * FROM SearchGroup WHERE Id = @id", "@id", searchGroupId);

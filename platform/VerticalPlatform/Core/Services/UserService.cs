@@ -377,6 +377,12 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<PublicUserProfile>("SELECT * FROM PublicUserProfile WHERE PublicUserId = @id", "@id", userId);
 		}
 
+		/// <summary>The nickname record of that name (case-insensitive); null when nobody has it.</summary>
+		public PublicUserNickname GetPublicUserNickname(string nickname)
+		{
+			return Db.Single<PublicUserNickname>("SELECT * FROM PublicUserNickname WHERE lower(Nickname) = lower(@name)", "@name", nickname);
+		}
+
 		public PublicUserNickname GetPublicUserNicknameByPublicUserId(int publicUserId)
 		{
 			return Db.Single<PublicUserNickname>("SELECT * FROM PublicUserNickname WHERE PublicUserId = @id", "@id", publicUserId);

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="AjaxService.asmx.cs" Class="ObmeMex.WebServices.AjaxService" %>

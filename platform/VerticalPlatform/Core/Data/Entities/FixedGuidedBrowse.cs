@@ -1,0 +1,11 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>A category's fixed guided browse: pages of search options in groups (GuidedBrowseSearchGroup, type Fixed).</summary>
+	public class FixedGuidedBrowse
+	{
+		public int Id { get; set; }
+		public int CategoryId { get; set; }
+		public string Name { get; set; }
+		public bool Enabled { get; set; }
+	}
+}

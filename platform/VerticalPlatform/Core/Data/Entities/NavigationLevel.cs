@@ -1,0 +1,8 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>The navigation level a guided browse search group is shown at; the number is what the tables store.</summary>
+	public enum NavigationLevel
+	{
+		Primary = 1,
+	}
+}
