@@ -8,6 +8,7 @@ using VerticalPlatform.UI.Forms.Core;
 using MelraDex.Web;
 using Field = VerticalPlatform.UI.Forms.Core.Field;
 using Page = VerticalPlatform.UI.Forms.Core.Page;
+using Form = VerticalPlatform.UI.Forms.Core.Form;
 namespace ObmeMex
 {
     /// <summary>

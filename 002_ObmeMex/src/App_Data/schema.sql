@@ -635,7 +635,8 @@ CREATE TABLE Article (
   IsArticleTemplate INTEGER NOT NULL DEFAULT 0,
   OpenInNewWindow INTEGER NOT NULL DEFAULT 0,
   IsExternal INTEGER NOT NULL DEFAULT 0,
-  ExternalUrlId INTEGER
+  ExternalUrlId INTEGER,
+  ReviewTypeId INTEGER
 );
 
 CREATE TABLE ArticleType (
@@ -735,7 +736,9 @@ CREATE TABLE Author (
   SpeakerTitle TEXT,
   AuthorType INTEGER NOT NULL DEFAULT 1,
   HasImage INTEGER NOT NULL DEFAULT 0,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Title TEXT,
+  CountryId INTEGER
 );
 
 CREATE TABLE ArticleAuthor (
@@ -1065,4 +1068,21 @@ CREATE TABLE RealTimeLeadApiMessage (
   VendorLeadApiUrl TEXT,
   VisitorKey TEXT,
   VendorApiType INTEGER NOT NULL
+);
+
+CREATE TABLE ReviewType (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Title TEXT,
+  Description TEXT,
+  HasImage INTEGER NOT NULL DEFAULT 0,
+  Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- Definition: the form as JSON (pages, panels and fields; field ids are Field rows).
+CREATE TABLE Form (
+  Id INTEGER PRIMARY KEY,
+  ContentType INTEGER NOT NULL,
+  ContentId INTEGER NOT NULL,
+  Definition TEXT
 );

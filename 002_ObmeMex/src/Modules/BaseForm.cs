@@ -32,6 +32,7 @@ using Ionic.Zip;
 
 using Field = VerticalPlatform.UI.Forms.Core.Field;
 using Panel = VerticalPlatform.UI.Forms.Core.Panel;
+using Form = VerticalPlatform.UI.Forms.Core.Form;
 
 
 namespace ObmeMex.Modules

@@ -168,3 +168,12 @@ namespace VerticalPlatform.Core.Enums
 namespace VerticalPlatform.Core.Data.Specification
 {
 }
+namespace MelraDex.Web.SmartOrganizer
+{
+}
+namespace VerticalPlatform.Core.Databases
+{
+}
+namespace ObmeMex.Modules.Forms
+{
+}

@@ -18,6 +18,7 @@ using VerticalPlatform.UI.Forms.Core;
 using VerticalPlatform.UI.Forms.FormComponents;
 using MelraDex.Web;
 using Page = System.Web.UI.Page;
+using Form = VerticalPlatform.UI.Forms.Core.Form;
 
 namespace ObmeMex.Modules.Login
 {

@@ -87,8 +87,8 @@ namespace ObmeMex.Modules.Reviews
 	    {
 		// A single image or link skips the gallery script and renders as a plain img tag marked
 		// with itemprop "image".
-		if(definitions.Count == 1 && (definitions[0].ItemType == Controls.Gallery.GalleryItemType.Image ||
-		    definitions[0].ItemType == Controls.Gallery.GalleryItemType.ExternalLink))
+		if(definitions.Count == 1 && (definitions[0].ItemType == ObmeMex.Controls.Gallery.GalleryItemType.Image ||
+		    definitions[0].ItemType == ObmeMex.Controls.Gallery.GalleryItemType.ExternalLink))
 		{
 		    htmlStringBuilder.AddAttribute("itemprop", "image");
 		    htmlStringBuilder.AddAttribute(HtmlTextWriterAttribute.Src, definitions[0].Source);

@@ -10,12 +10,12 @@ using System.Web.UI.WebControls;
 
 using ObmeMex.Controls;
 using ObmeMex.VPMedia;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Dao.Implementations;
-using MelraDex.Core.Helpers;
-using MelraDex.Core.Services;
-using MelraDex.Core.Web.UI;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Data.Dao.Implementations;
+using VerticalPlatform.Core.Helpers;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Web.UI;
 using MelraDex.Web;
 using MelraDex.Web.Providers;
 using MelraDex.Web.SmartOrganizer;
@@ -23,6 +23,9 @@ using MelraDex.Web.UI;
 
 namespace ObmeMex.Modules.Reviews
 {
+    using Article = VerticalPlatform.Core.Data.Entities.Article;
+    using ThumbImagesSize = VerticalPlatform.Core.Data.Entities.ThumbImagesSize;
+
     /// <summary>
     /// Renders a list of reviews limited by a number setting
     /// </summary>

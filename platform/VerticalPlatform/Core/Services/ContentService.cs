@@ -177,5 +177,13 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.Single<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentId = @id AND ContentParameterName = @name", "@type", contentType, "@id", contentId, "@name", parameterName);
 		}
+
+		/// <summary>As GetContentToContentCollection(associatedContentType, contentType, contentIds), on the site.</summary>
+		public ContentToContentCollection GetContentToContentCollection(ContentType associatedContentType, ContentType contentType, string contentIds, int siteId)
+		{
+			var collection = new ContentToContentCollection();
+			collection.AddRange(GetContentToContentCollection(associatedContentType, contentType, contentIds).Where(c => c.SiteId == siteId));
+			return collection;
+		}
 	}
 }

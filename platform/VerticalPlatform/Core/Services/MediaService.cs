@@ -152,5 +152,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return "~/Media/" + siteCode + "/Images/" + imageName + "_" + size + ".jpg";
 		}
+
+		/// <summary>The app-relative path of the site's default product image.</summary>
+		public string GetProductDefaultImage(int siteId)
+		{
+			return "~/Media/" + siteId + "/Products/default.jpg";
+		}
 	}
 }

@@ -806,5 +806,11 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<VendorParameterCollection, VendorParameter>("SELECT * FROM VendorParameter WHERE ParameterType = @type AND VendorId IN (" + vendorIds + ") ORDER BY VendorId, Id",
 				"@type", ParameterType.LeadFormTrackingScript, "@id", id);
 		}
+
+		/// <summary>The distinct manufacturers of the listed products ("1,2").</summary>
+		public VendorCollection GetManufacturersByProductIdList(string productIds)
+		{
+			return Db.QueryInto<VendorCollection, Vendor>("SELECT DISTINCT v.* FROM Vendor v JOIN ProductVendor pv ON pv.VendorId = v.Id WHERE pv.IsManufacturer = 1 AND ',' || @ids || ',' LIKE '%,' || pv.ProductId || ',%' ORDER BY v.Id", "@ids", productIds);
+		}
 	}
 }

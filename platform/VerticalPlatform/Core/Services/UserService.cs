@@ -387,5 +387,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.Single<PublicUserNickname>("SELECT * FROM PublicUserNickname WHERE PublicUserId = @id", "@id", publicUserId);
 		}
+
+		/// <summary>The salutation of that text; null when none.</summary>
+		public Salutation GetSalutationBySalutaionText(string text)
+		{
+			return Db.Single<Salutation>("SELECT * FROM Salutation WHERE Text = @text", "@text", text);
+		}
 	}
 }

@@ -28,5 +28,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool OpenInNewWindow { get; set; }
 		public bool IsExternal { get; set; }
 		public int? ExternalUrlId { get; set; }
+		public int? ReviewTypeId { get; set; }
 	}
 }

@@ -22,5 +22,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		{
 			get { return FirstName + " " + LastName; }
 		}
+		public string Title { get; set; }
+		public int? CountryId { get; set; }
 	}
 }

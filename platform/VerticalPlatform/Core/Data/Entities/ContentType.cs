@@ -57,5 +57,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		PasswordReset = 504,
 		Model = 1091,
 		Home = 2,
+		Review = 503,
+		Products = 4,
+		Vendors = 5,
 	}
 }

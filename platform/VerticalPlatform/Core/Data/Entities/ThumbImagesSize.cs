@@ -17,5 +17,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Tiny_Size_50 = 1004,
 		_125 = 1005,
 		thumbnail = 1006,
+		Extralarge = 1003,
 	}
 }
