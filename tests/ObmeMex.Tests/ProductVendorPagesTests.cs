@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
@@ -213,6 +216,92 @@ namespace ObmeMex.Tests
 			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Tb10", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);
+		}
+
+		/// <summary>Posts the page's form back as multipart data (as a browser does with a file input): its hidden and text inputs,
+		/// the values given by control id ("id=value"), the file for the file input, and the button whose id ends with buttonId.</summary>
+		private static HttpResponseMessage PostMultipart(Browser browser, ProgramFixture program, string host, string url, string page, string buttonId, byte[] file, params string[] values)
+		{
+			var content = new MultipartFormDataContent();
+			var given = values.ToDictionary(v => v.Substring(0, v.IndexOf('=')), v => v.Substring(v.IndexOf('=') + 1));
+			foreach (Match input in Regex.Matches(page, "<input\\b[^>]*>"))
+			{
+				string name = WebUtility.HtmlDecode(Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value);
+				string type = Regex.Match(input.Value, "type=\"([^\"]*)\"").Groups[1].Value;
+				string id = name.Substring(name.LastIndexOf('$') + 1);
+				if (name.Length == 0 || type == "submit" && !id.EndsWith(buttonId))
+					continue;
+				if (type == "file")
+					content.Add(new ByteArrayContent(file ?? new byte[0]), name, file == null ? string.Empty : "cells.png");
+				else
+					content.Add(new StringContent(given.ContainsKey(id) ? given[id] : type == "submit" ? "pressed" : WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value)), name);
+			}
+
+			var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = browser.Cookies });
+			var request = new HttpRequestMessage(HttpMethod.Post, program.BaseUrl + url) { Content = content };
+			request.Headers.Host = host;
+			return client.SendAsync(request).GetAwaiter().GetResult();
+		}
+
+		[Fact]
+		public void SignedInUserWritesAReviewWithAnImageThatTheListsShow()
+		{
+			int[] registration = SignInTests.RegistrationForm(_program, _siteId);
+			int login = AddPage("LoginRegister", "/login-rv10", "Sign in");
+			AddModule(login, "Login", "LoginRegister", "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
+			AddModule(AddPage("ReviewTypeList", "/review-types-rv10", "Review types"), "Reviews", "ReviewTypeList");
+			AddModule(AddPage("ReviewForm", "/review-rv10", "Review"), "Reviews", "ReviewForm");
+			AddPage("ReviewFormThankYou", "/review-thanks-rv10", "Thanks");
+			int listPage = AddPage("ReviewList", "/reviews-rv10", "Reviews");
+			AddModule(listPage, "Reviews", "ReviewList", "ReviewListDisplaySetting", "3,2,5,6,1", "WriteAReviewLinkLocation", "1", "ReviewListThumbnailSize", "1");
+			AddModule(AddPage("ReviewDetail", "/review-detail-rv10", "Review"), "Reviews", "ReviewImageGallery");
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Scope Rv10')", "@s", _siteId);
+			int product = Product("Microscope Rv10", vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Optics Rv10')", "@s", _siteId));
+			int type = _program.Sql("INSERT INTO ReviewType (SiteId, Title, Description) VALUES (@s, 'Product review', 'Tell us about a product')", "@s", _siteId);
+			_program.Sql("INSERT INTO ReviewType (SiteId, Title) VALUES (@s, 'Hidden type')", "@s", _siteId);
+			_program.Sql("UPDATE ReviewType SET Enabled = 0 WHERE Title = 'Hidden type'");
+			// Page 1: title (required), rating, product, e-mail and first name; page 2: summary and image.
+			var fields = new[] { new { Text = "Title", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Rating", Type = FieldType.TextBox, Predefined = (int?)null },
+				new { Text = "Product", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Email", Type = FieldType.TextBox, Predefined = (int?)PredefinedFieldType.Email },
+				new { Text = "Name", Type = FieldType.TextBox, Predefined = (int?)PredefinedFieldType.FirstName }, new { Text = "Next", Type = FieldType.Button, Predefined = (int?)9 },
+				new { Text = "Summary", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Send", Type = FieldType.Button, Predefined = (int?)9 } };
+			int[] ids = fields.Select(f => _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (@t, @x, @p)", "@t", (int)f.Type, "@x", f.Text, "@p", f.Predefined)).ToArray();
+			System.Func<int, int, string> json = (from, to) => string.Join(",", Enumerable.Range(from, to - from).Select(i => "{\"Type\":\"Field\",\"Id\":" + ids[i] + ",\"FieldType\":" + (int)fields[i].Type +
+				",\"IsRequired\":" + (i == 0 ? "true" : "false") + "}"));
+			_program.Sql("INSERT INTO Form (ContentType, ContentId, Definition) VALUES (@t, @c, @d)", "@t", (int)ContentType.Review, "@c", type,
+				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Your review\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(0, 6) + "]}]}," +
+				"{\"Type\":\"Page\",\"Title\":\"Details\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(6, 8) + "]}]}]}");
+
+			string types = _program.Body("/review-types-rv10?pid=" + product, Host);
+			Assert.Contains(">Product review</a>", types);
+			Assert.DoesNotContain("Hidden type", types);
+			string formUrl = Regex.Match(types, "href=\"(/review-rv10[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
+
+			Browser browser = SignInTests.Register(_program, Host, registration, "/login-rv10", "ann@rv10.example", "Secret#123", "Ann");
+			string page = browser.Body(formUrl);
+			HttpResponseMessage refused = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[5], null, "ctl_" + ids[1] + "=4");
+			Assert.Contains("Validation Failed.", Browser.Read(refused));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Article WHERE ReviewTypeId = @t", "@t", type));
+			page = Browser.Read(PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[5], null, "ctl_" + ids[0] + "=Sharp optics", "ctl_" + ids[1] + "=4",
+				"ctl_" + ids[2] + "=" + product, "ctl_" + ids[3] + "=ann@rv10.example", "ctl_" + ids[4] + "=Ann"));
+			Assert.Contains("<h1>Details</h1>", page);
+			HttpResponseMessage sent = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[7], null, "ctl_" + ids[6] + "=Crisp at every magnification.");
+			Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
+			Assert.StartsWith("/review-thanks-rv10", sent.Headers.Location.OriginalString);
+			int review = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Article WHERE Title = 'Sharp optics'"));
+
+			// The review's image is on the media server (folder 4 of the site's reviews), as the review form's upload puts it.
+			string soap = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header><Authentication xmlns=\"http://dorriria.com/VerticalPlatform/Media/Services/\"><Token>local-media-token</Token></Authentication></soap:Header>" +
+				"<soap:Body><UploadImageToContentFolder xmlns=\"http://dorriria.com/VerticalPlatform/Media/Services/\"><siteCode>pv10</siteCode><contentTypeId>4</contentTypeId><contentId>" + review + "</contentId><fileName>cells.png</fileName><fileContent>AAEC</fileContent></UploadImageToContentFolder></soap:Body></soap:Envelope>";
+			Assert.Equal(HttpStatusCode.OK, new HttpClient().PostAsync(_program.MediaUrl, new StringContent(soap, System.Text.Encoding.UTF8, "text/xml")).Result.StatusCode);
+			string list = _program.Body("/reviews-rv10?pid=" + product, Host);
+			string image = _program.MediaUrl + "pv10/4/" + review + "/cells.png";
+			Assert.Contains("<span itemprop=\"name\" class=\"reviewTitle\"><a id=\"" + review + "\" href title=\"Sharp optics\">Sharp optics</a></span>", list);
+			Assert.Contains("<meta itemprop=\"ratingValue\" content=\"4\" /><meta itemprop=\"reviewCount\" content=\"1\" />", list);
+			Assert.Contains("<span itemprop=\"author\" class=\"reviewAuthor\">Ann </span><span itemprop=\"description\" class=\"reviewSynopsis\">Crisp at every magnification.</span>", list);
+			Assert.Contains("<img alt=\"Sharp optics\" title=\"Sharp optics\" src=\"" + image + "\" class=\"reviewImage\" />", list);
+			string gallery = _program.Body("/review-detail-rv10?aid=" + review, Host);
+			Assert.Contains("<img itemprop=\"image\" src=\"" + image + "\" class=\"oneImage\" />", gallery);
 		}
 	}
 }

@@ -23,6 +23,8 @@ namespace ObmeMex.Tests
 		public string Database { get; }
 		public string BaseUrl { get; }
 		public string LogFile { get; }
+		/// <summary>The media server stand-in's URL (stubs/media), set for the run so tests can put files on it.</summary>
+		public string MediaUrl { get; }
 		private readonly Process _process;
 		private readonly HttpClient _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { Timeout = TimeSpan.FromMinutes(3) };
 
@@ -34,6 +36,10 @@ namespace ObmeMex.Tests
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
+			listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			MediaUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+			listener.Stop();
 			BaseUrl = "http://127.0.0.1:" + port;
 			LogFile = Path.ChangeExtension(Database, ".log");
 
@@ -41,6 +47,7 @@ namespace ObmeMex.Tests
 			var info = new ProcessStartInfo("setsid", "./start") { WorkingDirectory = Root, UseShellExecute = false };
 			info.EnvironmentVariables["PORT"] = port.ToString();
 			info.EnvironmentVariables["OBMEMEX_DB"] = Database;
+			info.EnvironmentVariables["VpMediaServiceUrl"] = MediaUrl;
 			_process = Process.Start(info);
 
 			try

@@ -334,7 +334,7 @@ namespace ObmeMex.Modules.Reviews
                 vPMediaServices.AuthenticationValue.Token = ConfigurationManager.AppSettings["MediaSiteAuthToken"];
                 using (VpMediaService vpMediaService = vPMediaServices)
                 {
-                    defaultImage = vpMediaService.GetContentImageList(SiteContext.Current.Site.Code, (int)ContentType.Article, review.Id,
+                    defaultImage = vpMediaService.GetContentImageList(SiteContext.Current.Site.Code, 4, review.Id,
                         SiteContext.Current.Site.MediaUrl).FirstOrDefault(); 
                 }
                 reviewImageUrl = _mediaService.GetContentImage(SiteContext.Current.Site, ContentType.Article, review.ThumbnailImageCode, imageSize);
