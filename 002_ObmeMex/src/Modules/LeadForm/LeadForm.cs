@@ -26,6 +26,7 @@ using System.Globalization;
 using System.IO;
 using Action = VerticalPlatform.Core.Data.Entities.Action;
 using Panel = VerticalPlatform.UI.Forms.Core.Panel;
+using Form = VerticalPlatform.UI.Forms.Core.Form;
 using Field = VerticalPlatform.Core.Data.Entities.Field;
 using FormField = VerticalPlatform.UI.Forms.Core.Field;
 
