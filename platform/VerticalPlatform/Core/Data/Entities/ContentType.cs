@@ -58,7 +58,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Model = 1091,
 		Home = 2,
 		Review = 503,
-		Products = 4,
-		Vendors = 5,
+		Products = 1092,
+		Vendors = 1093,
 	}
 }
