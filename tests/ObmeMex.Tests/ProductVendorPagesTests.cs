@@ -262,8 +262,8 @@ namespace ObmeMex.Tests
 			_program.Sql("UPDATE ReviewType SET Enabled = 0 WHERE Title = 'Hidden type'");
 			// Page 1: title (required), rating, product, e-mail and first name; page 2: summary and image.
 			var fields = new[] { new { Text = "Title", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Rating", Type = FieldType.TextBox, Predefined = (int?)null },
-				new { Text = "Product", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Email", Type = FieldType.TextBox, Predefined = (int?)PredefinedFieldType.Email },
-				new { Text = "Name", Type = FieldType.TextBox, Predefined = (int?)PredefinedFieldType.FirstName }, new { Text = "Next", Type = FieldType.Button, Predefined = (int?)9 },
+				new { Text = "Product", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Email", Type = FieldType.TextBox, Predefined = (int?)VerticalPlatform.Core.Constants.PredefinedFieldType.Email },
+				new { Text = "Name", Type = FieldType.TextBox, Predefined = (int?)VerticalPlatform.Core.Constants.PredefinedFieldType.FirstName }, new { Text = "Next", Type = FieldType.Button, Predefined = (int?)9 },
 				new { Text = "Summary", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Send", Type = FieldType.Button, Predefined = (int?)9 } };
 			int[] ids = fields.Select(f => _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (@t, @x, @p)", "@t", (int)f.Type, "@x", f.Text, "@p", f.Predefined)).ToArray();
 			System.Func<int, int, string> json = (from, to) => string.Join(",", Enumerable.Range(from, to - from).Select(i => "{\"Type\":\"Field\",\"Id\":" + ids[i] + ",\"FieldType\":" + (int)fields[i].Type +

@@ -10,6 +10,7 @@ namespace ObmeMex.Modules.Reviews
     using System.Web.UI;
     using System.Web.UI.WebControls;
 
+    using VerticalPlatform.Core.Constants;
     using VerticalPlatform.Core.Data;
     using VerticalPlatform.Core.Data.CompositeEntities;
     using VerticalPlatform.Core.Data.Collections;

@@ -15,6 +15,7 @@ namespace VerticalPlatform.Core.Constants
 		Zip = 14,
 		PhoneNumber = 15,
 		Company = 16,
+		Organization = 16,
 		Password = 18,
 		PhoneNumberExtension = 19,
 	}
