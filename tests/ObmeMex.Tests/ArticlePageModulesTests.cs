@@ -317,6 +317,69 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void ArticleDetailShowsThePagesSectionsWithTheirPartsAndASecondaryInstanceItsChosenSection()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Feature a11')");
+			foreach (var parameter in new[] { ParameterType.RateArticle, ParameterType.EnableToolsOnArticleDetails, ParameterType.AddCommentToArticle, ParameterType.IsCommentAddedInline })
+				_program.Sql("INSERT INTO ArticleTypeParameter (ArticleTypeId, ParameterType, Value) VALUES (@t, @p, 'True')", "@t", type, "@p", (int)parameter);
+			int primary = AddModulePage("/a11-detail", "Article/ArticleDetail", "IsPrimaryArticleDetailModule", "True");
+			int page = Convert.ToInt32(_program.Scalar("SELECT PageId FROM ModuleInstance WHERE Id = @m", "@m", primary));
+			int side = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) SELECT PageId, ModuleDefinitionId, 'RightPane' FROM ModuleInstance WHERE Id = @m", "@m", primary);
+			_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, 'IsPrimaryArticleDetailModule', 'False'), (@m, 'ArticleDetailAssociatedSections', '9')", "@m", side);
+			int article = _program.Sql("INSERT INTO Article (SiteId, TypeId, Title, SubTitle, Summary, DatePublished) VALUES (@s, @t, 'Detail a11', 'Sub a11', 'About a11', '2026-05-04')", "@s", _siteId, "@t", type);
+			int author = _program.Sql("INSERT INTO Author (SiteId, FirstName, LastName) VALUES (@s, 'Ann', 'Writer')", "@s", _siteId);
+			_program.Sql("INSERT INTO ArticleAuthor (ArticleId, AuthorId) VALUES (@a, @au)", "@a", article, "@au", author);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, 'Featured kit a11', 1)", "@s", _siteId);
+			Link(article, ContentType.Product, product);
+			FixedUrl(ContentType.Product, product, "/featured-kit-a11");
+			int file = _program.Sql("INSERT INTO File (SiteId, FileName) VALUES (@s, 'a11sheet.pdf')", "@s", _siteId);
+			Link(product, ContentType.Media, file, ContentType.Product);
+			_program.Sql("INSERT INTO ContentToContentSetting (ContentToContentId, SettingName, SettingValue) VALUES (@l, 'IsRequiredToSubmitLeadToDownload', 'False')",
+				"@l", Link(product, ContentType.RevenueLine, 1, ContentType.Product));
+			int intro = Section(article, "Intro a11", 7, 1, "<p>Intro text a11</p>");
+			Section(article, null, null, 1, null, ResourceType.ArticleTools, "IsShowPrint", "True");
+			Section(article, "Kits a11", null, 1, null, ResourceType.RelatedProducts);
+			Section(article, "Sheets a11", null, 1, null, ResourceType.LeadForm, "ContentIds", product.ToString());
+			Section(article, "Gallery a11", null, 1, null, ResourceType.MultimediaGallery, "ProductId", product.ToString(), "CustomCss", "galleryA11");
+			Section(article, "Side a11", 9, 1, "<p>Side text a11</p>");
+			Section(article, "Page two a11", null, 2, "<p>Second page a11</p>");
+			_program.Sql("INSERT INTO ArticleRating (ArticleId, Rating) VALUES (@a, 4), (@a, 4)", "@a", article);
+			_program.Sql("INSERT INTO ArticleComment (ArticleId, Nickname, Comment, Enabled, Created) VALUES (@a, 'Eve', 'Nice a11', 1, '2026-05-05T10:00:00')", "@a", article);
+			string sheet = ProgramFixture.WebFile("Media/a11/Documents/a11sheet.pdf", "%PDF a11");
+			try
+			{
+				string body = Body("/a11-detail?aid=" + article);
+				Assert.Matches("<title>\\s*Detail a11\\s*</title>", body);
+				Assert.Contains("class=\"articleModule subtitle\">Sub a11</span>", body);
+				Assert.Contains("<div id=\"section" + intro + "\" class=\"section\"><h2 class=\"sectionTitle\">Intro a11</h2><div class=\"resource\"><p>Intro text a11</p></div></div>", body);
+				Assert.Contains("<ul class=\"relatedProducts\"><li><a href=\"/featured-kit-a11\">Featured kit a11</a></li></ul>", body);
+				Assert.Contains("<a class=\"pdf_icon\" href=\"/Media/a11/Documents/a11sheet.pdf\" target=\"_blank\">a11sheet.pdf</a>", body);
+				Assert.Contains("<div class=\"galleryA11\">", body);
+				Assert.Matches("<li id=\"[^\"]*liPrintButton\" class=\"print\">", body);
+				Assert.DoesNotContain("liEmailButton", body);
+				Assert.Contains("4^true^/WebServices/AjaxService.asmx/UpdateArticleRating^" + article + "^0^127.0.0.1^0", body);
+				Assert.Contains("<span class=\"name\">Eve</span>", body);
+				Assert.Contains("txtCmtComment", body);
+				Assert.Contains("<meta itemprop=\"author\" content=\"Ann Writer\" />", body);
+				Assert.Contains("adpi=2", body);
+				Assert.DoesNotContain("Second page a11", body);
+				string right = body.Substring(body.IndexOf("rightPane"));
+				Assert.Contains("Side text a11", right);
+				Assert.DoesNotContain("Intro text a11", right);
+				Assert.Equal(1, Regex.Matches(body, "Side text a11").Count);
+				Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentTypeId = @t AND ContentId = @a AND PageId = @p", "@t", (int)ContentType.Article, "@a", article, "@p", page));
+
+				string second = Body("/a11-detail?aid=" + article + "&adpi=2");
+				Assert.Contains("Second page a11", second);
+				Assert.DoesNotContain("Intro text a11", second);
+			}
+			finally
+			{
+				ProgramFixture.Remove(sheet);
+			}
+		}
+
+		[Fact]
 		public void CitationsListsTheProductsRecentCitationsOnePageAtATime()
 		{
 			int module = AddModulePage("/a11-citations", "Citations/Citations", "CitationsPageSize", "1", "CitationsSortBy", "PublishedDate", "CitationsSortOrder", "desc");
