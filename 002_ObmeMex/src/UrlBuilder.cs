@@ -843,6 +843,11 @@ namespace ObmeMex
         /// <param name="groupIndex"></param>
         /// <param name="segmentIndex"></param>
         /// <returns></returns>
+        internal static string GetGuidedBrowseUrl(string browseCategoryPage, int guidedBrowseId, int categoryId, string mainIndexSelection)
+        {
+            return GetGuidedBrowseUrl(browseCategoryPage, guidedBrowseId, categoryId, mainIndexSelection, null, null, null);
+        }
+
         internal static string GetGuidedBrowseUrl(string browseCategoryPage, int guidedBrowseId, int categoryId, string mainIndexSelection, int? groupIndex, int? segmentIndex, string searchOptionIds)
         {
             // A null index becomes an empty string rather than being left out, so the helper

@@ -509,7 +509,9 @@ CREATE TABLE GuidedBrowseSearchGroup (
   NavigationLevel INTEGER NOT NULL DEFAULT 1,
   IncludeAllOptions INTEGER NOT NULL DEFAULT 1,
   Enabled INTEGER NOT NULL DEFAULT 1,
-  SortOrder INTEGER NOT NULL DEFAULT 0
+  SortOrder INTEGER NOT NULL DEFAULT 0,
+  Name TEXT,
+  Description TEXT
 );
 
 CREATE TABLE GuidedBrowseSearchGroupSearchOption (
@@ -926,7 +928,7 @@ CREATE TABLE ContentParameter (
   Id INTEGER PRIMARY KEY,
   ContentType INTEGER NOT NULL,
   ContentId INTEGER NOT NULL,
-  ContentParameterName TEXT NOT NULL,
+  ContentParameterType TEXT NOT NULL,
   ContentParameterValue TEXT
 );
 
@@ -1085,4 +1087,16 @@ CREATE TABLE Form (
   ContentType INTEGER NOT NULL,
   ContentId INTEGER NOT NULL,
   Definition TEXT
+);
+
+-- A browse of a category's products by its search groups' options (StartingMethod: GuidedBrowseStartingMethod enum number).
+CREATE TABLE GuidedBrowse (
+  Id INTEGER PRIMARY KEY,
+  CategoryId INTEGER NOT NULL,
+  Name TEXT,
+  StartingMethod INTEGER NOT NULL DEFAULT 1,
+  PageSize INTEGER NOT NULL DEFAULT 0,
+  Prefix TEXT,
+  Suffix TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );

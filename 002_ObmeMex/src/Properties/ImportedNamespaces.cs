@@ -177,3 +177,27 @@ namespace VerticalPlatform.Core.Databases
 namespace ObmeMex.Modules.Forms
 {
 }
+namespace MelraDex.Web.Services.Common
+{
+}
+namespace VerticalPlatform.Core.Business
+{
+}
+namespace VerticalPlatform.Core.Context
+{
+}
+namespace VerticalPlatform.Core.Data.Parameters
+{
+}
+namespace VerticalPlatform.Core.Processing
+{
+}
+namespace VerticalPlatform.Core.Processing.EntityActions
+{
+}
+namespace VerticalPlatform.Core.Processing.FormSubmit
+{
+}
+namespace VerticalPlatform.Core.Processing.Search
+{
+}

@@ -5,6 +5,14 @@ namespace MelraDex.Web
 	/// <summary>Thrown when a page's content is missing; TransferPageUrl names the page to show instead.</summary>
 	public class PageNotFoundException : HttpException
 	{
+		public PageNotFoundException()
+		{
+		}
+
+		public PageNotFoundException(int httpCode, string message, int hr) : base(httpCode, message, hr)
+		{
+		}
+
 		public string TransferPageUrl { get; set; }
 	}
 }

@@ -8,5 +8,11 @@ namespace MelraDex.Web
 		{
 			return "Showing $context.CurrentPageProductCount of $context.FilteredProductCount $context.CategoryDescriptionPlural from $context.VendorCount companies.";
 		}
+
+		/// <summary>The guided browse title; "context" is a GuidedBrowseDetail.</summary>
+		public static string GetGuidedBrowseModuleTitleScript()
+		{
+			return "$context.Category.Name - $context.GuidedBrowse.Name";
+		}
 	}
 }

@@ -7,22 +7,23 @@ using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Diagnostics;
-using MelraDex.Core;
-using MelraDex.Core.Helpers;
-using MelraDex.Core.Services;
-using MelraDex.Core.Data.CompositeEntities;
-using MelraDex.Core.Data.Collections;
-using MelraDex.Core.Data.Entities;
-using MelraDex.Core.Data.Entities.Parameters;
-using MelraDex.Core.Web.Dto.GuidedBrowser;
-using MelraDex.Core.Templating;
+using VerticalPlatform.Core;
+using VerticalPlatform.Core.Helpers;
+using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.Entities;
+using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
+using VerticalPlatform.Core.Data.Entities.Parameters;
+using VerticalPlatform.Core.Web.Dto.GuidedBrowser;
+using VerticalPlatform.Core.Templating;
 using MelraDex.Web;
 using ObmeMex.BreadCrumb;
 using MelraDex.Web.Providers;
 using MelraDex.Web.UI;
 using MelraDex.Web.Services.Common;
 using MelraDex.Web.Services;
-using MelraDex.Extensibility;
+using VerticalPlatform.Extensibility;
 
 namespace ObmeMex.Modules.GuidedBrowse
 {

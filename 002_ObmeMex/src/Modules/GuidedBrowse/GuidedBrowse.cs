@@ -30,6 +30,8 @@ using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
 
 namespace ObmeMex.Modules.GuidedBrowse
 {
+    using Page = VerticalPlatform.Core.Data.Entities.Page;
+
     public class GuidedBrowse : MelraDex.Web.UI.ModuleBase, IBreadcrumbProvider, IContentMetadataProvider
     {
         private SiteService _siteService = ServiceFactory.CreateService<SiteService>();

@@ -308,7 +308,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 
             // The current category is used as the browse target, even when it came from a
             // redirection parameter.
-            return UrlBuilder.GetGuidedBrowseUrl(GenerateNavigateUrl(ContentType.Categories, page.Id), guidedBrowseId, _category.Id, mainIndexSelection);
+            return UrlBuilder.GetGuidedBrowseUrl(GenerateNavigateUrl(ContentType.Page, page.Id), guidedBrowseId, _category.Id, mainIndexSelection);
         }
 
         private string GetGuidedBrowseUrlFromSearchOptionListLinks(int guidedBrowseId, int searchOptionId)
@@ -320,7 +320,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 
                 searchOptionIds.Add(searchOptionId);
 
-                FixedUrl fixedUrl = _fixedUrlService.GetFixedUrl(ContentType.SearchOptions, _category.Id);
+                FixedUrl fixedUrl = _fixedUrlService.GetFixedUrl(ContentType.Category, _category.Id);
 
                 // Path shape: /pfu/{fixedUrlId}/soids/{selected ids}/{category name without
                 // special characters}/{option names}.
@@ -331,7 +331,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             var page = ServiceFactory.CreateService<SiteService>().GetPage(SiteId, "BrowseCategory");
             // Passes "all" as the main index selection and zeros for the two numeric arguments, so
             // only the single option id narrows the browse.
-            return UrlBuilder.GetGuidedBrowseUrl(GenerateNavigateUrl(ContentType.Categories, page.Id), guidedBrowseId, _category.Id, GuidedBrowseConstants.AllCharactorsText, 0, 0, searchOptionId.ToString(CultureInfo.InvariantCulture));
+            return UrlBuilder.GetGuidedBrowseUrl(GenerateNavigateUrl(ContentType.Page, page.Id), guidedBrowseId, _category.Id, GuidedBrowseConstants.AllCharactorsText, 0, 0, searchOptionId.ToString(CultureInfo.InvariantCulture));
         }
 
         private string GetAnchorTagCss(string tagLabel, int guidedBrowseId)

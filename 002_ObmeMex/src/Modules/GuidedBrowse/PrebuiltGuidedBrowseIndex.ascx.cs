@@ -27,7 +27,7 @@ using VerticalPlatform.Core.Helpers;
 
 namespace ObmeMex.Modules.GuidedBrowse
 {
-    using GuidedBrowse = VerticalPlatform.Core.Data.Entities.GuidedBrowse;
+    using GuidedBrowseEntity = VerticalPlatform.Core.Data.Entities.GuidedBrowse;
     using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
 
     #region PrebuiltGuidedBrowseIndex
@@ -194,7 +194,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                         guidedBrowseCollection.AddRange(
                             _searchCategoryService.GetGuidedBrowsesByCategoryId(_category.Id)
                                 .Where(x => x.Enabled && x.Prebuilt));
-                        foreach (GuidedBrowse guidedBrowse in guidedBrowseCollection)
+                        foreach (GuidedBrowseEntity guidedBrowse in guidedBrowseCollection)
                         {
                             // check if guided browse search group exists. if it does,
                             // then render links
@@ -223,7 +223,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         /// <summary>
         /// Render guided browse links
         /// </summary>
-        private void RenderGuidedBrowsePageLinks(GuidedBrowse guidedBrowse, HtmlTextWriter htmlWriter)
+        private void RenderGuidedBrowsePageLinks(GuidedBrowseEntity guidedBrowse, HtmlTextWriter htmlWriter)
         {
             GuidedBrowseSearchGroupCollection guidedBrowseSearchGroupCollection =
                 new GuidedBrowseSearchGroupCollection();
@@ -254,7 +254,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         /// </summary>
         /// <param name="guidedBrowse">The guided browse.</param>
         /// <param name="htmlWriter">The HTML writer.</param>
-        private void RenderHeading(GuidedBrowse guidedBrowse, HtmlTextWriter htmlWriter)
+        private void RenderHeading(GuidedBrowseEntity guidedBrowse, HtmlTextWriter htmlWriter)
         {
             htmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, "guided_browse_index_heading");
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.H3);
@@ -268,7 +268,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         /// </summary>
         /// <param name="guidedBrowse">The guided browse.</param>
         /// <param name="htmlWriter">The HTML writer.</param>
-        private void RenderAlphabeticalIndexLinks(GuidedBrowse guidedBrowse, HtmlTextWriter htmlWriter)
+        private void RenderAlphabeticalIndexLinks(GuidedBrowseEntity guidedBrowse, HtmlTextWriter htmlWriter)
         {
             // Distinct start characters sorted with the default string comparer; "#" is pulled out
             // below so it always follows "All" regardless of where it sorts.
@@ -336,7 +336,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         /// </summary>
         /// <param name="guidedBrowse">The guided browse.</param>
         /// <param name="htmlWriter">The HTML writer.</param>
-        private void RenderSearchOptionListLinks(GuidedBrowse guidedBrowse, HtmlTextWriter htmlWriter)
+        private void RenderSearchOptionListLinks(GuidedBrowseEntity guidedBrowse, HtmlTextWriter htmlWriter)
         {
             GuidedBrowseSearchGroupCollection guidedBrowseSearchGroupCollection =
                 new GuidedBrowseSearchGroupCollection();

@@ -97,5 +97,11 @@ namespace VerticalPlatform.Core.Helpers
 		{
 			return FormatUrl(text).Trim('-').ToLowerInvariant();
 		}
+
+		/// <summary>The text with whitespace and the given characters trimmed from both ends.</summary>
+		public static string RemoveLeadingAndTrailingWhitespaces(string text, params char[] characters)
+		{
+			return (text ?? string.Empty).Trim(characters.Concat(new[] { ' ', '\t', '\r', '\n' }).ToArray());
+		}
 	}
 }

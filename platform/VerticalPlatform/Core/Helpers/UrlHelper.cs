@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Collections.Generic;
 using System.Text;
 using System;
 
@@ -38,6 +40,25 @@ namespace VerticalPlatform.Core.Helpers
 		{
 			Uri uri;
 			return Uri.TryCreate(url, UriKind.Absolute, out uri) && (System.Web.HttpContext.Current == null || !string.Equals(uri.Host, System.Web.HttpContext.Current.Request.Url.Host, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>The selected option ids of a product-filter URL segment ("1,2").</summary>
+		public static string GenerateSelectedOptionsString(List<int> searchOptionIds)
+		{
+			return string.Join(",", searchOptionIds);
+		}
+
+		/// <summary>The options' names as a URL segment ("red-rabbit").</summary>
+		public static string GenerateSelectedOptionNamesString(List<int> searchOptionIds)
+		{
+			var service = new VerticalPlatform.Core.Services.SearchCategoryService();
+			return string.Join("-", searchOptionIds.Select(id => service.GetSearchOption(id)).Where(o => o != null).Select(o => RemoveSpecialCharacters(o.Name)));
+		}
+
+		/// <summary>The text as a URL segment: runs of other characters than letters and digits become "-", lower case.</summary>
+		public static string RemoveSpecialCharacters(string text)
+		{
+			return StringHelper.FormatParameterizedUrlNames(text ?? string.Empty);
 		}
 	}
 }

@@ -124,7 +124,7 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>The items' ("1,2") parameters of the name.</summary>
 		public ContentParameterCollection GetContentParametersByContentTypeParameterTypeContentIds(ContentType contentType, string parameterName, string contentIds)
 		{
-			return Db.QueryInto<ContentParameterCollection, ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentParameterName = @name " +
+			return Db.QueryInto<ContentParameterCollection, ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentParameterType = @name " +
 				"AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id", "@type", contentType, "@name", parameterName, "@ids", contentIds);
 		}
 
@@ -175,7 +175,7 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>The named parameter of a content item; null when it has none.</summary>
 		public ContentParameter GetContentParameterByContentIdParameterType(ContentType contentType, int contentId, string parameterName)
 		{
-			return Db.Single<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentId = @id AND ContentParameterName = @name", "@type", contentType, "@id", contentId, "@name", parameterName);
+			return Db.Single<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentType = @type AND ContentId = @id AND ContentParameterType = @name", "@type", contentType, "@id", contentId, "@name", parameterName);
 		}
 
 		/// <summary>As GetContentToContentCollection(associatedContentType, contentType, contentIds), on the site.</summary>

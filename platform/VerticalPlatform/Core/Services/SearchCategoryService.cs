@@ -1,3 +1,5 @@
+using VerticalPlatform.Core.Data.CompositeEntities;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using VerticalPlatform.Core.Data;
@@ -167,6 +169,127 @@ namespace VerticalPlatform.Core.Services
 			}
 
 			return title;
+		}
+
+		/// <summary>The guided browse with its category, its enabled search groups (in order) and its "GuidedBrowse." parameters;
+		/// GuidedBrowse is null when there is no such browse.</summary>
+		public GuidedBrowseInformation GetGuidedBrowseInformationById(int guidedBrowseId)
+		{
+			var information = new GuidedBrowseInformation { GuidedBrowse = Db.Single<GuidedBrowse>("SELECT * FROM GuidedBrowse WHERE Id = @id", "@id", guidedBrowseId) };
+			if (information.GuidedBrowse != null)
+			{
+				information.Category = Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", information.GuidedBrowse.CategoryId);
+				information.GuidedBrowseSearchGroups.AddRange(GetGuidedBrowseSearchGroupsByGuidedBrowseId(guidedBrowseId, GuidedBrowseType.Show).Where(g => g.Enabled).Select(g => new GuidedBrowseSearchGroupInformation { GuidedBrowseSearchGroup = g }));
+				information.ContentParameters.AddRange(Db.Query<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentId = @id AND ContentParameterType LIKE 'GuidedBrowse.%' ORDER BY Id", "@id", guidedBrowseId));
+			}
+
+			return information;
+		}
+
+		/// <summary>As GetGuidedBrowseInformationById; GuidedBrowse is null also when the browse is disabled.</summary>
+		public GuidedBrowseInformation GetEnabledGuidedBrowseInformationById(int guidedBrowseId)
+		{
+			GuidedBrowseInformation information = GetGuidedBrowseInformationById(guidedBrowseId);
+			return information.GuidedBrowse != null && information.GuidedBrowse.Enabled ? information : new GuidedBrowseInformation();
+		}
+
+		/// <summary>Whether the category has an enabled guided browse.</summary>
+		public bool IsBrowsableCategory(int categoryId)
+		{
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM GuidedBrowse WHERE CategoryId = @id AND Enabled = 1", "@id", categoryId)) > 0;
+		}
+
+		public GuidedBrowseCollection GetGuidedBrowsesByCategoryId(int categoryId)
+		{
+			return Db.QueryInto<GuidedBrowseCollection, GuidedBrowse>("SELECT * FROM GuidedBrowse WHERE CategoryId = @id ORDER BY Id", "@id", categoryId);
+		}
+
+		/// <summary>The enabled options of the group that enabled products of the category carry (with the selected option too, when one is given), by name.</summary>
+		private static List<SearchOption> GetCategoryGroupOptions(int categoryId, int searchGroupId, int selectedOptionId)
+		{
+			return Db.Query<SearchOption>("SELECT DISTINCT o.* FROM SearchOption o JOIN ProductSearchOption ps ON ps.SearchOptionId = o.Id JOIN ProductCategoryLink l ON l.ProductId = ps.ProductId JOIN Product p ON p.Id = ps.ProductId " +
+				"WHERE l.CategoryId = @cat AND p.Enabled = 1 AND o.Enabled = 1 AND o.SearchGroupId = @group AND (@selected <= 0 OR ps.ProductId IN (SELECT ProductId FROM ProductSearchOption WHERE SearchOptionId = @selected)) ORDER BY o.Name, o.Id",
+				"@cat", categoryId, "@group", searchGroupId, "@selected", selectedOptionId);
+		}
+
+		/// <summary>The options of an index selection: "all", "num" (names not starting with a letter) or one letter.</summary>
+		private List<SearchOption> GetIndexedOptions(int categoryId, string indexSelection, GuidedBrowseSearchGroup guidedBrowseSearchGroup, int selectedOptionId)
+		{
+			return OfGroup(guidedBrowseSearchGroup, GetCategoryGroupOptions(categoryId, guidedBrowseSearchGroup.SearchGroupId, selectedOptionId)).Where(o =>
+				indexSelection == "all" || (indexSelection == "num" ? !char.IsLetter((o.Name ?? " ")[0]) : (o.Name ?? string.Empty).StartsWith(indexSelection ?? string.Empty, StringComparison.OrdinalIgnoreCase))).ToList();
+		}
+
+		/// <summary>The options, or only those linked to the browse group when it does not include all of its search group's options.</summary>
+		private IEnumerable<SearchOption> OfGroup(GuidedBrowseSearchGroup guidedBrowseSearchGroup, IEnumerable<SearchOption> options)
+		{
+			if (guidedBrowseSearchGroup.IncludeAllOptions)
+			{
+				return options;
+			}
+
+			var linked = new HashSet<int>(GetGuidedBrowseSearchGroupSearchOptionsByGuidedBrowseSearchGroupId(guidedBrowseSearchGroup.Id).Select(o => o.SearchOptionId));
+			return options.Where(o => linked.Contains(o.Id));
+		}
+
+		private static List<List<SearchOption>> Pages(List<SearchOption> options, int pageSize)
+		{
+			int size = pageSize > 0 ? pageSize : Math.Max(options.Count, 1);
+			return Enumerable.Range(0, (options.Count + size - 1) / size).Select(i => options.Skip(i * size).Take(size).ToList()).ToList();
+		}
+
+		/// <summary>The pages (of pageSize options, by name) of the group's options for the index selection, each with its first and last option.</summary>
+		public BrowseSearchOptionInformationCollection GetBrowseSearchInformation(int categoryId, int pageSize, string indexSelection, GuidedBrowseSearchGroup guidedBrowseSearchGroup, int selectedOptionId, bool considerShowInMatrixSetting)
+		{
+			var collection = new BrowseSearchOptionInformationCollection();
+			List<List<SearchOption>> pages = Pages(GetIndexedOptions(categoryId, indexSelection, guidedBrowseSearchGroup, selectedOptionId), pageSize);
+			for (int i = 0; i < pages.Count; i++)
+			{
+				collection.Add(new BrowseSearchOptionInformation { PageIndex = i, SelectedBrowseIndex = indexSelection, BeginSearchOption = pages[i][0], EndSearchOption = pages[i][pages[i].Count - 1] });
+			}
+
+			return collection;
+		}
+
+		/// <summary>The options of one page of GetBrowseSearchInformation.</summary>
+		public SearchOptionCollection GetSearchOptionsSegment(int categoryId, int pageSize, string indexSelection, int pageIndex, GuidedBrowseSearchGroup guidedBrowseSearchGroup, int selectedOptionId, bool considerShowInMatrixSetting)
+		{
+			var options = new SearchOptionCollection();
+			List<List<SearchOption>> pages = Pages(GetIndexedOptions(categoryId, indexSelection, guidedBrowseSearchGroup, selectedOptionId), pageSize);
+			if (pageIndex >= 0 && pageIndex < pages.Count)
+			{
+				options.AddRange(pages[pageIndex]);
+			}
+
+			return options;
+		}
+
+		/// <summary>The primary options ("1,2") that an enabled product of the category carries together with all the secondary options ("3,4"), by name.</summary>
+		public SearchOptionCollection GetSecondarySearchOptionsFilteredByPrimaryOptions(int categoryId, string primaryOptionIds, string secondaryOptionIds, bool considerShowInMatrixSetting)
+		{
+			int secondaryCount = (secondaryOptionIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Distinct().Count();
+			return Db.QueryInto<SearchOptionCollection, SearchOption>("SELECT DISTINCT o.* FROM SearchOption o JOIN ProductSearchOption ps ON ps.SearchOptionId = o.Id JOIN ProductCategoryLink l ON l.ProductId = ps.ProductId JOIN Product p ON p.Id = ps.ProductId " +
+				"WHERE l.CategoryId = @cat AND p.Enabled = 1 AND ',' || @primary || ',' LIKE '%,' || o.Id || ',%' " +
+				"AND (SELECT COUNT(DISTINCT s.SearchOptionId) FROM ProductSearchOption s WHERE s.ProductId = p.Id AND ',' || @secondary || ',' LIKE '%,' || s.SearchOptionId || ',%') = @count ORDER BY o.Name, o.Id",
+				"@cat", categoryId, "@primary", primaryOptionIds ?? string.Empty, "@secondary", secondaryOptionIds ?? string.Empty, "@count", secondaryCount);
+		}
+
+		/// <summary>The options of the browse group that enabled products of the browse's category carry.</summary>
+		public SearchOptionCollection GetGuidedBrowseOptions(GuidedBrowseSearchGroup guidedBrowseSearchGroup)
+		{
+			var options = new SearchOptionCollection();
+			object categoryId = Db.Scalar("SELECT CategoryId FROM GuidedBrowse WHERE Id = @id", "@id", guidedBrowseSearchGroup.GuidedBrowseId);
+			if (categoryId != null)
+			{
+				options.AddRange(OfGroup(guidedBrowseSearchGroup, GetCategoryGroupOptions(Convert.ToInt32(categoryId), guidedBrowseSearchGroup.SearchGroupId, 0)));
+			}
+
+			return options;
+		}
+
+		/// <summary>A result link's title: the options' names, then the category's name.</summary>
+		public string BuildGuidedBrowseLinkTitle(GuidedBrowseInformation guidedBrowseInformation, SearchOptionCollection searchOptions)
+		{
+			return string.Join(" ", searchOptions.Where(o => o != null).Select(o => o.Name).Concat(new[] { guidedBrowseInformation.Category == null ? null : guidedBrowseInformation.Category.Name }).Where(n => !string.IsNullOrEmpty(n)));
 		}
 	}
 }

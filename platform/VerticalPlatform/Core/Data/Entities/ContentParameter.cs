@@ -6,7 +6,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int Id { get; set; }
 		public ContentType ContentType { get; set; }
 		public int ContentId { get; set; }
-		public string ContentParameterName { get; set; }
+		public string ContentParameterType { get; set; }
 		public string ContentParameterValue { get; set; }
 	}
 }

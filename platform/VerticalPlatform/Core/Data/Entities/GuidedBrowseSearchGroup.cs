@@ -11,5 +11,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		public NavigationLevel NavigationLevel { get; set; }
 		public bool IncludeAllOptions { get; set; }
 		public bool Enabled { get; set; }
+		public string Name { get; set; }
+		public string Description { get; set; }
+		public int SortOrder { get; set; }
 	}
 }

@@ -245,5 +245,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		APIAndURLPassingEnabled = 711,
 		LeadApiUrl = 712,
 		RealTimeLeads = 713,
+		SiteGuidedBrowseModuleTitleScript = 1294,
+		RedirectionCriteriaGuidedBrowse = 1295,
 	}
 }

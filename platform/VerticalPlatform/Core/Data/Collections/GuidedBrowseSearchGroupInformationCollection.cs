@@ -1,0 +1,9 @@
+using VerticalPlatform.Core.Data.CompositeEntities;
+using VerticalPlatform.Core.Data.Entities;
+
+namespace VerticalPlatform.Core.Data.Collections
+{
+	public class GuidedBrowseSearchGroupInformationCollection : VerticalPlatform.Core.Collections.Collection<GuidedBrowseSearchGroupInformation>
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace VerticalPlatform.Core.Data.CompositeEntities
+{
+	public class FixedGuidedBrowseInformation
+	{
+	}
+}

@@ -1,0 +1,13 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>How a guided browse starts: from an A–Z index of its first group's options (All), or from one
+	/// option of its first group chosen from a list (Selected).</summary>
+	public enum GuidedBrowseStartingMethod
+	{
+		All = 1,
+		AlphabeticalIndex = 1,
+		Selected = 2,
+		SearchOptions = 2,
+		SearchGroup = 3,
+	}
+}

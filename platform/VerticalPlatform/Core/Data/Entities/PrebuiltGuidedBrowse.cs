@@ -1,0 +1,6 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	public class PrebuiltGuidedBrowse
+	{
+	}
+}

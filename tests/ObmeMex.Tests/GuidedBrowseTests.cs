@@ -1,0 +1,92 @@
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 8: the live guided browse and its index.</summary>
+	[Collection("program")]
+	public class GuidedBrowseTests
+	{
+		private const string Host = "browse.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public GuidedBrowseTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "gb8", out _siteId))
+			{
+				Page("PageNotFoundError", "/gb8-not-found", null);
+				Page("BrowseCategory", "/gb8-browse", "GuidedBrowse");
+				Page("GuidedBrowseIndex", "/gb8-index", "GuidedBrowseIndex");
+			}
+		}
+
+		private void Page(string name, string url, string module)
+		{
+			int page = _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
+			if (module == null)
+				return;
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", module, "@p", "~/Modules/GuidedBrowse/" + module + ".ascx");
+			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
+		}
+
+		/// <summary>The page's body with the writer's indentation between tags removed.</summary>
+		private string Body(string path)
+		{
+			return Regex.Replace(_program.Body(path, Host), ">\\s+|\\s+<", m => m.Value.Trim());
+		}
+
+		private int Option(int group, string name, params int[] products)
+		{
+			int option = _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name) VALUES (@g, @n)", "@g", group, "@n", name);
+			foreach (int product in products)
+				_program.Sql("INSERT INTO ProductSearchOption (ProductId, SearchOptionId) VALUES (@p, @o)", "@p", product, "@o", option);
+			return option;
+		}
+
+		[Fact]
+		public void LiveBrowseWalksFromTheIndexThroughSegmentsToResults()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Gb Antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/gb8-antibodies', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
+			int fixedUrl = (int)(long)_program.Scalar("SELECT Id FROM FixedUrl WHERE Url = '/gb8-antibodies'");
+			int[] products = new int[3];
+			for (int i = 0; i < products.Length; i++)
+			{
+				products[i] = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", "Gb product " + i);
+				_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", products[i], "@c", category);
+			}
+			int host = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Gb Host')");
+			int clonality = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Gb Clonality')");
+			int mouse = Option(host, "Mouse", products[0]);
+			int mink = Option(host, "Mink", products[1]);
+			Option(host, "Moose");
+			Option(host, "Rabbit", products[2]);
+			int mono = Option(clonality, "Monoclonal", products[0]);
+			int browse = _program.Sql("INSERT INTO GuidedBrowse (CategoryId, Name, StartingMethod, PageSize) VALUES (@c, 'Gb by host', @m, 1)", "@c", category, "@m", (int)GuidedBrowseStartingMethod.AlphabeticalIndex);
+			_program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, Name, SortOrder) VALUES (@b, @t, @h, 'Gb Host', 1), (@b, @t, @cl, 'Gb Clonality', 2)", "@b", browse, "@t", (int)GuidedBrowseType.Show, "@h", host, "@cl", clonality);
+			string browseUrl = "/gb8-browse?gbid=" + browse + "&amp;catid=" + category;
+
+			string index = Body("/gb8-index?catid=" + category);
+			Assert.Contains("<h3 class=\"guided_browse_index_heading\">Gb by host</h3>", index);
+			Assert.Contains("<a href=\"" + browseUrl + "&amp;gbmis=M\" class=\"index_letter\">M</a>", index);
+
+			string letter = Body("/gb8-browse?gbid=" + browse + "&catid=" + category + "&gbmis=M&gbspi=1");
+			string first = "<a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=0&amp;gbspi=0\" title=\"Mink \" class=\"segment\">Mink</a>";
+			string second = "<a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=0&amp;gbspi=1\" title=\"Mouse \" class=\"selected_segment\">Mouse</a>";
+			Assert.True(letter.IndexOf(first) >= 0 && letter.IndexOf(first) < letter.IndexOf(second), letter);
+			Assert.Contains("<a href=\"/pfu/" + fixedUrl + "/soids/" + mouse + "/gb-antibodies/mouse\" title=\"Mouse Gb Antibodies\" class=\"category_result\">", letter);
+			Assert.DoesNotContain("Moose", letter);
+			Assert.Contains("<a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=1&amp;gbspi=1&amp;soids=" + mono + "\" title=\"Monoclonal\" class=\"next_level_option\">", letter);
+			Assert.DoesNotContain("soids/" + mink, letter);
+
+			HttpResponseMessage missing = _program.Get("/gb8-browse?gbid=" + (browse + 1000), Host);
+			Assert.Equal(HttpStatusCode.Found, missing.StatusCode);
+			Assert.Equal("/gb8-not-found", missing.Headers.Location.OriginalString);
+		}
+	}
+}
