@@ -45,13 +45,25 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, @v)", "@s", _siteId, "@t", (int)type, "@v", value);
 		}
 
+		private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false });
+
 		/// <summary>Calls the web method with its arguments (name/value pairs) as JSON; returns the answer's "d".</summary>
 		private JToken Call(string method, params object[] arguments)
+		{
+			return CallAs(null, method, arguments);
+		}
+
+		/// <summary>As Call, for the user signed in by the sign-in cookie's value.</summary>
+		private JToken CallAs(string signIn, string method, params object[] arguments)
 		{
 			var body = new JObject();
 			for (int i = 0; i + 1 < arguments.Length; i += 2)
 				body[(string)arguments[i]] = JToken.FromObject(arguments[i + 1] ?? string.Empty);
-			HttpResponseMessage response = _program.Post("/WebServices/AjaxService.asmx/" + method, new StringContent(body.ToString(), Encoding.UTF8, "application/json"), Host);
+			var request = new HttpRequestMessage(HttpMethod.Post, _program.BaseUrl + "/WebServices/AjaxService.asmx/" + method) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
+			request.Headers.Host = Host;
+			if (signIn != null)
+				request.Headers.Add("Cookie", ".VPAUTH=" + signIn);
+			HttpResponseMessage response = Client.SendAsync(request).Result;
 			string text = response.Content.ReadAsStringAsync().Result;
 			Assert.True(response.StatusCode == HttpStatusCode.OK, method + ": " + response.StatusCode + ": " + text);
 			return JObject.Parse(text)["d"];
@@ -104,15 +116,15 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ContentPickerFindsTheSitesProductsVendorsAndCategories()
 		{
-			_program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Aj12 <b>Anti</b>-CD3', 'C-1')", "@s", _siteId);
+			_program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Aj12pick <b>Anti</b>-CD3', 'C-1')", "@s", _siteId);
 			_program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Other thing')", "@s", _siteId);
-			_program.Sql("INSERT INTO Vendor (SiteId, Name, InternalName) VALUES (@s, 'Aj12 Labs', 'Boston')", "@s", _siteId);
-			_program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12 Antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO Vendor (SiteId, Name, InternalName) VALUES (@s, 'Aj12pick Labs', 'Boston')", "@s", _siteId);
+			_program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12pick Antibodies')", "@s", _siteId);
 
-			Func<ContentType, string[]> find = type => Call("GetContentResult", "siteId", _siteId, "contentTypeId", (int)type, "searchText", "aj12")["Items"].Select(i => (string)i["Name"]).ToArray();
-			Assert.Equal(new[] { "Aj12 Anti-CD3 (C-1)" }, find(ContentType.Product));
-			Assert.Equal(new[] { "Aj12 Labs (Boston)" }, find(ContentType.Vendor));
-			Assert.Equal(new[] { "Aj12 Antibodies" }, find(ContentType.ProductCategory));
+			Func<ContentType, string[]> find = type => Call("GetContentResult", "siteId", _siteId, "contentTypeId", (int)type, "searchText", "aj12pick")["Items"].Select(i => (string)i["Name"]).ToArray();
+			Assert.Equal(new[] { "Aj12pick Anti-CD3 (C-1)" }, find(ContentType.Product));
+			Assert.Equal(new[] { "Aj12pick Labs (Boston)" }, find(ContentType.Vendor));
+			Assert.Equal(new[] { "Aj12pick Antibodies" }, find(ContentType.ProductCategory));
 		}
 
 		[Fact]
@@ -132,6 +144,126 @@ namespace ObmeMex.Tests
 			string ticket = (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-12", "siteId", _siteId);
 			Assert.False(string.IsNullOrEmpty(ticket) || ticket.Contains("open-12"), ticket);
 			Assert.Equal(string.Empty, (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-12", "siteId", _siteId + 1000));
+		}
+
+		/// <summary>Registers a user through the service (e-mail and password fields); returns the sign-in cookie's value.</summary>
+		private string SignedIn(string email)
+		{
+			int emailField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 13)");
+			int passwordField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 18)");
+			return (string)Call("RegisterPublicUser", "args", _siteId + ";" + emailField + ":" + email + ";" + passwordField + ":Pass-12")["CookieValue"];
+		}
+
+		[Fact]
+		public void UnsubscribePopupsRemoveTheSignedInUsersSubscriptionsAndKeepTheReason()
+		{
+			Assert.Contains("Are you sure you want to unsubscribe from all email subscriptions?", (string)Call("GetConfirmUnsubscribeHtml"));
+			Assert.Contains("value=\"The emails are spam and should be reported\"", (string)Call("GetUnsubscribeReasonHtml"));
+
+			string signIn = SignedIn("sub@aj12.example");
+			long user = (long)_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'sub@aj12.example'");
+			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (6, 'News')"), offers = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (6, 'Offers')");
+			foreach (int field in new[] { news, offers })
+				_program.Sql("INSERT INTO PublicUserField (PublicUserId, FieldId, FieldValue) VALUES (@u, @f, 'True')", "@u", user, "@f", field);
+
+			CallAs(signIn, "DeleteUserSubscriptions", "deleteSubscriptionFields", news + ",x");
+			Call("DeleteUserSubscriptions", "deleteSubscriptionFields", offers.ToString());
+			Assert.Equal(offers, Convert.ToInt32(_program.Scalar("SELECT group_concat(FieldId) FROM PublicUserField WHERE PublicUserId = @u", "@u", user)));
+
+			CallAs(signIn, "SaveUnsubscriptionReason", "feedback", "Too many", "fieldIds", news.ToString());
+			Call("SaveUnsubscriptionReasonForPublicUser", "feedback", "Spam", "publicUserId", user);
+			Call("SaveUnsubscriptionReasonForPublicUser", "feedback", "Nobody", "publicUserId", 999999);
+			Assert.Equal("Too many:" + news + "|Spam:", (string)_program.Scalar("SELECT group_concat(Feedback || ':' || UserFields, '|') FROM PublicUserEmailOptOut WHERE PublicUserId = @u ORDER BY Id", "@u", user));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM PublicUserEmailOptOut WHERE Feedback = 'Nobody'"));
+		}
+
+		[Fact]
+		public void EmailToFriendsLandsInThePickupFolder()
+		{
+			int article = _program.Sql("INSERT INTO Article (SiteId, Title) VALUES (@s, 'Aj12 Staining Guide')", "@s", _siteId);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Aj12 Anti-Friend')", "@s", _siteId);
+
+			Call("SendEmailToFriend", "fromEmail", "me@aj12.example", "toEmails", "f1@aj12.example", "message", "Look <here>\nline two", "name", "Meg",
+				"articleId", article.ToString(), "commentId", "0", "siteId", _siteId.ToString(), "url", "http://" + Host + "/guide");
+			string mail = SignInTests.Mail("f1@aj12.example");
+			Assert.Contains("Subject: Meg sent you Aj12 Staining Guide", mail);
+			Assert.Contains("Look &lt;here&gt;<br />line two", mail);
+			Assert.Contains("<p>Meg thought you would find this interesting.</p>", mail);
+			Assert.Contains("<a href=\"http://" + Host + "/guide\">Aj12 Staining Guide</a>", mail);
+
+			Call("SendProductToFriendViaEmail", "fromEmail", "me@aj12.example", "toEmails", "f2@aj12.example, f3@aj12.example", "message", "Try it", "name", "Meg",
+				"productId", product.ToString(), "siteId", _siteId.ToString(), "url", "http://" + Host + "/p");
+			Assert.Contains("Subject: Meg sent you Aj12 Anti-Friend", SignInTests.Mail("f2@aj12.example, f3@aj12.example"));
+
+			Call("SendContentToFriendViaEmail", "fromEmail", "me@aj12.example", "toEmails", "f4@aj12.example", "message", "Hi", "name", "Meg",
+				"contentId", article.ToString(), "contentType", ((int)ContentType.Article).ToString(), "siteId", _siteId.ToString(), "url", "http://" + Host + "/guide");
+			Assert.Contains("Subject: Meg sent you Aj12 Staining Guide", SignInTests.Mail("f4@aj12.example"));
+		}
+
+		[Fact]
+		public void ForumPostReportedAsAbuseIsMailedWithItsLinks()
+		{
+			AddPage("ForumThreadPostDetail", "/aj12-post", "Post");
+			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title) VALUES (@s, 'Aj12 Topic')", "@s", _siteId);
+			int thread = _program.Sql("INSERT INTO ForumThread (TopicId, Title) VALUES (@t, 'Aj12 Thread')", "@t", topic);
+			int post = _program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, Subject, Post) VALUES (@t, 's', 'Buy cheap aj12 pills')", "@t", thread);
+
+			Call("ReportAbuseOrSpam", "postRef", topic + "_" + thread + "_" + post);
+			string mail = SignInTests.Mail("forum-abuse@" + Host + ".com").Replace("=\r\n", "").Replace("=\n", "").Replace("=3D", "=");
+			Assert.Contains("Subject: Forum Thread Post Abuse", mail);
+			Assert.Contains("<b>Topic Title: </b>Aj12 Topic<br><b>Thread Title : </b>Aj12 Thread<br><b>Post : </b> <br>Buy cheap aj12 pills", mail);
+			Assert.Contains("href=\"http://" + Host + "/aj12-post?fthid=" + thread + "&ftpid=" + post + "\"", mail);
+		}
+
+		[Fact]
+		public void GuidedBrowseAndProgressiveFilterOffersTheOptionsThatStillFindProducts()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Aj12 Filters', 1)", "@s", _siteId);
+			int hostGroup = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Aj12 Host')"), appGroup = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Aj12 Application')");
+			int mouse = Option(hostGroup, "Mouse"), rabbit = Option(hostGroup, "Rabbit"), goat = Option(hostGroup, "Goat"), wb = Option(appGroup, "WB"), ihc = Option(appGroup, "IHC");
+			int hostCsg = _program.Sql("INSERT INTO CategorySearchGroup (CategoryId, SearchGroupId, SearchSortOrder) VALUES (@c, @g, 1)", "@c", category, "@g", hostGroup);
+			int appCsg = _program.Sql("INSERT INTO CategorySearchGroup (CategoryId, SearchGroupId, SearchSortOrder, IncludeAllOptions) VALUES (@c, @g, 2, 0)", "@c", category, "@g", appGroup);
+			int acme = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Acme')", "@s", _siteId), beta = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Beta')", "@s", _siteId);
+			Product(category, acme, mouse, wb);
+			Product(category, acme, mouse, ihc);
+			Product(category, beta, rabbit, wb);
+
+			// Progressive filter: with Mouse chosen, the host group still counts all hosts, the application group only Mouse's, vendors only Mouse's.
+			JToken valid = Call("GetValidSearchOptions", "categoryId", category, "searchText", "", "searchAspect", 0, "searchOptions", mouse.ToString(), "vendorIds", "");
+			Func<string, string> counts = list => string.Join(",", valid[list].OrderBy(i => (int)i["Id"]).Select(i => (int)i["Id"] + ":" + (int)i["Count"]));
+			Assert.Equal(mouse + ":2," + rabbit + ":1," + wb + ":1," + ihc + ":1", counts("SearchOptions"));
+			Assert.Equal(acme + ":2", counts("Vendors"));
+
+			// Dependent options: the application options that go with every chosen host, among those the category offers.
+			foreach (int[] link in new[] { new[] { wb, mouse }, new[] { wb, rabbit }, new[] { ihc, mouse } })
+				_program.Sql("INSERT INTO SearchOptionParent (SearchOptionId, ParentSearchOptionId) VALUES (@o, @p)", "@o", link[0], "@p", link[1]);
+			_program.Sql("INSERT INTO CategorySearchGroupSearchOption (CategorySearchGroupId, SearchOptionId) VALUES (@c, @o)", "@c", appCsg, "@o", wb);
+			Assert.Matches("Any Aj12 Application.*oid_" + wb, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", mouse.ToString()));
+			Assert.DoesNotContain("oid_" + ihc, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", mouse.ToString()));
+			Assert.Equal(string.Empty, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", goat.ToString()));
+
+			// Fixed guided browses named by the category: the options of their primary, enabled groups that the category searches by.
+			int browse = _program.Sql("INSERT INTO FixedGuidedBrowse (CategoryId) VALUES (@c)", "@c", category);
+			int primary = _program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, IncludeAllOptions) VALUES (@b, @t, @g, 1, 0)",
+				"@b", browse, "@t", (int)GuidedBrowseType.Fixed, "@g", hostGroup);
+			foreach (int option in new[] { rabbit, goat })
+				_program.Sql("INSERT INTO GuidedBrowseSearchGroupSearchOption (GuidedBrowseSearchGroupId, SearchOptionId) VALUES (@g, @o)", "@g", primary, "@o", option);
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, @v)", "@c", category, "@t", (int)ParameterType.GuidedBrowsesSelectOption, "@v", browse + ",999999");
+			Assert.Equal(rabbit + "," + goat, (string)Call("GetFixedGuidedBrowsePrimarySearchOptions", "categoryId", category));
+		}
+
+		private int Option(int group, string name)
+		{
+			return _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder) VALUES (@g, @n, 1)", "@g", group, "@n", "Aj12 " + name);
+		}
+
+		private void Product(int category, int vendor, params int[] options)
+		{
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Aj12 filtered')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", product, "@v", vendor);
+			foreach (int option in options)
+				_program.Sql("INSERT INTO ProductSearchOption (ProductId, SearchOptionId) VALUES (@p, @o)", "@p", product, "@o", option);
 		}
 	}
 }

@@ -201,3 +201,6 @@ namespace VerticalPlatform.Core.Processing.FormSubmit
 namespace VerticalPlatform.Core.Processing.Search
 {
 }
+namespace ObmeMex.Modules.StaticHtml.Code
+{
+}

@@ -6,6 +6,7 @@ using System.Web.Services;
 using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Services.Interfaces;
 using MelraDex.Web;
 using MelraDex.Web.UI;
 using VerticalPlatform.Core.Data.Dto;

@@ -14,5 +14,7 @@ namespace VerticalPlatform.Core.Services.Interfaces
 		bool IsLeadSubmitted(int userId, ContentType contentType, int contentId);
 
 		ActionInformation GetActionInformation(Dictionary<ContentType, int> contents, int actionId);
+
+		ActionCollection GetQuestionaireTypeActions(int siteId);
 	}
 }
