@@ -49,7 +49,7 @@ namespace VerticalPlatform.Core.Services
 			var userService = ServiceFactory.CreateService<UserService>();
 			var user = loggedIn ? userService.GetPublicUser(userProfile.PublicUserId) : new PublicUser { SiteId = info.SiteId, Enabled = true };
 			var leadInformation = new LeadInformation();
-			foreach (UI.Forms.Core.Field formField in Fields(Form.Deserialize(leadForm.Definition)).Where(f => f.Id > 0))
+			foreach (UI.Forms.Core.Field formField in Fields(UI.Forms.Core.Form.Deserialize(leadForm.Definition)).Where(f => f.Id > 0))
 			{
 				string value;
 				values.TryGetValue(formField.Id.ToString(CultureInfo.InvariantCulture), out value);
