@@ -265,7 +265,9 @@ CREATE TABLE Campaign (
   SiteId INTEGER NOT NULL,
   Name TEXT,
   HtmlTemplateId INTEGER,
-  TextTemplateId INTEGER
+  TextTemplateId INTEGER,
+  CampaignTypeId INTEGER NOT NULL DEFAULT 0,
+  CampaignDeployedDate TEXT
 );
 
 -- Clicks on tracked outbound links (AnalyticsService).
@@ -377,7 +379,8 @@ CREATE TABLE UserForumThread (
 CREATE TABLE PublicUserNickname (
   Id INTEGER PRIMARY KEY,
   PublicUserId INTEGER NOT NULL,
-  Nickname TEXT
+  Nickname TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 -- Products (antibody-search API and the product modules). Rank 3 or 4 marks a featured product.
@@ -681,7 +684,9 @@ CREATE TABLE Field (
   FieldType INTEGER NOT NULL DEFAULT 0,
   FieldText TEXT,
   PredefinedFieldId INTEGER,
-  FieldContentType INTEGER
+  FieldContentType INTEGER,
+  FieldDescription TEXT,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE FieldOption (
@@ -954,7 +959,8 @@ CREATE TABLE PublicUser (
   Id INTEGER PRIMARY KEY,
   SiteId INTEGER NOT NULL,
   Email TEXT NOT NULL,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  EmailOptOut INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE PublicUserLogin (
@@ -1099,4 +1105,57 @@ CREATE TABLE GuidedBrowse (
   Prefix TEXT,
   Suffix TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1
+);
+
+-- A site's kind of bulk e-mail (newsletter, opt-in...); its fields (BulkEmailTypeField) are the user fields of its subscriptions.
+CREATE TABLE BulkEmailType (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Name TEXT
+);
+
+CREATE TABLE BulkEmailTypeField (
+  Id INTEGER PRIMARY KEY,
+  BulkEmailTypeId INTEGER NOT NULL,
+  FieldId INTEGER NOT NULL
+);
+
+CREATE TABLE BulkEmailList (
+  Id INTEGER PRIMARY KEY,
+  SiteId INTEGER NOT NULL,
+  Provider TEXT NOT NULL,
+  ProviderListId TEXT NOT NULL
+);
+
+-- The subscribers of the providers' mailing lists (VerticalPlatform.BulkEmail.DatabaseMailingListManager).
+CREATE TABLE MailingListSubscriber (
+  Id INTEGER PRIMARY KEY,
+  Provider TEXT NOT NULL,
+  ListId TEXT NOT NULL,
+  Email TEXT NOT NULL,
+  Name TEXT,
+  Subscribed INTEGER NOT NULL DEFAULT 1
+);
+
+-- EmailProvider: the number of the bulk e-mail provider that sends the type's campaigns.
+CREATE TABLE CampaignType (
+  Id INTEGER PRIMARY KEY,
+  BulkEmailTypeId INTEGER NOT NULL,
+  Name TEXT,
+  EmailProvider INTEGER NOT NULL DEFAULT 0
+);
+
+-- The users a campaign was sent to.
+CREATE TABLE CampaignRecipient (
+  Id INTEGER PRIMARY KEY,
+  CampaignId INTEGER NOT NULL,
+  PublicUserId INTEGER NOT NULL
+);
+
+-- A subscription that depends on another: choosing PrerequisiteFieldOptionId of PrerequisiteFieldId turns on DestinationFieldId's.
+CREATE TABLE FieldToField (
+  Id INTEGER PRIMARY KEY,
+  DestinationFieldId INTEGER NOT NULL,
+  PrerequisiteFieldId INTEGER,
+  PrerequisiteFieldOptionId INTEGER
 );

@@ -11,7 +11,7 @@ using MelraDex.Web;
 
 namespace ObmeMex.Modules.BulkEmail
 {
-    using Core = MelraDex.Core;
+    using Core = VerticalPlatform.Core;
 
     /// <summary>
     /// Archive list module: reads sort, filter and page state from query-string keys suffixed with
@@ -476,7 +476,7 @@ namespace ObmeMex.Modules.BulkEmail
                 }
 
                 MelraDex.Web.SecurityManager securityManager = new MelraDex.Web.SecurityManager();
-                MelraDex.Core.Data.Collections.CampaignCollection campaigns = _bulkEmailService.GetCampaignsByBulkEmailTypeAndSortingFilteringParameters(bulkEmailTypeIds, SortBy, SortOrder, isUserSpecific, startingRowNumber, endingRowNumber, securityManager.UserId, _filterByCampaignTypeId, _startDate, _endDate, _camplaignName);
+                VerticalPlatform.Core.Data.Collections.CampaignCollection campaigns = _bulkEmailService.GetCampaignsByBulkEmailTypeAndSortingFilteringParameters(bulkEmailTypeIds, SortBy, SortOrder, isUserSpecific, startingRowNumber, endingRowNumber, securityManager.UserId, _filterByCampaignTypeId, _startDate, _endDate, _camplaignName);
 
                 if (campaigns.TotalCount != null)
                 {
@@ -505,7 +505,7 @@ namespace ObmeMex.Modules.BulkEmail
 
         private void InitializeCampaignType(string bulkEmailTypeIds)
         {
-            MelraDex.Core.Data.Collections.CampaignTypeCollection campaignTypes = _bulkEmailService.GetCampaignTypesByBulkEmailTypeIds(bulkEmailTypeIds);
+            VerticalPlatform.Core.Data.Collections.CampaignTypeCollection campaignTypes = _bulkEmailService.GetCampaignTypesByBulkEmailTypeIds(bulkEmailTypeIds);
             ddlCampaignType.DataSource = campaignTypes;
             ddlCampaignType.DataTextField = "Name";
             ddlCampaignType.DataValueField = "Id";
@@ -524,7 +524,7 @@ namespace ObmeMex.Modules.BulkEmail
             foreach (Core.Data.Entities.Campaign campaign in sortedCampaigns)
             {
                 writer.RenderBeginTag(HtmlTextWriterTag.Li);
-                MelraDex.Core.Data.Entities.EmailTemplateType templateType = MelraDex.Core.Data.Entities.EmailTemplateType.Html;
+                VerticalPlatform.Core.Data.Entities.EmailTemplateType templateType = VerticalPlatform.Core.Data.Entities.EmailTemplateType.Html;
                 var campaignTypes = _bulkEmailService.GetCampaignType(campaign.CampaignTypeId);
                 var campaignArchiveUrl = Navigation.GetCampaignHandlerUrl(campaign.SiteId, campaign.Id, (int)templateType, campaignTypes.EmailProvider.ToString());
                 writer.AddAttribute(HtmlTextWriterAttribute.Target, "_blank");

@@ -16,7 +16,7 @@ namespace VerticalPlatform.Core.Collections
 		}
 
 		/// <summary>The items as a System.Collections.ObjectModel.Collection (a view of this list).</summary>
-		public static explicit operator System.Collections.ObjectModel.Collection<T>(Collection<T> collection)
+		public static implicit operator System.Collections.ObjectModel.Collection<T>(Collection<T> collection)
 		{
 			return new System.Collections.ObjectModel.Collection<T>(collection);
 		}

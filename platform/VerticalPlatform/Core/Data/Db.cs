@@ -41,7 +41,9 @@ namespace VerticalPlatform.Core.Data
 				}
 			}
 
-			var connection = new SqliteConnection(connectionString);
+			// Each statement commits on its own: a caller's TransactionScope does not enlist the file (the provider cannot
+			// commit an enlisted connection once it is closed).
+			var connection = new SqliteConnection(connectionString + ";Enlist=N");
 			connection.Open();
 			return connection;
 		}

@@ -13,6 +13,21 @@ namespace VerticalPlatform.Core.Helpers
 			ServiceFactory.CreateService<EmailService>().SendMail(new MailAddress(from), new MailAddressCollection { to }, subject, body, isBodyHtml, false, null);
 		}
 
+		/// <summary>The bulk e-mail provider's settings: the appSettings named "{provider}.{name}", by name.</summary>
+		public static System.Collections.Generic.Dictionary<string, string> GetProviderParameters(string provider)
+		{
+			var parameters = new System.Collections.Generic.Dictionary<string, string>();
+			foreach (string key in System.Configuration.ConfigurationManager.AppSettings.AllKeys)
+			{
+				if (key.StartsWith(provider + ".", System.StringComparison.Ordinal))
+				{
+					parameters[key.Substring(provider.Length + 1)] = System.Configuration.ConfigurationManager.AppSettings[key];
+				}
+			}
+
+			return parameters;
+		}
+
 		/// <summary>Mails the site's administrator (the site's SiteAdminEmail parameter); nothing when the site names none.</summary>
 		public static void SendMailtoSiteAdmin(int siteId, string from, string subject, string body, bool isBodyHtml)
 		{

@@ -37,6 +37,51 @@ namespace VerticalPlatform.Core.Services
 			return Db.Single<PublicUserProfile>("SELECT * FROM PublicUserProfile WHERE PublicUserId = @id", "@id", publicUserId);
 		}
 
+		/// <summary>Inserts the user (Id 0) or updates it.</summary>
+		public void SavePublicUser(PublicUser user)
+		{
+			if (user.Id == 0)
+			{
+				user.Id = Db.Insert("INSERT INTO PublicUser (SiteId, Email, Enabled, EmailOptOut) VALUES (@site, @email, @enabled, @optOut)",
+					"@site", user.SiteId, "@email", user.Email, "@enabled", user.Enabled, "@optOut", user.EmailOptOut);
+			}
+			else
+			{
+				Db.Execute("UPDATE PublicUser SET SiteId = @site, Email = @email, Enabled = @enabled, EmailOptOut = @optOut WHERE Id = @id",
+					"@site", user.SiteId, "@email", user.Email, "@enabled", user.Enabled, "@optOut", user.EmailOptOut, "@id", user.Id);
+			}
+		}
+
+		public PublicUserLogin GetPublicUserLoginByPublicUserId(int publicUserId)
+		{
+			return Db.Single<PublicUserLogin>("SELECT * FROM PublicUserLogin WHERE PublicUserId = @id", "@id", publicUserId);
+		}
+
+		public Country GetCountry(int countryId)
+		{
+			return ServiceFactory.CreateService<LocationService>().GetCountry(countryId);
+		}
+
+		/// <summary>Inserts the nickname (Id 0) or updates it.</summary>
+		public void SavePublicUserNickname(PublicUserNickname nickname)
+		{
+			if (nickname.Id == 0)
+			{
+				nickname.Id = Db.Insert("INSERT INTO PublicUserNickname (PublicUserId, Nickname, Enabled) VALUES (@user, @nickname, @enabled)",
+					"@user", nickname.PublicUserId, "@nickname", nickname.Nickname, "@enabled", nickname.Enabled);
+			}
+			else
+			{
+				Db.Execute("UPDATE PublicUserNickname SET Nickname = @nickname, Enabled = @enabled WHERE Id = @id", "@nickname", nickname.Nickname, "@enabled", nickname.Enabled, "@id", nickname.Id);
+			}
+		}
+
+		/// <summary>The user's unsubscriptions (with their reasons).</summary>
+		public System.Collections.Generic.List<PublicUserEmailOptOut> GetPublicUserEmailOptoutsForPublicUser(int publicUserId)
+		{
+			return Db.Query<PublicUserEmailOptOut>("SELECT * FROM PublicUserEmailOptOut WHERE PublicUserId = @id ORDER BY Id", "@id", publicUserId);
+		}
+
 		/// <summary>The user with login, profile, nickname and field values; null when the site has no such user.</summary>
 		public PublicUserInformation GetUserInformation(int publicUserId, int siteId)
 		{
@@ -102,10 +147,19 @@ namespace VerticalPlatform.Core.Services
 			}
 		}
 
+		/// <summary>Inserts the chosen option (Id 0) or updates it.</summary>
 		public void SavePublicUserFieldOption(PublicUserFieldOption option)
 		{
-			option.Id = Db.Insert("INSERT INTO PublicUserFieldOption (PublicUserFieldId, FieldOptionId, Enabled) VALUES (@field, @option, @enabled)",
-				"@field", option.PublicUserFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled);
+			if (option.Id == 0)
+			{
+				option.Id = Db.Insert("INSERT INTO PublicUserFieldOption (PublicUserFieldId, FieldOptionId, Enabled) VALUES (@field, @option, @enabled)",
+					"@field", option.PublicUserFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled);
+			}
+			else
+			{
+				Db.Execute("UPDATE PublicUserFieldOption SET PublicUserFieldId = @field, FieldOptionId = @option, Enabled = @enabled WHERE Id = @id",
+					"@field", option.PublicUserFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled, "@id", option.Id);
+			}
 		}
 
 		public void DeletePublicUserFieldOptionByPublicUserFieldId(int publicUserFieldId)
@@ -125,6 +179,7 @@ namespace VerticalPlatform.Core.Services
 				DeletePublicUserFieldOptionByPublicUserFieldId(information.UserField.Id);
 				foreach (PublicUserFieldOption option in information.UserFieldOptions)
 				{
+					option.Id = 0;
 					option.PublicUserFieldId = information.UserField.Id;
 					SavePublicUserFieldOption(option);
 				}

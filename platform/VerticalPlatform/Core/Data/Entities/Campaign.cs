@@ -8,5 +8,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Name { get; set; }
 		public int? HtmlTemplateId { get; set; }
 		public int? TextTemplateId { get; set; }
+		public int CampaignTypeId { get; set; }
+		/// <summary>When the campaign was sent; null while it is not.</summary>
+		public System.DateTime? CampaignDeployedDate { get; set; }
 	}
 }

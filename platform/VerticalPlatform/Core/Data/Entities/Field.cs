@@ -9,5 +9,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int? PredefinedFieldId { get; set; }
 		/// <summary>Whose data the field holds (ContentType.Users or ContentType.Leads).</summary>
 		public ContentType? FieldContentType { get; set; }
+		public string FieldDescription { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

@@ -35,5 +35,11 @@ namespace VerticalPlatform.Core.Data.Entities
 		InformationText = 21,
 		Hint = 22,
 		LiteralText = 23,
+		SingleLine = 1,
+		MultiLine = 2,
+		RadioButton = 5,
+		CheckBoxSingle = 24,
+		RichText = 25,
+		All = 26,
 	}
 }

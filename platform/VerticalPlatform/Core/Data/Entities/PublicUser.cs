@@ -7,5 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int SiteId { get; set; }
 		public string Email { get; set; }
 		public bool Enabled { get; set; }
+		/// <summary>The user asked for no more bulk e-mail.</summary>
+		public bool EmailOptOut { get; set; }
 	}
 }

@@ -6,5 +6,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int Id { get; set; }
 		public int PublicUserId { get; set; }
 		public string Nickname { get; set; }
+		public bool Enabled { get; set; }
 	}
 }

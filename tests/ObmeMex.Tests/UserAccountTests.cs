@@ -1,0 +1,141 @@
+using System.Net;
+using System.Net.Http;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 7: the signed-in user's profile, subscriptions and account tabs; the campaign archive and the unsubscribe page.</summary>
+	[Collection("program")]
+	public class UserAccountTests
+	{
+		private const string Host = "account.local";
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+		private static int[] _form;
+
+		public UserAccountTests(ProgramFixture program)
+		{
+			_program = program;
+			if (_program.NewSite(Host, "ua7", out _siteId))
+			{
+				AddModule(AddPage("LoginRegister", "/ua7-login"), "Login/LoginRegister");
+				_form = SignInTests.RegistrationForm(_program, _siteId);
+			}
+		}
+
+		private int AddPage(string name, string url)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
+		}
+
+		private int AddModule(int pageId, string path, int? parent = null, string pane = "ContentPane")
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", path.Substring(path.LastIndexOf('/') + 1), "@p", "~/" + (path.StartsWith("Containers") ? "" : "Modules/") + path + ".ascx");
+			return _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, ParentId, Title, SortOrder) VALUES (@pg, @d, @pn, @pa, @t, (SELECT COUNT(*) FROM ModuleInstance))",
+				"@pg", pageId, "@d", definition, "@pn", pane, "@pa", parent, "@t", path);
+		}
+
+		private void Setting(int module, string name, string value)
+		{
+			_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", module, "@n", name, "@v", value);
+		}
+
+		private Browser SignedIn(string email)
+		{
+			return SignInTests.Register(_program, Host, _form, "/ua7-login?urfd=1", email, "Secret-7", "Una");
+		}
+
+		[Fact]
+		public void ProfileEditorAndSubscriptionsSaveForTheSignedInUser()
+		{
+			int profilePage = AddPage("UserProfile", "/ua7-profile"), subscriptionPage = AddPage("Subscriptions", "/ua7-subs");
+			AddModule(profilePage, "User/UserProfile");
+			AddModule(subscriptionPage, "User/UserSubscription");
+			int norway = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Norway Ua7', 'NO')");
+			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Newsletters Ua7', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
+			int weekly = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Weekly Ua7')", "@f", news);
+			int monthly = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Monthly Ua7')", "@f", news);
+			int type = _program.Sql("INSERT INTO BulkEmailType (SiteId, Name) VALUES (@s, 'news')", "@s", _siteId);
+			_program.Sql("INSERT INTO BulkEmailTypeField (BulkEmailTypeId, FieldId) VALUES (@t, @f)", "@t", type, "@f", news);
+			Browser browser = SignedIn("una@ua7.example");
+			long user = (long)_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'una@ua7.example'");
+			_program.Sql("UPDATE PublicUserProfile SET CountryId = @c WHERE PublicUserId = @u", "@c", norway, "@u", user);
+
+			string page = browser.Body("/ua7-profile");
+			Assert.Matches("<input type=\"text\" value=\"Una\" name=\"[^\"]*txtFirstName\"", page);
+			HttpResponseMessage response = browser.PostBack("/ua7-profile", page, "btnUpdateContactInfo", "txtFirstName=Unni", "txtLastName=Berg", "txtCity=Oslo", "ddlCountry=" + norway);
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUserProfile WHERE PublicUserId = @u AND FirstName = 'Unni' AND LastName = 'Berg' AND City = 'Oslo' AND CountryId = @c", "@u", user, "@c", norway));
+			Assert.Contains("value=\"Unni\"", browser.Body("/ua7-profile"));
+
+			page = browser.Body("/ua7-subs");
+			Assert.Contains("<label class='fieldName'>Newsletters Ua7</label>", page);
+			Assert.Matches("<input id=\"[^\"]*sub_" + news + "_" + monthly + "\" type=\"checkbox\" name=\"[^\"]*\" value=\"" + monthly + "\"", page);
+			response = browser.PostBack("/ua7-subs", page, "btnSave", "sub_" + news + "_" + monthly + "=on");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal((long)monthly, _program.Scalar("SELECT group_concat(o.FieldOptionId) FROM PublicUserFieldOption o JOIN PublicUserField f ON f.Id = o.PublicUserFieldId WHERE f.PublicUserId = @u AND f.FieldId = @f", "@u", user, "@f", news) is string ids ? long.Parse(ids) : 0L);
+			Assert.Matches("<input id=\"[^\"]*sub_" + news + "_" + monthly + "\" type=\"checkbox\" name=\"[^\"]*\" checked=\"checked\" value=\"" + monthly + "\"", browser.Body("/ua7-subs"));
+		}
+
+		[Fact]
+		public void MaintenanceAndDeleteSubscriptionTabsStartTheirScriptsInTheTabContainer()
+		{
+			int page = AddPage("Account", "/ua7-account");
+			int tabs = AddModule(page, "Containers/TabContainer/TabContainer");
+			int maintenance = AddModule(page, "User/UserMaintenance", tabs);
+			int delete = AddModule(page, "User/DeleteSubscription", tabs);
+			Setting(delete, "DisplayDeleteOptin", "True");
+			Setting(delete, "OptinPrerequisiteFieldId", "77");
+
+			string body = new Browser(_program, Host).Body("/ua7-account");
+			Assert.Matches("new VP.UserMaintenance\\('" + maintenance + "', '[^']*divUserMaintenance', '" + tabs + "'\\)", body);
+			Assert.Contains("new VP.DeleteSubscription('" + tabs + "');", body);
+			Assert.Contains("Delete my opt-in subscriptions", body);
+			Assert.DoesNotContain("Delete my newsletter subscriptions", body);
+			Assert.Matches("<input type=\"hidden\" id=\"[^\"]*\" name=\"[^\"]*hdnDeleteOptIn\" value=\"77\"", body);
+		}
+
+		[Fact]
+		public void CampaignArchiveListsTheSentCampaignsByItsPagingAndSortingKeys()
+		{
+			int page = AddPage("Archive", "/ua7-archive");
+			int module = AddModule(page, "BulkEmail/CampaignArchivesList");
+			int type = _program.Sql("INSERT INTO BulkEmailType (SiteId, Name) VALUES (@s, 'archive')", "@s", _siteId);
+			int campaignType = _program.Sql("INSERT INTO CampaignType (BulkEmailTypeId, Name, EmailProvider) VALUES (@t, 'Weekly', 3)", "@t", type);
+			Setting(module, "CampaignArchiveBulkEmailTypeIds", type.ToString());
+			Setting(module, "CampaignArchivePageSize", "2");
+			Setting(module, "CampaignArchiveEnableSorting", "True");
+			int[] ids = new int[4];
+			string[] names = { "Beta Ua7", "Alpha Ua7", "Delta Ua7", "Gamma Ua7" };
+			for (int i = 0; i < names.Length; i++)
+				ids[i] = _program.Sql("INSERT INTO Campaign (SiteId, Name, CampaignTypeId, CampaignDeployedDate) VALUES (@s, @n, @t, @d)", "@s", _siteId, "@n", names[i], "@t", campaignType, "@d", i == 3 ? null : "2026-0" + (i + 1) + "-15 10:00:00");
+
+			string body = new Browser(_program, Host).Body("/ua7-archive");
+			Assert.Matches("(?s)href=\"/Handlers/CampaignHandler.ashx\\?cmpid=" + ids[2] + "&amp;ep=3&amp;et=1\">Delta Ua7</a><div>\\s*Sunday, March 15, 2026\\s*</div>.*>Alpha Ua7</a>", body);
+			Assert.Matches("href=\"[^\"]*/ua7-archive\\?calsb_" + module + "=1&amp;calso_" + module + "=1#cal_" + module + "\">Campaign</a>", body);
+			Assert.Contains("href=\"/ua7-archive?pi_" + module + "=2\"", body);
+			Assert.DoesNotContain("Beta Ua7", body);
+			Assert.DoesNotContain("Gamma Ua7", body);
+
+			body = new Browser(_program, Host).Body("/ua7-archive?calsb_" + module + "=1&calso_" + module + "=1&pi_" + module + "=2");
+			Assert.Contains(">Delta Ua7</a>", body);
+			Assert.DoesNotContain("Alpha Ua7", body);
+			Assert.DoesNotContain("Beta Ua7", body);
+		}
+
+		[Fact]
+		public void UnsubscribePageAsksTheEmailsUserForAReasonOnce()
+		{
+			int page = AddPage("Unsubscribe", "/ua7-unsubscribe");
+			AddModule(page, "BulkEmail/UnsubscriptionReason");
+			int user = _program.Sql("INSERT INTO PublicUser (SiteId, Email) VALUES (@s, 'olaf@ua7.example')", "@s", _siteId);
+
+			string body = new Browser(_program, Host).Body("/ua7-unsubscribe?email=olaf%40ua7.example");
+			Assert.Contains("Unsubscribe Successful", body);
+			Assert.Contains("let us know why you unsubscribed", body);
+			_program.Sql("INSERT INTO PublicUserEmailOptOut (PublicUserId, Feedback) VALUES (@u, 'too many')", "@u", user);
+			Assert.DoesNotContain("let us know why you unsubscribed", new Browser(_program, Host).Body("/ua7-unsubscribe?email=olaf%40ua7.example"));
+		}
+	}
+}
