@@ -14,6 +14,7 @@ namespace ObmeMex.Tests
 		private const string Host = "products10.local";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
+		private static int[] _registration;
 
 		public ProductVendorPagesTests(ProgramFixture program)
 		{
@@ -23,6 +24,8 @@ namespace ObmeMex.Tests
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Pv10"), "@s", _siteId);
 				AddPage("LeadForm", "/lead-pv10", "Lead");
 				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+				_registration = SignInTests.RegistrationForm(_program, _siteId);
+				AddModule(AddPage("LoginRegister", "/login-pv10", "Sign in"), "Login", "LoginRegister", "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
 			}
 		}
 
@@ -246,9 +249,6 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void SignedInUserWritesAReviewWithAnImageThatTheListsShow()
 		{
-			int[] registration = SignInTests.RegistrationForm(_program, _siteId);
-			int login = AddPage("LoginRegister", "/login-rv10", "Sign in");
-			AddModule(login, "Login", "LoginRegister", "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
 			AddModule(AddPage("ReviewTypeList", "/review-types-rv10", "Review types"), "Reviews", "ReviewTypeList");
 			AddModule(AddPage("ReviewForm", "/review-rv10", "Review"), "Reviews", "ReviewForm");
 			AddPage("ReviewFormThankYou", "/review-thanks-rv10", "Thanks");
@@ -277,7 +277,7 @@ namespace ObmeMex.Tests
 			Assert.DoesNotContain("Hidden type", types);
 			string formUrl = Regex.Match(types, "href=\"(/review-rv10[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
 
-			Browser browser = SignInTests.Register(_program, Host, registration, "/login-rv10", "ann@rv10.example", "Secret#123", "Ann");
+			Browser browser = SignInTests.Register(_program, Host, _registration, "/login-pv10", "ann@rv10.example", "Secret#123", "Ann");
 			string page = browser.Body(formUrl);
 			HttpResponseMessage refused = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[5], null, "ctl_" + ids[1] + "=4");
 			Assert.Contains("Validation Failed.", Browser.Read(refused));
@@ -302,6 +302,39 @@ namespace ObmeMex.Tests
 			Assert.Contains("<img alt=\"Sharp optics\" title=\"Sharp optics\" src=\"" + image + "\" class=\"reviewImage\" />", list);
 			string gallery = _program.Body("/review-detail-rv10?aid=" + review, Host);
 			Assert.Contains("<img itemprop=\"image\" src=\"" + image + "\" class=\"oneImage\" />", gallery);
+		}
+
+		[Fact]
+		public void SignedInUserSendsLeadsForProductsOthersAlsoRequested()
+		{
+			AddModule(AddPage("LeadFormThankYou", "/thanks-ol10", "Thanks"), "SecondaryLeads", "OtherRequestedProducts");
+			AddPage("LeadFormSecondaryThankYou", "/more-thanks-ol10", "More thanks");
+			int action = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Action WHERE SiteId = @s AND Name = 'PrimaryLeadForm'", "@s", _siteId));
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pumps Ol10')", "@s", _siteId);
+			int[] vendors = new[] { "Flow Ol10", "Pump Ol10", "Valve Ol10" }.Select(n => _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", n)).ToArray();
+			int requested = Product("Syringe pump Ol10", vendors[0], category);
+			int alsoRequested = Product("Peristaltic pump Ol10", vendors[1], category);
+			int other = Product("Pinch valve Ol10", vendors[2], category);
+			Product("Unrequested pump Ol10", vendors[2], category);
+			Browser browser = SignInTests.Register(_program, Host, _registration, "/login-pv10", "bob@ol10.example", "Secret#123", "Bob");
+			int user = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'bob@ol10.example'"));
+			System.Func<int, int, int> lead = (userId, productId) => _program.Sql("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadTypeId) VALUES (@s, @u, @t, @p, @a)",
+				"@s", _siteId, "@u", userId, "@t", (int)ContentType.Product, "@p", productId, "@a", action);
+			int mine = lead(user, requested);
+			lead(user + 1000, requested);
+			lead(user + 1000, alsoRequested);
+			lead(user + 1001, other);
+
+			string url = "/thanks-ol10?lids=" + mine + "&catid=" + category;
+			string page = browser.Body(url);
+			Assert.Contains("Users who requested information on Syringe pump Ol10 also requested information on:", page);
+			Match("chk_pro_" + alsoRequested + "[\\s\\S]*chk_pro_" + other, page);
+			Assert.DoesNotContain("Unrequested pump Ol10", page);
+			HttpResponseMessage sent = browser.PostBack(url, page, null, "chk_pro_" + alsoRequested + "=on", "__EVENTTARGET=" + Regex.Match(page, "__doPostBack\\(&#39;([^&]*lbtnRequestOther)&#39;").Groups[1].Value);
+			Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
+			Assert.StartsWith("/more-thanks-ol10?", sent.Headers.Location.OriginalString);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE UserId = @u AND ContentId = @p AND LeadTypeId = @a", "@u", user, "@p", alsoRequested, "@a", action));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE UserId = @u AND ContentId = @p", "@u", user, "@p", other));
 		}
 	}
 }

@@ -812,5 +812,27 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<VendorCollection, Vendor>("SELECT DISTINCT v.* FROM Vendor v JOIN ProductVendor pv ON pv.VendorId = v.Id WHERE pv.IsManufacturer = 1 AND ',' || @ids || ',' LIKE '%,' || pv.ProductId || ',%' ORDER BY v.Id", "@ids", productIds);
 		}
+
+		private const string OtherUsersLeads = "FROM Lead o JOIN Product p ON p.Id = o.ContentId AND p.Enabled = 1 JOIN ProductCategoryLink l ON l.ProductId = p.Id AND l.CategoryId = @cat " +
+			"WHERE o.SiteId = @site AND o.ContentType = @product AND o.LeadTypeId = @action AND o.UserId <> @user " +
+			"AND p.Id NOT IN (SELECT ContentId FROM Lead WHERE ContentType = @product AND (UserId = @user OR ',' || @leads || ',' LIKE '%,' || Id || ',%')) ";
+
+		/// <summary>Up to limit of the category's products that other users requested (by that action) along with the products
+		/// of the listed leads ("1,2"), most requested first; none the user requested.</summary>
+		public ProductCollection GetSimilarProductsRequestedByOtherUsers(int siteId, int userId, int actionId, string leadIds, int limit, int categoryId)
+		{
+			return Db.QueryInto<ProductCollection, Product>("SELECT p.* " + OtherUsersLeads +
+				"AND o.UserId IN (SELECT r.UserId FROM Lead r JOIN Lead mine ON mine.ContentType = r.ContentType AND mine.ContentId = r.ContentId WHERE r.ContentType = @product AND ',' || @leads || ',' LIKE '%,' || mine.Id || ',%') " +
+				"GROUP BY p.Id ORDER BY COUNT(DISTINCT o.UserId) DESC, p.Id LIMIT @limit",
+				"@site", siteId, "@cat", categoryId, "@product", ContentType.Product, "@action", actionId, "@user", userId, "@leads", leadIds, "@limit", limit);
+		}
+
+		/// <summary>Up to limit of the category's products that other users requested (by that action), most requested first;
+		/// none of the listed products ("1,2") nor any the user requested.</summary>
+		public ProductCollection GetProductsByOtherUserRequestedListCategoryId(int siteId, int categoryId, int actionId, string productIds, int limit, string leadIds, int userId)
+		{
+			return Db.QueryInto<ProductCollection, Product>("SELECT p.* " + OtherUsersLeads + "AND ',' || @ids || ',' NOT LIKE '%,' || p.Id || ',%' GROUP BY p.Id ORDER BY COUNT(DISTINCT o.UserId) DESC, p.Id LIMIT @limit",
+				"@site", siteId, "@cat", categoryId, "@product", ContentType.Product, "@action", actionId, "@user", userId, "@leads", leadIds, "@ids", productIds, "@limit", limit);
+		}
 	}
 }

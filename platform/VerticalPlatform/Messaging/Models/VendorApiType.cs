@@ -4,5 +4,6 @@ namespace VerticalPlatform.Messaging.Models
 	{
 		VendorApiIntergration = 1,
 		ClientApi = 2,
+		RealTimePrimaryLead = 3,
 	}
 }

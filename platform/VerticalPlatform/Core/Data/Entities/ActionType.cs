@@ -16,5 +16,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		ClickThroughText = 3,
 		CTR = 3,
 		Redirect = 3,
+		LeadFilter = 2,
 	}
 }

@@ -247,5 +247,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		RealTimeLeads = 713,
 		SiteGuidedBrowseModuleTitleScript = 1294,
 		RedirectionCriteriaGuidedBrowse = 1295,
+		IsRealTimeVendor = 1032,
 	}
 }

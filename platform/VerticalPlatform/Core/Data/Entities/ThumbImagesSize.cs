@@ -18,5 +18,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		_125 = 1005,
 		thumbnail = 1006,
 		Extralarge = 1003,
+		Lite = 1004,
 	}
 }
