@@ -1,5 +1,9 @@
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
 
@@ -109,6 +113,37 @@ namespace ObmeMex.Tests
 			Assert.Contains("<table class=\"matrixTable\">", searched);
 			Assert.Contains("Pl Kinase", searched);
 			Assert.DoesNotContain("Pl Ligase", searched);
+		}
+
+		private string Call(string method, object arguments)
+		{
+			HttpResponseMessage response = _program.Post("/WebServices/AjaxService.asmx/" + method, new StringContent(JObject.FromObject(arguments).ToString(), Encoding.UTF8, "application/json"), Host);
+			string text = response.Content.ReadAsStringAsync().Result;
+			Assert.True(response.StatusCode == HttpStatusCode.OK, method + ": " + text);
+			return (string)JObject.Parse(text)["d"];
+		}
+
+		[Fact]
+		public void RowExpansionReturnsTheCompressionGroupsAndTheirChildProducts()
+		{
+			int category = Category("Mx Sizes");
+			int vendor = Vendor("Sizes Mx");
+			int parent = Product(category, vendor, "Mx Kit", "KIT-8");
+			int small = Product(category, vendor, "Mx Kit 50", "KIT-50");
+			int large = Product(category, vendor, "Mx Kit 100", "KIT-100");
+			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Mx sizes')", "@c", category);
+			_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @s), (@g, @p, @l)", "@g", group, "@p", parent, "@s", small, "@l", large);
+			int module = Page("Matrix", "/mx8-sizes");
+			int rows = (int)MatrixTypes.ProductCompression;
+
+			string groups = Call("GetCompressedGroupsHtml", new { categoryId = category, parentProductId = parent, rowIndex = 1, moduleInstanceId = module, matrixType = rows, searchOptionIds = "" });
+			Assert.Contains("Mx sizes", groups);
+			Assert.Matches("(?s)2 .*Mx sizes", groups);
+			Assert.Contains(category + "_" + parent + "_" + group + "_" + module + "_" + rows, groups);
+
+			string children = Call("GetCompressedProductHtml", new { categoryId = category, productId = parent, groupId = group, moduleInstanceId = module, matrixType = rows, childProductIds = "" });
+			Assert.Matches("(?s)class=\"url fn\">Mx Kit 50</a>.*class=\"url fn\">Mx Kit 100</a>", children);
+			Assert.DoesNotContain(">Mx Kit</a>", children);
 		}
 
 		[Fact]

@@ -7,7 +7,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Product = 1001,
 		Service = 1002,
 		Column = 2,
-		VerticalMatrix = 3,
+		VerticalMatrix = 1,
 		Dynamic = 4,
 	}
 }
