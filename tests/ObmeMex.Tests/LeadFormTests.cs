@@ -80,5 +80,25 @@ namespace ObmeMex.Tests
 			Assert.Contains("<p>Thanks from Lf7</p>", body);
 			Assert.Contains(">Acme Lf7<", body);
 		}
+
+		[Fact]
+		public void QuestionnaireAskingForThePopupGetsTheLeadFormScripts()
+		{
+			int page = AddPage("Lf7Product", "/lf7-product");
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Questionnaire', '~/Modules/ProductDetail/Questionnaire.ascx')");
+			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lf7 Category')", "@s", _siteId);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Lf7 Product')", "@s", _siteId);
+			int maker = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lf7 Maker')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, QuestionnaireLeadEnabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", maker);
+			foreach (ActionType type in new[] { ActionType.Questionnaire, ActionType.LeadForm })
+				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'Lf7Quote', 'Get a quote')", "@s", _siteId, "@t", (int)type);
+			string url = "/lf7-product?pid=" + product + "&catid=" + category;
+			const string scripts = "/Handlers/ControlJavaScript.ashx?f=%7e%2fModules%2fBaseForm.js%2c%7e%2fModules%2fLeadForm%2fLeadForm.js%2c%7e%2fModules%2fLeadForm%2fLeadFormPopup.js%2c%7e%2fModules%2fLeadForm%2fbluebird.min.js";
+
+			Assert.DoesNotContain(scripts, new Browser(_program, Host).Body(url));
+			_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, 'QuestionnaireOpenLeadFormPopup', 'True')", "@m", module);
+			Assert.Contains(scripts, new Browser(_program, Host).Body(url));
+		}
 	}
 }
