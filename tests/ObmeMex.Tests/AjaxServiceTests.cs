@@ -265,5 +265,52 @@ namespace ObmeMex.Tests
 			foreach (int option in options)
 				_program.Sql("INSERT INTO ProductSearchOption (ProductId, SearchOptionId) VALUES (@p, @o)", "@p", product, "@o", option);
 		}
+
+		[Fact]
+		public void HeaderSearchSuggestsTheSitesCategoriesProductsAndArticles()
+		{
+			AddPage("SearchResults", "/aj12-search", "Search");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12auto Category')", "@s", _siteId);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/aj12auto-category', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
+			for (int i = 1; i <= 3; i++)
+			{
+				int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", "Aj12auto Antibody " + i);
+				_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @p)", "@s", _siteId, "@u", "/aj12auto-" + i, "@t", (int)ContentType.Product, "@p", product);
+			}
+
+			// The answer is the task the method returns (the HTML its result).
+			string html = (string)Call("GetSearchHeaderAutoCompletedResultsAsync", "siteId", _siteId, "searchText", "aj12auto", "size", 2, "maxLength", 15)["Result"];
+			Assert.Contains("<li class=\"autoCompleteListItem\">Categories<ul class=\"autoCompleteSubList\">", html.Replace("\n", "").Replace("\t", "").Replace("\r", ""));
+			Assert.Contains("<a href=\"/aj12auto-category\">Aj12auto Catego...</a>", html);
+			Assert.Contains("<a href=\"/aj12-search?search=aj12auto&amp;srptab=Product\"> (see more)</a>", html);
+			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(html, "href=\"/aj12auto-\\d\">Aj12auto Antibo...</a>").Count);
+			Assert.Contains("Articles", html);
+			Assert.Contains("No Results Found", html);
+		}
+
+		[Fact]
+		public void MyShowSpecialsListAndMailTheChosenSpecials()
+		{
+			int exhibition = _program.Sql("INSERT INTO Exhibition (SiteId, Name, StartDate, EndDate) VALUES (@s, 'Aj12 Expo', '2026-01-01', '2026-01-03')", "@s", _siteId);
+			int hall = _program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name) VALUES (@e, 'Hall')", "@e", exhibition);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Show Vendor')", "@s", _siteId);
+			int exhibitor = _program.Sql("INSERT INTO ExhibitionVendor (VendorId, ExhibitionCategoryId, Booth) VALUES (@v, @h, 'B12')", "@v", vendor, "@h", hall);
+			int first = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, 'Aj12 Half price', 'All week')", "@x", exhibitor);
+			int second = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, 'Aj12 Free mug', 'While stocks last')", "@x", exhibitor);
+
+			string list = (string)Call("GetMySpecialsHtml", "specialsIdList", first + "|" + second, "exhibitionId", exhibition);
+			Assert.Contains("Booth #B12", list);
+			Assert.Contains(exhibition + "^B12^" + vendor + "^", list);
+			Assert.Contains("VP.ExhibitionShowSpecials.RemoveSpecial(" + second + ");", list);
+			Assert.True(list.IndexOf("Aj12 Half price") < list.IndexOf("Aj12 Free mug"), list);
+			string removed = (string)Call("GetMySpecialsHtml", "specialsIdList", second.ToString(), "exhibitionId", exhibition);
+			Assert.DoesNotContain("Aj12 Half price", removed);
+			Assert.Contains("You have not selected any show special.", (string)Call("GetMySpecialsHtml", "specialsIdList", "", "exhibitionId", exhibition));
+
+			Call("EmailVendorSpecialToFriend", "fromEmail", "me@aj12.example", "toEmails", "pal@aj12.example", "headerDiv", "<h1>My Aj12 specials</h1>", "subject", "Aj12 specials", "specialsIdList", first.ToString());
+			string mail = SignInTests.Mail("pal@aj12.example");
+			Assert.Contains("Subject: Aj12 specials", mail);
+			Assert.Contains("Aj12 Half price", mail);
+		}
 	}
 }

@@ -2223,7 +2223,7 @@ namespace ObmeMex.WebServices
         public async Task<string> GetSearchHeaderAutoCompletedResultsAsync(int siteId, string searchText, int size, int maxLength)
         {
             var info = new SiteSearchInformation();
-            info.Index = siteId.ToString();
+            info.Index = ServiceFactory.CreateService<SiteService>().GetSite(siteId).Code;
             info.SearchText = searchText;
             info.Country = SiteContext.Current.CurrentUser.Country;
             info.Size = size + 1;
