@@ -113,6 +113,42 @@ namespace ObmeMex.Tests
 			Assert.Contains(">Sign Out</a>", browser.Body("/"));
 		}
 
+		[Fact]
+		public void PasswordProtectedPageAsksForItsPasswordUntilTheRightOneIsHeld()
+		{
+			int secret = AddPage("Si7Secret", "/si7-secret", "Secret Si7");
+			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/si7-secret', @t, @p)", "@s", _siteId, "@t", (int)ContentType.Page, "@p", secret);
+			_program.Sql("INSERT INTO FixedUrlSetting (FixedUrlId, FixedUrlSettingKey, FixedUrlSettingValue) VALUES (@f, 'Password', 'open sesame')", "@f", fixedUrl);
+			AddModule(AddPage("PasswordProtected", "/si7-password", "Password"), "PasswordProtected", "Login");
+			var browser = new Browser(_program, Host);
+
+			string body = browser.Body("/si7-secret");
+			Assert.Contains("Please enter the password to view this content", body);
+			Assert.Matches("<input type=\"hidden\" id=\"[^\"]*\" name=\"[^\"]*hdnFixedUrlId\" value=\"" + fixedUrl + "\"", body);
+			Assert.Equal(string.Empty, Authenticate(fixedUrl, "open says me"));
+			browser.Cookies.Add(new System.Uri(_program.BaseUrl), new Cookie("fuid_" + fixedUrl, System.Uri.EscapeDataString("forged")));
+			Assert.Contains("Please enter the password to view this content", browser.Body("/si7-secret"));
+
+			string held = Authenticate(fixedUrl, "open sesame");
+			Assert.NotEqual(string.Empty, held);
+			browser.Cookies.Add(new System.Uri(_program.BaseUrl), new Cookie("fuid_" + fixedUrl, held));
+			body = browser.Body("/si7-secret");
+			Assert.DoesNotContain("Please enter the password", body);
+			Assert.Contains("Secret Si7", body);
+		}
+
+		/// <summary>Checks the fixed URL's password as the prompt's script does (AjaxService); the value to keep, empty when refused.</summary>
+		private string Authenticate(int fixedUrl, string password)
+		{
+			var request = new HttpRequestMessage(HttpMethod.Post, _program.BaseUrl + "/WebServices/AjaxService.asmx/AuthenticateFixedUrlPassword")
+			{
+				Content = new StringContent("{\"fixedUrlId\":" + fixedUrl + ",\"password\":\"" + password + "\",\"siteId\":" + _siteId + "}", System.Text.Encoding.UTF8, "application/json"),
+			};
+			request.Headers.Host = Host;
+			string json = new HttpClient().SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+			return (string)Newtonsoft.Json.Linq.JObject.Parse(json)["d"];
+		}
+
 		/// <summary>The newest e-mail in the pickup folder sent to the address.</summary>
 		public static string Mail(string to)
 		{

@@ -73,9 +73,49 @@ namespace MelraDex.Web.Rewriter
 				throw new HttpException(404, "The page '" + path + "' does not exist.");
 			}
 
+			FixedUrl fixedUrl = new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id };
+			int lockedFixedUrlId = GetLockedFixedUrlId(request, site.Id, page.Url);
+			if (lockedFixedUrlId != 0)
+			{
+				page = ServiceFactory.CreateService<SiteService>().GetPage(site.Id, "PasswordProtected");
+				if (page == null)
+				{
+					throw new HttpException(403, "The page '" + path + "' is password protected.");
+				}
+
+				siteContext.QueryString = "fuid=" + lockedFixedUrlId;
+			}
+
 			siteContext.LoadPage(page.Id, page);
-			siteContext.FixedUrl = new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id };
+			siteContext.FixedUrl = fixedUrl;
 			context.RewritePath("~/Default.aspx", string.Empty, siteContext.QueryString, false);
+		}
+
+		/// <summary>
+		/// The id of the site's fixed URL of the page when it has a "Password" setting that the browser does not hold; 0 otherwise.
+		/// The browser holds it as the password prompt's script keeps it: cookie "fuid_{id}", the password encrypted
+		/// (SecurityManager.Encrypt, as AjaxService.AuthenticateFixedUrlPassword hands it out).
+		/// </summary>
+		private static int GetLockedFixedUrlId(HttpRequest request, int siteId, string url)
+		{
+			var fixedUrlService = ServiceFactory.CreateService<FixedUrlService>();
+			FixedUrl fixedUrl = fixedUrlService.GetFixedUrl(url);
+			FixedUrlSetting password = fixedUrl == null ? null : fixedUrlService.GetFixedUrlSettingByFixedUrlIdAndSettingKey(fixedUrl.Id, "Password", siteId);
+			if (password == null)
+			{
+				return 0;
+			}
+
+			HttpCookie cookie = request.Cookies["fuid_" + fixedUrl.Id];
+			try
+			{
+				System.Web.Security.FormsAuthenticationTicket ticket = cookie == null ? null : System.Web.Security.FormsAuthentication.Decrypt(cookie.Value);
+				return ticket != null && !ticket.Expired && ticket.Name == password.FixedUrlSettingValue ? 0 : fixedUrl.Id;
+			}
+			catch (Exception)
+			{
+				return fixedUrl.Id;
+			}
 		}
 	}
 }
