@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Core.Web.UI.Articles;
 using Xunit;
 
 namespace ObmeMex.Tests
@@ -202,6 +203,9 @@ namespace ObmeMex.Tests
 			Assert.Equal("N3 a11", titles(Body("/a11-list?alpi_" + module + "=2")));
 			Assert.Equal("N1 a11|N3 a11", titles(Body("/a11-list?vendor=" + vendor)));
 			Assert.Equal("N2 a11|N3 a11", titles(Body("/a11-list?afcid_" + module + "=" + category)));
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Listed kit a11')", "@s", _siteId);
+			Link(ids[1], ContentType.Product, product);
+			Assert.Equal("N2 a11", titles(Body("/a11-list?rm=" + (int)ArticleListRetrievalMode.ByArticleType + "&atid=" + type + "&pid=" + product)));
 
 			AddModulePage("/a11-list-es", "Article/ArticleList", "ArticleFilteringElements", type.ToString(), "ArticleListDisplaySettings", "1", "ArticleListPageSize", "2",
 				"ArticleListDefaultSortByItem", "1-desc", "ArticleListAutoFilter", "3", "ArticleListEnableElasticsearch", "True", "LoadDefaultArticlesWhenEmpty", "False");
