@@ -45,6 +45,7 @@ namespace ObmeMex.Tests
 		{
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Acme Lf7')", "@s", _siteId);
 			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '8')", "@v", vendor, "@t", (int)ParameterType.VendorProfileDisplaySettings);
+			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '1')", "@v", vendor, "@t", (int)ParameterType.RealTimeLeads);
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int email = Field(FieldType.TextBox, 13, "Email"), comments = Field(FieldType.TextArea, null, "Comments"), submit = Field(FieldType.Button, 17, "Send");
 			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Acme\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
@@ -72,6 +73,7 @@ namespace ObmeMex.Tests
 			long lead = (long)_program.Scalar("SELECT l.Id FROM Lead l JOIN PublicUser u ON u.Id = l.UserId JOIN LeadField f ON f.LeadId = l.Id " +
 				"WHERE l.SiteId = @s AND l.VendorId = @v AND l.ContentType = @t AND l.LeadTypeId = @a AND u.Email = 'eve@lf7.example' AND f.FieldId = @c AND f.FieldValue = 'Price please'",
 				"@s", _siteId, "@v", vendor, "@t", (int)ContentType.Vendor, "@a", action, "@f", form, "@c", comments);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM RealTimeLeadApiMessage WHERE LeadId = @l AND VendorId = @v AND SiteId = @s AND VendorApiType = 2", "@l", lead, "@v", vendor, "@s", _siteId));
 			string thanks = response.Headers.Location.OriginalString;
 			Assert.StartsWith("/lf7-thanks?", thanks);
 			foreach (string parameter in new[] { "lids=" + lead, "s=1", "fid=" + form, "ctid=5", "ltid=" + action })
