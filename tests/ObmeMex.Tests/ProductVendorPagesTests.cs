@@ -157,7 +157,7 @@ namespace ObmeMex.Tests
 		{
 			int page = AddPage("ProductDetail", "/product-pv10", "Product");
 			int container = AddModule(page, "../Containers/AnchorLinkContainer", "AnchorLinkContainer");
-			foreach (string module in new[] { "ProductImageGallery", "ProductDescription", "ProductRating", "Questionnaire", "ProductContactInformation", "StickyHeaders", "ProductCategoryMatrixLink", "SelectedProducts" })
+			foreach (string module in new[] { "ProductDetailSpecification", "ProductImageGallery", "ProductDescription", "ProductRating", "RequestInformation", "Questionnaire", "ProductContactInformation", "StickyHeaders", "ProductSharing", "ProductCategoryMatrixLink", "SelectedProducts" })
 				_program.Sql("UPDATE ModuleInstance SET ParentId = @c WHERE Id = @m", "@c", container,
 					"@m", AddModule(page, "ProductDetail", module, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
 			AddPage("ReviewTypeList", "/review-types-pv10", "Review types");
@@ -167,6 +167,13 @@ namespace ObmeMex.Tests
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains Pd10')", "@s", _siteId);
 			FixedUrl(ContentType.Category, category, "/stains-pd10");
 			int product = Product("Blue Stain Pd10", vendor, category);
+			FixedUrl(ContentType.Product, product, "/blue-stain-pd10");
+			int primary = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Action WHERE SiteId = @s AND Name = 'PrimaryLeadForm'", "@s", _siteId));
+			_program.Sql("INSERT INTO ActionContent (ActionId, ContentType, ContentId, IsDefault) VALUES (@a, @t, @p, 1)", "@a", primary, "@t", (int)ContentType.Product, "@p", product);
+			_program.Sql("INSERT INTO ProductParameter (ProductId, ParameterType, ParameterValue) VALUES (@p, @t, '1')", "@p", product, "@t", (int)ParameterType.DisplayPriceDetails);
+			VendorParameter(vendor, ParameterType.ProductGetQuote, "1");
+			int currency = _program.Sql("INSERT INTO Currency (Symbol) VALUES ('$')");
+			_program.Sql("INSERT INTO ProductPrice (ProductId, VendorId, CountryId, Price, CurrencyId) VALUES (@p, @v, @c, 120, @cu)", "@p", product, "@v", vendor, "@c", _program.Sql("INSERT INTO Country (Name) VALUES ('Pd10land')"), "@cu", currency);
 			_program.Sql("UPDATE ProductVendor SET QuestionnaireLeadEnabled = 1 WHERE ProductId = @p", "@p", product);
 			int description = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('description')");
 			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @p, @s, 'Stains nuclei blue.')",
@@ -178,19 +185,30 @@ namespace ObmeMex.Tests
 			int media = _program.Sql("INSERT INTO MultimediaEntry (Title, MediaItemName, MultimediaType) VALUES ('Stained cells', 'cells.jpg', 1)");
 			_program.Sql("INSERT INTO ProductMultimediaItem (ProductId, MultimediaEntryId) VALUES (@p, @m)", "@p", product, "@m", media);
 
+			AddPage("ProductsUnavailable", "/unavailable-pv10", "Unavailable");
 			string body = _program.Body("/product-pv10?pid=" + product + "&catid=" + category, Host);
+			Assert.Contains("<li class=\"productDetailSpecRow clearfix\"><span class=\"label_header\">Item</span><span itemprop=\"name\">Blue Stain Pd10</span></li>", body);
+			Assert.Contains("<span class=\"label_header\">Price</span><span class=\"price\">$120.00<a href=\"/lead-pv10?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=" + primary + "&amp;catid=" + category + "\" class=\"button primary action-" + primary + "\">Request Quote</a></span>", body);
+			Assert.Contains("title=\"Request Quote\" class=\"button primary actionButton\">Request Quote</a></span><p>Request Quote from <br/>Cell Pd10 for <br/>Blue Stain Pd10</p>", body);
+			Assert.Contains("<a class=\"twitter-share-button\" href=\"//twitter.com/share\" data-url=\"http://" + Host + "/blue-stain-pd10\"", body);
 			Assert.Contains("<li><img itemprop=\"image\" alt=\"Stained cells\" width=\"400px\" height=\"300px\" src=\"/Media/" + _siteId + "/Images/cells.jpg\" /></li>", body);
 			Match("<h2>\\s*Description\\s*</h2><div class=\"description\">\\s*Stains nuclei blue.", body);
 			Assert.Contains("<meta itemprop=\"ratingValue\" content=\"4.5\" /><meta itemprop=\"reviewCount\" content=\"2\" />", body);
 			Assert.Contains("<a href=\"/review-types-pv10?", body);
 			Match("<a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=\\d+&amp;catid=" + category + "\" title=\"Ask a question\">Ask a question</a>", body);
 			Match("<h3 class=\"sticky-header-itemname\">\\s*Blue Stain Pd10 from Cell Pd10\\s*</h3>", body);
-			Match("<ul class=\"sticky-anchor-links\">\\s*<li><a id=\"\\d+\" href=\"#[^\"]+\">Blue Stain Pd10 from Cell Pd10</a></li>", body);
+			Match("<ul class=\"sticky-anchor-links\">[\\s\\S]*<li><a id=\"\\d+\" href=\"#[^\"]+\">ProductRating</a></li>", body);
 			Match("<span class=\"type\">Phone</span>: 555-0142", body);
 			Assert.Contains("<a href=\"http://" + Host, body);
 			Assert.Contains("/stains-pd10\">See More Stains Pd10</a>", body);
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
+
+			AddModule(AddPage("ProductSpecs", "/specs-pv10", "Specs"), "ProductDetail", "ProductDetailSpecification");
+			HttpResponseMessage gone = _program.Get("/specs-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
+			Assert.Equal(HttpStatusCode.Found, gone.StatusCode);
+			Assert.Equal("/unavailable-pv10", gone.Headers.Location.OriginalString);
+			Assert.Equal(HttpStatusCode.NotFound, _program.Get("/unavailable-pv10", Host).StatusCode);
 		}
 
 		[Fact]

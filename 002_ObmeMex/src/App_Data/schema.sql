@@ -395,7 +395,8 @@ CREATE TABLE Product (
   HasImage INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1,
   HasModel INTEGER NOT NULL DEFAULT 0,
-  HasRelated INTEGER NOT NULL DEFAULT 0
+  HasRelated INTEGER NOT NULL DEFAULT 0,
+  Modified TEXT
 );
 
 -- A vendor making (IsManufacturer) or selling a product.
@@ -436,7 +437,9 @@ CREATE TABLE SpecificationType (
   SearchEnabled INTEGER NOT NULL DEFAULT 0,
   IsExpandedView INTEGER NOT NULL DEFAULT 0,
   DisplayEmpty INTEGER NOT NULL DEFAULT 0,
-  IsDescription INTEGER NOT NULL DEFAULT 0
+  IsDescription INTEGER NOT NULL DEFAULT 0,
+  IsSeoDescription INTEGER NOT NULL DEFAULT 0,
+  IsQuantity INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE CategorySpecificationType (
@@ -670,7 +673,8 @@ CREATE TABLE ActionContent (
   ContentId INTEGER NOT NULL,
   Enabled INTEGER NOT NULL DEFAULT 1,
   IsDefault INTEGER NOT NULL DEFAULT 0,
-  IsFeatured INTEGER NOT NULL DEFAULT 0
+  IsFeatured INTEGER NOT NULL DEFAULT 0,
+  SortOrder INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE Currency (
@@ -1158,4 +1162,14 @@ CREATE TABLE FieldToField (
   DestinationFieldId INTEGER NOT NULL,
   PrerequisiteFieldId INTEGER,
   PrerequisiteFieldOptionId INTEGER
+);
+
+-- Modified: yyyy-MM-dd HH:mm:ss.
+CREATE TABLE ArchivedProduct (
+  Id INTEGER PRIMARY KEY,
+  ProductId INTEGER NOT NULL,
+  ProductName TEXT,
+  CatalogNumber TEXT,
+  VendorId INTEGER NOT NULL DEFAULT 0,
+  Modified TEXT
 );

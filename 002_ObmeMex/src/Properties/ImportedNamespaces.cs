@@ -204,3 +204,12 @@ namespace VerticalPlatform.Core.Processing.Search
 namespace ObmeMex.Modules.StaticHtml.Code
 {
 }
+namespace MelraDex.Web.Data.Entities.Parameters
+{
+}
+namespace VerticalPlatform.ElasticSearch.NEST
+{
+}
+namespace VerticalPlatform.Core.Data.DataHelper
+{
+}

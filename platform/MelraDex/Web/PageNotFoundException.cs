@@ -13,6 +13,12 @@ namespace MelraDex.Web
 		{
 		}
 
+		/// <summary>As the 3-argument form, with the URL of the page to show instead.</summary>
+		public PageNotFoundException(int httpCode, string message, int hr, string transferPageUrl) : base(httpCode, message, hr)
+		{
+			TransferPageUrl = transferPageUrl;
+		}
+
 		public string TransferPageUrl { get; set; }
 	}
 }

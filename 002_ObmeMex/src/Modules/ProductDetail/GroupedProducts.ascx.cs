@@ -20,10 +20,10 @@ using VerticalPlatform.Core.Data.Collections;
 using MelraDex.Web;
 using MelraDex.Web.Data.Entities.Parameters;
 using MelraDex.Web.UI;
-using VerticlePlatform.ElasticSearch.NEST;
+using VerticalPlatform.ElasticSearch.NEST;
 using ObmeMex.Modules.Matrix;
 using WebContentType = VerticalPlatform.Core.Data.Entities.ContentType;
-using WebParameter = VerticalPlatform.Core.Data.Entities.Parameter;
+using WebParameter = VerticalPlatform.Core.Data.Entities.Parameters;
 using Action = VerticalPlatform.Core.Data.Entities.Action;
 
 

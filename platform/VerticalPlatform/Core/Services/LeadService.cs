@@ -312,5 +312,10 @@ namespace VerticalPlatform.Core.Services
 				}
 			}
 		}
+
+		public string CreateClickthroughLinkId(int productId, int actionId, int moduleInstanceId)
+		{
+			return CreateClickthroughLinkId(productId, actionId, moduleInstanceId, false, false);
+		}
 	}
 }

@@ -834,5 +834,25 @@ namespace VerticalPlatform.Core.Services
 			return Db.QueryInto<ProductCollection, Product>("SELECT p.* " + OtherUsersLeads + "AND ',' || @ids || ',' NOT LIKE '%,' || p.Id || ',%' GROUP BY p.Id ORDER BY COUNT(DISTINCT o.UserId) DESC, p.Id LIMIT @limit",
 				"@site", siteId, "@cat", categoryId, "@product", ContentType.Product, "@action", actionId, "@user", userId, "@leads", leadIds, "@ids", productIds, "@limit", limit);
 		}
+
+		/// <summary>The product (shown everywhere: content carries no location restrictions here).</summary>
+		public Product GetProduct(int productId, GeoLocation location)
+		{
+			return GetProduct(productId);
+		}
+
+		/// <summary>As GetProductDetailHeaderContent, for a product that is gone: its archived name and vendor.</summary>
+		public string GetProductDetailHeaderContent(ArchivedProduct archivedProduct, int categoryId)
+		{
+			Vendor vendor = GetVendor(archivedProduct.VendorId);
+			return vendor == null ? archivedProduct.ProductName : archivedProduct.ProductName + " from " + vendor.Name;
+		}
+
+		public string GetProductSeoTagContent(ArchivedProduct archivedProduct, int categoryId)
+		{
+			Category category = new CategoryService().GetById(categoryId);
+			string header = GetProductDetailHeaderContent(archivedProduct, categoryId);
+			return category == null ? header : header + " - " + category.Name;
+		}
 	}
 }

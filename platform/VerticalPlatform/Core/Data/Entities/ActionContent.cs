@@ -11,5 +11,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool IsDefault { get; set; }
 		public bool IsFeatured { get; set; }
 		public bool DefaultAction { get { return IsDefault; } }
+		public int SortOrder { get; set; }
 	}
 }

@@ -14,6 +14,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Keywords { get; set; }
 		public bool HasModel { get; set; }
 		public bool HasRelated { get; set; }
+		public System.DateTime Modified { get; set; }
 
 		/// <summary>A shallow copy.</summary>
 		public Product Clone()

@@ -11,5 +11,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool IsExpandedView { get; set; }
 		public bool DisplayEmpty { get; set; }
 		public bool IsDescription { get; set; }
+		public bool IsSeoDescription { get; set; }
+		public bool IsQuantity { get; set; }
 	}
 }

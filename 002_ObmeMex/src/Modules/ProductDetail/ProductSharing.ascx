@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="ObmeMex.Modules.ProductDetail.ProductSharing" %>
+<div id="divProductSharing" runat="server" class="productSharing"><asp:Literal ID="ltlProductSharing" runat="server" /><asp:HiddenField ID="hdnProductId" runat="server" /><asp:HiddenField ID="hdnPrivacyPolicy" runat="server" /><asp:HiddenField ID="hdnUserInfo" runat="server" /><asp:HiddenField ID="hdnProductUrl" runat="server" /></div>
