@@ -188,7 +188,7 @@ namespace ObmeMex.Tests
 			AddPage("ProductsUnavailable", "/unavailable-pv10", "Unavailable");
 			string body = _program.Body("/product-pv10?pid=" + product + "&catid=" + category, Host);
 			Assert.Contains("<li class=\"productDetailSpecRow clearfix\"><span class=\"label_header\">Item</span><span itemprop=\"name\">Blue Stain Pd10</span></li>", body);
-			Assert.Contains("<span class=\"label_header\">Price</span><span class=\"price\">$120.00<a href=\"/lead-pv10?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=" + primary + "&amp;catid=" + category + "\" class=\"button primary action-" + primary + "\">Request Quote</a></span>", body);
+			Assert.Contains("<span class=\"label_header\">Price</span><span class=\"price\">$120.00<a href=\"/lead-pv10?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=" + primary + "&amp;catid=" + category + "\" class=\"button primary action-1\">Request Quote</a></span>", body);
 			Assert.Contains("title=\"Request Quote\" class=\"button primary actionButton\">Request Quote</a></span><p>Request Quote from <br/>Cell Pd10 for <br/>Blue Stain Pd10</p>", body);
 			Assert.Contains("<a class=\"twitter-share-button\" href=\"//twitter.com/share\" data-url=\"http://" + Host + "/blue-stain-pd10\"", body);
 			Assert.Contains("<li><img itemprop=\"image\" alt=\"Stained cells\" width=\"400px\" height=\"300px\" src=\"/Media/" + _siteId + "/Images/cells.jpg\" /></li>", body);
