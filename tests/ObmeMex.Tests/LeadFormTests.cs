@@ -66,7 +66,7 @@ namespace ObmeMex.Tests
 
 			string refused = Browser.Read(browser.PostBack(url, page, button, "ctl_" + email + "=eve@lf7.example"));
 			Assert.Contains("VP.Forms.BaseForm.ShowPageError('Validation Failed.');", refused);
-			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE SiteId = @s", "@s", _siteId));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE VendorId = @v", "@v", vendor));
 
 			HttpResponseMessage response = browser.PostBack(url, page, button, "ctl_" + email + "=eve@lf7.example", "ctl_" + comments + "=Price please");
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
@@ -81,6 +81,37 @@ namespace ObmeMex.Tests
 			string body = browser.Body(thanks);
 			Assert.Contains("<p>Thanks from Lf7</p>", body);
 			Assert.Contains(">Acme Lf7<", body);
+		}
+
+		[Fact]
+		public void LeadFormRequiringRegistrationUsesTheSitesFormAndSignsTheNewUserInWithAMailedPassword()
+		{
+			int page = AddPage("Lf7Join", "/lf7-join");
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('LeadForm', '~/Modules/LeadForm/LeadForm.ascx')");
+			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
+			_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, 'LeadFormRegisterRequiredToLeadSubmit', 'True')", "@m", module);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Join Lf7')", "@s", _siteId);
+			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '8')", "@v", vendor, "@t", (int)ParameterType.VendorProfileDisplaySettings);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Lf7Join')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int email = Field(FieldType.TextBox, 13, "Email"), submit = Field(FieldType.Button, 17, "Join");
+			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Join', @d, 'Welcome Lf7')", "@s", _siteId,
+				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Join us\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[{\"Type\":\"Field\",\"Id\":" + email
+				+ ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}");
+			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @s, @f)", "@a", action, "@t", (int)ContentType.Site, "@s", _siteId, "@f", form);
+
+			string url = "/lf7-join?ltid=" + action + "&ctid=" + (int)ContentType.Vendor + "&cids=" + vendor;
+			var browser = new Browser(_program, Host);
+			string body = browser.Body(url);
+			Assert.Contains("<h1>Join us</h1>", body);
+			HttpResponseMessage response = browser.PostBack(url, body, "btn_p_0_0_p_0_" + submit, "ctl_" + email + "=rey@lf7.example");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+
+			string password = System.Text.RegularExpressions.Regex.Match(SignInTests.Mail("rey@lf7.example", "Password: "), "Password: (\\w+)").Groups[1].Value;
+			Assert.NotEqual(string.Empty, password);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUserLogin l JOIN Lead d ON d.UserId = l.PublicUserId WHERE l.Email = 'rey@lf7.example' AND l.SiteId = @s AND d.VendorId = @v AND l.Password NOT LIKE '%' || @p || '%'",
+				"@s", _siteId, "@v", vendor, "@p", password));
+			Assert.NotNull(browser.Cookies.GetCookies(new System.Uri(_program.BaseUrl))[".VPAUTH"]);
+			Assert.Contains("Welcome Lf7", browser.Body(response.Headers.Location.OriginalString));
 		}
 
 		[Fact]

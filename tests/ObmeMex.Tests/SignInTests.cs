@@ -114,6 +114,21 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void TooManyWrongPasswordsLockTheLoginWithTheSitesContactAddress()
+		{
+			Register(_program, Host, _form, "/si7-login", "lea@si7.example", "Right-pass-1", "Lea");
+			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, '2')", "@s", _siteId, "@t", (int)ParameterType.OldAttemptCount);
+			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'help@si7.example')", "@s", _siteId, "@t", (int)ParameterType.AccountLockEMail);
+			var browser = new Browser(_program, Host);
+			string page = browser.Body("/si7-login?ru=%2f");
+
+			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=wrong-1")));
+			Assert.Contains("Your account has been locked because of too many wrong attempts.  Please send an email to help@si7.example",
+				Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=wrong-2")));
+			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=Right-pass-1")));
+		}
+
+		[Fact]
 		public void PasswordProtectedPageAsksForItsPasswordUntilTheRightOneIsHeld()
 		{
 			int secret = AddPage("Si7Secret", "/si7-secret", "Secret Si7");
@@ -149,11 +164,11 @@ namespace ObmeMex.Tests
 			return (string)Newtonsoft.Json.Linq.JObject.Parse(json)["d"];
 		}
 
-		/// <summary>The newest e-mail in the pickup folder sent to the address.</summary>
-		public static string Mail(string to)
+		/// <summary>The newest e-mail in the pickup folder sent to the address (and holding the text, when given).</summary>
+		public static string Mail(string to, string containing = "")
 		{
 			return new DirectoryInfo(Path.Combine(ProgramFixture.Web, "App_Data/mail")).GetFiles("*.eml").OrderByDescending(f => f.LastWriteTimeUtc)
-				.Select(f => File.ReadAllText(f.FullName)).First(text => text.Contains("To: " + to));
+				.Select(f => File.ReadAllText(f.FullName)).First(text => text.Contains("To: " + to) && text.Contains(containing));
 		}
 	}
 }
