@@ -369,15 +369,9 @@ namespace VerticalPlatform.Core.Services
 			foreach (PublicUserFieldInformation field in information.Fields)
 			{
 				field.UserField.PublicUserId = user.Id;
-				field.UserField.Id = Db.Insert("INSERT INTO PublicUserField (PublicUserId, FieldId, FieldValue, IsFieldOption, Enabled) VALUES (@user, @field, @value, @isOption, @enabled)",
-					"@user", user.Id, "@field", field.UserField.FieldId, "@value", field.UserField.FieldValue, "@isOption", field.UserField.IsFieldOption, "@enabled", field.UserField.Enabled);
-				foreach (PublicUserFieldOption option in field.UserFieldOptions)
-				{
-					option.PublicUserFieldId = field.UserField.Id;
-					option.Id = Db.Insert("INSERT INTO PublicUserFieldOption (PublicUserFieldId, FieldOptionId, Enabled) VALUES (@field, @option, @enabled)",
-						"@field", option.PublicUserFieldId, "@option", option.FieldOptionId, "@enabled", option.Enabled);
-				}
 			}
+
+			SavePublicUserFieldInformation(information.Fields, true);
 		}
 
 		/// <summary>Inserts the profile (Id 0) or updates it.</summary>
