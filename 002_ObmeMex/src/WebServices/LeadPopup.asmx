@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="LeadPopup.asmx.cs" Class="ObmeMex.WebServices.LeadPopup" %>

@@ -1,0 +1,131 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Data.Entities;
+using Xunit;
+
+namespace ObmeMex.Tests
+{
+	/// <summary>Issue 12: the lead form popup's script service (LeadPopup.asmx), called as the popup's script calls it.</summary>
+	[Collection("program")]
+	public class LeadPopupTests
+	{
+		private const string Host = "popup12.local";
+		private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false });
+		private readonly ProgramFixture _program;
+		private readonly int _siteId;
+
+		public LeadPopupTests(ProgramFixture program)
+		{
+			_program = program;
+			_program.NewSite(Host, "lp12", out _siteId);
+		}
+
+		private int AddPage(string name, string url)
+		{
+			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
+		}
+
+		/// <summary>Places a module (a container when parent is null) on the page; returns its instance id.</summary>
+		private int AddModule(int pageId, string name, string path, int? parent, params string[] settings)
+		{
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", path);
+			int id = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, ParentId, Pane, Title, Enabled) VALUES (@pg, @d, @pa, 'ContentPane', @n, 1)",
+				"@pg", pageId, "@d", definition, "@pa", parent, "@n", name);
+			for (int i = 0; i + 1 < settings.Length; i += 2)
+				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", id, "@n", settings[i], "@v", settings[i + 1]);
+			return id;
+		}
+
+		private int Container(int pageId)
+		{
+			return AddModule(pageId, "PrimaryContainer", "~/Containers/PrimaryContainer/PrimaryContainer.ascx", null);
+		}
+
+		/// <summary>Calls the web method (GET when body is null) with the query string; returns the status, the answer's "d" and the cookie it sets.</summary>
+		private Tuple<HttpStatusCode, JToken, string> Call(string method, string query, JObject body, string signIn = null)
+		{
+			var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, _program.BaseUrl + "/WebServices/LeadPopup.asmx/" + method + "?" + query)
+			{
+				Content = new StringContent(body == null ? string.Empty : body.ToString(), Encoding.UTF8, "application/json"),
+			};
+			request.Headers.Host = Host;
+			if (signIn != null)
+				request.Headers.Add("Cookie", signIn);
+			HttpResponseMessage response = Client.SendAsync(request).Result;
+			string text = response.Content.ReadAsStringAsync().Result;
+			string cookie = response.Headers.Contains("Set-Cookie") ? response.Headers.GetValues("Set-Cookie").First().Split(';')[0] : null;
+			return Tuple.Create(response.StatusCode, response.StatusCode == HttpStatusCode.OK ? JObject.Parse(text)["d"] : JToken.FromObject(text), cookie);
+		}
+
+		[Fact]
+		public void PopupRendersTheActionsFormSubmitsTheLeadThanksAndSendsTheOtherRequestedProducts()
+		{
+			int formPage = AddPage("LeadForm", "/lp12-form");
+			AddModule(formPage, "LeadForm", "~/Modules/LeadForm/LeadForm.ascx", Container(formPage));
+			int thanks = AddPage("LeadFormThankYou", "/lp12-thanks");
+			int thanksContainer = Container(thanks);
+			AddModule(thanks, "StaticHtml", "~/Modules/StaticHtml/StaticHtml.ascx", thanksContainer, "Html", "<p>Lp12 thanks you</p>");
+			AddModule(thanks, "OtherRequestedProducts", "~/Modules/SecondaryLeads/OtherRequestedProducts.ascx", thanksContainer);
+			AddPage("LeadFormSecondaryThankYou", "/lp12-more-thanks");
+
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lp12 Pumps')", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lp12 Maker')", "@s", _siteId);
+			Func<string, int> product = name =>
+			{
+				int id = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", name);
+				_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", id, "@c", category);
+				_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", id, "@v", vendor);
+				return id;
+			};
+			int pump = product("Lp12 Syringe pump"), other = product("Lp12 Peristaltic pump");
+			foreach (int requested in new[] { pump, other })
+				_program.Sql("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadTypeId) VALUES (@s, 999999, @t, @p, @a)", "@s", _siteId, "@t", (int)ContentType.Product, "@p", requested, "@a", action);
+
+			int email = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (1, 'Email', 13)");
+			int comments = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (2, 'Comments', @c)", "@c", (int)ContentType.Leads);
+			int submit = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (11, 'Send', 17)");
+			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Lp12\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
+				+ "{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":2,\"IsRequired\":true},"
+				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}";
+			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, '<p>Thanks</p>')", "@s", _siteId, "@d", definition);
+			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @p, @f)", "@a", action, "@t", (int)ContentType.Product, "@p", pump, "@f", form);
+			string query = "ltid=" + action + "&ctid=" + (int)ContentType.Product + "&cids=" + pump + "&catid=" + category;
+
+			var rendered = Call("RenderLeadForm", query, null);
+			Assert.Equal(HttpStatusCode.OK, rendered.Item1);
+			Assert.Contains("<h1>Ask Lp12</h1>", (string)rendered.Item2);
+			Assert.Contains("ctl_" + comments, (string)rendered.Item2);
+
+			Func<string, JObject> fields = text => new JObject { ["leadformRequest"] = new JObject { ["FeildList"] = new JObject { [email.ToString()] = "pat@lp12.example", [comments.ToString()] = text }, ["FirstPage"] = true } };
+			var refused = Call("SaveLeadInfo", query, fields(" "));
+			Assert.Equal(HttpStatusCode.InternalServerError, refused.Item1);
+			Assert.Contains("Validation Failed.", refused.Item2.ToString());
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead l JOIN PublicUser u ON u.Id = l.UserId WHERE u.Email = 'pat@lp12.example'"));
+
+			var saved = Call("SaveLeadInfo", query, fields("Price please"));
+			Assert.Equal(HttpStatusCode.OK, saved.Item1);
+			long lead = (long)_program.Scalar("SELECT l.Id FROM Lead l JOIN PublicUser u ON u.Id = l.UserId JOIN LeadField f ON f.LeadId = l.Id " +
+				"WHERE l.SiteId = @s AND l.ContentId = @p AND l.VendorId = @v AND l.LeadTypeId = @a AND u.Email = 'pat@lp12.example' AND f.FieldId = @c AND f.FieldValue = 'Price please'",
+				"@s", _siteId, "@p", pump, "@v", vendor, "@a", action, "@c", comments);
+			Assert.False((bool)saved.Item2["IsRedirect"]);
+			string thanksQuery = (string)saved.Item2["RedirectUrl"];
+			foreach (string parameter in new[] { "lids=" + lead, "s=1", "fid=" + form, "ltid=" + action })
+				Assert.Contains(parameter, thanksQuery.Split('&'));
+
+			string signIn = saved.Item3;
+			var thanked = Call("GetThankYouPage", thanksQuery + "&catid=" + category, null, signIn);
+			Assert.Contains("<p>Lp12 thanks you</p>", (string)thanked.Item2);
+			Assert.Contains("also requested information on", (string)thanked.Item2);
+			Assert.Contains("chk_pro_" + other, (string)thanked.Item2);
+
+			var more = Call("SaveRelatedProducts", thanksQuery, new JObject { ["idList"] = new JArray(other) }, signIn);
+			Assert.StartsWith("/lp12-more-thanks?", (string)more.Item2);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead l JOIN PublicUser u ON u.Id = l.UserId WHERE u.Email = 'pat@lp12.example' AND l.ContentId = @p AND l.LeadTypeId = @a", "@p", other, "@a", action));
+		}
+	}
+}
