@@ -414,6 +414,12 @@ namespace ObmeMex.Tests
 			Assert.DoesNotContain("Older a11", body);
 			Assert.Contains("(2)<span class=\"title\"><a href=\"http://pubmed.example/1\" target=\"_blank\">Older a11</a>", Body("/a11-citations?pid=" + product + "&clpi_" + module + "=2"));
 			Assert.DoesNotContain("csl-entry", Body("/a11-citations?pid=" + (product + 1000)));
+
+			int page = Convert.ToInt32(_program.Scalar("SELECT PageId FROM ModuleInstance WHERE Id = @m", "@m", module));
+			int tabs = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('TabContainer', '~/Containers/TabContainer/TabContainer.ascx')");
+			int container = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, CustomCssClass) VALUES (@p, @d, 'ContentPane', 'Tabs', 'productDetailTabContainer')", "@p", page, "@d", tabs);
+			_program.Sql("UPDATE ModuleInstance SET ParentId = @c, Pane = NULL WHERE Id = @m", "@c", container, "@m", module);
+			Assert.Matches("<input type=\"hidden\" id=\"hiddenCitationsTabId\" value=\"" + container + "\" />", Body("/a11-citations?pid=" + product));
 		}
 
 		[Fact]

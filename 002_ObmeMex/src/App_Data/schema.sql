@@ -75,7 +75,7 @@ CREATE TABLE ModuleInstance (
   TitleLinkUrl TEXT,
   SortOrder INTEGER NOT NULL DEFAULT 0,
   Enabled INTEGER NOT NULL DEFAULT 1,
-  CustomCssClass TEXT
+  CustomCssClass TEXT NOT NULL DEFAULT ''
 );
 
 CREATE TABLE ModuleInstanceSetting (
