@@ -125,7 +125,7 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
-		public void UnsubscribePageAsksTheEmailsUserForAReasonOnce()
+		public void UnsubscribePageAsksTheEmailsUserForTheReasonItStoresOnce()
 		{
 			int page = AddPage("Unsubscribe", "/ua7-unsubscribe");
 			AddModule(page, "BulkEmail/UnsubscriptionReason");
@@ -134,7 +134,16 @@ namespace ObmeMex.Tests
 			string body = new Browser(_program, Host).Body("/ua7-unsubscribe?email=olaf%40ua7.example");
 			Assert.Contains("Unsubscribe Successful", body);
 			Assert.Contains("let us know why you unsubscribed", body);
-			_program.Sql("INSERT INTO PublicUserEmailOptOut (PublicUserId, Feedback) VALUES (@u, 'too many')", "@u", user);
+			string id = System.Text.RegularExpressions.Regex.Match(body, "<input type=\"hidden\" id=\"hdnPublicUserId\" value=\"(\\d+)\"").Groups[1].Value;
+			Assert.Equal(user.ToString(), id);
+			// The reason form's script posts the reason for the user it names.
+			var request = new HttpRequestMessage(HttpMethod.Post, _program.BaseUrl + "/WebServices/AjaxService.asmx/SaveUnsubscriptionReasonForPublicUser")
+			{
+				Content = new StringContent("{\"feedback\":\"Too many Ua7\",\"publicUserId\":" + id + "}", System.Text.Encoding.UTF8, "application/json"),
+			};
+			request.Headers.Host = Host;
+			Assert.Equal(HttpStatusCode.OK, new HttpClient().SendAsync(request).Result.StatusCode);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUserEmailOptOut WHERE PublicUserId = @u AND Feedback = 'Too many Ua7'", "@u", user));
 			Assert.DoesNotContain("let us know why you unsubscribed", new Browser(_program, Host).Body("/ua7-unsubscribe?email=olaf%40ua7.example"));
 		}
 	}
