@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 8: the live guided browse and its index.</summary>
+	/// <summary>Issue 8: the live guided browse and its index, and the fixed guided browse.</summary>
 	[Collection("program")]
 	public class GuidedBrowseTests
 	{
@@ -22,6 +22,7 @@ namespace ObmeMex.Tests
 				Page("PageNotFoundError", "/gb8-not-found", null);
 				Page("BrowseCategory", "/gb8-browse", "GuidedBrowse");
 				Page("GuidedBrowseIndex", "/gb8-index", "GuidedBrowseIndex");
+				Page("FixedGuidedBrowse", "/gb8-fixed", "FixedGuidedBrowse");
 			}
 		}
 
@@ -87,6 +88,33 @@ namespace ObmeMex.Tests
 			HttpResponseMessage missing = _program.Get("/gb8-browse?gbid=" + (browse + 1000), Host);
 			Assert.Equal(HttpStatusCode.Found, missing.StatusCode);
 			Assert.Equal("/gb8-not-found", missing.Headers.Location.OriginalString);
+		}
+
+		[Fact]
+		public void FixedBrowseLevelsHideOptionsWithoutProducts()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Fx Antibodies')", "@s", _siteId);
+			int rabbitMono = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Fx one')", "@s", _siteId);
+			int mousePoly = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Fx two')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@a, @c), (@b, @c)", "@a", rabbitMono, "@b", mousePoly, "@c", category);
+			int host = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Fx Host')");
+			int clonality = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Fx Clonality')");
+			int rabbit = Option(host, "Fx Rabbit", rabbitMono);
+			Option(host, "Fx Mouse", mousePoly);
+			Option(host, "Fx Llama");
+			int mono = Option(clonality, "Fx Monoclonal", rabbitMono);
+			Option(clonality, "Fx Polyclonal", mousePoly);
+			int browse = _program.Sql("INSERT INTO FixedGuidedBrowse (CategoryId, Name, IsDynamic) VALUES (@c, 'Fx browse', 1)", "@c", category);
+			_program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, ListType, Name) VALUES (@b, @t, @h, @first, @list, 'Fx Host'), (@b, @t, @cl, @second, @list, 'Fx Clonality')",
+				"@b", browse, "@t", (int)GuidedBrowseType.Fixed, "@h", host, "@cl", clonality, "@first", (int)NavigationLevel.First, "@second", (int)NavigationLevel.Second, "@list", (int)ListType.Dropdown);
+
+			string first = Body("/gb8-fixed?fgbid=" + browse);
+			Assert.Matches("<h5>Fx Host</h5><ul><li><a [^>]*>Fx Mouse</a></li><li><a href=\"/gb8-fixed\\?fgbid=" + browse + "&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + rabbit + "\" title=\"Fx Rabbit\" class=\"search_option\">Fx Rabbit</a></li></ul>", first);
+			Assert.DoesNotContain("Fx Llama", first);
+
+			string second = Body("/gb8-fixed?fgbid=" + browse + "&gbcgi=1&gbspi=0&soids=" + rabbit);
+			Assert.Contains("<h5>Fx Clonality</h5><ul><li><a href=\"/gb8-fixed?fgbid=" + browse + "&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + rabbit + "%2c" + mono + "\" title=\"Fx Monoclonal\" class=\"search_option\">Fx Monoclonal</a></li></ul>", second);
+			Assert.DoesNotContain("Fx Polyclonal", second);
 		}
 	}
 }

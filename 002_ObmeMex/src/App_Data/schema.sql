@@ -151,7 +151,12 @@ CREATE TABLE FixedGuidedBrowse (
   Id INTEGER PRIMARY KEY,
   CategoryId INTEGER NOT NULL,
   Name TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  IsDynamic INTEGER NOT NULL DEFAULT 1,
+  NamingRule TEXT,
+  Prefix TEXT,
+  Suffix TEXT,
+  SegmentSize INTEGER
 );
 
 CREATE TABLE Vendor (
@@ -517,7 +522,8 @@ CREATE TABLE GuidedBrowseSearchGroup (
   Enabled INTEGER NOT NULL DEFAULT 1,
   SortOrder INTEGER NOT NULL DEFAULT 0,
   Name TEXT,
-  Description TEXT
+  Description TEXT,
+  ListType INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE GuidedBrowseSearchGroupSearchOption (
@@ -1172,4 +1178,11 @@ CREATE TABLE ArchivedProduct (
   CatalogNumber TEXT,
   VendorId INTEGER NOT NULL DEFAULT 0,
   Modified TEXT
+);
+
+-- An option combination of a static fixed guided browse (SearchOptionPermutation: "3,7,").
+CREATE TABLE FixedGuidedBrowsePermutation (
+  Id INTEGER PRIMARY KEY,
+  FixedGuidedBrowseId INTEGER NOT NULL,
+  SearchOptionPermutation TEXT
 );

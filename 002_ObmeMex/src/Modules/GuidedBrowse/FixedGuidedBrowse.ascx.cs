@@ -981,7 +981,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             }
             else
             {
-                browseInfoCollection = _searchCategoryService.GetBrowseSearchInformation(categoryId, pageNumber, selectedText, searchGroup, _selectedOptions[0], _considerShowInMatrixSetting);
+                browseInfoCollection = _searchCategoryService.GetBrowseSearchInformation(categoryId, pageNumber, selectedText, searchGroup, _selectedOptions.Count > 0 ? _selectedOptions[0] : 0, _considerShowInMatrixSetting);
             }
             return browseInfoCollection;
         }

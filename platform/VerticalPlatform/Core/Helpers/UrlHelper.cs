@@ -60,5 +60,22 @@ namespace VerticalPlatform.Core.Helpers
 		{
 			return StringHelper.FormatParameterizedUrlNames(text ?? string.Empty);
 		}
+
+		/// <summary>The URL of the site's FixedGuidedBrowse page with fgbid, gbmis, gbcgi, gbspi and soids (empty ones left out).</summary>
+		public static string GetFixedGuidedBrowseUrl(int fixedGuidedBrowseId, string mainIndexSelection, string groupIndex, string segmentIndex, string searchOptionIds)
+		{
+			string page = VerticalPlatform.Core.Web.UrlProvider.GenerateNavigateUrl("FixedGuidedBrowse", null, MelraDex.Web.SiteContext.Current.Site.Id);
+			var url = new StringBuilder(page);
+			string[] pairs = { "fgbid", fixedGuidedBrowseId.ToString(System.Globalization.CultureInfo.InvariantCulture), "gbmis", mainIndexSelection, "gbcgi", groupIndex, "gbspi", segmentIndex, "soids", searchOptionIds };
+			for (int i = 0; i < pairs.Length; i += 2)
+			{
+				if (!string.IsNullOrEmpty(pairs[i + 1]))
+				{
+					url.Append(url.ToString().Contains("?") ? "&" : "?").Append(pairs[i]).Append('=').Append(System.Web.HttpUtility.UrlEncode(pairs[i + 1]));
+				}
+			}
+
+			return url.ToString();
+		}
 	}
 }

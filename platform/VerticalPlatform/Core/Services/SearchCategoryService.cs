@@ -207,15 +207,29 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>The enabled options of the group that enabled products of the category carry (with the selected option too, when one is given), by name.</summary>
 		private static List<SearchOption> GetCategoryGroupOptions(int categoryId, int searchGroupId, int selectedOptionId)
 		{
+			return GetCategoryGroupOptions(categoryId, searchGroupId, selectedOptionId > 0 ? selectedOptionId.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty);
+		}
+
+		/// <summary>The enabled options of the group that enabled products of the category carry together with all the selected options ("1,2"), by name.</summary>
+		private static List<SearchOption> GetCategoryGroupOptions(int categoryId, int searchGroupId, string selectedOptionIds)
+		{
+			string selected = selectedOptionIds ?? string.Empty;
+			int count = selected.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Distinct().Count();
 			return Db.Query<SearchOption>("SELECT DISTINCT o.* FROM SearchOption o JOIN ProductSearchOption ps ON ps.SearchOptionId = o.Id JOIN ProductCategoryLink l ON l.ProductId = ps.ProductId JOIN Product p ON p.Id = ps.ProductId " +
-				"WHERE l.CategoryId = @cat AND p.Enabled = 1 AND o.Enabled = 1 AND o.SearchGroupId = @group AND (@selected <= 0 OR ps.ProductId IN (SELECT ProductId FROM ProductSearchOption WHERE SearchOptionId = @selected)) ORDER BY o.Name, o.Id",
-				"@cat", categoryId, "@group", searchGroupId, "@selected", selectedOptionId);
+				"WHERE l.CategoryId = @cat AND p.Enabled = 1 AND o.Enabled = 1 AND o.SearchGroupId = @group " +
+				"AND (SELECT COUNT(DISTINCT s.SearchOptionId) FROM ProductSearchOption s WHERE s.ProductId = ps.ProductId AND ',' || @selected || ',' LIKE '%,' || s.SearchOptionId || ',%') = @count ORDER BY o.Name, o.Id",
+				"@cat", categoryId, "@group", searchGroupId, "@selected", selected, "@count", count);
 		}
 
 		/// <summary>The options of an index selection: "all", "num" (names not starting with a letter) or one letter.</summary>
 		private List<SearchOption> GetIndexedOptions(int categoryId, string indexSelection, GuidedBrowseSearchGroup guidedBrowseSearchGroup, int selectedOptionId)
 		{
-			return OfGroup(guidedBrowseSearchGroup, GetCategoryGroupOptions(categoryId, guidedBrowseSearchGroup.SearchGroupId, selectedOptionId)).Where(o =>
+			return GetIndexedOptions(categoryId, indexSelection, guidedBrowseSearchGroup, selectedOptionId > 0 ? selectedOptionId.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty);
+		}
+
+		private List<SearchOption> GetIndexedOptions(int categoryId, string indexSelection, GuidedBrowseSearchGroup guidedBrowseSearchGroup, string selectedOptionIds)
+		{
+			return OfGroup(guidedBrowseSearchGroup, GetCategoryGroupOptions(categoryId, guidedBrowseSearchGroup.SearchGroupId, selectedOptionIds)).Where(o =>
 				indexSelection == "all" || (indexSelection == "num" ? !char.IsLetter((o.Name ?? " ")[0]) : (o.Name ?? string.Empty).StartsWith(indexSelection ?? string.Empty, StringComparison.OrdinalIgnoreCase))).ToList();
 		}
 
@@ -273,11 +287,11 @@ namespace VerticalPlatform.Core.Services
 				"@cat", categoryId, "@primary", primaryOptionIds ?? string.Empty, "@secondary", secondaryOptionIds ?? string.Empty, "@count", secondaryCount);
 		}
 
-		/// <summary>The options of the browse group that enabled products of the browse's category carry.</summary>
+		/// <summary>The options of the browse group that enabled products of the category of its (live or fixed) browse carry.</summary>
 		public SearchOptionCollection GetGuidedBrowseOptions(GuidedBrowseSearchGroup guidedBrowseSearchGroup)
 		{
 			var options = new SearchOptionCollection();
-			object categoryId = Db.Scalar("SELECT CategoryId FROM GuidedBrowse WHERE Id = @id", "@id", guidedBrowseSearchGroup.GuidedBrowseId);
+			object categoryId = Db.Scalar("SELECT CategoryId FROM " + (guidedBrowseSearchGroup.GuidedBrowseType == GuidedBrowseType.Fixed ? "FixedGuidedBrowse" : "GuidedBrowse") + " WHERE Id = @id", "@id", guidedBrowseSearchGroup.GuidedBrowseId);
 			if (categoryId != null)
 			{
 				options.AddRange(OfGroup(guidedBrowseSearchGroup, GetCategoryGroupOptions(Convert.ToInt32(categoryId), guidedBrowseSearchGroup.SearchGroupId, 0)));
@@ -290,6 +304,104 @@ namespace VerticalPlatform.Core.Services
 		public string BuildGuidedBrowseLinkTitle(GuidedBrowseInformation guidedBrowseInformation, SearchOptionCollection searchOptions)
 		{
 			return string.Join(" ", searchOptions.Where(o => o != null).Select(o => o.Name).Concat(new[] { guidedBrowseInformation.Category == null ? null : guidedBrowseInformation.Category.Name }).Where(n => !string.IsNullOrEmpty(n)));
+		}
+
+		/// <summary>The pages of GetBrowseSearchInformation for options that products carry together with all the selected options ("1,2").</summary>
+		public BrowseSearchOptionInformationCollection GetFixedGuidedBrowseSearchInformation(int categoryId, int pageSize, string indexSelection, GuidedBrowseSearchGroup guidedBrowseSearchGroup, string selectedOptionIds, bool considerShowInMatrixSetting)
+		{
+			var collection = new BrowseSearchOptionInformationCollection();
+			List<List<SearchOption>> pages = Pages(GetIndexedOptions(categoryId, indexSelection, guidedBrowseSearchGroup, selectedOptionIds), pageSize);
+			for (int i = 0; i < pages.Count; i++)
+			{
+				collection.Add(new BrowseSearchOptionInformation { PageIndex = i, SelectedBrowseIndex = indexSelection, BeginSearchOption = pages[i][0], EndSearchOption = pages[i][pages[i].Count - 1], ResultsPerPage = pageSize, SearchGroupId = guidedBrowseSearchGroup.SearchGroupId });
+			}
+
+			return collection;
+		}
+
+		/// <summary>One page of GetFixedGuidedBrowseSearchInformation's options.</summary>
+		public SearchOptionCollection GetSearchOptionsSegment(int categoryId, int pageSize, string indexSelection, int pageIndex, GuidedBrowseSearchGroup guidedBrowseSearchGroup, string selectedOptionIds, bool considerShowInMatrixSetting)
+		{
+			var options = new SearchOptionCollection();
+			List<List<SearchOption>> pages = Pages(GetIndexedOptions(categoryId, indexSelection, guidedBrowseSearchGroup, selectedOptionIds), pageSize);
+			if (pageIndex >= 0 && pageIndex < pages.Count)
+			{
+				options.AddRange(pages[pageIndex]);
+			}
+
+			return options;
+		}
+
+		/// <summary>The search group's options that enabled products of the category carry with all the selected options ("1,2").</summary>
+		public SearchOptionCollection GetFixedGuidedBrowseAllSegmentSearchGroupSearchOptions(int categoryId, int searchGroupId, string selectedOptionIds)
+		{
+			var options = new SearchOptionCollection();
+			options.AddRange(GetCategoryGroupOptions(categoryId, searchGroupId, selectedOptionIds));
+			return options;
+		}
+
+		/// <summary>As GetFixedGuidedBrowseAllSegmentSearchGroupSearchOptions, limited to the options linked to the browse group.</summary>
+		public SearchOptionCollection GetFixedGuidedBrowseAllSegmentGuidedBrowseSearchGroupSearchOptions(int categoryId, int guidedBrowseSearchGroupId, string selectedOptionIds)
+		{
+			var options = new SearchOptionCollection();
+			GuidedBrowseSearchGroup group = Db.Single<GuidedBrowseSearchGroup>("SELECT * FROM GuidedBrowseSearchGroup WHERE Id = @id", "@id", guidedBrowseSearchGroupId);
+			if (group != null)
+			{
+				var linked = new HashSet<int>(GetGuidedBrowseSearchGroupSearchOptionsByGuidedBrowseSearchGroupId(group.Id).Select(o => o.SearchOptionId));
+				options.AddRange(GetCategoryGroupOptions(categoryId, group.SearchGroupId, selectedOptionIds).Where(o => linked.Contains(o.Id)));
+			}
+
+			return options;
+		}
+
+		/// <summary>The fixed guided browse with its category, enabled levels (GuidedBrowseType.Fixed) and "FixedGuidedBrowse." parameters; null when there is no such browse.</summary>
+		public FixedGuidedBrowseInformation GetFixedGuidedBrowseInformationForPublicPage(int fixedGuidedBrowseId)
+		{
+			FixedGuidedBrowse browse = Db.Single<FixedGuidedBrowse>("SELECT * FROM FixedGuidedBrowse WHERE Id = @id", "@id", fixedGuidedBrowseId);
+			if (browse == null)
+			{
+				return null;
+			}
+
+			var information = new FixedGuidedBrowseInformation { FixedGuidedBrowse = browse, Category = Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", browse.CategoryId) };
+			information.GuidedBrowseSearchGroups.AddRange(GetGuidedBrowseSearchGroupsByGuidedBrowseId(fixedGuidedBrowseId, GuidedBrowseType.Fixed).Where(g => g.Enabled).Select(g => new GuidedBrowseSearchGroupInformation { GuidedBrowseSearchGroup = g }));
+			information.ContentParameters.AddRange(Db.Query<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentId = @id AND ContentParameterType LIKE 'FixedGuidedBrowse.%' ORDER BY Id", "@id", fixedGuidedBrowseId));
+			return information;
+		}
+
+		/// <summary>The stored option combinations of a static fixed guided browse.</summary>
+		public FixedGuidedBrowsePermutationCollection GetFixedGuidedBrowsePermutationsByfixedGuidedBrowseId(int fixedGuidedBrowseId)
+		{
+			return Db.QueryInto<FixedGuidedBrowsePermutationCollection, FixedGuidedBrowsePermutation>("SELECT * FROM FixedGuidedBrowsePermutation WHERE FixedGuidedBrowseId = @id ORDER BY Id", "@id", fixedGuidedBrowseId);
+		}
+
+		/// <summary>Whether an enabled product of the category carries all count of the listed options ("1,2,").</summary>
+		public bool GetProductCountBySearchOptionIdsAndCategoryId(int categoryId, string searchOptionIds, int count)
+		{
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Product p JOIN ProductCategoryLink l ON l.ProductId = p.Id WHERE l.CategoryId = @cat AND p.Enabled = 1 " +
+				"AND (SELECT COUNT(DISTINCT s.SearchOptionId) FROM ProductSearchOption s WHERE s.ProductId = p.Id AND ',' || @ids || ',' LIKE '%,' || s.SearchOptionId || ',%') >= @count",
+				"@cat", categoryId, "@ids", searchOptionIds ?? string.Empty, "@count", count)) > 0;
+		}
+
+		/// <summary>A name from the naming rule: each "{Group name}" is replaced by the name of the option of that group; without a rule, the options' names.</summary>
+		public string BuildCategoryName(string namingRule, SearchOptionCollection searchOptions)
+		{
+			if (string.IsNullOrWhiteSpace(namingRule))
+			{
+				return string.Join(" ", searchOptions.Where(o => o != null).Select(o => o.Name));
+			}
+
+			string name = namingRule;
+			foreach (SearchOption option in searchOptions.Where(o => o != null))
+			{
+				SearchGroup group = GetSearchGroup(option.SearchGroupId);
+				if (group != null)
+				{
+					name = name.Replace("{" + group.Name + "}", option.Name);
+				}
+			}
+
+			return System.Text.RegularExpressions.Regex.Replace(name, @"\{[^}]*\}", string.Empty).Trim();
 		}
 	}
 }

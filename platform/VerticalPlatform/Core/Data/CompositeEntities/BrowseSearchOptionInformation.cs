@@ -9,5 +9,7 @@ namespace VerticalPlatform.Core.Data.CompositeEntities
 		public string SelectedBrowseIndex { get; set; }
 		public SearchOption BeginSearchOption { get; set; }
 		public SearchOption EndSearchOption { get; set; }
+		public int ResultsPerPage { get; set; }
+		public int SearchGroupId { get; set; }
 	}
 }

@@ -60,5 +60,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Review = 503,
 		Products = 1092,
 		Vendors = 1093,
+		FixedGuidedBrowse = 1094,
 	}
 }

@@ -7,5 +7,10 @@ namespace VerticalPlatform.Core.Data.Entities
 		public int CategoryId { get; set; }
 		public string Name { get; set; }
 		public bool Enabled { get; set; }
+		public bool IsDynamic { get; set; }
+		public string NamingRule { get; set; }
+		public string Prefix { get; set; }
+		public string Suffix { get; set; }
+		public int? SegmentSize { get; set; }
 	}
 }

@@ -14,5 +14,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Name { get; set; }
 		public string Description { get; set; }
 		public int SortOrder { get; set; }
+		public ListType ListType { get; set; }
 	}
 }

@@ -4,5 +4,8 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum NavigationLevel
 	{
 		Primary = 1,
+		First = 1,
+		Second = 2,
+		Third = 3,
 	}
 }

@@ -270,5 +270,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		SecondaryLeadFormEnabled = 1034,
 		VendorLabelName = 1035,
 		PrivacyPolicyForLeadForm = 406,
+		FixedGuidedBrowseModuleTitleRule = 1296,
+		FixedGuidedBrowseIndex = 1297,
 	}
 }

@@ -9,5 +9,6 @@ namespace VerticalPlatform.Core.Web.Dto.GuidedBrowser
 		public GuidedBrowse GuidedBrowse { get; set; }
 		public Category Category { get; set; }
 		public List<GuidedBrowseSearchGroupDetail> GroupDetails { get; } = new List<GuidedBrowseSearchGroupDetail>();
+		public FixedGuidedBrowse FixedGuidedBrowse { get; set; }
 	}
 }

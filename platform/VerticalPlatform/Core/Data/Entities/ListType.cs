@@ -1,0 +1,10 @@
+namespace VerticalPlatform.Core.Data.Entities
+{
+	/// <summary>How a fixed guided browse level lists its options.</summary>
+	public enum ListType
+	{
+		Alphabetical = 1,
+		MegaMenu = 2,
+		Dropdown = 3,
+	}
+}
