@@ -79,6 +79,31 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void ChoosingASubscriptionOptsAnOptedOutUserBackInWithItsPrerequisiteAndTheMailingLists()
+		{
+			int page = AddPage("Lists", "/ua7-lists");
+			AddModule(page, "User/UserSubscription");
+			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Alerts Ua7', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
+			int alert = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Daily Ua7')", "@f", news);
+			int optIn = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Opt-in Ua7', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
+			int yes = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Yes Ua7')", "@f", optIn);
+			_program.Sql("INSERT INTO FieldToField (DestinationFieldId, PrerequisiteFieldId, PrerequisiteFieldOptionId) VALUES (@d, @p, @o)", "@d", news, "@p", optIn, "@o", yes);
+			int type = _program.Sql("INSERT INTO BulkEmailType (SiteId, Name) VALUES (@s, 'alerts')", "@s", _siteId);
+			_program.Sql("INSERT INTO BulkEmailTypeField (BulkEmailTypeId, FieldId) VALUES (@t, @f)", "@t", type, "@f", news);
+			_program.Sql("INSERT INTO BulkEmailList (SiteId, Provider, ProviderListId) VALUES (@s, 'mailer', 'list-ua7')", "@s", _siteId);
+			Browser browser = SignedIn("otto@ua7.example");
+			long user = (long)_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'otto@ua7.example'");
+			_program.Sql("UPDATE PublicUser SET EmailOptOut = 1 WHERE Id = @u", "@u", user);
+
+			string body = browser.Body("/ua7-lists");
+			Assert.Equal(HttpStatusCode.Found, browser.PostBack("/ua7-lists", body, "btnSave", "sub_" + news + "_" + alert + "=on").StatusCode);
+			Assert.Equal(0L, _program.Scalar("SELECT EmailOptOut FROM PublicUser WHERE Id = @u", "@u", user));
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUserFieldOption o JOIN PublicUserField f ON f.Id = o.PublicUserFieldId WHERE f.PublicUserId = @u AND f.FieldId = @f AND o.FieldOptionId = @o",
+				"@u", user, "@f", optIn, "@o", yes));
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM MailingListSubscriber WHERE Provider = 'mailer' AND ListId = 'list-ua7' AND Email = 'otto@ua7.example' AND Subscribed = 1"));
+		}
+
+		[Fact]
 		public void MaintenanceAndDeleteSubscriptionTabsStartTheirScriptsInTheTabContainer()
 		{
 			int page = AddPage("Account", "/ua7-account");
