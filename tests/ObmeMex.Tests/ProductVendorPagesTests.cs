@@ -212,11 +212,12 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
-		public void LinkedAndModelProductTables()
+		public void LinkedAndModelProductTablesProductListAndServiceDetail()
 		{
 			int page = AddPage("ProductTables", "/tables-pv10", "Tables");
 			AddModule(page, "ProductDetail", "LinkedProducts");
 			AddModule(page, "ProductDetail", "ModelProduct");
+			AddModule(page, "ProductDetail", "ServiceDetail");
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Tb10')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Tb10')", "@s", _siteId);
 			int product = Product("Pipette Tb10", vendor, category);
@@ -237,6 +238,16 @@ namespace ObmeMex.Tests
 			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Tb10", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);
+			Assert.Contains("title=\"Contact Lab Tb10\" href=\"/lead-pv10?ppim=1_0&amp;cids=" + product + "&amp;ltid=", body);
+			Match("<h5 class=\"fn org\">\\s*Lab Tb10\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Tb10\" href>Pipettes Tb10</a></li>", body);
+
+			int list = AddPage("ProductList", "/list-pv10", "List");
+			int listModule = AddModule(list, "ProductDetail", "ProductList", "ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListCategories", category.ToString(), "ProductListEnablePaging", "True", "ProductListSortingParameters", "1");
+			body = _program.Body("/list-pv10", Host);
+			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 3 products.</div>", body);
+			Match(">Old Tb10</a>\\s*</div><a class=\"vendorProductList\">Lab Tb10</a>[\\s\\S]*>Pipette Tb10</a>", body);
+			Assert.DoesNotContain(">Tips Tb10</a>", body);
+			Assert.Contains(">Tips Tb10</a>", _program.Body("/list-pv10?plpi" + listModule + "=2", Host));
 		}
 
 		/// <summary>Posts the page's form back as multipart data (as a browser does with a file input): its hidden and text inputs,

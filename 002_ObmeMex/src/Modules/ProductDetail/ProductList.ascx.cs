@@ -582,7 +582,7 @@ namespace ObmeMex.Modules.ProductDetail
                 {
                     bool leadEnabled = false;
                     Vendor primaryVendor = null;
-                    ProductVendorListCollection companies = _productService.GetProductVendorInformationByProductId(product.Id);
+                    ProductVendorInformationCollection companies = _productService.GetProductVendorInformationByProductId(product.Id);
                     foreach (var company in companies)
                     {
                         if (company.ProductVendor != null)

@@ -291,5 +291,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<CategoryCollection, Category>("SELECT c.* FROM Category c JOIN CategoryParent p ON p.SubcategoryId = c.Id WHERE p.CategoryId = @id AND c.Enabled = 1 ORDER BY RANDOM() LIMIT @count", "@id", categoryId, "@count", count);
 		}
+
+		/// <summary>The categories that hold the vendor's products, by name.</summary>
+		public CategoryCollection GetCategoriesByVendorIdProductExistence(int vendorId)
+		{
+			return Db.QueryInto<CategoryCollection, Category>("SELECT DISTINCT c.* FROM Category c JOIN ProductCategoryLink l ON l.CategoryId = c.Id JOIN ProductVendor pv ON pv.ProductId = l.ProductId WHERE pv.VendorId = @vendor ORDER BY c.Name", "@vendor", vendorId);
+		}
 	}
 }

@@ -46,7 +46,7 @@ namespace VerticalPlatform.Core.Services
 		}
 
 		/// <summary>The addresses, phones and websites of all the entity's contacts.</summary>
-		internal static ContactInformation GetContactInformation(ContactEntityType entityType, int entityId)
+		public ContactInformation GetContactInformation(ContactEntityType entityType, int entityId)
 		{
 			var information = new ContactInformation();
 			const string contacts = "SELECT Id FROM Contact WHERE ContactEntityType = @type AND EntityId = @id";

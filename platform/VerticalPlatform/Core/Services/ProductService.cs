@@ -597,7 +597,7 @@ namespace VerticalPlatform.Core.Services
 			string order = sortBy == "Name" ? "v.Name, v.Id" : "v.Rank DESC, v.Name, v.Id";
 			foreach (Vendor vendor in Db.Query<Vendor>("SELECT v.* FROM Vendor v WHERE v.Enabled = 1 AND v.Id IN (SELECT pv.VendorId FROM ProductVendor pv JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId WHERE l.CategoryId = @cat AND pv.Enabled = 1) ORDER BY " + order, "@cat", categoryId))
 			{
-				collection.Add(new VendorInformation { Vendor = vendor, ContactInformation = ContactService.GetContactInformation(ContactEntityType.Vendor, vendor.Id) });
+				collection.Add(new VendorInformation { Vendor = vendor, ContactInformation = new ContactService().GetContactInformation(ContactEntityType.Vendor, vendor.Id) });
 			}
 
 			return collection;
@@ -605,7 +605,7 @@ namespace VerticalPlatform.Core.Services
 
 		public VendorInformation GetVendorInformationByVendorId(int vendorId)
 		{
-			return new VendorInformation { Vendor = GetVendor(vendorId), ContactInformation = ContactService.GetContactInformation(ContactEntityType.Vendor, vendorId) };
+			return new VendorInformation { Vendor = GetVendor(vendorId), ContactInformation = new ContactService().GetContactInformation(ContactEntityType.Vendor, vendorId) };
 		}
 
 		/// <summary>Each listed product's ("1,2") search options of the listed search groups; products without any are left out.</summary>
@@ -853,6 +853,54 @@ namespace VerticalPlatform.Core.Services
 			Category category = new CategoryService().GetById(categoryId);
 			string header = GetProductDetailHeaderContent(archivedProduct, categoryId);
 			return category == null ? header : header + " - " + category.Name;
+		}
+
+		/// <summary>The site's enabled products that every given filter of the query admits (sub-home category, categories,
+		/// vendors, product ids, ranks), sorted (1: by name, 2: newest first, else by rank then name); at most
+		/// MaxNumberOfProducts of them, and of those the page StartIndex..EndIndex when paging. TotalCount counts them.</summary>
+		public ProductCollection GetPublicProducts(PublicProductListQueryParameter parameter)
+		{
+			const string inList = "',' || {0} || ',' LIKE '%,' || {1} || ',%'";
+			string sql = "FROM Product p WHERE p.SiteId = @site AND p.Enabled = 1" +
+				" AND (@sub = 0 OR p.Id IN (SELECT ProductId FROM ProductCategoryLink WHERE CategoryId = @sub))" +
+				" AND (@autoCats = '' OR p.Id IN (SELECT ProductId FROM ProductCategoryLink WHERE " + string.Format(inList, "@autoCats", "CategoryId") + "))" +
+				" AND (@cats = '' OR p.Id IN (SELECT ProductId FROM ProductCategoryLink WHERE " + string.Format(inList, "@cats", "CategoryId") + "))" +
+				" AND (@vendors = '' OR p.Id IN (SELECT ProductId FROM ProductVendor WHERE Enabled = 1 AND " + string.Format(inList, "@vendors", "VendorId") + "))" +
+				" AND (@products = '' OR " + string.Format(inList, "@products", "p.Id") + ")" +
+				" AND (@ranks = '' OR " + string.Format(inList, "@ranks", "p.Rank") + ")";
+			string order = parameter.SortByFieldId == 1 ? "p.Name, p.Id" : parameter.SortByFieldId == 2 ? "p.Id DESC" : "p.Rank DESC, p.Name, p.Id";
+			int total = Math.Min(Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + sql, Args(parameter))), parameter.MaxNumberOfProducts);
+			int start = parameter.PagingEnabled == true ? Math.Max(parameter.StartIndex, 1) : 1;
+			int end = parameter.PagingEnabled == true ? Math.Min(parameter.EndIndex, total) : total;
+			var args = new List<object>(Args(parameter)) { "@offset", start - 1, "@count", Math.Max(end - start + 1, 0) };
+			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + sql + " ORDER BY " + order + " LIMIT @count OFFSET @offset", args.ToArray());
+			products.TotalCount = total;
+			return products;
+		}
+
+		private static object[] Args(PublicProductListQueryParameter parameter)
+		{
+			return new object[] { "@site", parameter.SiteId, "@sub", parameter.SubHomeCategoryId, "@autoCats", parameter.AutoCategoryIds ?? string.Empty, "@cats", parameter.ManualCategoryIds ?? string.Empty,
+				"@vendors", parameter.AutoVendorIds ?? string.Empty, "@products", parameter.ManualProductIds ?? string.Empty, "@ranks", parameter.ManualRanks ?? string.Empty };
+		}
+
+		/// <summary>The category's specification types (with the category's settings) and the content item's specification of each (null when it has none).</summary>
+		public SpecificationInformationCollection GetSpecificationInformation(int categoryId, ContentType contentType, int contentId)
+		{
+			SpecificationInformationCollection collection = GetSpecificationInformation(new[] { categoryId });
+			foreach (SpecificationInformation information in collection)
+			{
+				information.Specification = GetSpecification(contentType, contentId, information.SpecificationType.Id);
+			}
+
+			return collection;
+		}
+
+		/// <summary>The content item's specification of the type of that name, with its type; Specification is null when it has none.</summary>
+		public SpecificationInformation GetSpecificationInformation(int siteId, ContentType contentType, int contentId, string specificationTypeName)
+		{
+			Specification specification = GetSpecification(contentType, contentId, specificationTypeName);
+			return new SpecificationInformation { Specification = specification, SpecificationType = specification == null ? null : GetSpecificationType(specification.SpecificationTypeId) };
 		}
 	}
 }

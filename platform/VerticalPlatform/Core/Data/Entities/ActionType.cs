@@ -17,5 +17,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		CTR = 3,
 		Redirect = 3,
 		LeadFilter = 2,
+		Clickthrough = 3,
+		LinkToUrl = 3,
+		Form = 2,
 	}
 }

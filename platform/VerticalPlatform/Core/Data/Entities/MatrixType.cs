@@ -9,5 +9,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Column = 2,
 		VerticalMatrix = 1,
 		Dynamic = 4,
+		MatrixProductType = 1001,
+		MatrixProductCategoryType = 1003,
 	}
 }

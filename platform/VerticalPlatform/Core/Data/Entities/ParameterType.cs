@@ -272,5 +272,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		PrivacyPolicyForLeadForm = 406,
 		FixedGuidedBrowseModuleTitleRule = 1296,
 		FixedGuidedBrowseIndex = 1297,
+		SiteBrightcoveId = 1036,
+		IsCategoryApplicationForm = 1037,
 	}
 }

@@ -19,5 +19,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		thumbnail = 1006,
 		Extralarge = 1003,
 		Lite = 1004,
+		ImageXSmall = 1005,
 	}
 }
