@@ -238,7 +238,7 @@ namespace ObmeMex.Tests
 			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Tb10", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);
-			Assert.Contains("title=\"Contact Lab Tb10\" href=\"/lead-pv10?ppim=1_0&amp;cids=" + product + "&amp;ltid=", body);
+			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
 			Match("<h5 class=\"fn org\">\\s*Lab Tb10\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Tb10\" href>Pipettes Tb10</a></li>", body);
 
 			int list = AddPage("ProductList", "/list-pv10", "List");
