@@ -115,6 +115,35 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void ProductLeadsGoToEachLeadEnabledVendorAndTheThankYouPageListsTheProducts()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lf7 Pipettes')", "@s", _siteId);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Lf7 Pipette')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
+			int maker = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lf7 Maker Co')", "@s", _siteId);
+			int seller = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lf7 Seller Co')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", maker);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, LeadEnabled) VALUES (@p, @v, 0)", "@p", product, "@v", seller);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Lf7Product')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int email = Field(FieldType.TextBox, 13, "Email"), submit = Field(FieldType.Button, 17, "Ask");
+			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, 'Thanks Lf7 product')", "@s", _siteId,
+				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask about it\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[{\"Type\":\"Field\",\"Id\":" + email
+				+ ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}");
+			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @p, @f)", "@a", action, "@t", (int)ContentType.Product, "@p", product, "@f", form);
+
+			string url = "/lf7-form?ltid=" + action + "&cids=" + product + "&catid=" + category;
+			var browser = new Browser(_program, Host);
+			string body = browser.Body(url);
+			Assert.Contains("<h1>Ask about it</h1>", body);
+			HttpResponseMessage response = browser.PostBack(url, body, "btn_p_0_0_p_0_" + submit, "ctl_" + email + "=pia@lf7.example");
+			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal(maker.ToString(), _program.Scalar("SELECT group_concat(VendorId) FROM Lead WHERE ContentType = @t AND ContentId = @p AND LeadFormId = @f", "@t", (int)ContentType.Product, "@p", product, "@f", form)?.ToString());
+			body = browser.Body(response.Headers.Location.OriginalString);
+			Assert.Contains("Thanks Lf7 product", body);
+			Assert.Contains("Lf7 Pipette", body);
+		}
+
+		[Fact]
 		public void QuestionnaireAskingForThePopupGetsTheLeadFormScripts()
 		{
 			int page = AddPage("Lf7Product", "/lf7-product");
