@@ -312,5 +312,37 @@ namespace ObmeMex.Tests
 			Assert.Contains("Subject: Aj12 specials", mail);
 			Assert.Contains("Aj12 Half price", mail);
 		}
+
+		[Fact]
+		public void ArticleToolsRateTagAndPrintTheArticle()
+		{
+			int article = _program.Sql("INSERT INTO Article (SiteId, Title, SubTitle, DatePublished) VALUES (@s, 'Aj12 Western Blots', 'Step by step', '2026-03-04')", "@s", _siteId);
+			int section = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title) VALUES (@a, 1, 'Aj12 Transfer')", "@a", article);
+			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType, Content) VALUES (@s, @t, '<p>Aj12 use PVDF.</p>')", "@s", section, "@t", (int)ResourceType.Text);
+			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType) VALUES (@s, @t)", "@s", section, "@t", (int)ResourceType.ArticleToolbar);
+			int page = AddPage("Aj12Article", "/aj12-article", "Aj12 Article Page");
+
+			// Votes: the article's and a section's averages, rounded.
+			Assert.Equal("4", (string)Call("UpdateArticleRating", "rating", "4", "articleId", article.ToString(), "articleSectionId", "0", "ip", "10.0.0.1", "userId", " "));
+			Assert.Equal("5", (string)Call("UpdateArticleRating", "rating", "5", "articleId", article.ToString(), "articleSectionId", "0", "ip", "10.0.0.2", "userId", "7"));
+			Assert.Equal("2", (string)Call("UpdateArticleRating", "rating", "2", "articleId", article.ToString(), "articleSectionId", section.ToString(), "ip", "10.0.0.2", "userId", "7"));
+			Assert.Equal(7L, _program.Scalar("SELECT UserId FROM ArticleRating WHERE ArticleId = @a AND Rating = 5", "@a", article));
+
+			// Tags a reader saves on the article, once each.
+			string tagId = (string)Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "aj12blot", "userId", "7", "siteId", _siteId);
+			Assert.Equal("01", (string)Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "aj12blot", "userId", "7", "siteId", _siteId));
+			Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "aj12gel", "userId", "7", "siteId", _siteId);
+			Assert.Equal("aj12blot,aj12gel", (string)Call("GetTags", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString()));
+			Assert.Equal(1L, _program.Scalar("SELECT IsPublicUser FROM Tag WHERE Id = @t", "@t", int.Parse(tagId)));
+
+			// The printer-friendly article and its print style sheet.
+			JToken print = Call("GetPrinterFriendlyArticleHtml", "articleId", article, "siteId", _siteId, "pageId", page);
+			string html = (string)print[0];
+			Assert.Contains("<h1>Aj12 Western Blots</h1><h2 class=\"subTitle\">Step by step</h2><span class=\"datePublished\">March 4, 2026</span>", html);
+			Assert.Contains("<h2 class=\"sectionTitle\">Aj12 Transfer</h2>", html);
+			Assert.Contains("<p>Aj12 use PVDF.</p>", html);
+			Assert.Contains("onclick=\"window.print();\"", html);
+			Assert.Matches("<link href=\"http://" + Host + "(:\\d+)?/Media/" + _siteId + "/Styles/g.Print.css\"", (string)print[1]);
+		}
 	}
 }
