@@ -218,6 +218,7 @@ namespace ObmeMex.Tests
 			AddModule(page, "ProductDetail", "LinkedProducts");
 			AddModule(page, "ProductDetail", "ModelProduct");
 			AddModule(page, "ProductDetail", "ServiceDetail");
+			AddModule(page, "ProductDetail", "GroupedProducts");
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Tb10')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Tb10')", "@s", _siteId);
 			int product = Product("Pipette Tb10", vendor, category);
@@ -234,7 +235,12 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @m, @s, @v)", "@t", (int)ContentType.Model, "@m", id, "@s", volume, "@v", model[2]);
 			}
 
+			VendorParameter(vendor, ParameterType.ShowGetQuote, "1");
+			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Tip sizes')", "@c", category);
+			foreach (string tip in new[] { "Tip 10 Tb10", "Tip 200 Tb10" })
+				_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @c)", "@g", group, "@p", product, "@c", Product(tip, vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Tips Tb10')", "@s", _siteId)));
 			string body = _program.Body("/tables-pv10?pid=" + product + "&catid=" + category, Host);
+			Match("<h3 class=\"compGroupTitle\">\\s*Tip sizes\\s*</h3>[\\s\\S]*<td class=\"name\">Tip 10 Tb10</td>[\\s\\S]*Request Quote</a>[\\s\\S]*<td class=\"name\">Tip 200 Tb10</td>", body);
 			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Tb10", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);

@@ -401,7 +401,8 @@ CREATE TABLE Product (
   Enabled INTEGER NOT NULL DEFAULT 1,
   HasModel INTEGER NOT NULL DEFAULT 0,
   HasRelated INTEGER NOT NULL DEFAULT 0,
-  Modified TEXT
+  Modified TEXT,
+  ShowDetailPage INTEGER NOT NULL DEFAULT 1
 );
 
 -- A vendor making (IsManufacturer) or selling a product.
@@ -780,7 +781,8 @@ CREATE TABLE CompressionGroup (
   GroupTitle TEXT,
   ShowInMatrix INTEGER NOT NULL DEFAULT 1,
   ShowProductCount INTEGER NOT NULL DEFAULT 1,
-  ExpandProducts INTEGER NOT NULL DEFAULT 1
+  ExpandProducts INTEGER NOT NULL DEFAULT 1,
+  Enabled INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE ProductCompressionGroup (

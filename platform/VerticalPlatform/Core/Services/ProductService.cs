@@ -902,5 +902,32 @@ namespace VerticalPlatform.Core.Services
 			Specification specification = GetSpecification(contentType, contentId, specificationTypeName);
 			return new SpecificationInformation { Specification = specification, SpecificationType = specification == null ? null : GetSpecificationType(specification.SpecificationTypeId) };
 		}
+
+		/// <summary>The compression groups the product heads (it is the parent of their child products), by id.</summary>
+		public ProductCompressionGroupCollection GetProductCompressionGroups(int productId, int siteId)
+		{
+			return Db.QueryInto<ProductCompressionGroupCollection, ProductCompressionGroup>("SELECT DISTINCT g.* FROM CompressionGroup g JOIN ProductCompressionGroup pg ON pg.CompressionGroupId = g.Id WHERE pg.ParentProductId = @id ORDER BY g.Id", "@id", productId);
+		}
+
+		/// <summary>The specification types of the listed content items ("1,2") of that type, each with the item it belongs to.</summary>
+		public ContentSpecificationTypeInformationCollection GetSpecificationsByContentTypeIdContentIdList(ContentType contentType, string contentIds)
+		{
+			var collection = new ContentSpecificationTypeInformationCollection();
+			foreach (Specification specification in Db.Query<Specification>("SELECT * FROM Specification WHERE ContentType = @type AND ',' || @ids || ',' LIKE '%,' || ContentId || ',%' ORDER BY Id", "@type", contentType, "@ids", contentIds ?? string.Empty))
+			{
+				collection.Add(new ContentSpecificationTypeInformation { ContentId = specification.ContentId, SpecificationType = GetSpecificationType(specification.SpecificationTypeId) });
+			}
+
+			return collection;
+		}
+
+		/// <summary>The product's child products in the compression group; with search options ("1,2"), only those carrying all of them.</summary>
+		public ProductCollection GetChildProductsByProductCompressionGroupIdSearchOptionIds(int productId, int compressionGroupId, string searchOptionIds, GeoLocation location)
+		{
+			string options = searchOptionIds ?? string.Empty;
+			return Db.QueryInto<ProductCollection, Product>("SELECT p.* FROM Product p JOIN ProductCompressionGroup pg ON pg.ChildProductId = p.Id WHERE pg.ParentProductId = @id AND pg.CompressionGroupId = @group " +
+				"AND (SELECT COUNT(DISTINCT SearchOptionId) FROM ProductSearchOption WHERE ProductId = p.Id AND ',' || @options || ',' LIKE '%,' || SearchOptionId || ',%') = @count ORDER BY pg.Id",
+				"@id", productId, "@group", compressionGroupId, "@options", options, "@count", options.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length);
+		}
 	}
 }

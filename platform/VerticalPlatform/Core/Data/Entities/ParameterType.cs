@@ -274,5 +274,12 @@ namespace VerticalPlatform.Core.Data.Entities
 		FixedGuidedBrowseIndex = 1297,
 		SiteBrightcoveId = 1036,
 		IsCategoryApplicationForm = 1037,
+		SpecificationDisplayValueWhenBlank = 319,
+		ShowGetQuote = 1033,
+		IsDirectClickThrough = 315,
+		GroupedProductsClickThroughCaption = 313,
+		PrimaryLeadCaption = 312,
+		ProductDisplayPricing = 314,
+		GroupedProductsShowPriceOnlyToRegisteredUsers = 317,
 	}
 }

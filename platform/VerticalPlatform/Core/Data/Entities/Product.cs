@@ -15,6 +15,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool HasModel { get; set; }
 		public bool HasRelated { get; set; }
 		public System.DateTime Modified { get; set; }
+		public bool ShowDetailPage { get; set; }
 
 		/// <summary>A shallow copy.</summary>
 		public Product Clone()

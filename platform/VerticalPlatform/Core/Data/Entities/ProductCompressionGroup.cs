@@ -7,5 +7,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool ShowInMatrix { get; set; }
 		public bool ShowProductCount { get; set; }
 		public bool ExpandProducts { get; set; }
+		public bool Enabled { get; set; }
 	}
 }
