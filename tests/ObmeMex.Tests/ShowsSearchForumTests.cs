@@ -97,7 +97,7 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name) VALUES (@e, 'Instruments')", "@e", show);
 			_program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name, Enabled) VALUES (@e, 'Closed', 0)", "@e", show);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Acme Sh9')", "@s", _siteId);
-			int exhibitor = _program.Sql("INSERT INTO ExhibitionVendor (VendorId, ExhibitionCategoryId, ArticleId, Booth, LogoName) VALUES (@v, @c, 77, '12', 'acme.png')", "@v", vendor, "@c", reagents);
+			int exhibitor = _program.Sql("INSERT INTO ExhibitionVendor (VendorId, ExhibitionCategoryId, Booth, LogoName) VALUES (@v, @c, '12', 'acme.png')", "@v", vendor, "@c", reagents);
 			int special = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, '2 for 1', 'All kits')", "@x", exhibitor);
 			int off = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Enabled) VALUES (@x, 'Old', 0)", "@x", exhibitor);
 			FixedUrl(ContentType.Exhibition, show, "/show-sh9?exid=" + show);
@@ -122,30 +122,6 @@ namespace ObmeMex.Tests
 			HttpResponseMessage response = _program.Send(request, Host);
 			Match("<a[^>]*class=\"mySpecials\"[^>]*>My Show Specials \\(1\\)</a>", response.Content.ReadAsStringAsync().Result);
 			Assert.Contains("mySpecials=" + special + ";", string.Join(";", response.Headers.GetValues("Set-Cookie")) + ";");
-
-			// Temporary host until issue 11's ArticleDetail (which loads the control this way for an article) is in the build.
-			string host = WebFile("sh9specials.ascx", @"<%@ Control Language=""C#"" Inherits=""MelraDex.Web.UI.ModuleBase"" %>
-<script runat=""server"">
-protected override void OnInit(System.EventArgs e) {
-	base.OnInit(e);
-	var special = (ObmeMex.Modules.Exhibition.ExhibitionVendorSpecial)LoadControl(""~/Modules/Exhibition/ExhibitionVendorSpecial.ascx"");
-	special.ArticleId = 77;
-	Controls.Add(special);
-}
-</script>");
-			try
-			{
-				int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Sh9Specials', '~/sh9specials.ascx')");
-				_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", listPage, "@d", definition);
-				body = Body("/shows-sh9");
-				Match("<h4>\\s*2 for 1\\s*</h4><p>All kits</p>", body);
-				Assert.Contains("VP.ExhibitionVendorSpecial.AddToMyShowSpecials(" + special + ", this)", body);
-				Assert.DoesNotContain("Old", body);
-			}
-			finally
-			{
-				Remove(host);
-			}
 		}
 
 		[Fact]
