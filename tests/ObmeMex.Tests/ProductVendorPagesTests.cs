@@ -204,7 +204,11 @@ namespace ObmeMex.Tests
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
 
-			AddModule(AddPage("ProductSpecs", "/specs-pv10", "Specs"), "ProductDetail", "ProductDetailSpecification");
+			int specs = AddPage("ProductSpecs", "/specs-pv10", "Specs");
+			AddModule(specs, "ProductDetail", "ProductDetailSpecification");
+			AddModule(specs, "ProductDetail", "ProductDetail");
+			string table = _program.Body("/specs-pv10?pid=" + product + "&catid=" + category, Host);
+			Match("<th>Item</th><td>Blue Stain Pd10</td>\\s*</tr><tr class=\"productDetailSpecRow alternatingRow\">\\s*<th>Company</th><td>Cell Pd10</td>[\\s\\S]*<th>description</th><td>Stains nuclei blue.</td>", table);
 			HttpResponseMessage gone = _program.Get("/specs-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
 			Assert.Equal(HttpStatusCode.Found, gone.StatusCode);
 			Assert.Equal("/unavailable-pv10", gone.Headers.Location.OriginalString);

@@ -929,5 +929,21 @@ namespace VerticalPlatform.Core.Services
 				"AND (SELECT COUNT(DISTINCT SearchOptionId) FROM ProductSearchOption WHERE ProductId = p.Id AND ',' || @options || ',' LIKE '%,' || SearchOptionId || ',%') = @count ORDER BY pg.Id",
 				"@id", productId, "@group", compressionGroupId, "@options", options, "@count", options.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length);
 		}
+
+		/// <summary>Adds the category's parameters to the set.</summary>
+		public void SetCategoryParameters(Parameters parameters, int categoryId)
+		{
+			parameters.CategoryParameters.AddRange(Db.Query<CategoryParameter>("SELECT * FROM CategoryParameter WHERE CategoryId = @id", "@id", categoryId));
+		}
+
+		public void SetProductParameters(Parameters parameters, int productId)
+		{
+			parameters.ProductParameters.AddRange(Db.Query<ProductParameter>("SELECT * FROM ProductParameter WHERE ProductId = @id", "@id", productId));
+		}
+
+		public void SetVendorParameters(Parameters parameters, int vendorId)
+		{
+			parameters.VendorParameters.AddRange(Db.Query<VendorParameter>("SELECT * FROM VendorParameter WHERE VendorId = @id", "@id", vendorId));
+		}
 	}
 }

@@ -75,5 +75,11 @@ namespace VerticalPlatform.Core.Services
 		{
 			return Db.QueryInto<SiteParameterCollection, SiteParameter>("SELECT * FROM SiteParameter WHERE SiteId = @id", "@id", siteId);
 		}
+
+		/// <summary>Adds the site's parameters to the set.</summary>
+		public void SetSiteParameters(VerticalPlatform.Core.Data.CompositeEntities.Parameters parameters, int siteId)
+		{
+			parameters.SiteParameters.AddRange(Db.Query<SiteParameter>("SELECT * FROM SiteParameter WHERE SiteId = @id", "@id", siteId));
+		}
 	}
 }

@@ -281,5 +281,12 @@ namespace VerticalPlatform.Core.Data.Entities
 		PrimaryLeadCaption = 312,
 		ProductDisplayPricing = 314,
 		GroupedProductsShowPriceOnlyToRegisteredUsers = 317,
+		CategoryProductSpecificationTypeBlankText = 319,
+		ProductVendorDisplayRequestInformation = 1038,
+		CategoryUseWebsiteUrlForEmailClickThrough = 315,
+		SiteLeadClickThroughButtonText = 313,
+		CategoryLeadDefaultFormButtonText = 312,
+		CategoryProductDetailPageVendorLinking = 1039,
+		SiteAlwaysOpenExternalLinkInNewWindow = 1040,
 	}
 }
