@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 8: the live guided browse and its index, and the fixed guided browse.</summary>
+	/// <summary>Issue 8: the live guided browse and its index, the fixed guided browse and its index.</summary>
 	[Collection("program")]
 	public class GuidedBrowseTests
 	{
@@ -23,6 +23,7 @@ namespace ObmeMex.Tests
 				Page("BrowseCategory", "/gb8-browse", "GuidedBrowse");
 				Page("GuidedBrowseIndex", "/gb8-index", "GuidedBrowseIndex");
 				Page("FixedGuidedBrowse", "/gb8-fixed", "FixedGuidedBrowse");
+				Page("FixedGuidedBrowseIndex", "/gb8-fixed-index", "FixedGuidedBrowseIndex");
 			}
 		}
 
@@ -115,6 +116,36 @@ namespace ObmeMex.Tests
 			string second = Body("/gb8-fixed?fgbid=" + browse + "&gbcgi=1&gbspi=0&soids=" + rabbit);
 			Assert.Contains("<h5>Fx Clonality</h5><ul><li><a href=\"/gb8-fixed?fgbid=" + browse + "&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + rabbit + "%2c" + mono + "\" title=\"Fx Monoclonal\" class=\"search_option\">Fx Monoclonal</a></li></ul>", second);
 			Assert.DoesNotContain("Fx Polyclonal", second);
+		}
+
+		[Fact]
+		public void FixedIndexListsPrimaryOptionsAndTheirCombinationsWithProducts()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Fi Antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/gb8-fi-antibodies', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
+			int fixedUrl = (int)(long)_program.Scalar("SELECT Id FROM FixedUrl WHERE Url = '/gb8-fi-antibodies'");
+			int rabbitMono = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Fi one')", "@s", _siteId);
+			int mousePoly = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Fi two')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@a, @c), (@b, @c)", "@a", rabbitMono, "@b", mousePoly, "@c", category);
+			int host = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Fi Host')");
+			int clonality = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Fi Clonality')");
+			Option(host, "Fi Rabbit", rabbitMono);
+			int mouse = Option(host, "Fi Mouse", mousePoly);
+			Option(host, "Fi Llama");
+			Option(clonality, "Fi Monoclonal", rabbitMono);
+			int poly = Option(clonality, "Fi Polyclonal", mousePoly);
+			int browse = _program.Sql("INSERT INTO FixedGuidedBrowse (CategoryId, Name, IsDynamic) VALUES (@c, 'Fi browse', 1)", "@c", category);
+			_program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, ListType, Name) VALUES (@b, @t, @h, @first, @list, 'Fi Host'), (@b, @t, @cl, @second, @list, 'Fi Clonality')",
+				"@b", browse, "@t", (int)GuidedBrowseType.Fixed, "@h", host, "@cl", clonality, "@first", (int)NavigationLevel.PrimaryIndex, "@second", (int)NavigationLevel.FirstOrSecondaryIndex, "@list", (int)ListType.OptionList);
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @p, @v)", "@c", category, "@p", (int)ParameterType.FixedGuidedBrowseIndex, "@v", browse.ToString());
+
+			string index = Body("/gb8-fixed-index?catid=" + category);
+			string mouseLink = "<li><div class=\"firstLevelLink\"><a href=\"/gb8-fixed?fgbid=" + browse + "&amp;gbmis=all&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + mouse + "\" title=\"Fi Mouse\"><div class=\"firstLevelName\">Fi Mouse</div></a></div>"
+				+ "<ul><li><a href=\"/pfu/" + fixedUrl + "/soids/" + mouse + "," + poly + "/fi-antibodies/fi-mouse-fi-polyclonal\" title=\"Fi Mouse Fi Polyclonal\">Fi Mouse Fi Polyclonal</a></li></ul></li>";
+			Assert.Contains("<ul class=\"fgbList\">" + mouseLink + "<li><div class=\"firstLevelLink\">", index);
+			Assert.Contains("Fi Rabbit Fi Monoclonal", index);
+			Assert.DoesNotContain("Fi Llama", index);
+			Assert.DoesNotContain("Fi Mouse Fi Monoclonal", index);
 		}
 	}
 }

@@ -153,6 +153,7 @@ CREATE TABLE FixedGuidedBrowse (
   Name TEXT,
   Enabled INTEGER NOT NULL DEFAULT 1,
   IsDynamic INTEGER NOT NULL DEFAULT 1,
+  IsClean INTEGER NOT NULL DEFAULT 0,
   NamingRule TEXT,
   Prefix TEXT,
   Suffix TEXT,

@@ -15,6 +15,7 @@ using VerticalPlatform.Core.Services;
 using MelraDex.Web;
 using MelraDex.Web.Providers;
 using MelraDex.Web.UI;
+using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
 
 namespace ObmeMex.Modules.GuidedBrowse
 {
@@ -411,7 +412,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 
         private string BuildSegmentIndexLink(Int32 segmentIndex, SearchOptionCollection searchOptions, FixedGuidedBrowseInformation fixedGuidedBrowseInfo)
         {
-            FixedGuidedBrowse fixedGuidedBrowse = fixedGuidedBrowseInfo.FixedGuidedBrowse;
+            VerticalPlatform.Core.Data.Entities.FixedGuidedBrowse fixedGuidedBrowse = fixedGuidedBrowseInfo.FixedGuidedBrowse;
             List<Int32> soids = new List<Int32>();
             if (searchOptions != null && searchOptions.Any())
             {
@@ -426,7 +427,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         private string BuildAlphabeticalIndexLink(string indexSelection, SearchOptionCollection searchOptions, FixedGuidedBrowseInformation fixedGuidedBrowseInfo)
         {
             string link = string.Empty;
-            Page viewCategoryPage = _siteService.GetPage(SiteId, "BrowseCategory");
+            VerticalPlatform.Core.Data.Entities.Page viewCategoryPage = _siteService.GetPage(SiteId, "BrowseCategory");
             string viewCategoryPageUrl = GenerateNavigateUrl(ContentType.Page, viewCategoryPage.Id);
 
             List<Int32> soids = new List<Int32>();
@@ -438,7 +439,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             GuidedBrowseInformation guidedBrowseInfo = GetMatchingGuidedBrowse(fixedGuidedBrowseInfo);
             if (guidedBrowseInfo != null)
             {
-                GuidedBrowse guidedBrowse = guidedBrowseInfo.GuidedBrowse;
+                VerticalPlatform.Core.Data.Entities.GuidedBrowse guidedBrowse = guidedBrowseInfo.GuidedBrowse;
 
                 string categoryGroup = "0";
 
@@ -459,7 +460,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             else
             {
                 //no GB matches the FGB, so use the Fixed Guided Browse URL format
-                FixedGuidedBrowse fixedGuidedBrowse = fixedGuidedBrowseInfo.FixedGuidedBrowse;
+                VerticalPlatform.Core.Data.Entities.FixedGuidedBrowse fixedGuidedBrowse = fixedGuidedBrowseInfo.FixedGuidedBrowse;
 
                 // With no selected options both segments stay empty, so the fixed URL carries no
                 // group or option-count part.
@@ -552,7 +553,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 
         private string BuildOptionListJumpPageLink(SearchOptionCollection searchOptions, FixedGuidedBrowseInformation fixedGuidedBrowseInfo)
         {
-            FixedGuidedBrowse fixedGuidedBrowse = fixedGuidedBrowseInfo.FixedGuidedBrowse;
+            VerticalPlatform.Core.Data.Entities.FixedGuidedBrowse fixedGuidedBrowse = fixedGuidedBrowseInfo.FixedGuidedBrowse;
 
             List<Int32> soids = searchOptions.Select(o => o.Id).ToList();
 

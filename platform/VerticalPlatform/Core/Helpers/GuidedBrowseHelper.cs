@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using VerticalPlatform.Core.Data.Collections;
+using VerticalPlatform.Core.Data.CompositeEntities;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
 
@@ -29,6 +30,12 @@ namespace VerticalPlatform.Core.Helpers
 			var collection = new SearchOptionCollection();
 			collection.AddRange(options.OrderBy(o => o.Name));
 			return collection;
+		}
+
+		/// <summary>Each group with its options (GetSearchOptions), in the groups' order.</summary>
+		public static List<GuidedBrowseSearchGroupSearchOptionInformation> GetSearchOptions(GuidedBrowseSearchGroupCollection guidedBrowseSearchGroups)
+		{
+			return guidedBrowseSearchGroups.Select(g => new GuidedBrowseSearchGroupSearchOptionInformation { GuidedBrowseSearchGroup = g, SearchOptions = GetSearchOptions(g) }).ToList();
 		}
 
 		/// <summary>Every combination extended by each of the options (the options alone when there are no combinations yet).</summary>

@@ -48,6 +48,12 @@ namespace VerticalPlatform.Core.Helpers
 			return string.Join(",", searchOptionIds);
 		}
 
+		/// <summary>The options' ids ("1,2").</summary>
+		public static string GenerateSelectedOptionsString(VerticalPlatform.Core.Data.Collections.SearchOptionCollection searchOptions)
+		{
+			return GenerateSelectedOptionsString(searchOptions.Select(o => o.Id).ToList());
+		}
+
 		/// <summary>The options' names as a URL segment ("red-rabbit").</summary>
 		public static string GenerateSelectedOptionNamesString(List<int> searchOptionIds)
 		{

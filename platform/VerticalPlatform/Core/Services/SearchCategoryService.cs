@@ -403,5 +403,48 @@ namespace VerticalPlatform.Core.Services
 
 			return System.Text.RegularExpressions.Regex.Replace(name, @"\{[^}]*\}", string.Empty).Trim();
 		}
+
+		/// <summary>The category's enabled guided browses, each as GetGuidedBrowseInformationById gives it.</summary>
+		public List<GuidedBrowseInformation> GetGuidedBrowseInformation(int categoryId)
+		{
+			return GetGuidedBrowsesByCategoryId(categoryId).Where(b => b.Enabled).Select(b => GetGuidedBrowseInformationById(b.Id)).ToList();
+		}
+
+		/// <summary>The first letters (upper case, in order) of the options of the browse group that products of its browse's category carry.</summary>
+		public List<string> GetFixedGuidedBrowseAlphabeticalSearchOptionsIndex(int guidedBrowseSearchGroupId)
+		{
+			GuidedBrowseSearchGroup group = Db.Single<GuidedBrowseSearchGroup>("SELECT * FROM GuidedBrowseSearchGroup WHERE Id = @id", "@id", guidedBrowseSearchGroupId);
+			if (group == null)
+			{
+				return new List<string>();
+			}
+
+			return GetGuidedBrowseOptions(group).Where(o => !string.IsNullOrEmpty(o.Name)).Select(o => o.Name.Substring(0, 1).ToUpperInvariant()).Distinct().OrderBy(l => l, StringComparer.Ordinal).ToList();
+		}
+
+		/// <summary>The first and last option of each segment (of segmentSize options, by name) of GetGuidedBrowseOptions for the browse group, in pairs.</summary>
+		public SearchOptionCollection GetFixedGuidedBrowseSegmentBoundarySearchOptions(int guidedBrowseSearchGroupId, int segmentSize)
+		{
+			var boundaries = new SearchOptionCollection();
+			GuidedBrowseSearchGroup group = Db.Single<GuidedBrowseSearchGroup>("SELECT * FROM GuidedBrowseSearchGroup WHERE Id = @id", "@id", guidedBrowseSearchGroupId);
+			if (group != null)
+			{
+				foreach (List<SearchOption> page in Pages(GetGuidedBrowseOptions(group).ToList(), segmentSize))
+				{
+					boundaries.Add(page[0]);
+					boundaries.Add(page[page.Count - 1]);
+				}
+			}
+
+			return boundaries;
+		}
+
+		/// <summary>A fixed browse link's title: the name from its naming rule (BuildCategoryName), with its prefix and suffix when asked.</summary>
+		public string BuildFixedGuidedBrowseLinkTitle(FixedGuidedBrowseInformation fixedGuidedBrowseInformation, SearchOptionCollection searchOptions, bool includePrefixAndSuffix)
+		{
+			FixedGuidedBrowse browse = fixedGuidedBrowseInformation.FixedGuidedBrowse;
+			string name = BuildCategoryName(browse.NamingRule, searchOptions);
+			return includePrefixAndSuffix ? (browse.Prefix + " " + name + " " + browse.Suffix).Trim() : name;
+		}
 	}
 }

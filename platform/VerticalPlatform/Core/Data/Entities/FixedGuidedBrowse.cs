@@ -8,6 +8,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Name { get; set; }
 		public bool Enabled { get; set; }
 		public bool IsDynamic { get; set; }
+		public bool IsClean { get; set; }
 		public string NamingRule { get; set; }
 		public string Prefix { get; set; }
 		public string Suffix { get; set; }

@@ -6,6 +6,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		All = 1,
 		AlphabeticalIndex = 1,
+		ByAlphabeticalIndex = 1,
 		Selected = 2,
 		SearchOptions = 2,
 		SearchGroup = 3,

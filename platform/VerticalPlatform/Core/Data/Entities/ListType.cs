@@ -4,7 +4,9 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum ListType
 	{
 		Alphabetical = 1,
+		AlphabeticalIndex = 1,
 		MegaMenu = 2,
 		Dropdown = 3,
+		OptionList = 3,
 	}
 }

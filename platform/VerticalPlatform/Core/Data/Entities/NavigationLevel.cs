@@ -5,7 +5,10 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		Primary = 1,
 		First = 1,
+		PrimaryIndex = 1,
 		Second = 2,
+		FirstOrSecondaryIndex = 2,
 		Third = 3,
+		JumpPageIndex = 3,
 	}
 }

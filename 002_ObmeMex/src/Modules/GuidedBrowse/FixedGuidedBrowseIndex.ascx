@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="ObmeMex.Modules.GuidedBrowse.FixedGuidedBrowseIndex" %>
+<asp:Literal ID="ltlFixedGuidedBrowseIndex" runat="server" />
