@@ -344,5 +344,49 @@ namespace ObmeMex.Tests
 			Assert.Contains("onclick=\"window.print();\"", html);
 			Assert.Matches("<link href=\"http://" + Host + "(:\\d+)?/Media/" + _siteId + "/Styles/g.Print.css\"", (string)print[1]);
 		}
+
+		[Fact]
+		public void MatrixHelpersExpandVendorAndSearchRowsAndLookUpProducts()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Aj12 Matrix', 1)", "@s", _siteId);
+			int acme = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Acme Mx')", "@s", _siteId), zulu = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Zulu Mx')", "@s", _siteId);
+			Func<string, int, int> product = (name, vendor) =>
+			{
+				int id = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, @n, @n)", "@s", _siteId, "@n", name);
+				_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", id, "@c", category);
+				_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", id, "@v", vendor);
+				return id;
+			};
+			int shown = product("Aj12mx Kinase", acme), more = product("Aj12mx Ligase", acme);
+			product("Aj12mx Other", zulu);
+			int kit = product("Aj12mx Kit", acme), small = product("Aj12mx Kit 50", acme), large = product("Aj12mx Kit 100", acme);
+			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Aj12 sizes')", "@c", category);
+			foreach (int child in new[] { small, large })
+			{
+				_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @c)", "@g", group, "@p", kit, "@c", child);
+				_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@p, @c)", "@p", kit, "@c", child);
+			}
+
+			int page = AddPage("Aj12Matrix", "/aj12-matrix", "Matrix");
+			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Matrix', '~/Modules/Matrix/Matrix.ascx')");
+			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
+
+			// A vendor's row expanded: its other products of the search, without those already shown.
+			string info = new JObject { ["Index"] = "aj12", ["Size"] = 10, ["Category"] = new JObject { ["Id"] = category } }.ToString();
+			string vendorRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", 1, "rowIndex", 0, "vendorId", acme, "productId", shown,
+				"rendered", shown.ToString(), "info", info, "matrixVendorPosition", 1);
+			Assert.Contains("Aj12mx Ligase", vendorRows);
+			Assert.DoesNotContain("Aj12mx Kinase", vendorRows);
+			Assert.DoesNotContain("Aj12mx Other", vendorRows);
+
+			// A searched row's compression groups count only the child products the search text finds.
+			string groups = (string)Call("GetCompressedGroupsHtmlForSearch", "categoryId", category, "parentProductId", kit, "rowIndex", 1, "moduleInstanceId", module,
+				"matrixType", (int)MatrixType.VerticalMatrix, "searchOptionIds", "", "searchText", "100");
+			Assert.Contains("id=\"" + category + "_" + kit + "_" + group + "_" + module + "_" + (int)MatrixType.VerticalMatrix + "_" + large + "\" class=\"expandGroup\"", groups);
+			Assert.Contains(">1 Aj12 sizes</a>", groups);
+
+			Assert.True((bool)Call("IsLeadEnabled", "productId", more.ToString()));
+			Assert.Equal("Aj12mx Kit 50", (string)Call("GetProductName", "productId", small.ToString()));
+		}
 	}
 }
