@@ -127,6 +127,13 @@ namespace ObmeMex.Tests
 			Assert.Contains("<a href=\"/acme-pv10\" title=\"Acme Pv10\" rel=\"bookmark\">Acme Pv10</a>", body);
 			Match("<input class=\"osVendor\" id=\"chkVendorList_" + parent + "\" value=\"" + parent + "\" type=\"checkbox\" />[\\s\\S]*Benches and hoods", body);
 			Assert.DoesNotContain("Acme Europe Pv10", body);
+
+			// A vendor that is switched off (or whose parent is) is not found.
+			AddPage("PageNotFoundError", "/not-found-pv10", "Not found");
+			_program.Sql("UPDATE Vendor SET Enabled = 0 WHERE Id = @v", "@v", parent);
+			HttpResponseMessage off = _program.Get("/vendor-pv10?vendor=" + child, Host);
+			Assert.Equal(HttpStatusCode.Found, off.StatusCode);
+			Assert.Equal("/not-found-pv10", off.Headers.Location.OriginalString);
 		}
 
 		[Fact]
