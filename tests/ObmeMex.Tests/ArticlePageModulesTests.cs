@@ -401,6 +401,27 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void ProductPageListsTheArticlesAboutTheProduct()
+		{
+			AddModulePage("/a11-product", "ProductDetail/ProductDetail");
+			AddPage("LeadForm", "/a11-lead", "Lead");
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Maker pd a11')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains a11')", "@s", _siteId);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, 'Stain a11', 1)", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, Enabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", vendor);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
+			int about = Article("Staining tips a11");
+			FixedUrl(ContentType.Article, about, "/staining-tips-a11");
+			Link(about, ContentType.Product, product, ContentType.ArticleDetail);
+			Link(Article("Hidden tips a11", enabled: false), ContentType.Product, product, ContentType.ArticleDetail);
+
+			string body = Body("/a11-product?pid=" + product + "&catid=" + category);
+			Assert.Matches("<ul class=\"articles\"><li class=\"articleElement\"><a class=\"articleLink\" href=\"/staining-tips-a11\\?[^\"]*\">Staining tips a11</a></li></ul>", body);
+			Assert.DoesNotContain("Hidden tips a11", body);
+		}
+
+		[Fact]
 		public void CitationsListsTheProductsRecentCitationsOnePageAtATime()
 		{
 			int module = AddModulePage("/a11-citations", "Citations/Citations", "CitationsPageSize", "1", "CitationsSortBy", "PublishedDate", "CitationsSortOrder", "desc");
