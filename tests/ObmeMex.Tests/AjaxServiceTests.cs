@@ -321,6 +321,15 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType, Content) VALUES (@s, @t, '<p>Aj12 use PVDF.</p>')", "@s", section, "@t", (int)ResourceType.Text);
 			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType) VALUES (@s, @t)", "@s", section, "@t", (int)ResourceType.ArticleToolbar);
 			int page = AddPage("Aj12Article", "/aj12-article", "Aj12 Article Page");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12 Compared')", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Print Vendor')", "@s", _siteId);
+			int compared = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Aj12 Compared Kit', 'CK-12')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", compared, "@c", category);
+			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", compared, "@v", vendor);
+			int compare = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title, SortOrder) VALUES (@a, 1, 'Aj12 Compare', 1)", "@a", article);
+			int matrix = _program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType) VALUES (@s, @t)", "@s", compare, "@t", (int)ResourceType.HorizontalMatrix);
+			foreach (string[] attribute in new[] { new[] { "ProductIds", compared.ToString() }, new[] { "CategoryId", category.ToString() } })
+				_program.Sql("INSERT INTO ArticleResourceAttribute (ArticleResourceId, ArticleResourceAttributeName, ArticleResourceAttributeValue) VALUES (@r, @n, @v)", "@r", matrix, "@n", attribute[0], "@v", attribute[1]);
 
 			// Votes: the article's and a section's averages, rounded.
 			Assert.Equal("4", (string)Call("UpdateArticleRating", "rating", "4", "articleId", article.ToString(), "articleSectionId", "0", "ip", "10.0.0.1", "userId", " "));
@@ -342,6 +351,7 @@ namespace ObmeMex.Tests
 			Assert.Contains("<h2 class=\"sectionTitle\">Aj12 Transfer</h2>", html);
 			Assert.Contains("<p>Aj12 use PVDF.</p>", html);
 			Assert.Contains("onclick=\"window.print();\"", html);
+			Assert.Matches("(?s)<h2 class=\"sectionTitle\">Aj12 Compare</h2>.*Aj12 Compared Kit", html);
 			Assert.Matches("<link href=\"http://" + Host + "(:\\d+)?/Media/" + _siteId + "/Styles/g.Print.css\"", (string)print[1]);
 		}
 
