@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 8: the live guided browse and its index, the fixed guided browse and its index.</summary>
+	/// <summary>Issue 8: the live guided browse and its index, the fixed and the prebuilt guided browses and their indexes.</summary>
 	[Collection("program")]
 	public class GuidedBrowseTests
 	{
@@ -24,6 +24,8 @@ namespace ObmeMex.Tests
 				Page("GuidedBrowseIndex", "/gb8-index", "GuidedBrowseIndex");
 				Page("FixedGuidedBrowse", "/gb8-fixed", "FixedGuidedBrowse");
 				Page("FixedGuidedBrowseIndex", "/gb8-fixed-index", "FixedGuidedBrowseIndex");
+				Page("PrebuiltGuidedBrowse", "/gb8-prebuilt", "PrebuiltGuidedBrowse");
+				Page("PrebuiltGuidedBrowseIndex", "/gb8-prebuilt-index", "PrebuiltGuidedBrowseIndex");
 			}
 		}
 
@@ -146,6 +148,44 @@ namespace ObmeMex.Tests
 			Assert.Contains("Fi Rabbit Fi Monoclonal", index);
 			Assert.DoesNotContain("Fi Llama", index);
 			Assert.DoesNotContain("Fi Mouse Fi Monoclonal", index);
+		}
+
+		[Fact]
+		public void PrebuiltBrowseServesSegmentsByStartCharacterAndItsIndexTheirLetters()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pb Antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/gb8-pb-antibodies', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
+			int fixedUrl = (int)(long)_program.Scalar("SELECT Id FROM FixedUrl WHERE Url = '/gb8-pb-antibodies'");
+			int[] products = new int[3];
+			for (int i = 0; i < products.Length; i++)
+			{
+				products[i] = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", "Pb product " + i);
+				_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", products[i], "@c", category);
+			}
+			int host = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Pb Host')");
+			int clonality = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Pb Clonality')");
+			Option(host, "Mouse", products[0]);
+			int mink = Option(host, "Mink", products[1]);
+			Option(host, "Moose");
+			Option(host, "Rabbit", products[2]);
+			int mono = Option(clonality, "Monoclonal", products[0]);
+			int browse = _program.Sql("INSERT INTO GuidedBrowse (CategoryId, Name, StartingMethod, PageSize, Prebuilt) VALUES (@c, 'Pb by host', @m, 1, 1)", "@c", category, "@m", (int)GuidedBrowseStartingMethod.UnRanged);
+			_program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, Name, SortOrder) VALUES (@b, @t, @h, 'Pb Host', 1), (@b, @t, @cl, 'Pb Clonality', 2)", "@b", browse, "@t", (int)GuidedBrowseType.Prebuilt, "@h", host, "@cl", clonality);
+			string browseUrl = "/gb8-browse?gbid=" + browse + "&amp;catid=" + category;
+
+			string index = Body("/gb8-prebuilt-index?catid=" + category);
+			Assert.Contains("<div class=\"guided_browse_index gb_" + browse + "\"><h3 class=\"guided_browse_index_heading\">Pb by host</h3><ul><li><a href=\"" + browseUrl + "&amp;gbmis=all\" class=\"index_letter\">All</a></li>"
+				+ "<li><a href=\"" + browseUrl + "&amp;gbmis=M\" class=\"index_letter\">M</a></li><li><a href=\"" + browseUrl + "&amp;gbmis=R\" class=\"index_letter\">R</a></li></ul></div>", index);
+
+			string letter = Body("/gb8-prebuilt?gbid=" + browse + "&catid=" + category + "&gbmis=M&gbspi=0");
+			Assert.Contains("<ul><li><a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=0&amp;gbspi=0\" title=\"Mink \" class=\"selected_segment\">Mink</a></li><li><a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=0&amp;gbspi=1\" title=\"Mouse \" class=\"segment\">Mouse</a></li></ul>", letter);
+			Assert.Contains("<a href=\"/pfu/" + fixedUrl + "/soids/" + mink + "/pb-antibodies/mink\" title=\"Mink Pb Antibodies\" class=\"category_result\">Mink Pb Antibodies</a>", letter);
+			Assert.Contains("<a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + mono + "\" title=\"Monoclonal\" class=\"next_level_option\">Monoclonal</a>", letter);
+			Assert.DoesNotContain("Moose", letter);
+			Assert.DoesNotContain("Rabbit", letter);
+
+			HttpResponseMessage missing = _program.Get("/gb8-prebuilt?gbid=" + (browse + 1000), Host);
+			Assert.Equal("/gb8-not-found", missing.Headers.Location.OriginalString);
 		}
 	}
 }

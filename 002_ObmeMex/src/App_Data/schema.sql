@@ -1117,7 +1117,8 @@ CREATE TABLE GuidedBrowse (
   PageSize INTEGER NOT NULL DEFAULT 0,
   Prefix TEXT,
   Suffix TEXT,
-  Enabled INTEGER NOT NULL DEFAULT 1
+  Enabled INTEGER NOT NULL DEFAULT 1,
+  Prebuilt INTEGER NOT NULL DEFAULT 0
 );
 
 -- A site's kind of bulk e-mail (newsletter, opt-in...); its fields (BulkEmailTypeField) are the user fields of its subscriptions.

@@ -140,6 +140,12 @@ namespace MelraDex.Web.UI
 			}
 		}
 
+		/// <summary>Traces how long the module's load took.</summary>
+		protected void LogTime(int milliseconds)
+		{
+			LogTime(milliseconds, "Load", null);
+		}
+
 		/// <summary>Traces how long a step of the module took.</summary>
 		protected void LogTime(int milliseconds, string step)
 		{

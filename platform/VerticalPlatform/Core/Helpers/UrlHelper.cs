@@ -61,6 +61,12 @@ namespace VerticalPlatform.Core.Helpers
 			return string.Join("-", searchOptionIds.Select(id => service.GetSearchOption(id)).Where(o => o != null).Select(o => RemoveSpecialCharacters(o.Name)));
 		}
 
+		/// <summary>The options' names as a URL segment ("red-rabbit").</summary>
+		public static string GenerateSelectedOptionNamesString(VerticalPlatform.Core.Data.Collections.SearchOptionCollection searchOptions)
+		{
+			return GenerateSelectedOptionNamesString(searchOptions.Select(o => o.Id).ToList());
+		}
+
 		/// <summary>The text as a URL segment: runs of other characters than letters and digits become "-", lower case.</summary>
 		public static string RemoveSpecialCharacters(string text)
 		{

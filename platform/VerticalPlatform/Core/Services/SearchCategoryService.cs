@@ -446,5 +446,54 @@ namespace VerticalPlatform.Core.Services
 			string name = BuildCategoryName(browse.NamingRule, searchOptions);
 			return includePrefixAndSuffix ? (browse.Prefix + " " + name + " " + browse.Suffix).Trim() : name;
 		}
+
+		/// <summary>The segments of a prebuilt guided browse for the selected options ("1,2"): the first of its groups (of that type)
+		/// with no selected option is segmented; its options that enabled products of the category carry with all the selected
+		/// options go by start character ("#" for others than letters), in pages of the browse's page size.</summary>
+		public PrebuiltGuidedBrowseCollection GetAllPrebuiltGuidedBrowseWithPostSearchInformation(GuidedBrowseType guidedBrowseType, int guidedBrowseId, string postSearchOptionIds)
+		{
+			var segments = new PrebuiltGuidedBrowseCollection();
+			GuidedBrowse browse = Db.Single<GuidedBrowse>("SELECT * FROM GuidedBrowse WHERE Id = @id", "@id", guidedBrowseId);
+			if (browse == null)
+			{
+				return segments;
+			}
+
+			string selected = postSearchOptionIds ?? string.Empty;
+			var selectedGroups = new HashSet<int>(GetSearchOptionsFromIdsList(selected).Where(o => o != null).Select(o => o.SearchGroupId));
+			GuidedBrowseSearchGroup group = GetGuidedBrowseSearchGroupsByGuidedBrowseId(guidedBrowseId, guidedBrowseType).FirstOrDefault(g => g.Enabled && !selectedGroups.Contains(g.SearchGroupId));
+			if (group == null)
+			{
+				return segments;
+			}
+
+			foreach (IGrouping<string, SearchOption> letter in GetIndexedOptions(browse.CategoryId, "all", group, selected)
+				.GroupBy(o => !string.IsNullOrEmpty(o.Name) && char.IsLetter(o.Name[0]) ? o.Name.Substring(0, 1).ToUpperInvariant() : "#").OrderBy(l => l.Key, StringComparer.Ordinal))
+			{
+				List<List<SearchOption>> pages = Pages(letter.ToList(), browse.PageSize);
+				for (int i = 0; i < pages.Count; i++)
+				{
+					SearchOption start = pages[i][0], end = pages[i][pages[i].Count - 1];
+					segments.Add(new PrebuiltGuidedBrowse { StartCharacter = letter.Key, RangeIndex = i, StartSearchOptionId = start.Id, StartSearchOptionName = start.Name,
+						EndSearchOptionId = end.Id, EndSearchOptionName = end.Name, AllSearchOptionIds = string.Join(",", pages[i].Select(o => o.Id)) });
+				}
+			}
+
+			return segments;
+		}
+
+		/// <summary>The segments of GetAllPrebuiltGuidedBrowseWithPostSearchInformation that start with the character.</summary>
+		public PrebuiltGuidedBrowseCollection GetPrebuiltGuidedBrowseSearchInformation(GuidedBrowseType guidedBrowseType, int guidedBrowseId, string startCharacter, string postSearchOptionIds)
+		{
+			var segments = new PrebuiltGuidedBrowseCollection();
+			segments.AddRange(GetAllPrebuiltGuidedBrowseWithPostSearchInformation(guidedBrowseType, guidedBrowseId, postSearchOptionIds).Where(s => string.Equals(s.StartCharacter, startCharacter, StringComparison.OrdinalIgnoreCase)));
+			return segments;
+		}
+
+		/// <summary>The segment of that start character and index; null when there is none.</summary>
+		public PrebuiltGuidedBrowse GetPrebuiltGuidedBrowseSegment(GuidedBrowseType guidedBrowseType, int guidedBrowseId, string startCharacter, string postSearchOptionIds, int rangeIndex)
+		{
+			return GetPrebuiltGuidedBrowseSearchInformation(guidedBrowseType, guidedBrowseId, startCharacter, postSearchOptionIds).FirstOrDefault(s => s.RangeIndex == rangeIndex);
+		}
 	}
 }

@@ -5,6 +5,7 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		Unknown = 0,
 		Page = 1,
+		UrlNode = 1,
 		Site = 2,
 		Category = 3,
 		ProductCategory = 3,

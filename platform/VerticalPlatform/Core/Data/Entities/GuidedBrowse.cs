@@ -11,5 +11,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		public string Prefix { get; set; }
 		public string Suffix { get; set; }
 		public bool Enabled { get; set; }
+		public bool Prebuilt { get; set; }
 	}
 }

@@ -7,8 +7,11 @@ namespace VerticalPlatform.Core.Data.Entities
 		All = 1,
 		AlphabeticalIndex = 1,
 		ByAlphabeticalIndex = 1,
+		UnRanged = 1,
 		Selected = 2,
 		SearchOptions = 2,
+		SearchOptionList = 2,
+		Ranged = 2,
 		SearchGroup = 3,
 	}
 }

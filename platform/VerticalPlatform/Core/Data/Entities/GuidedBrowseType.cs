@@ -4,6 +4,8 @@ namespace VerticalPlatform.Core.Data.Entities
 	public enum GuidedBrowseType
 	{
 		Show = 1,
+		Prebuilt = 1,
+		PrebuiltRanged = 1,
 		Fixed = 2,
 	}
 }

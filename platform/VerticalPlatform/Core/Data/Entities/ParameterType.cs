@@ -246,6 +246,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		LeadApiUrl = 712,
 		RealTimeLeads = 713,
 		SiteGuidedBrowseModuleTitleScript = 1294,
+		CatSearchModuleTitleRuleDefault = 1294,
 		RedirectionCriteriaGuidedBrowse = 1295,
 		IsRealTimeVendor = 1032,
 		GlobalPrimaryLeadCaption = 312,
