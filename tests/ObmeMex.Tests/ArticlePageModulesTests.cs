@@ -382,6 +382,7 @@ namespace ObmeMex.Tests
 				Assert.Contains("<span class=\"name\">Eve</span>", body);
 				Assert.Contains("txtCmtComment", body);
 				Assert.Contains("<meta itemprop=\"author\" content=\"Ann Writer\" />", body);
+				Assert.Contains("<meta property=\"og:title\" content=\"Detail a11\" /><meta property=\"og:description\" content=\"About a11\" />", body);
 				Assert.Contains("adpi=2", body);
 				Assert.DoesNotContain("Second page a11", body);
 				string right = body.Substring(body.IndexOf("rightPane"));
