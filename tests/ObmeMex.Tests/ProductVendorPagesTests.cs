@@ -240,10 +240,13 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@m, @p)", "@m", product, "@p", tips);
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId, Enabled) VALUES (@m, @p, 0)", "@m", product, "@p", Product("Old Tb10", vendor, category));
 			int volume = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Volume')");
-			foreach (string[] model in new[] { new[] { "P10", "PT-10", "10 ul" }, new[] { "P200", "PT-200", "200 ul" } })
+			int channels = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Channels')");
+			// The retired P1000 is listed only through its specifications, in a row of its own.
+			foreach (string[] model in new[] { new[] { "P10", "PT-10", "10 ul", "1", "1" }, new[] { "P200", "PT-200", "200 ul", "8", "1" }, new[] { "P1000", "PT-1000", "1000 ul", "12", "0" } })
 			{
-				int id = _program.Sql("INSERT INTO Model (ProductId, Name, CatalogNumber) VALUES (@p, @n, @c)", "@p", product, "@n", model[0], "@c", model[1]);
+				int id = _program.Sql("INSERT INTO Model (ProductId, Name, CatalogNumber, Enabled) VALUES (@p, @n, @c, @e)", "@p", product, "@n", model[0], "@c", model[1], "@e", model[4]);
 				_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @m, @s, @v)", "@t", (int)ContentType.Model, "@m", id, "@s", volume, "@v", model[2]);
+				_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @m, @s, @v)", "@t", (int)ContentType.Model, "@m", id, "@s", channels, "@v", model[3]);
 			}
 
 			VendorParameter(vendor, ParameterType.ShowGetQuote, "1");
@@ -254,7 +257,8 @@ namespace ObmeMex.Tests
 			Match("<h3 class=\"compGroupTitle\">\\s*Tip sizes\\s*</h3>[\\s\\S]*<td class=\"name\">Tip 10 Tb10</td>[\\s\\S]*Request Quote</a>[\\s\\S]*<td class=\"name\">Tip 200 Tb10</td>", body);
 			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Tb10", body);
-			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td>[\\s\\S]*<td>P200</td><td>PT-200</td><td>200 ul</td>", body);
+			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Channels</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td><td>1</td><td><span>Inquire</span></td>\\s*</tr>", body);
+			Match("<td>P200</td><td>PT-200</td><td>200 ul</td><td>8</td><td><span>Inquire</span></td>\\s*</tr><tr id=\"[^\"]*\">\\s*<td>-</td><td>1000 ul</td><td>12</td>", body);
 			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
 			Match("<h5 class=\"fn org\">\\s*Lab Tb10\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Tb10\" href>Pipettes Tb10</a></li>", body);
 

@@ -294,7 +294,7 @@ namespace ObmeMex.Modules.ProductDetail
 
             // The model rows already added have their own indexes in _modelHashtable. This counter
             // only numbers rows created here for models found through their specifications.
-            int modelOrder = 1;//It is because already 1 row in table (Header). 
+            int modelOrder = tblModelProducts.Rows.Count; // the index the next new row gets (after the header and the model rows)
             int specTypeOrder = 1;
             int modelId = 0;
 
