@@ -220,6 +220,13 @@ namespace ObmeMex.Tests
 			Assert.Equal(HttpStatusCode.Found, gone.StatusCode);
 			Assert.Equal("/unavailable-pv10", gone.Headers.Location.OriginalString);
 			Assert.Equal(HttpStatusCode.NotFound, _program.Get("/unavailable-pv10", Host).StatusCode);
+			// A product that is gone but archived shows its archived specs on the ProductDisabled page.
+			_program.Sql("INSERT INTO ArchivedProduct (ProductId, ProductName, CatalogNumber, VendorId, Modified) VALUES (@p, 'Old Stain Pd10', 'OS-1', @v, '2025-03-04 00:00:00')", "@p", product + 9000, "@v", vendor);
+			AddModule(AddPage("ProductDisabled", "/disabled-pv10", "Disabled"), "ProductDetail", "ProductDetailSpecification");
+			string archived = _program.Body("/disabled-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
+			Assert.Contains("<span class=\"label_header\">Item</span><span itemprop=\"name\">Old Stain Pd10</span>", archived);
+			Assert.Contains("<span class=\"label_header\">Catalog Number</span><span itemprop=\"sku\">OS-1</span>", archived);
+			Assert.DoesNotContain("Request Quote", archived);
 		}
 
 		[Fact]
