@@ -26,6 +26,8 @@ namespace ObmeMex.Tests
 				Page("FixedGuidedBrowseIndex", "/gb8-fixed-index", "FixedGuidedBrowseIndex");
 				Page("PrebuiltGuidedBrowse", "/gb8-prebuilt", "PrebuiltGuidedBrowse");
 				Page("PrebuiltGuidedBrowseIndex", "/gb8-prebuilt-index", "PrebuiltGuidedBrowseIndex");
+				Page("PrebuiltFixedGuidedBrowse", "/gb8-prebuilt-fixed", "PrebuiltFixedGuidedBrowse");
+				Page("PrebuiltFixedGuidedBrowseIndex", "/gb8-prebuilt-fixed-index", "PrebuiltFixedGuidedBrowseIndex");
 			}
 		}
 
@@ -186,6 +188,40 @@ namespace ObmeMex.Tests
 
 			HttpResponseMessage missing = _program.Get("/gb8-prebuilt?gbid=" + (browse + 1000), Host);
 			Assert.Equal("/gb8-not-found", missing.Headers.Location.OriginalString);
+		}
+
+		[Fact]
+		public void PrebuiltFixedBrowseIndexListsPrimaryOptionsWithSegmentsAndThePageTheirResults()
+		{
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pf Antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/gb8-pf-antibodies', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
+			int fixedUrl = (int)(long)_program.Scalar("SELECT Id FROM FixedUrl WHERE Url = '/gb8-pf-antibodies'");
+			int rabbitMono = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Pf one')", "@s", _siteId);
+			int mousePoly = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Pf two')", "@s", _siteId);
+			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@a, @c), (@b, @c)", "@a", rabbitMono, "@b", mousePoly, "@c", category);
+			int host = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Pf Host')");
+			int clonality = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Pf Clonality')");
+			int rabbit = Option(host, "Pf Rabbit", rabbitMono);
+			int mouse = Option(host, "Pf Mouse", mousePoly);
+			Option(host, "Pf Llama");
+			int mono = Option(clonality, "Monoclonal", rabbitMono);
+			Option(clonality, "Polyclonal", mousePoly);
+			int browse = _program.Sql("INSERT INTO FixedGuidedBrowse (CategoryId, Name, Prebuilt) VALUES (@c, 'Pf browse', 1)", "@c", category);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/gb8-pf-browse', @t, @b)", "@s", _siteId, "@t", (int)ContentType.FixedGuidedBrowse, "@b", browse);
+			_program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, ListType, Name) VALUES (@b, @t, @h, @first, @selection, 'Pf Host'), (@b, @t, @cl, @none, @indexed, 'Pf Clonality')",
+				"@b", browse, "@t", (int)GuidedBrowseType.Fixed, "@h", host, "@cl", clonality, "@first", (int)NavigationLevel.First, "@none", (int)NavigationLevel.Third, "@selection", (int)ListType.Selection, "@indexed", (int)ListType.Indexed);
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @p, @v)", "@c", category, "@p", (int)ParameterType.CategoryFixedGuidedBrowsePermutations, "@v", browse.ToString());
+			string fixedPage = "/gb8-fixed?fgbid=" + browse;
+
+			string index = Body("/gb8-prebuilt-fixed-index?catid=" + category);
+			Assert.Contains("<ul class=\"fgbList\"><ul><li><div class=\"firstLevelLink\"><a href=\"" + fixedPage + "&amp;gbmis=all&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + mouse + "\" title=\"Pf Mouse\"><div class=\"firstLevelName\">Pf Mouse</div></a></div></li>"
+				+ "<li><div class=\"firstLevelLink\"><a href=\"" + fixedPage + "&amp;gbmis=all&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + rabbit + "\" title=\"Pf Rabbit\">", index);
+			Assert.DoesNotContain("Pf Llama", index);
+
+			string page = Body("/gb8-prebuilt-fixed?fgbid=" + browse + "&gbmis=M&soids=" + rabbit);
+			Assert.Contains("<ul><li><a href=\"" + fixedPage + "&amp;gbmis=M&amp;gbcgi=0&amp;gbspi=0&amp;soids=" + rabbit + "\" class=\"index_letter active\">M</a></li></ul>", page);
+			Assert.Contains("<a href=\"/pfu/" + fixedUrl + "/soids/" + mono + "," + rabbit + "/pf-antibodies/monoclonal-pf-rabbit\" title=\"Pf Rabbit Monoclonal\" class=\"category_result\">Pf Rabbit Monoclonal</a>", page);
+			Assert.DoesNotContain("Polyclonal", page);
 		}
 	}
 }

@@ -154,6 +154,8 @@ CREATE TABLE FixedGuidedBrowse (
   Enabled INTEGER NOT NULL DEFAULT 1,
   IsDynamic INTEGER NOT NULL DEFAULT 1,
   IsClean INTEGER NOT NULL DEFAULT 0,
+  Prebuilt INTEGER NOT NULL DEFAULT 0,
+  ExcludePrimaryOptions INTEGER NOT NULL DEFAULT 0,
   NamingRule TEXT,
   Prefix TEXT,
   Suffix TEXT,

@@ -23,6 +23,7 @@ using MelraDex.Web.Helpers;
 using MelraDex.Web.Providers;
 using MelraDex.Web.UI;
 using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
+using PrebuiltGuidedBrowseEntity = VerticalPlatform.Core.Data.Entities.PrebuiltGuidedBrowse;
 
 namespace ObmeMex.Modules.GuidedBrowse
 {
@@ -36,7 +37,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 		private FixedGuidedBrowseInformation _fixedGuidedBrowseInfo;
         private MelraDex.Web.Providers.Breadcrumb _breadCrumb = new MelraDex.Web.Providers.Breadcrumb();
 
-        private PrebuiltGuidedBrowse _prebuiltGuidedBrowseInfo;
+        private PrebuiltGuidedBrowseEntity _prebuiltGuidedBrowseInfo;
         private string _mainIndexSelection = string.Empty;
         private GuidedBrowseSearchGroupInformationCollection _orderedGuidedBrowseSearchGroups = new GuidedBrowseSearchGroupInformationCollection();
         private List<int> _selectedOptions = new List<int>();
@@ -366,7 +367,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         private void BuildCurrentOptionsSegmentsListHtml(PrebuiltGuidedBrowseCollection browseInfoCollection, HtmlTextWriter htmlWriter)
 		{
 			htmlWriter.RenderBeginTag(HtmlTextWriterTag.Ul);
-			foreach (PrebuiltGuidedBrowse browseInfo in browseInfoCollection)
+			foreach (PrebuiltGuidedBrowseEntity browseInfo in browseInfoCollection)
 			{
 				htmlWriter.RenderBeginTag(HtmlTextWriterTag.Li);
 				htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, this.GenerateSegmentLink(browseInfo, this._currentGroupIndex));
@@ -405,7 +406,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         private Dictionary<char, PrebuiltGuidedBrowseCollection> PrepareKeyedOptionSegments(PrebuiltGuidedBrowseCollection browseInfoCollection)
 		{
 			Dictionary<char, PrebuiltGuidedBrowseCollection> browseInfoByName = new Dictionary<char, PrebuiltGuidedBrowseCollection>();
-			foreach (PrebuiltGuidedBrowse browseInfo in browseInfoCollection)
+			foreach (PrebuiltGuidedBrowseEntity browseInfo in browseInfoCollection)
 			{
 				// Segments are keyed by the upper-cased first character of StartCharacter, using
 				// the invariant culture so the result does not depend on the request locale. An
@@ -436,7 +437,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                 // group list, for example 2 primary + 1 secondary - 1 = 2. Segment links from the
                 // "all" view then land on the group that follows them.
                 int currentGroupIndex = this._fixedGuidedBrowseInfo.PrimarySearchGroups.Count + this._fixedGuidedBrowseInfo.SecondarySearchGroups.Count - 1;
-				foreach (PrebuiltGuidedBrowse browseInfo in keyedOptionSegments.Value)
+				foreach (PrebuiltGuidedBrowseEntity browseInfo in keyedOptionSegments.Value)
 				{
 					htmlWriter.RenderBeginTag(HtmlTextWriterTag.Li);
 					htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, this.GenerateSegmentLink(browseInfo, currentGroupIndex));
@@ -529,7 +530,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 				// must become "3,9" to match the stored key.
 				searchOptions1.Sort();
                 string optionIds = StringHelper.GetCommaSeparatedString(searchOptions1, x => x);
-                PrebuiltGuidedBrowse prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex, optionIds, this._optionSegmentPageIndex);
+                PrebuiltGuidedBrowseEntity prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex, optionIds, this._optionSegmentPageIndex);
 				if (prebuiltGuidedBrowseInfo != null && prebuiltGuidedBrowseInfo.AllSearchOptionIds != string.Empty)
 				{
 					htmlWriter.RenderBeginTag(HtmlTextWriterTag.Li);
@@ -565,7 +566,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                 searchOptions1.Sort();
 
                 string optionIds = StringHelper.GetCommaSeparatedString(searchOptions1, x => x);
-                PrebuiltGuidedBrowse prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex,
+                PrebuiltGuidedBrowseEntity prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex,
                     optionIds, this._optionSegmentPageIndex);
 
 				if (prebuiltGuidedBrowseInfo != null && prebuiltGuidedBrowseInfo.AllSearchOptionIds != string.Empty)
@@ -597,7 +598,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 			{
 				selectedIndex = '#'.ToString();
 			}
-			PrebuiltGuidedBrowse prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex, selectedOptionsString, this._optionSegmentPageIndex);
+			PrebuiltGuidedBrowseEntity prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex, selectedOptionsString, this._optionSegmentPageIndex);
 			// Unlike the option lists, this does not check for a null segment. When no prebuilt
 			// segment matches the selection, reading AllSearchOptionIds throws.
 			SearchOptionCollection searchOptions = this._searchCategoryService.GetSearchOptions(prebuiltGuidedBrowseInfo.AllSearchOptionIds);
@@ -654,7 +655,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             htmlWriter.RenderEndTag();
         }
 
-        private string GenerateSegmentLink(PrebuiltGuidedBrowse browseInfo, int groupIndex)
+        private string GenerateSegmentLink(PrebuiltGuidedBrowseEntity browseInfo, int groupIndex)
         {
 			string selectedIndex = browseInfo.StartCharacter;
 			if (selectedIndex == '#'.ToString())
@@ -708,7 +709,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 			return "/pfu/" + this._categoryFixedUrl.Id + "/" + "soids" + "/" + UrlHelper.GenerateSelectedOptionsString(searchOptions) + "/" + UrlHelper.RemoveSpecialCharacters(this._fixedGuidedBrowseInfo.Category.Name) + "/" + UrlHelper.GenerateSelectedOptionNamesString(searchOptions);
 		}
 
-        private string GenerateSegmentName(PrebuiltGuidedBrowse browseInfo)
+        private string GenerateSegmentName(PrebuiltGuidedBrowseEntity browseInfo)
         {
 			string segmentName = string.Empty;
 			if (browseInfo.StartSearchOptionId == browseInfo.EndSearchOptionId)

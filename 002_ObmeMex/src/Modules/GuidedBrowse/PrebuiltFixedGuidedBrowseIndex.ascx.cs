@@ -15,6 +15,8 @@ using VerticalPlatform.Core.Services;
 using MelraDex.Web;
 using MelraDex.Web.Providers;
 using MelraDex.Web.UI;
+using PrebuiltGuidedBrowseEntity = VerticalPlatform.Core.Data.Entities.PrebuiltGuidedBrowse;
+using SearchOption = VerticalPlatform.Core.Data.Entities.SearchOption;
 
 
 namespace ObmeMex.Modules.GuidedBrowse
@@ -257,8 +259,8 @@ namespace ObmeMex.Modules.GuidedBrowse
             {
                 // First and last ranges for a letter are picked by RangeIndex, so the label spans
                 // from the first range's start option to the last range's end option.
-                PrebuiltGuidedBrowse first = prebuiltGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderBy(x => x.RangeIndex).FirstOrDefault();
-                PrebuiltGuidedBrowse last = prebuiltGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderByDescending(x => x.RangeIndex).FirstOrDefault();
+                PrebuiltGuidedBrowseEntity first = prebuiltGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderBy(x => x.RangeIndex).FirstOrDefault();
+                PrebuiltGuidedBrowseEntity last = prebuiltGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderByDescending(x => x.RangeIndex).FirstOrDefault();
                 if (first != null && last != null)
                 {
                     string indexDIVContentText = string.Empty;
@@ -305,21 +307,21 @@ namespace ObmeMex.Modules.GuidedBrowse
 
 
             // prebuild secondary search options
-            Dictionary<string, KeyValuePair<PrebuiltGuidedBrowse, List<SearchOptionCollection>>> alphaRangeGroups = new Dictionary<string, KeyValuePair<PrebuiltGuidedBrowse, List<SearchOptionCollection>>>();
+            Dictionary<string, KeyValuePair<PrebuiltGuidedBrowseEntity, List<SearchOptionCollection>>> alphaRangeGroups = new Dictionary<string, KeyValuePair<PrebuiltGuidedBrowseEntity, List<SearchOptionCollection>>>();
             char[] alphaArray = ("#" + "ABCDEFGHIJKLMNOPQRSTUVWXYZ").ToCharArray();
             foreach (char alpha in alphaArray)
             {
-                PrebuiltGuidedBrowse first = allGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderBy(x => x.RangeIndex).FirstOrDefault();
-                PrebuiltGuidedBrowse last = allGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderByDescending(x => x.RangeIndex).FirstOrDefault();
+                PrebuiltGuidedBrowseEntity first = allGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderBy(x => x.RangeIndex).FirstOrDefault();
+                PrebuiltGuidedBrowseEntity last = allGuidedBrowses.Where(x => x.StartCharacter == alpha.ToString()).OrderByDescending(x => x.RangeIndex).FirstOrDefault();
                 if (first != null && last != null)
                 {
-                    PrebuiltGuidedBrowse prebuiltGuidedBrowse = new PrebuiltGuidedBrowse();
+                    PrebuiltGuidedBrowseEntity prebuiltGuidedBrowse = new PrebuiltGuidedBrowseEntity();
                     prebuiltGuidedBrowse.StartCharacter = alpha.ToString();
                     prebuiltGuidedBrowse.StartSearchOptionName = first.StartSearchOptionName;
                     prebuiltGuidedBrowse.EndSearchOptionName = last.EndSearchOptionName;
                     prebuiltGuidedBrowse.StartSearchOptionId = first.StartSearchOptionId;
                     prebuiltGuidedBrowse.EndSearchOptionId = last.EndSearchOptionId;
-                    alphaRangeGroups.Add(alpha.ToString(), new KeyValuePair<PrebuiltGuidedBrowse, List<SearchOptionCollection>>(prebuiltGuidedBrowse, new List<SearchOptionCollection>()));
+                    alphaRangeGroups.Add(alpha.ToString(), new KeyValuePair<PrebuiltGuidedBrowseEntity, List<SearchOptionCollection>>(prebuiltGuidedBrowse, new List<SearchOptionCollection>()));
                 }
             }
 
@@ -344,7 +346,7 @@ namespace ObmeMex.Modules.GuidedBrowse
 
 
             // build url
-            foreach (KeyValuePair<string, KeyValuePair<PrebuiltGuidedBrowse, List<SearchOptionCollection>>> kvp in alphaRangeGroups)
+            foreach (KeyValuePair<string, KeyValuePair<PrebuiltGuidedBrowseEntity, List<SearchOptionCollection>>> kvp in alphaRangeGroups)
             {
                 // Letters with no secondary sets are dropped entirely, so no empty heading is
                 // written.
@@ -547,15 +549,15 @@ namespace ObmeMex.Modules.GuidedBrowse
                     RenderFirstLevelFGBLink(htmlWriter, linkText, jumpPageLink, fixedGuidedBrowseInfo);
                     htmlWriter.RenderBeginTag(HtmlTextWriterTag.Ul);
 
-                    Dictionary<string, PrebuiltGuidedBrowse> alphaRangeGroups = new Dictionary<string, PrebuiltGuidedBrowse>();
+                    Dictionary<string, PrebuiltGuidedBrowseEntity> alphaRangeGroups = new Dictionary<string, PrebuiltGuidedBrowseEntity>();
                     char[] alphaArray = ("#" + "ABCDEFGHIJKLMNOPQRSTUVWXYZ").ToCharArray();
                     foreach (char alpha in alphaArray)
                     {
-                        PrebuiltGuidedBrowse first = alphaRanges.Where(x => x.StartCharacter == alpha.ToString()).OrderBy(x => x.RangeIndex).FirstOrDefault();
-                        PrebuiltGuidedBrowse last = alphaRanges.Where(x => x.StartCharacter == alpha.ToString()).OrderByDescending(x => x.RangeIndex).FirstOrDefault();
+                        PrebuiltGuidedBrowseEntity first = alphaRanges.Where(x => x.StartCharacter == alpha.ToString()).OrderBy(x => x.RangeIndex).FirstOrDefault();
+                        PrebuiltGuidedBrowseEntity last = alphaRanges.Where(x => x.StartCharacter == alpha.ToString()).OrderByDescending(x => x.RangeIndex).FirstOrDefault();
                         if (first != null && last != null)
                         {
-                            PrebuiltGuidedBrowse prebuiltGuidedBrowse = new PrebuiltGuidedBrowse();
+                            PrebuiltGuidedBrowseEntity prebuiltGuidedBrowse = new PrebuiltGuidedBrowseEntity();
                             prebuiltGuidedBrowse.StartCharacter = alpha.ToString();
                             prebuiltGuidedBrowse.StartSearchOptionName = first.StartSearchOptionName;
                             prebuiltGuidedBrowse.EndSearchOptionName = last.EndSearchOptionName;
@@ -566,7 +568,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                     }
 
                     // renderAlpha...
-                    foreach (KeyValuePair<string, PrebuiltGuidedBrowse> kvp in alphaRangeGroups)
+                    foreach (KeyValuePair<string, PrebuiltGuidedBrowseEntity> kvp in alphaRangeGroups)
                     {
                         string indexDIVContentText = string.Empty;
                         string firstSearchOptionName = kvp.Value.StartSearchOptionName.Split(' ')[0].ToString();
@@ -618,7 +620,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             allOptions.Sort();
             if (_matchingGuidedBrowse != null)
             {
-                GuidedBrowse guidedBrowse = _matchingGuidedBrowse.GuidedBrowse;
+                VerticalPlatform.Core.Data.Entities.GuidedBrowse guidedBrowse = _matchingGuidedBrowse.GuidedBrowse;
 
                 string groupIndex = "0";
                 // The page size equals the number of selected options, not a fixed count.
@@ -634,7 +636,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             }
             else
             {
-                FixedGuidedBrowse fgb = fixedGuidedBrowseInfo.FixedGuidedBrowse;
+                VerticalPlatform.Core.Data.Entities.FixedGuidedBrowse fgb = fixedGuidedBrowseInfo.FixedGuidedBrowse;
                 string groupIndex = string.Empty;
                 string groupPageSize = string.Empty;
                 if (allOptions.Count > 0)

@@ -73,6 +73,12 @@ namespace VerticalPlatform.Core.Helpers
 			return StringHelper.FormatParameterizedUrlNames(text ?? string.Empty);
 		}
 
+		/// <summary>GetFixedGuidedBrowseUrl for the fixed guided browse that the fixed URL names.</summary>
+		public static string GetFixedGuidedBrowseUrl(VerticalPlatform.Core.Data.Entities.FixedUrl fixedUrl, string mainIndexSelection, string groupIndex, string segmentIndex, string searchOptionIds)
+		{
+			return GetFixedGuidedBrowseUrl(fixedUrl.ContentId, mainIndexSelection, groupIndex, segmentIndex, searchOptionIds);
+		}
+
 		/// <summary>The URL of the site's FixedGuidedBrowse page with fgbid, gbmis, gbcgi, gbspi and soids (empty ones left out).</summary>
 		public static string GetFixedGuidedBrowseUrl(int fixedGuidedBrowseId, string mainIndexSelection, string groupIndex, string segmentIndex, string searchOptionIds)
 		{

@@ -366,6 +366,7 @@ namespace VerticalPlatform.Core.Services
 			var information = new FixedGuidedBrowseInformation { FixedGuidedBrowse = browse, Category = Db.Single<Category>("SELECT * FROM Category WHERE Id = @id", "@id", browse.CategoryId) };
 			information.GuidedBrowseSearchGroups.AddRange(GetGuidedBrowseSearchGroupsByGuidedBrowseId(fixedGuidedBrowseId, GuidedBrowseType.Fixed).Where(g => g.Enabled).Select(g => new GuidedBrowseSearchGroupInformation { GuidedBrowseSearchGroup = g }));
 			information.ContentParameters.AddRange(Db.Query<ContentParameter>("SELECT * FROM ContentParameter WHERE ContentId = @id AND ContentParameterType LIKE 'FixedGuidedBrowse.%' ORDER BY Id", "@id", fixedGuidedBrowseId));
+			information.FixedUrl = Db.Single<FixedUrl>("SELECT * FROM FixedUrl WHERE ContentType = @type AND ContentId = @id", "@type", ContentType.FixedGuidedBrowse, "@id", fixedGuidedBrowseId);
 			return information;
 		}
 
@@ -447,13 +448,15 @@ namespace VerticalPlatform.Core.Services
 			return includePrefixAndSuffix ? (browse.Prefix + " " + name + " " + browse.Suffix).Trim() : name;
 		}
 
-		/// <summary>The segments of a prebuilt guided browse for the selected options ("1,2"): the first of its groups (of that type)
+		/// <summary>The segments of a prebuilt (live or fixed) guided browse for the selected options ("1,2"): the first of its groups (of that type, by level)
 		/// with no selected option is segmented; its options that enabled products of the category carry with all the selected
 		/// options go by start character ("#" for others than letters), in pages of the browse's page size.</summary>
 		public PrebuiltGuidedBrowseCollection GetAllPrebuiltGuidedBrowseWithPostSearchInformation(GuidedBrowseType guidedBrowseType, int guidedBrowseId, string postSearchOptionIds)
 		{
 			var segments = new PrebuiltGuidedBrowseCollection();
-			GuidedBrowse browse = Db.Single<GuidedBrowse>("SELECT * FROM GuidedBrowse WHERE Id = @id", "@id", guidedBrowseId);
+			GuidedBrowse browse = guidedBrowseType == GuidedBrowseType.Fixed
+				? Db.Query<GuidedBrowse>("SELECT Id, CategoryId, COALESCE(SegmentSize, 0) AS PageSize FROM FixedGuidedBrowse WHERE Id = @id", "@id", guidedBrowseId).FirstOrDefault()
+				: Db.Single<GuidedBrowse>("SELECT * FROM GuidedBrowse WHERE Id = @id", "@id", guidedBrowseId);
 			if (browse == null)
 			{
 				return segments;
@@ -461,7 +464,8 @@ namespace VerticalPlatform.Core.Services
 
 			string selected = postSearchOptionIds ?? string.Empty;
 			var selectedGroups = new HashSet<int>(GetSearchOptionsFromIdsList(selected).Where(o => o != null).Select(o => o.SearchGroupId));
-			GuidedBrowseSearchGroup group = GetGuidedBrowseSearchGroupsByGuidedBrowseId(guidedBrowseId, guidedBrowseType).FirstOrDefault(g => g.Enabled && !selectedGroups.Contains(g.SearchGroupId));
+			GuidedBrowseSearchGroup group = Helpers.GuidedBrowseHelper.OrderGuidedBrowseSearchGroupsByNavigationLevel(GetGuidedBrowseSearchGroupsByGuidedBrowseId(guidedBrowseId, guidedBrowseType))
+				.FirstOrDefault(g => g.Enabled && !selectedGroups.Contains(g.SearchGroupId));
 			if (group == null)
 			{
 				return segments;
@@ -494,6 +498,26 @@ namespace VerticalPlatform.Core.Services
 		public PrebuiltGuidedBrowse GetPrebuiltGuidedBrowseSegment(GuidedBrowseType guidedBrowseType, int guidedBrowseId, string startCharacter, string postSearchOptionIds, int rangeIndex)
 		{
 			return GetPrebuiltGuidedBrowseSearchInformation(guidedBrowseType, guidedBrowseId, startCharacter, postSearchOptionIds).FirstOrDefault(s => s.RangeIndex == rangeIndex);
+		}
+
+		/// <summary>Every combination of one option of each group ("3,7"), the groups' options as GuidedBrowseHelper.GetSearchOptions gives them.</summary>
+		public List<string> GetFixedGuidedBrowsePermutations(List<GuidedBrowseSearchGroupInformation> guidedBrowseSearchGroups)
+		{
+			var permutations = new List<SearchOptionCollection>();
+			foreach (GuidedBrowseSearchGroupInformation group in guidedBrowseSearchGroups)
+			{
+				permutations = Helpers.GuidedBrowseHelper.BuildSearchOptionsPermutations(permutations, Helpers.GuidedBrowseHelper.GetSearchOptions(group.GuidedBrowseSearchGroup));
+			}
+
+			return permutations.Select(p => string.Join(",", p.Select(o => o.Id))).ToList();
+		}
+
+		/// <summary>The segments of the prebuilt browse for the selected options that hold options.</summary>
+		public PrebuiltGuidedBrowseCollection GetValidPrebuiltFixedGuidedBrowsesWithOptions(GuidedBrowseType guidedBrowseType, int fixedGuidedBrowseId, List<int> searchOptionIds)
+		{
+			var segments = new PrebuiltGuidedBrowseCollection();
+			segments.AddRange(GetAllPrebuiltGuidedBrowseWithPostSearchInformation(guidedBrowseType, fixedGuidedBrowseId, string.Join(",", searchOptionIds.OrderBy(i => i))).Where(s => !string.IsNullOrEmpty(s.AllSearchOptionIds)));
+			return segments;
 		}
 	}
 }

@@ -62,6 +62,7 @@ namespace VerticalPlatform.Core.Data.Entities
 		Products = 1092,
 		Vendors = 1093,
 		FixedGuidedBrowse = 1094,
+		GuidedBrowseFixed = 1094,
 		CompressionGroup = 1094,
 	}
 }

@@ -9,6 +9,8 @@ namespace VerticalPlatform.Core.Data.Entities
 		public bool Enabled { get; set; }
 		public bool IsDynamic { get; set; }
 		public bool IsClean { get; set; }
+		public bool Prebuilt { get; set; }
+		public bool ExcludePrimaryOptions { get; set; }
 		public string NamingRule { get; set; }
 		public string Prefix { get; set; }
 		public string Suffix { get; set; }

@@ -7,5 +7,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Prebuilt = 1,
 		PrebuiltRanged = 1,
 		Fixed = 2,
+		Default = 2,
 	}
 }

@@ -5,8 +5,11 @@ namespace VerticalPlatform.Core.Data.Entities
 	{
 		Alphabetical = 1,
 		AlphabeticalIndex = 1,
+		Alphabet = 1,
+		Indexed = 1,
 		MegaMenu = 2,
 		Dropdown = 3,
 		OptionList = 3,
+		Selection = 3,
 	}
 }

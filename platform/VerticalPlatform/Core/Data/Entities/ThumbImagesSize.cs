@@ -20,5 +20,6 @@ namespace VerticalPlatform.Core.Data.Entities
 		Extralarge = 1003,
 		Lite = 1004,
 		ImageXSmall = 1005,
+		Image250 = 1007,
 	}
 }
