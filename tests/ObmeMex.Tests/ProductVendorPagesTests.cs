@@ -321,13 +321,14 @@ namespace ObmeMex.Tests
 			var fields = new[] { new { Text = "Title", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Rating", Type = FieldType.TextBox, Predefined = (int?)null },
 				new { Text = "Product", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Email", Type = FieldType.TextBox, Predefined = (int?)VerticalPlatform.Core.Constants.PredefinedFieldType.Email },
 				new { Text = "Name", Type = FieldType.TextBox, Predefined = (int?)VerticalPlatform.Core.Constants.PredefinedFieldType.FirstName }, new { Text = "Next", Type = FieldType.Button, Predefined = (int?)9 },
-				new { Text = "Summary", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Send", Type = FieldType.Button, Predefined = (int?)9 } };
+				new { Text = "Summary", Type = FieldType.TextBox, Predefined = (int?)null }, new { Text = "Image", Type = FieldType.FileUpload, Predefined = (int?)null },
+				new { Text = "Send", Type = FieldType.Button, Predefined = (int?)9 } };
 			int[] ids = fields.Select(f => _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (@t, @x, @p)", "@t", (int)f.Type, "@x", f.Text, "@p", f.Predefined)).ToArray();
 			System.Func<int, int, string> json = (from, to) => string.Join(",", Enumerable.Range(from, to - from).Select(i => "{\"Type\":\"Field\",\"Id\":" + ids[i] + ",\"FieldType\":" + (int)fields[i].Type +
-				",\"IsRequired\":" + (i == 0 ? "true" : "false") + "}"));
+				",\"IsRequired\":" + (i == 0 ? "true" : "false") + (fields[i].Type == FieldType.FileUpload ? ",\"MaxLength\":\"500\"" : "") + "}"));
 			_program.Sql("INSERT INTO Form (ContentType, ContentId, Definition) VALUES (@t, @c, @d)", "@t", (int)ContentType.Review, "@c", type,
 				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Your review\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(0, 6) + "]}]}," +
-				"{\"Type\":\"Page\",\"Title\":\"Details\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(6, 8) + "]}]}]}");
+				"{\"Type\":\"Page\",\"Title\":\"Details\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(6, 9) + "]}]}]}");
 
 			string types = _program.Body("/review-types-rv10?pid=" + product, Host);
 			Assert.Contains(">Product review</a>", types);
@@ -342,15 +343,15 @@ namespace ObmeMex.Tests
 			page = Browser.Read(PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[5], null, "ctl_" + ids[0] + "=Sharp optics", "ctl_" + ids[1] + "=4",
 				"ctl_" + ids[2] + "=" + product, "ctl_" + ids[3] + "=ann@rv10.example", "ctl_" + ids[4] + "=Ann"));
 			Assert.Contains("<h1>Details</h1>", page);
-			HttpResponseMessage sent = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[7], null, "ctl_" + ids[6] + "=Crisp at every magnification.");
+			// The image goes up with the last page, through the form's upload field, to the media server (folder 4 of the site's reviews).
+			var png = new System.IO.MemoryStream();
+			using (var bitmap = new System.Drawing.Bitmap(400, 300))
+				bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			HttpResponseMessage sent = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[8], png.ToArray(), "ctl_" + ids[6] + "=Crisp at every magnification.");
 			Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
 			Assert.StartsWith("/review-thanks-rv10", sent.Headers.Location.OriginalString);
 			int review = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Article WHERE Title = 'Sharp optics'"));
 
-			// The review's image is on the media server (folder 4 of the site's reviews), as the review form's upload puts it.
-			string soap = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header><Authentication xmlns=\"http://dorriria.com/VerticalPlatform/Media/Services/\"><Token>local-media-token</Token></Authentication></soap:Header>" +
-				"<soap:Body><UploadImageToContentFolder xmlns=\"http://dorriria.com/VerticalPlatform/Media/Services/\"><siteCode>pv10</siteCode><contentTypeId>4</contentTypeId><contentId>" + review + "</contentId><fileName>cells.png</fileName><fileContent>AAEC</fileContent></UploadImageToContentFolder></soap:Body></soap:Envelope>";
-			Assert.Equal(HttpStatusCode.OK, new HttpClient().PostAsync(_program.MediaUrl, new StringContent(soap, System.Text.Encoding.UTF8, "text/xml")).Result.StatusCode);
 			string list = _program.Body("/reviews-rv10?pid=" + product, Host);
 			string image = _program.MediaUrl + "pv10/4/" + review + "/cells.png";
 			Assert.Contains("<span itemprop=\"name\" class=\"reviewTitle\"><a id=\"" + review + "\" href title=\"Sharp optics\">Sharp optics</a></span>", list);

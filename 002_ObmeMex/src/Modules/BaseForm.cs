@@ -2297,7 +2297,7 @@ namespace ObmeMex.Modules
             // because there is no null check.
             if (!string.IsNullOrWhiteSpace(formField.RegularExpression) && fileUpload.HasFile)
             {
-                foreach (var upFile in fileUpload.PostedFiles)
+                foreach (var upFile in new[] { fileUpload.PostedFile })
                 {
                     if (!ValidateRegularExpressionField(formField, upFile.FileName))
                     {
