@@ -365,7 +365,9 @@ namespace ObmeMex.Tests
 			string sheet = ProgramFixture.WebFile("Media/a11/Documents/a11sheet.pdf", "%PDF a11");
 			try
 			{
-				string body = Body("/a11-detail?aid=" + article);
+				// The article's own fixed URL shows it on the page that the fixed URL names.
+				_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId, PageId) VALUES (@s, '/detail-a11', @t, @a, @p)", "@s", _siteId, "@t", (int)ContentType.Article, "@a", article, "@p", page);
+				string body = Body("/detail-a11");
 				Assert.Matches("<title>\\s*Detail a11\\s*</title>", body);
 				Assert.Contains("class=\"articleModule subtitle\">Sub a11</span>", body);
 				Assert.Contains("<div id=\"section" + intro + "\" class=\"section\"><h2 class=\"sectionTitle\">Intro a11</h2><div class=\"resource\"><p>Intro text a11</p></div></div>", body);

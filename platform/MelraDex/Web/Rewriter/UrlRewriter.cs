@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Web;
 using VerticalPlatform.Caching;
@@ -10,11 +11,16 @@ namespace MelraDex.Web.Rewriter
 {
 	/// <summary>
 	/// Finds the request's site by its host (the site's HTTP aliases) and fills SiteContext; rewrites a page's
-	/// friendly URL ("/" for the home page) to ~/Default.aspx. Paths with an extension (files, handlers,
+	/// friendly URL ("/" for the home page) or a content item's fixed URL to ~/Default.aspx. Paths with an extension (files, handlers,
 	/// .aspx/.asmx/.ashx) and api/ keep theirs.
 	/// </summary>
 	public class UrlRewriter : IHttpModule
 	{
+		private static readonly Dictionary<ContentType, string> ContentQueryKeys = new Dictionary<ContentType, string>
+		{
+			{ ContentType.Article, "aid" }, { ContentType.Product, "pid" }, { ContentType.Vendor, "vendor" }, { ContentType.Category, "catid" },
+		};
+
 		public void Init(HttpApplication context)
 		{
 			context.BeginRequest += OnBeginRequest;
@@ -68,12 +74,24 @@ namespace MelraDex.Web.Rewriter
 			Page page = path == "/"
 				? ServiceFactory.CreateService<PageService>().GetPage(site.HomepageId ?? 0)
 				: ServiceFactory.CreateService<PageService>().GetPageByUrl(site.Id, path.TrimEnd('/'));
+			FixedUrl fixedUrl = page == null ? null : new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id };
+			string contentKey;
+			if (page == null)
+			{
+				// A content item's fixed URL shows the page it names, with the item's id under the key its modules read.
+				fixedUrl = ServiceFactory.CreateService<FixedUrlService>().GetFixedUrl(path.TrimEnd('/'));
+				if (fixedUrl != null && fixedUrl.SiteId == site.Id && ContentQueryKeys.TryGetValue(fixedUrl.ContentType, out contentKey))
+				{
+					page = ServiceFactory.CreateService<PageService>().GetPage(fixedUrl.PageId);
+					siteContext.QueryString = contentKey + "=" + fixedUrl.ContentId + (siteContext.QueryString.Length == 0 ? string.Empty : "&" + siteContext.QueryString);
+				}
+			}
+
 			if (page == null)
 			{
 				throw new HttpException(404, "The page '" + path + "' does not exist.");
 			}
 
-			FixedUrl fixedUrl = new FixedUrl { SiteId = site.Id, Url = page.Url, ContentType = ContentType.Page, ContentId = page.Id };
 			int lockedFixedUrlId = GetLockedFixedUrlId(request, site.Id, page.Url);
 			if (lockedFixedUrlId != 0)
 			{
