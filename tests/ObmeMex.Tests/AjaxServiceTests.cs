@@ -23,21 +23,10 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "aj12", out _siteId))
 			{
-				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Ajax Home"), "@s", _siteId);
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Ajax Home"), "@s", _siteId);
 			}
 
 			_home = Convert.ToInt32(_program.Scalar("SELECT HomepageId FROM Site WHERE Id = @s", "@s", _siteId));
-		}
-
-		private int AddPage(string name, string url, string title)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@t", title, "@u", url);
-		}
-
-		private void AddModule(int pageId, string path)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", System.IO.Path.GetFileNameWithoutExtension(path), "@p", path);
-			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@pg, @d, 'HeaderPane')", "@pg", pageId, "@d", definition);
 		}
 
 		private void SiteParameter(ParameterType type, string value)
@@ -75,9 +64,9 @@ namespace ObmeMex.Tests
 			int email = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 13)");
 			int password = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 18)");
 			int firstName = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 2)");
-			int page = AddPage("Aj12SignIn", "/aj12-signin", "Signed in?");
-			AddModule(page, "~/Modules/Header/Login.ascx");
-			AddPage("UserProfile", "/aj12-profile", "Profile");
+			int page = _program.AddPage(_siteId, "Aj12SignIn", "/aj12-signin", "Signed in?");
+			_program.AddModule(page, "~/Modules/Header/Login.ascx", "HeaderPane");
+			_program.AddPage(_siteId, "UserProfile", "/aj12-profile", "Profile");
 			SiteParameter(ParameterType.ContentZonePrivacyPolicy, "/aj12-privacy");
 
 			string popup = (string)Call("GetLoginHtml");
@@ -203,7 +192,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ForumPostReportedAsAbuseIsMailedWithItsLinks()
 		{
-			AddPage("ForumThreadPostDetail", "/aj12-post", "Post");
+			_program.AddPage(_siteId, "ForumThreadPostDetail", "/aj12-post", "Post");
 			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title) VALUES (@s, 'Aj12 Topic')", "@s", _siteId);
 			int thread = _program.Sql("INSERT INTO ForumThread (TopicId, Title) VALUES (@t, 'Aj12 Thread')", "@t", topic);
 			int post = _program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, Subject, Post) VALUES (@t, 's', 'Buy cheap aj12 pills')", "@t", thread);
@@ -269,7 +258,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void HeaderSearchSuggestsTheSitesCategoriesProductsAndArticles()
 		{
-			AddPage("SearchResults", "/aj12-search", "Search");
+			_program.AddPage(_siteId, "SearchResults", "/aj12-search", "Search");
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12auto Category')", "@s", _siteId);
 			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/aj12auto-category', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
 			for (int i = 1; i <= 3; i++)
@@ -320,7 +309,7 @@ namespace ObmeMex.Tests
 			int section = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title) VALUES (@a, 1, 'Aj12 Transfer')", "@a", article);
 			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType, Content) VALUES (@s, @t, '<p>Aj12 use PVDF.</p>')", "@s", section, "@t", (int)ResourceType.Text);
 			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType) VALUES (@s, @t)", "@s", section, "@t", (int)ResourceType.ArticleToolbar);
-			int page = AddPage("Aj12Article", "/aj12-article", "Aj12 Article Page");
+			int page = _program.AddPage(_siteId, "Aj12Article", "/aj12-article", "Aj12 Article Page");
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12 Compared')", "@s", _siteId);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Print Vendor')", "@s", _siteId);
 			int compared = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Aj12 Compared Kit', 'CK-12')", "@s", _siteId);
@@ -377,7 +366,7 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@p, @c)", "@p", kit, "@c", child);
 			}
 
-			int page = AddPage("Aj12Matrix", "/aj12-matrix", "Matrix");
+			int page = _program.AddPage(_siteId, "Aj12Matrix", "/aj12-matrix", "Matrix");
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Matrix', '~/Modules/Matrix/Matrix.ascx')");
 			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
 

@@ -13,7 +13,6 @@ namespace ObmeMex.Tests
 	public class ArticlePageModulesTests
 	{
 		private const string Host = "articles.local";
-		private const string Template = "~/Templates/Default.ascx";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 		private static int[] _registrationForm;
@@ -23,30 +22,19 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "a11", out _siteId))
 			{
-				int home = AddPage("Home", "/", "Home");
+				int home = _program.AddPage(_siteId, "Home", "/", "Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
-				AddPage("PageNotFoundError", "/page-not-found", "Not found");
+				_program.AddPage(_siteId, "PageNotFoundError", "/page-not-found", "Not found");
 				AddModulePage("/login-register", "Login/LoginRegister");
 				_program.Sql("UPDATE Page SET Name = 'LoginRegister' WHERE Url = '/login-register' AND SiteId = @s", "@s", _siteId);
 				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
 			}
 		}
 
-		private int AddPage(string name, string url, string title)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @t, @u, @tp)",
-				"@s", _siteId, "@n", name, "@t", title, "@u", url, "@tp", Template);
-		}
-
 		/// <summary>A page at url holding the module (path under ~/Modules/) with its settings (name/value pairs); returns the instance id.</summary>
 		private int AddModulePage(string url, string module, params string[] settings)
 		{
-			int page = AddPage(Path.GetFileName(url), url, Path.GetFileName(url));
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", Path.GetFileName(module), "@p", "~/Modules/" + module + ".ascx");
-			int id = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title) VALUES (@pg, @d, 'ContentPane', @t)", "@pg", page, "@d", definition, "@t", module);
-			for (int i = 0; i + 1 < settings.Length; i += 2)
-				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", id, "@n", settings[i], "@v", settings[i + 1]);
-			return id;
+			return _program.AddModule(_program.AddPage(_siteId, Path.GetFileName(url), url), module, "ContentPane", null, module, false, settings);
 		}
 
 		/// <summary>The page's HTML without the white space around tags.</summary>
@@ -407,7 +395,7 @@ namespace ObmeMex.Tests
 		public void ProductPageListsTheArticlesAboutTheProduct()
 		{
 			AddModulePage("/a11-product", "ProductDetail/ProductDetail");
-			AddPage("LeadForm", "/a11-lead", "Lead");
+			_program.AddPage(_siteId, "LeadForm", "/a11-lead", "Lead");
 			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Maker pd a11')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains a11')", "@s", _siteId);

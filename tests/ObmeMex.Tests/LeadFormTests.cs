@@ -18,20 +18,9 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "lf7", out _siteId))
 			{
-				AddModule(AddPage("LeadForm", "/lf7-form"), "LeadForm");
-				AddModule(AddPage("LeadFormThankYou", "/lf7-thanks"), "LeadFormThankYou");
+				_program.AddModule(_program.AddPage(_siteId, "LeadForm", "/lf7-form"), "LeadForm/LeadForm");
+				_program.AddModule(_program.AddPage(_siteId, "LeadFormThankYou", "/lf7-thanks"), "LeadForm/LeadFormThankYou");
 			}
-		}
-
-		private int AddPage(string name, string url)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
-		}
-
-		private void AddModule(int pageId, string name)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/LeadForm/" + name + ".ascx");
-			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@pg, @d, 'ContentPane')", "@pg", pageId, "@d", definition);
 		}
 
 		private int Field(FieldType type, int? predefined, string text)
@@ -86,7 +75,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void LeadFormRequiringRegistrationUsesTheSitesFormAndSignsTheNewUserInWithAMailedPassword()
 		{
-			int page = AddPage("Lf7Join", "/lf7-join");
+			int page = _program.AddPage(_siteId, "Lf7Join", "/lf7-join");
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('LeadForm', '~/Modules/LeadForm/LeadForm.ascx')");
 			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
 			_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, 'LeadFormRegisterRequiredToLeadSubmit', 'True')", "@m", module);
@@ -146,7 +135,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void QuestionnaireAskingForThePopupGetsTheLeadFormScripts()
 		{
-			int page = AddPage("Lf7Product", "/lf7-product");
+			int page = _program.AddPage(_siteId, "Lf7Product", "/lf7-product");
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Questionnaire', '~/Modules/ProductDetail/Questionnaire.ascx')");
 			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lf7 Category')", "@s", _siteId);

@@ -24,25 +24,9 @@ namespace ObmeMex.Tests
 			_program.NewSite(Host, "lp12", out _siteId);
 		}
 
-		private int AddPage(string name, string url)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
-		}
-
-		/// <summary>Places a module (a container when parent is null) on the page; returns its instance id.</summary>
-		private int AddModule(int pageId, string name, string path, int? parent, params string[] settings)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", path);
-			int id = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, ParentId, Pane, Title, Enabled) VALUES (@pg, @d, @pa, 'ContentPane', @n, 1)",
-				"@pg", pageId, "@d", definition, "@pa", parent, "@n", name);
-			for (int i = 0; i + 1 < settings.Length; i += 2)
-				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", id, "@n", settings[i], "@v", settings[i + 1]);
-			return id;
-		}
-
 		private int Container(int pageId)
 		{
-			return AddModule(pageId, "PrimaryContainer", "~/Containers/PrimaryContainer/PrimaryContainer.ascx", null);
+			return _program.AddModule(pageId, "~/Containers/PrimaryContainer/PrimaryContainer.ascx", "ContentPane", null, "PrimaryContainer");
 		}
 
 		/// <summary>Calls the web method (GET when body is null) with the query string; returns the status, the answer's "d" and the cookie it sets.</summary>
@@ -64,13 +48,13 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void PopupRendersTheActionsFormSubmitsTheLeadThanksAndSendsTheOtherRequestedProducts()
 		{
-			int formPage = AddPage("LeadForm", "/lp12-form");
-			AddModule(formPage, "LeadForm", "~/Modules/LeadForm/LeadForm.ascx", Container(formPage));
-			int thanks = AddPage("LeadFormThankYou", "/lp12-thanks");
+			int formPage = _program.AddPage(_siteId, "LeadForm", "/lp12-form");
+			_program.AddModule(formPage, "~/Modules/LeadForm/LeadForm.ascx", "ContentPane", Container(formPage), "LeadForm");
+			int thanks = _program.AddPage(_siteId, "LeadFormThankYou", "/lp12-thanks");
 			int thanksContainer = Container(thanks);
-			AddModule(thanks, "StaticHtml", "~/Modules/StaticHtml/StaticHtml.ascx", thanksContainer, "Html", "<p>Lp12 thanks you</p>");
-			AddModule(thanks, "OtherRequestedProducts", "~/Modules/SecondaryLeads/OtherRequestedProducts.ascx", thanksContainer);
-			AddPage("LeadFormSecondaryThankYou", "/lp12-more-thanks");
+			_program.AddModule(thanks, "~/Modules/StaticHtml/StaticHtml.ascx", "ContentPane", thanksContainer, "StaticHtml", false, "Html", "<p>Lp12 thanks you</p>");
+			_program.AddModule(thanks, "~/Modules/SecondaryLeads/OtherRequestedProducts.ascx", "ContentPane", thanksContainer, "OtherRequestedProducts");
+			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/lp12-more-thanks");
 
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lp12 Pumps')", "@s", _siteId);

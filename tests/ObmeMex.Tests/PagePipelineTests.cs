@@ -13,7 +13,6 @@ namespace ObmeMex.Tests
 	public class PagePipelineTests
 	{
 		private const string Host = "pipeline.local";
-		private const string Template = "~/Templates/Default.ascx";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 
@@ -22,38 +21,21 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "2", out _siteId))
 			{
-				int home = AddPage("Home", "/", "Home");
+				int home = _program.AddPage(_siteId, "Home", "/", "Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
-				AddPage("LoginRegister", "/login-register", "Log in");
-				AddPage("PageNotFoundError", "/page-not-found", "Not found");
+				_program.AddPage(_siteId, "LoginRegister", "/login-register", "Log in");
+				_program.AddPage(_siteId, "PageNotFoundError", "/page-not-found", "Not found");
 			}
-		}
-
-		private int AddPage(string name, string url, string title, bool logIntoView = false)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, LogIntoView) VALUES (@s, @n, @t, @u, @tp, @l)",
-				"@s", _siteId, "@n", name, "@t", title, "@u", url, "@tp", Template, "@l", logIntoView ? 1 : 0);
-		}
-
-		/// <summary>Places a module (or container) on a page; settings are name/value pairs.</summary>
-		private int AddModule(int pageId, string path, int? parentId, string pane, string title, params string[] settings)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", Path.GetFileNameWithoutExtension(path), "@p", path);
-			int id = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, ParentId, Pane, Title, SortOrder) VALUES (@pg, @d, @pa, @pn, @t, (SELECT COUNT(*) FROM ModuleInstance))",
-				"@pg", pageId, "@d", definition, "@pa", parentId, "@pn", pane, "@t", title);
-			for (int i = 0; i + 1 < settings.Length; i += 2)
-				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", id, "@n", settings[i], "@v", settings[i + 1]);
-			return id;
 		}
 
 		private int AddContainer(int pageId, string name, string pane = "ContentPane", string title = null)
 		{
-			return AddModule(pageId, "~/Containers/" + name + "/" + name + ".ascx", null, pane, title ?? name);
+			return _program.AddModule(pageId, "~/Containers/" + name + "/" + name + ".ascx", pane, null, title ?? name, sorted: true);
 		}
 
 		private void AddStaticHtml(int pageId, int containerId, string title, string html)
 		{
-			AddModule(pageId, "~/Modules/StaticHtml/StaticHtml.ascx", containerId, null, title, "Html", html);
+			_program.AddModule(pageId, "~/Modules/StaticHtml/StaticHtml.ascx", null, containerId, title, sorted: true, "Html", html);
 		}
 
 		private void SiteParameter(ParameterType type, string value)
@@ -71,7 +53,7 @@ namespace ObmeMex.Tests
 			SiteParameter(ParameterType.MetaDescriptionPrefix, "DPre $context.FilteredProductCount");
 			SiteParameter(ParameterType.MetaDescriptionSuffix, "DSuf");
 			AddStaticHtml(home, AddContainer(home, "DefaultContainer"), "Welcome", "<b>home-html</b>");
-			AddModule(home, "~/Controls/Footer.ascx", AddContainer(home, "DefaultContainer", "FooterPane"), null, "Footer", "FooterText", "<i>footer-text</i>");
+			_program.AddModule(home, "~/Controls/Footer.ascx", null, AddContainer(home, "DefaultContainer", "FooterPane"), "Footer", sorted: true, "FooterText", "<i>footer-text</i>");
 
 			string body = _program.Body("/", Host);
 
@@ -85,7 +67,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void FriendlyUrlPageRendersModulesInEachContainer()
 		{
-			int page = AddPage("Containers", "/all-containers", "Containers");
+			int page = _program.AddPage(_siteId, "Containers", "/all-containers", "Containers");
 			_program.Sql("UPDATE Page SET TitlePrefix = 'PagePre' WHERE Id = @p", "@p", page);
 			foreach (string name in new[] { "PrimaryContainer", "SearchResultContainer", "AnchorLinkContainer", "ProviderContainer", "SliderContainer" })
 				AddStaticHtml(page, AddContainer(page, name), name + " module", "<p>in-" + name + "</p>");
@@ -111,7 +93,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void LogIntoViewPageRedirectsToLoginRegister()
 		{
-			AddPage("Members", "/members-only", "Members", logIntoView: true);
+			_program.AddPage(_siteId, "Members", "/members-only", "Members", logIntoView: true);
 
 			var response = _program.Get("/members-only", Host);
 

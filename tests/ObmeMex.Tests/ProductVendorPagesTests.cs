@@ -21,29 +21,12 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "pv10", out _siteId))
 			{
-				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Pv10"), "@s", _siteId);
-				AddPage("LeadForm", "/lead-pv10", "Lead");
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Home Pv10", sorted: true), "@s", _siteId);
+				_program.AddPage(_siteId, "LeadForm", "/lead-pv10", "Lead", sorted: true);
 				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 				_registration = SignInTests.RegistrationForm(_program, _siteId);
-				AddModule(AddPage("LoginRegister", "/login-pv10", "Sign in"), "Login", "LoginRegister", "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
+				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/login-pv10", "Sign in", sorted: true), "Login/LoginRegister", "ContentPane", null, "LoginRegister", sorted: true, "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
 			}
-		}
-
-		private int AddPage(string name, string url, string title)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, SortOrder) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx', (SELECT COUNT(*) FROM Page))",
-				"@s", _siteId, "@n", name, "@t", title, "@u", url);
-		}
-
-		/// <summary>Places the module ~/Modules/folder/name.ascx on the page with the given setting name/value pairs.</summary>
-		private int AddModule(int pageId, string folder, string name, params string[] settings)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/" + folder + "/" + name + ".ascx");
-			int instance = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, 'ContentPane', @n, (SELECT COUNT(*) FROM ModuleInstance))",
-				"@pg", pageId, "@d", definition, "@n", name);
-			for (int i = 0; i + 1 < settings.Length; i += 2)
-				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", instance, "@n", settings[i], "@v", settings[i + 1]);
-			return instance;
 		}
 
 		private void FixedUrl(ContentType type, int id, string url)
@@ -72,16 +55,16 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void VendorProfileShowsDetailSummaryContentCategoriesSpecsSearchFilterFeaturedAndOfficeSetup()
 		{
-			int page = AddPage("VendorProfile", "/vendor-pv10", "Vendor");
-			AddModule(page, "VendorDetail", "VendorDetail", "DisplayProductCategories", "True");
-			AddModule(page, "VendorDetail", "VendorSummary");
-			AddModule(page, "VendorDetail", "VendorTopContent");
-			AddModule(page, "VendorDetail", "VendorProductCategory", "VendorProductCategoryMaxCount", "5", "DisplayAllProductCategories", "True");
-			AddModule(page, "VendorDetail", "VendorDetailSpecification");
-			AddModule(page, "VendorDetail", "VendorSearchBox");
-			AddModule(page, "VendorDetail", "VendorFilteringList");
-			AddModule(page, "VendorDetail", "FeaturedVendors", "FeaturedVendorsToDisplay", "3");
-			AddModule(page, "VendorDetail", "OfficeSetup", "OfficeSetupLeadType", "Lab setup", "OfficeSetupShowVendorDescription", "True");
+			int page = _program.AddPage(_siteId, "VendorProfile", "/vendor-pv10", "Vendor", sorted: true);
+			_program.AddModule(page, "VendorDetail/VendorDetail", "ContentPane", null, "VendorDetail", sorted: true, "DisplayProductCategories", "True");
+			_program.AddModule(page, "VendorDetail/VendorSummary", "ContentPane", null, "VendorSummary", sorted: true);
+			_program.AddModule(page, "VendorDetail/VendorTopContent", "ContentPane", null, "VendorTopContent", sorted: true);
+			_program.AddModule(page, "VendorDetail/VendorProductCategory", "ContentPane", null, "VendorProductCategory", sorted: true, "VendorProductCategoryMaxCount", "5", "DisplayAllProductCategories", "True");
+			_program.AddModule(page, "VendorDetail/VendorDetailSpecification", "ContentPane", null, "VendorDetailSpecification", sorted: true);
+			_program.AddModule(page, "VendorDetail/VendorSearchBox", "ContentPane", null, "VendorSearchBox", sorted: true);
+			_program.AddModule(page, "VendorDetail/VendorFilteringList", "ContentPane", null, "VendorFilteringList", sorted: true);
+			_program.AddModule(page, "VendorDetail/FeaturedVendors", "ContentPane", null, "FeaturedVendors", sorted: true, "FeaturedVendorsToDisplay", "3");
+			_program.AddModule(page, "VendorDetail/OfficeSetup", "ContentPane", null, "OfficeSetup", sorted: true, "OfficeSetupLeadType", "Lab setup", "OfficeSetupShowVendorDescription", "True");
 
 			int parent = _program.Sql("INSERT INTO Vendor (SiteId, Name, Description) VALUES (@s, 'Acme Pv10', 'Antibodies since 1990##Read the rest')", "@s", _siteId);
 			int child = _program.Sql("INSERT INTO Vendor (SiteId, Name, ParentVendorId) VALUES (@s, 'Acme Europe Pv10', @p)", "@s", _siteId, "@p", parent);
@@ -129,7 +112,7 @@ namespace ObmeMex.Tests
 			Assert.DoesNotContain("Acme Europe Pv10", body);
 
 			// A vendor that is switched off (or whose parent is) is not found.
-			AddPage("PageNotFoundError", "/not-found-pv10", "Not found");
+			_program.AddPage(_siteId, "PageNotFoundError", "/not-found-pv10", "Not found", sorted: true);
 			_program.Sql("UPDATE Vendor SET Enabled = 0 WHERE Id = @v", "@v", parent);
 			HttpResponseMessage off = _program.Get("/vendor-pv10?vendor=" + child, Host);
 			Assert.Equal(HttpStatusCode.Found, off.StatusCode);
@@ -139,8 +122,8 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void RelatedProductsGridPagesTheManufacturersOtherProducts()
 		{
-			int page = AddPage("ProductRelated", "/related-pv10", "Related");
-			AddModule(page, "RelatedProduct", "RelatedProduct", "RelatedProductModulePageSize", "2");
+			int page = _program.AddPage(_siteId, "ProductRelated", "/related-pv10", "Related", sorted: true);
+			_program.AddModule(page, "RelatedProduct/RelatedProduct", "ContentPane", null, "RelatedProduct", sorted: true, "RelatedProductModulePageSize", "2");
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Bio Rel10')", "@s", _siteId);
 			int other = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Other Rel10')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kits Rel10')", "@s", _siteId);
@@ -162,12 +145,12 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ProductDetailPageShowsTheProductsModulesAndRecordsTheView()
 		{
-			int page = AddPage("ProductDetail", "/product-pv10", "Product");
-			int container = AddModule(page, "../Containers/AnchorLinkContainer", "AnchorLinkContainer");
+			int page = _program.AddPage(_siteId, "ProductDetail", "/product-pv10", "Product", sorted: true);
+			int container = _program.AddModule(page, "../Containers/AnchorLinkContainer/AnchorLinkContainer", "ContentPane", null, "AnchorLinkContainer", sorted: true);
 			foreach (string module in new[] { "ProductDetailSpecification", "ProductImageGallery", "ProductDescription", "ProductRating", "RequestInformation", "Questionnaire", "ProductContactInformation", "StickyHeaders", "ProductSharing", "ProductCategoryMatrixLink", "SelectedProducts" })
 				_program.Sql("UPDATE ModuleInstance SET ParentId = @c WHERE Id = @m", "@c", container,
-					"@m", AddModule(page, "ProductDetail", module, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
-			AddPage("ReviewTypeList", "/review-types-pv10", "Review types");
+					"@m", _program.AddModule(page, "ProductDetail/" + module, "ContentPane", null, module, sorted: true, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
+			_program.AddPage(_siteId, "ReviewTypeList", "/review-types-pv10", "Review types", sorted: true);
 			int ask = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskPd10', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
 			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'AskPd10')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Cell Pd10')", "@s", _siteId);
@@ -192,7 +175,7 @@ namespace ObmeMex.Tests
 			int media = _program.Sql("INSERT INTO MultimediaEntry (Title, MediaItemName, MultimediaType) VALUES ('Stained cells', 'cells.jpg', 1)");
 			_program.Sql("INSERT INTO ProductMultimediaItem (ProductId, MultimediaEntryId) VALUES (@p, @m)", "@p", product, "@m", media);
 
-			AddPage("ProductsUnavailable", "/unavailable-pv10", "Unavailable");
+			_program.AddPage(_siteId, "ProductsUnavailable", "/unavailable-pv10", "Unavailable", sorted: true);
 			string body = _program.Body("/product-pv10?pid=" + product + "&catid=" + category, Host);
 			Assert.Contains("<li class=\"productDetailSpecRow clearfix\"><span class=\"label_header\">Item</span><span itemprop=\"name\">Blue Stain Pd10</span></li>", body);
 			Assert.Contains("<span class=\"label_header\">Price</span><span class=\"price\">$120.00<a href=\"/lead-pv10?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=" + primary + "&amp;catid=" + category + "\" class=\"button primary action-1\">Request Quote</a></span>", body);
@@ -211,9 +194,9 @@ namespace ObmeMex.Tests
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
 
-			int specs = AddPage("ProductSpecs", "/specs-pv10", "Specs");
-			AddModule(specs, "ProductDetail", "ProductDetailSpecification");
-			AddModule(specs, "ProductDetail", "ProductDetail");
+			int specs = _program.AddPage(_siteId, "ProductSpecs", "/specs-pv10", "Specs", sorted: true);
+			_program.AddModule(specs, "ProductDetail/ProductDetailSpecification", "ContentPane", null, "ProductDetailSpecification", sorted: true);
+			_program.AddModule(specs, "ProductDetail/ProductDetail", "ContentPane", null, "ProductDetail", sorted: true);
 			string table = _program.Body("/specs-pv10?pid=" + product + "&catid=" + category, Host);
 			Match("<th>Item</th><td>Blue Stain Pd10</td>\\s*</tr><tr class=\"productDetailSpecRow alternatingRow\">\\s*<th>Company</th><td>Cell Pd10</td>[\\s\\S]*<th>description</th><td>Stains nuclei blue.</td>", table);
 			HttpResponseMessage gone = _program.Get("/specs-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
@@ -222,7 +205,7 @@ namespace ObmeMex.Tests
 			Assert.Equal(HttpStatusCode.NotFound, _program.Get("/unavailable-pv10", Host).StatusCode);
 			// A product that is gone but archived shows its archived specs on the ProductDisabled page.
 			_program.Sql("INSERT INTO ArchivedProduct (ProductId, ProductName, CatalogNumber, VendorId, Modified) VALUES (@p, 'Old Stain Pd10', 'OS-1', @v, '2025-03-04 00:00:00')", "@p", product + 9000, "@v", vendor);
-			AddModule(AddPage("ProductDisabled", "/disabled-pv10", "Disabled"), "ProductDetail", "ProductDetailSpecification");
+			_program.AddModule(_program.AddPage(_siteId, "ProductDisabled", "/disabled-pv10", "Disabled", sorted: true), "ProductDetail/ProductDetailSpecification", "ContentPane", null, "ProductDetailSpecification", sorted: true);
 			string archived = _program.Body("/disabled-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
 			Assert.Contains("<span class=\"label_header\">Item</span><span itemprop=\"name\">Old Stain Pd10</span>", archived);
 			Assert.Contains("<span class=\"label_header\">Catalog Number</span><span itemprop=\"sku\">OS-1</span>", archived);
@@ -232,11 +215,11 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void LinkedAndModelProductTablesProductListAndServiceDetail()
 		{
-			int page = AddPage("ProductTables", "/tables-pv10", "Tables");
-			AddModule(page, "ProductDetail", "LinkedProducts");
-			AddModule(page, "ProductDetail", "ModelProduct");
-			AddModule(page, "ProductDetail", "ServiceDetail");
-			AddModule(page, "ProductDetail", "GroupedProducts");
+			int page = _program.AddPage(_siteId, "ProductTables", "/tables-pv10", "Tables", sorted: true);
+			_program.AddModule(page, "ProductDetail/LinkedProducts", "ContentPane", null, "LinkedProducts", sorted: true);
+			_program.AddModule(page, "ProductDetail/ModelProduct", "ContentPane", null, "ModelProduct", sorted: true);
+			_program.AddModule(page, "ProductDetail/ServiceDetail", "ContentPane", null, "ServiceDetail", sorted: true);
+			_program.AddModule(page, "ProductDetail/GroupedProducts", "ContentPane", null, "GroupedProducts", sorted: true);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Tb10')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Tb10')", "@s", _siteId);
 			int product = Product("Pipette Tb10", vendor, category);
@@ -269,8 +252,8 @@ namespace ObmeMex.Tests
 			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
 			Match("<h5 class=\"fn org\">\\s*Lab Tb10\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Tb10\" href>Pipettes Tb10</a></li>", body);
 
-			int list = AddPage("ProductList", "/list-pv10", "List");
-			int listModule = AddModule(list, "ProductDetail", "ProductList", "ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListCategories", category.ToString(), "ProductListEnablePaging", "True", "ProductListSortingParameters", "1");
+			int list = _program.AddPage(_siteId, "ProductList", "/list-pv10", "List", sorted: true);
+			int listModule = _program.AddModule(list, "ProductDetail/ProductList", "ContentPane", null, "ProductList", sorted: true, "ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListCategories", category.ToString(), "ProductListEnablePaging", "True", "ProductListSortingParameters", "1");
 			body = _program.Body("/list-pv10", Host);
 			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 3 products.</div>", body);
 			Match(">Old Tb10</a>\\s*</div><a class=\"vendorProductList\">Lab Tb10</a>[\\s\\S]*>Pipette Tb10</a>", body);
@@ -306,12 +289,12 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void SignedInUserWritesAReviewWithAnImageThatTheListsShow()
 		{
-			AddModule(AddPage("ReviewTypeList", "/review-types-rv10", "Review types"), "Reviews", "ReviewTypeList");
-			AddModule(AddPage("ReviewForm", "/review-rv10", "Review"), "Reviews", "ReviewForm");
-			AddPage("ReviewFormThankYou", "/review-thanks-rv10", "Thanks");
-			int listPage = AddPage("ReviewList", "/reviews-rv10", "Reviews");
-			AddModule(listPage, "Reviews", "ReviewList", "ReviewListDisplaySetting", "3,2,5,6,1", "WriteAReviewLinkLocation", "1", "ReviewListThumbnailSize", "1");
-			AddModule(AddPage("ReviewDetail", "/review-detail-rv10", "Review"), "Reviews", "ReviewImageGallery");
+			_program.AddModule(_program.AddPage(_siteId, "ReviewTypeList", "/review-types-rv10", "Review types", sorted: true), "Reviews/ReviewTypeList", "ContentPane", null, "ReviewTypeList", sorted: true);
+			_program.AddModule(_program.AddPage(_siteId, "ReviewForm", "/review-rv10", "Review", sorted: true), "Reviews/ReviewForm", "ContentPane", null, "ReviewForm", sorted: true);
+			_program.AddPage(_siteId, "ReviewFormThankYou", "/review-thanks-rv10", "Thanks", sorted: true);
+			int listPage = _program.AddPage(_siteId, "ReviewList", "/reviews-rv10", "Reviews", sorted: true);
+			_program.AddModule(listPage, "Reviews/ReviewList", "ContentPane", null, "ReviewList", sorted: true, "ReviewListDisplaySetting", "3,2,5,6,1", "WriteAReviewLinkLocation", "1", "ReviewListThumbnailSize", "1");
+			_program.AddModule(_program.AddPage(_siteId, "ReviewDetail", "/review-detail-rv10", "Review", sorted: true), "Reviews/ReviewImageGallery", "ContentPane", null, "ReviewImageGallery", sorted: true);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Scope Rv10')", "@s", _siteId);
 			int product = Product("Microscope Rv10", vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Optics Rv10')", "@s", _siteId));
 			int type = _program.Sql("INSERT INTO ReviewType (SiteId, Title, Description) VALUES (@s, 'Product review', 'Tell us about a product')", "@s", _siteId);
@@ -365,8 +348,8 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void SignedInUserSendsLeadsForProductsOthersAlsoRequested()
 		{
-			AddModule(AddPage("LeadFormThankYou", "/thanks-ol10", "Thanks"), "SecondaryLeads", "OtherRequestedProducts");
-			AddPage("LeadFormSecondaryThankYou", "/more-thanks-ol10", "More thanks");
+			_program.AddModule(_program.AddPage(_siteId, "LeadFormThankYou", "/thanks-ol10", "Thanks", sorted: true), "SecondaryLeads/OtherRequestedProducts", "ContentPane", null, "OtherRequestedProducts", sorted: true);
+			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/more-thanks-ol10", "More thanks", sorted: true);
 			int action = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Action WHERE SiteId = @s AND Name = 'PrimaryLeadForm'", "@s", _siteId));
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pumps Ol10')", "@s", _siteId);
 			int[] vendors = new[] { "Flow Ol10", "Pump Ol10", "Valve Ol10" }.Select(n => _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", n)).ToArray();

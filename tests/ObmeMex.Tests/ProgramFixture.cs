@@ -102,6 +102,27 @@ namespace ObmeMex.Tests
 			return true;
 		}
 
+		/// <summary>Adds a page with the default template to the site (title defaults to the name); sorted puts it after all pages so far.</summary>
+		public int AddPage(int siteId, string name, string url, string title = null, int? parent = null, bool logIntoView = false, bool sorted = false)
+		{
+			return Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, ParentPageId, LogIntoView, SortOrder) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx', @pa, @l, CASE WHEN @o THEN (SELECT COUNT(*) FROM Page) ELSE 0 END)",
+				"@s", siteId, "@n", name, "@t", title ?? name, "@u", url, "@pa", parent, "@l", logIntoView ? 1 : 0, "@o", sorted ? 1 : 0);
+		}
+
+		/// <summary>Adds a module instance to the page; path is "Folder/Name" under ~/Modules or a whole "~/....ascx" path,
+		/// settings are name/value pairs, sorted puts it after all instances so far. Returns the instance id.</summary>
+		public int AddModule(int pageId, string path, string pane = "ContentPane", int? parent = null, string title = null, bool sorted = false, params string[] settings)
+		{
+			if (!path.StartsWith("~/"))
+				path = "~/Modules/" + path + ".ascx";
+			int definition = Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", Path.GetFileNameWithoutExtension(path), "@p", path);
+			int id = Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, ParentId, Pane, Title, SortOrder) VALUES (@pg, @d, @pa, @pn, @t, CASE WHEN @o THEN (SELECT COUNT(*) FROM ModuleInstance) ELSE 0 END)",
+				"@pg", pageId, "@d", definition, "@pa", parent, "@pn", pane, "@t", title, "@o", sorted ? 1 : 0);
+			for (int i = 0; i + 1 < settings.Length; i += 2)
+				Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", id, "@n", settings[i], "@v", settings[i + 1]);
+			return id;
+		}
+
 		/// <summary>GETs the path on host, asserts 200 and the content type; returns the body.</summary>
 		public string Body(string pathAndQuery, string host, string contentType = "text/html")
 		{

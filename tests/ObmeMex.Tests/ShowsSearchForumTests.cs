@@ -23,16 +23,16 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "sh9", out _siteId))
 			{
-				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage("Home", "/", "Home Sh9"), "@s", _siteId);
-				AddModule(AddPage("LoginRegister", "/login-sh9", "Sign in"), "Login", "LoginRegister");
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Home Sh9", sorted: true), "@s", _siteId);
+				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/login-sh9", "Sign in", sorted: true), "Login/LoginRegister", "ContentPane", null, "LoginRegister", sorted: true);
 				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
-				AddModule(AddPage("ForumTopic", "/forum-sh9", "Forum"), "Forum", "ForumTopic");
-				AddModule(AddPage("ForumThread", "/threads-sh9", "Threads"), "Forum", "ForumThread");
-				AddModule(AddPage("ForumMostRecentPosts", "/recent-sh9", "Recent"), "Forum", "ForumRecentThreadList");
-				AddModule(AddPage("ForumPosts", "/posts-sh9", "Posts"), "Forum", "ForumThreadPostList");
-				AddModule(AddPage("ForumThreadPostDetail", "/post-sh9", "Post"), "Forum", "ForumThreadPostDetail");
-				AddModule(AddPage("ForumUserProfile", "/member-sh9", "Member"), "Forum", "ForumUserProfile");
-				AddModule(AddPage("ForumThreadPost", "/newpost-sh9", "New post"), "Forum", "ForumThreadPost");
+				_program.AddModule(_program.AddPage(_siteId, "ForumTopic", "/forum-sh9", "Forum", sorted: true), "Forum/ForumTopic", "ContentPane", null, "ForumTopic", sorted: true);
+				_program.AddModule(_program.AddPage(_siteId, "ForumThread", "/threads-sh9", "Threads", sorted: true), "Forum/ForumThread", "ContentPane", null, "ForumThread", sorted: true);
+				_program.AddModule(_program.AddPage(_siteId, "ForumMostRecentPosts", "/recent-sh9", "Recent", sorted: true), "Forum/ForumRecentThreadList", "ContentPane", null, "ForumRecentThreadList", sorted: true);
+				_program.AddModule(_program.AddPage(_siteId, "ForumPosts", "/posts-sh9", "Posts", sorted: true), "Forum/ForumThreadPostList", "ContentPane", null, "ForumThreadPostList", sorted: true);
+				_program.AddModule(_program.AddPage(_siteId, "ForumThreadPostDetail", "/post-sh9", "Post", sorted: true), "Forum/ForumThreadPostDetail", "ContentPane", null, "ForumThreadPostDetail", sorted: true);
+				_program.AddModule(_program.AddPage(_siteId, "ForumUserProfile", "/member-sh9", "Member", sorted: true), "Forum/ForumUserProfile", "ContentPane", null, "ForumUserProfile", sorted: true);
+				_program.AddModule(_program.AddPage(_siteId, "ForumThreadPost", "/newpost-sh9", "New post", sorted: true), "Forum/ForumThreadPost", "ContentPane", null, "ForumThreadPost", sorted: true);
 			}
 		}
 
@@ -46,23 +46,6 @@ namespace ObmeMex.Tests
 		private static string Answered(string page)
 		{
 			return page.Replace("</form>", "<input type=\"hidden\" name=\"g-recaptcha-response\" value=\"token-sh9\" /></form>");
-		}
-
-		private int AddPage(string name, string url, string title)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, SortOrder) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx', (SELECT COUNT(*) FROM Page))",
-				"@s", _siteId, "@n", name, "@t", title, "@u", url);
-		}
-
-		/// <summary>Places the module ~/Modules/folder/name.ascx on the page with the given setting name/value pairs.</summary>
-		private int AddModule(int pageId, string folder, string name, params string[] settings)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/" + folder + "/" + name + ".ascx");
-			int instance = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, 'ContentPane', @n, (SELECT COUNT(*) FROM ModuleInstance))",
-				"@pg", pageId, "@d", definition, "@n", name);
-			for (int i = 0; i + 1 < settings.Length; i += 2)
-				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, @v)", "@m", instance, "@n", settings[i], "@v", settings[i + 1]);
-			return instance;
 		}
 
 		private void FixedUrl(ContentType type, int id, string url)
@@ -84,13 +67,13 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ExhibitionsListHeaderCategoriesExhibitorsAndSpecials()
 		{
-			int listPage = AddPage("Exhibitions", "/shows-sh9", "Shows");
-			AddModule(listPage, "Exhibition", "ExhibitionList");
-			AddModule(listPage, "Exhibition", "ExhibitionMyShowSpecials");
-			int showPage = AddPage("Exhibition", "/show-sh9", "Show");
-			AddModule(showPage, "Exhibition", "ExhibitionHeader");
-			AddModule(showPage, "Exhibition", "ExhibitionCategoryList");
-			AddModule(showPage, "Exhibition", "ExhibitionVendorList");
+			int listPage = _program.AddPage(_siteId, "Exhibitions", "/shows-sh9", "Shows", sorted: true);
+			_program.AddModule(listPage, "Exhibition/ExhibitionList", "ContentPane", null, "ExhibitionList", sorted: true);
+			_program.AddModule(listPage, "Exhibition/ExhibitionMyShowSpecials", "ContentPane", null, "ExhibitionMyShowSpecials", sorted: true);
+			int showPage = _program.AddPage(_siteId, "Exhibition", "/show-sh9", "Show", sorted: true);
+			_program.AddModule(showPage, "Exhibition/ExhibitionHeader", "ContentPane", null, "ExhibitionHeader", sorted: true);
+			_program.AddModule(showPage, "Exhibition/ExhibitionCategoryList", "ContentPane", null, "ExhibitionCategoryList", sorted: true);
+			_program.AddModule(showPage, "Exhibition/ExhibitionVendorList", "ContentPane", null, "ExhibitionVendorList", sorted: true);
 			int show = _program.Sql("INSERT INTO Exhibition (SiteId, Name, Title, LogoName, StartDate, EndDate) VALUES (@s, 'Expo Sh9', 'in Boston', 'expo.png', '2026-05-04', '2026-05-06')", "@s", _siteId);
 			_program.Sql("INSERT INTO Exhibition (SiteId, Name, StartDate, EndDate, Enabled) VALUES (@s, 'Hidden Sh9', '2026-01-01', '2026-01-01', 0)", "@s", _siteId);
 			int reagents = _program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name) VALUES (@e, 'Reagents')", "@e", show);
@@ -127,13 +110,13 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void SiteSearchShowsIndexAndSqlResultsWithHeaderNotifierAndSpecialisedLinks()
 		{
-			int page = AddPage("SearchResults", "/search-sh9", "Search");
-			AddModule(page, "Header", "Breadcrumb");
-			AddModule(page, "ContentSearch", "SearchHeader", "SearchHeaderDisplayCount", "True", "EnableNoSearchPerformedMessage", "True", "NoSearchPerformedMessage", "Type a search term");
-			int articles = AddModule(page, "ContentSearch", "ElasticSearchResult", "ElasticSearchResultContentType", "6", "ElasticSearchNumberOfResults", "1", "ElasticSearchTotalResults", "5", "SearchHeaderLinkText", "Articles");
-			AddModule(page, "ContentSearch", "ElasticSearchResult", "ElasticSearchResultContentType", "3", "ShowDefaultElasticSearchResultTitle", "True");
-			int products = AddModule(page, "ContentSearch", "SearchResult", "SearchResultContentType", "4");
-			AddModule(page, "ContentSearch", "VendorSearchNotifier");
+			int page = _program.AddPage(_siteId, "SearchResults", "/search-sh9", "Search", sorted: true);
+			_program.AddModule(page, "Header/Breadcrumb", "ContentPane", null, "Breadcrumb", sorted: true);
+			_program.AddModule(page, "ContentSearch/SearchHeader", "ContentPane", null, "SearchHeader", sorted: true, "SearchHeaderDisplayCount", "True", "EnableNoSearchPerformedMessage", "True", "NoSearchPerformedMessage", "Type a search term");
+			int articles = _program.AddModule(page, "ContentSearch/ElasticSearchResult", "ContentPane", null, "ElasticSearchResult", sorted: true, "ElasticSearchResultContentType", "6", "ElasticSearchNumberOfResults", "1", "ElasticSearchTotalResults", "5", "SearchHeaderLinkText", "Articles");
+			_program.AddModule(page, "ContentSearch/ElasticSearchResult", "ContentPane", null, "ElasticSearchResult", sorted: true, "ElasticSearchResultContentType", "3", "ShowDefaultElasticSearchResultTitle", "True");
+			int products = _program.AddModule(page, "ContentSearch/SearchResult", "ContentPane", null, "SearchResult", sorted: true, "SearchResultContentType", "4");
+			_program.AddModule(page, "ContentSearch/VendorSearchNotifier", "ContentPane", null, "VendorSearchNotifier", sorted: true);
 			int type = _program.Sql("INSERT INTO ArticleType (SiteId, ArticleTypeName) VALUES (@s, 'Guide')", "@s", _siteId);
 			int guide = _program.Sql("INSERT INTO Article (SiteId, TypeId, Title, Summary, DatePublished) VALUES (@s, @t, 'Kinase guide', 'All about kinase assays', '2026-01-02')", "@s", _siteId, "@t", type);
 			int review = _program.Sql("INSERT INTO Article (SiteId, TypeId, Title, DatePublished) VALUES (@s, @t, 'Kinase review', '2026-01-01')", "@s", _siteId, "@t", type);
@@ -164,8 +147,8 @@ namespace ObmeMex.Tests
 			body = Body("/search-sh9?search=nothingmatches");
 			Assert.Contains("Your search terms and filters produced no results.", body);
 
-			int links = AddPage("Specialised", "/special-sh9", "Specialised");
-			AddModule(links, "ContentSearch", "SpecializedSearches", "SpecializedSearchCategories", category + ":Kinase finder,99999:Gone", "SpecializedSearchCategoryModuleDescription", "Find fast");
+			int links = _program.AddPage(_siteId, "Specialised", "/special-sh9", "Specialised", sorted: true);
+			_program.AddModule(links, "ContentSearch/SpecializedSearches", "ContentPane", null, "SpecializedSearches", sorted: true, "SpecializedSearchCategories", category + ":Kinase finder,99999:Gone", "SpecializedSearchCategoryModuleDescription", "Find fast");
 			body = Body("/special-sh9");
 			Match("<p>\\s*Find fast\\s*</p><ul class=\"specialized_search\">\\s*<li>\\s*<a href=\"/c/kinase\" title=\"Kinase finder\">Kinase finder</a>\\s*</li>\\s*</ul>", body);
 		}
@@ -173,9 +156,9 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void CategoryDirectoryListsTrunksAndChildrenWithBreadcrumbAndMetadata()
 		{
-			int page = AddPage("Directory", "/dir-sh9", "Directory");
-			AddModule(page, "Header", "Breadcrumb");
-			AddModule(page, "Directory", "Directory", "DirectoryEnableProductCount", "True", "DirectoryDigestLength", "2", "DirectoryHomeDescription", "All categories");
+			int page = _program.AddPage(_siteId, "Directory", "/dir-sh9", "Directory", sorted: true);
+			_program.AddModule(page, "Header/Breadcrumb", "ContentPane", null, "Breadcrumb", sorted: true);
+			_program.AddModule(page, "Directory/Directory", "ContentPane", null, "Directory", sorted: true, "DirectoryEnableProductCount", "True", "DirectoryDigestLength", "2", "DirectoryHomeDescription", "All categories");
 			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'On')", "@s", _siteId, "@t", (int)ParameterType.DisplayProductCount);
 			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type, Description) VALUES (@s, 'Antibodies Sh9', 1, 'All antibodies')", "@s", _siteId);
 			int primary = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Primary Sh9')", "@s", _siteId);
@@ -207,9 +190,9 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void CategoryFilterPanelsOfferTheSearchOptionsAndCarryTheNarrowedMatrixLink()
 		{
-			int page = AddPage("SearchCategory", "/panel-sh9", "Panel");
-			AddModule(page, "ContentSearch", "SearchCategoryPanel", "SearchPanelContentType", "3", "EnableAppliedFilters", "True");
-			AddModule(page, "ContentSearch", "HorizontalSearchCategoryPanel", "SearchPanelContentType", "3");
+			int page = _program.AddPage(_siteId, "SearchCategory", "/panel-sh9", "Panel", sorted: true);
+			_program.AddModule(page, "ContentSearch/SearchCategoryPanel", "ContentPane", null, "SearchCategoryPanel", sorted: true, "SearchPanelContentType", "3", "EnableAppliedFilters", "True");
+			_program.AddModule(page, "ContentSearch/HorizontalSearchCategoryPanel", "ContentPane", null, "HorizontalSearchCategoryPanel", sorted: true, "SearchPanelContentType", "3");
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Antibodies', 1)", "@s", _siteId);
 			int host = _program.Sql("INSERT INTO SearchGroup (Name, Description) VALUES ('Host', 'Host species')");
 			int rabbit = _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder) VALUES (@g, 'Rabbit', 1)", "@g", host);
@@ -237,7 +220,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ForumShowsTopicsThreadsRecentAndListedThreadsPostsOnePostAndProfile()
 		{
-			int list = AddPage("ForumList", "/list-sh9", "List");
+			int list = _program.AddPage(_siteId, "ForumList", "/list-sh9", "List", sorted: true);
 			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title, Description) VALUES (@s, 'Validation', 'Antibody validation talk')", "@s", _siteId);
 			_program.Sql("INSERT INTO ForumTopic (SiteId, Title, Enabled) VALUES (@s, 'Closed topic', 0)", "@s", _siteId);
 			_program.Sql("INSERT INTO PublicUserProfile (PublicUserId, FirstName, Created) VALUES (501, 'Ann', '2025-03-01')");
@@ -250,7 +233,7 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, UserId, Subject, Post, Created, Modified) VALUES (@h, 501, 'Old', 'Old post', '2020-01-01', '2020-01-01')", "@h", quiet);
 			FixedUrl(ContentType.ForumTopic, topic, "/threads-sh9?ftid=" + topic);
 			FixedUrl(ContentType.ForumThread, thread, "/posts-sh9?fthid=" + thread);
-			AddModule(list, "Forum", "ForumThreadList", "ForumThreadListForumTopics", topic.ToString(), "ForumThreadListDefaultSortingProperty", "1|asc", "ForumThreadListSortingProperties", "1,3", "FourmThreadListDisplaySettings", "1,2,4");
+			_program.AddModule(list, "Forum/ForumThreadList", "ContentPane", null, "ForumThreadList", sorted: true, "ForumThreadListForumTopics", topic.ToString(), "ForumThreadListDefaultSortingProperty", "1|asc", "ForumThreadListSortingProperties", "1,3", "FourmThreadListDisplaySettings", "1,2,4");
 
 			string body = Body("/forum-sh9");
 			Match("Most Recent Posts</a><div class=\"discussions\">\\s*<span>Discussions:</span>1", body);
@@ -323,7 +306,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void FeedbackRefusesAnEmptyRequiredFieldAndMailsACompleteMessage()
 		{
-			AddModule(AddPage("Feedback", "/feedback-sh9", "Feedback"), "Feedback", "Feedback", "FeedbackEmailAddress", "desk@sh9.example", "FeedbackMessage", "Tell us", "FeedbackThankYouMessage", "Thanks sh9");
+			_program.AddModule(_program.AddPage(_siteId, "Feedback", "/feedback-sh9", "Feedback", sorted: true), "Feedback/Feedback", "ContentPane", null, "Feedback", sorted: true, "FeedbackEmailAddress", "desk@sh9.example", "FeedbackMessage", "Tell us", "FeedbackThankYouMessage", "Thanks sh9");
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Feedback Topic Sh9')", "@s", _siteId);
 			FixedUrl(ContentType.Category, category, "/feedback-topic-sh9");
 			var browser = new Browser(_program, Host);

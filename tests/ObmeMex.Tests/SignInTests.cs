@@ -22,27 +22,16 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "si7", out _siteId))
 			{
-				int home = AddPage("Home", "/", "Sign-in Home");
+				int home = _program.AddPage(_siteId, "Home", "/", "Sign-in Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
-				AddModule(home, "Login", "Header");
-				int login = AddPage("LoginRegister", "/si7-login", "Sign in");
-				int module = AddModule(login, "LoginRegister", "Login");
+				_program.AddModule(home, "Header/Login");
+				int login = _program.AddPage(_siteId, "LoginRegister", "/si7-login", "Sign in");
+				int module = _program.AddModule(login, "Login/LoginRegister");
 				foreach (string setting in new[] { "DisplayLoginRegisterPasswordReset", "LoginRegisterModuleIsShowRegisterLink" })
 					_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, 'True')", "@m", module, "@n", setting);
 				_form = RegistrationForm(_program, _siteId);
-				AddModule(AddPage("PasswordReset", "/si7-reset", "Reset"), "PasswordReset", "User");
+				_program.AddModule(_program.AddPage(_siteId, "PasswordReset", "/si7-reset", "Reset"), "User/PasswordReset");
 			}
-		}
-
-		private int AddPage(string name, string url, string title)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@t", title, "@u", url);
-		}
-
-		private int AddModule(int pageId, string name, string folder)
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", "~/Modules/" + folder + "/" + name + ".ascx");
-			return _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@pg, @d, 'ContentPane')", "@pg", pageId, "@d", definition);
 		}
 
 		/// <summary>The site's registration form (e-mail, password, confirmation, first name, submit); returns the fields' ids in that order.</summary>
@@ -131,10 +120,10 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void PasswordProtectedPageAsksForItsPasswordUntilTheRightOneIsHeld()
 		{
-			int secret = AddPage("Si7Secret", "/si7-secret", "Secret Si7");
+			int secret = _program.AddPage(_siteId, "Si7Secret", "/si7-secret", "Secret Si7");
 			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/si7-secret', @t, @p)", "@s", _siteId, "@t", (int)ContentType.Page, "@p", secret);
 			_program.Sql("INSERT INTO FixedUrlSetting (FixedUrlId, FixedUrlSettingKey, FixedUrlSettingValue) VALUES (@f, 'Password', 'open sesame')", "@f", fixedUrl);
-			AddModule(AddPage("PasswordProtected", "/si7-password", "Password"), "PasswordProtected", "Login");
+			_program.AddModule(_program.AddPage(_siteId, "PasswordProtected", "/si7-password", "Password"), "Login/PasswordProtected");
 			var browser = new Browser(_program, Host);
 
 			string body = browser.Body("/si7-secret");

@@ -12,7 +12,6 @@ namespace ObmeMex.Tests
 	public class SitePartsTests
 	{
 		private const string Host = "siteparts.local";
-		private const string Template = "~/Templates/Default.ascx";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 		private static int[] _registrationForm;
@@ -22,27 +21,13 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "sp4", out _siteId))
 			{
-				int home = AddPage("Home", "/", "Parts Home");
+				int home = _program.AddPage(_siteId, "Home", "/", "Parts Home", sorted: true);
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
-				AddModule(AddPage("LoginRegister", "/login-register", "Log in"), "LoginRegister", "ContentPane", "Login");
+				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/login-register", "Log in", sorted: true), "Login/LoginRegister", "ContentPane", null, "LoginRegister", sorted: true);
 				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
-				AddPage("PageNotFoundError", "/page-not-found", "Not found");
-				AddPage("SearchResults", "/sp4-search", "Search");
+				_program.AddPage(_siteId, "PageNotFoundError", "/page-not-found", "Not found", sorted: true);
+				_program.AddPage(_siteId, "SearchResults", "/sp4-search", "Search", sorted: true);
 			}
-		}
-
-		private int AddPage(string name, string url, string title, int? parent = null)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, ParentPageId, SortOrder) VALUES (@s, @n, @t, @u, @tp, @pa, (SELECT COUNT(*) FROM Page))",
-				"@s", _siteId, "@n", name, "@t", title, "@u", url, "@tp", Template, "@pa", parent);
-		}
-
-		private int AddModule(int pageId, string name, string pane = "HeaderPane", string folder = "Header")
-		{
-			string path = "~/Modules/" + folder + "/" + name + ".ascx";
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", name, "@p", path);
-			return _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, Title, SortOrder) VALUES (@pg, @d, @pn, @n, (SELECT COUNT(*) FROM ModuleInstance))",
-				"@pg", pageId, "@d", definition, "@pn", pane, "@n", name);
 		}
 
 		private HttpResponseMessage Get(string path)
@@ -58,8 +43,8 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void RobotsAndSitemapAnswerForTheRequestedSite()
 		{
-			int about = AddPage("About", "/about-parts", "About");
-			AddPage("Team", "/about-parts/team", "Team", about);
+			int about = _program.AddPage(_siteId, "About", "/about-parts", "About", sorted: true);
+			_program.AddPage(_siteId, "Team", "/about-parts/team", "Team", about, sorted: true);
 
 			Assert.Matches("Sitemap: http://" + Host + "(:\\d+)?/sitemap.xml", Body("/robots.txt", "text/plain"));
 			string sitemap = Body("/sitemap.xml", "text/xml");
@@ -130,9 +115,9 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void HeaderModulesShowTrailLogoTitleLoginMenuSearchAndSubHomes()
 		{
-			AddPage("UserProfile", "/sp4-profile", "Profile");
-			int section = AddPage("Sp4Section", "/sp4-section", "Section Sp4");
-			int page = AddPage("Sp4Header", "/sp4-section/header", "Header Sp4", section);
+			_program.AddPage(_siteId, "UserProfile", "/sp4-profile", "Profile", sorted: true);
+			int section = _program.AddPage(_siteId, "Sp4Section", "/sp4-section", "Section Sp4", sorted: true);
+			int page = _program.AddPage(_siteId, "Sp4Header", "/sp4-section/header", "Header Sp4", section, sorted: true);
 			_program.Sql("UPDATE Page SET NavigationTitle = 'Sections', SortOrder = -1 WHERE Id = @p", "@p", section);
 			int cells = _program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName) VALUES (@s, 'cells', 'Cells Sp4')", "@s", _siteId);
 			_program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName, Enabled) VALUES (@s, 'off', 'Off Sp4', 0)", "@s", _siteId);
@@ -141,7 +126,7 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO CategoryParent (CategoryId, SubcategoryId) VALUES (@t, @c)", "@t", trunk, "@c", child);
 			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/trunk-sp4', @ct, @t)", "@s", _siteId, "@ct", (int)ContentType.Category, "@t", trunk);
 			foreach (string module in new[] { "Breadcrumb", "HeaderImage", "HeaderTitle", "Login", "NavigationMenu", "Search", "SubHomes" })
-				AddModule(page, module);
+				_program.AddModule(page, "Header/" + module, "HeaderPane", null, module, sorted: true);
 			string query = "?catid=" + child + "&pcatid=" + trunk;
 
 			string body = Body("/sp4-section/header" + query + "&shid=" + cells);
@@ -165,7 +150,7 @@ namespace ObmeMex.Tests
 			Assert.DoesNotContain(">Register</a>", body);
 
 			// The category detail module provides the breadcrumb of the category in the query.
-			AddModule(page, "CategoryDetail", "ContentPane", "CategoryModules");
+			_program.AddModule(page, "CategoryModules/CategoryDetail", "ContentPane", null, "CategoryDetail", sorted: true);
 			body = Body("/sp4-section/header" + query + "&shid=" + cells);
 			Assert.Matches("<ul>\\s*<li><a href=\"/\" title=\"Parts Home\">Parts Home</a></li><li><a href=\"/\\?shid=" + cells + "\" title=\"Cells Sp4\">Cells Sp4</a></li>"
 				+ "<li><a href=\"/sp4-section\" title=\"Section Sp4\">Section Sp4</a></li><li><a href=\"/sp4-section/header\" title=\"Header Sp4\">Header Sp4</a></li>"
@@ -175,7 +160,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void GatedDocumentSendsToSignInOrLeadFormUntilALeadIsSubmitted()
 		{
-			AddPage("LeadForm", "/sp4-lead-form", "Lead form");
+			_program.AddPage(_siteId, "LeadForm", "/sp4-lead-form", "Lead form", sorted: true);
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int file = _program.Sql("INSERT INTO File (SiteId, FileName) VALUES (@s, 'sp4lead.pdf')", "@s", _siteId);
 			int link = _program.Sql("INSERT INTO ContentToContent (SiteId, ContentType, ContentId, AssociatedContentType, AssociatedContentId) VALUES (@s, @f, 88, @fi, @id)",
@@ -223,10 +208,10 @@ namespace ObmeMex.Tests
 		public void WebAnalyticsAndOasCodeAreFilledAndPlacedOnDefaultPage()
 		{
 			SiteAnalytics();
-			int page = AddPage("Sp4Analytics", "/sp4-analytics", "Analytics Sp4");
+			int page = _program.AddPage(_siteId, "Sp4Analytics", "/sp4-analytics", "Analytics Sp4", sorted: true);
 			Parameter("Page", page, ParameterType.WebAnalyticsCode, "pv=7");
 			_program.Sql("UPDATE Page SET PredefinedPageId = 42 WHERE Id = @p", "@p", page);
-			int own = AddPage("Sp4Own", "/sp4-own", "Own Sp4");
+			int own = _program.AddPage(_siteId, "Sp4Own", "/sp4-own", "Own Sp4", sorted: true);
 			Parameter("Page", own, ParameterType.WebAnalyticsUsePageParameter, "True");
 			Parameter("Page", own, ParameterType.WebAnalyticsCode, "<script>var own='<pagetitle>|<URL>';</script>");
 
@@ -236,7 +221,7 @@ namespace ObmeMex.Tests
 			Parameter("Site", _siteId, ParameterType.OasAdvertisementCode, "<script>oas('<OAS_LISTPOS>', '<OAS_QUERY>');</script>");
 			foreach (string position in new[] { "Top1", "Right1" })
 				_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, 'OasAdvertisementPosition', @v)",
-					"@m", AddModule(own, "OasAdvertisement", "RightPane", "Advertisement"), "@v", position);
+					"@m", _program.AddModule(own, "Advertisement/OasAdvertisement", "RightPane", null, "OasAdvertisement", sorted: true), "@v", position);
 
 			body = Body("/sp4-own");
 			Assert.True(body.IndexOf("<script>oas('Top1,Right1', '<OAS_QUERY>');</script>") is int ad && ad > 0 && ad < body.IndexOf("</head>"), body);
@@ -249,10 +234,10 @@ namespace ObmeMex.Tests
 		public void DynamicPageRendersModuleWithScriptsAndMergedAnalytics()
 		{
 			SiteAnalytics();
-			int page = AddPage("Sp4Dynamic", "/sp4-dynamic", "Dynamic Sp4");
+			int page = _program.AddPage(_siteId, "Sp4Dynamic", "/sp4-dynamic", "Dynamic Sp4", sorted: true);
 			Parameter("Page", page, ParameterType.WebAnalyticsUsePageParameter, "True");
 			Parameter("Page", page, ParameterType.WebAnalyticsCode, "<script>var dyn='<category>|<vendorID>|<ContentID>';</script>");
-			AddModule(page, "Search", "ContentPane");
+			_program.AddModule(page, "Header/Search", "ContentPane", null, "Search", sorted: true);
 			// Calls DynamicPage the way WebServices/LeadPopup.asmx (not in the build) does, with two analytics-providing modules (none is in the build).
 			string handler = WebFile("sp4dynamic.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4Dynamic"" %>
 using System.IO; using System.Web; using MelraDex.Web; using MelraDex.Web.UI; using VerticalPlatform.Core.Web.Providers;

@@ -19,21 +19,9 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "ua7", out _siteId))
 			{
-				AddModule(AddPage("LoginRegister", "/ua7-login"), "Login/LoginRegister");
+				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/ua7-login"), "Login/LoginRegister", "ContentPane", null, "Login/LoginRegister", sorted: true);
 				_form = SignInTests.RegistrationForm(_program, _siteId);
 			}
-		}
-
-		private int AddPage(string name, string url)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, @n, @n, @u, '~/Templates/Default.ascx')", "@s", _siteId, "@n", name, "@u", url);
-		}
-
-		private int AddModule(int pageId, string path, int? parent = null, string pane = "ContentPane")
-		{
-			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES (@n, @p)", "@n", path.Substring(path.LastIndexOf('/') + 1), "@p", "~/" + (path.StartsWith("Containers") ? "" : "Modules/") + path + ".ascx");
-			return _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane, ParentId, Title, SortOrder) VALUES (@pg, @d, @pn, @pa, @t, (SELECT COUNT(*) FROM ModuleInstance))",
-				"@pg", pageId, "@d", definition, "@pn", pane, "@pa", parent, "@t", path);
 		}
 
 		private void Setting(int module, string name, string value)
@@ -49,9 +37,9 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ProfileEditorAndSubscriptionsSaveForTheSignedInUser()
 		{
-			int profilePage = AddPage("UserProfile", "/ua7-profile"), subscriptionPage = AddPage("Subscriptions", "/ua7-subs");
-			AddModule(profilePage, "User/UserProfile");
-			AddModule(subscriptionPage, "User/UserSubscription");
+			int profilePage = _program.AddPage(_siteId, "UserProfile", "/ua7-profile"), subscriptionPage = _program.AddPage(_siteId, "Subscriptions", "/ua7-subs");
+			_program.AddModule(profilePage, "User/UserProfile", "ContentPane", null, "User/UserProfile", sorted: true);
+			_program.AddModule(subscriptionPage, "User/UserSubscription", "ContentPane", null, "User/UserSubscription", sorted: true);
 			int norway = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Norway Ua7', 'NO')");
 			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Newsletters Ua7', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
 			int weekly = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Weekly Ua7')", "@f", news);
@@ -81,8 +69,8 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void ChoosingASubscriptionOptsAnOptedOutUserBackInWithItsPrerequisiteAndTheMailingLists()
 		{
-			int page = AddPage("Lists", "/ua7-lists");
-			AddModule(page, "User/UserSubscription");
+			int page = _program.AddPage(_siteId, "Lists", "/ua7-lists");
+			_program.AddModule(page, "User/UserSubscription", "ContentPane", null, "User/UserSubscription", sorted: true);
 			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Alerts Ua7', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
 			int alert = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Daily Ua7')", "@f", news);
 			int optIn = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Opt-in Ua7', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
@@ -106,10 +94,10 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void MaintenanceAndDeleteSubscriptionTabsStartTheirScriptsInTheTabContainer()
 		{
-			int page = AddPage("Account", "/ua7-account");
-			int tabs = AddModule(page, "Containers/TabContainer/TabContainer");
-			int maintenance = AddModule(page, "User/UserMaintenance", tabs);
-			int delete = AddModule(page, "User/DeleteSubscription", tabs);
+			int page = _program.AddPage(_siteId, "Account", "/ua7-account");
+			int tabs = _program.AddModule(page, "~/Containers/TabContainer/TabContainer.ascx", "ContentPane", null, "Containers/TabContainer/TabContainer", sorted: true);
+			int maintenance = _program.AddModule(page, "User/UserMaintenance", "ContentPane", tabs, "User/UserMaintenance", sorted: true);
+			int delete = _program.AddModule(page, "User/DeleteSubscription", "ContentPane", tabs, "User/DeleteSubscription", sorted: true);
 			Setting(delete, "DisplayDeleteOptin", "True");
 			Setting(delete, "OptinPrerequisiteFieldId", "77");
 
@@ -124,8 +112,8 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void CampaignArchiveListsTheSentCampaignsByItsPagingAndSortingKeys()
 		{
-			int page = AddPage("Archive", "/ua7-archive");
-			int module = AddModule(page, "BulkEmail/CampaignArchivesList");
+			int page = _program.AddPage(_siteId, "Archive", "/ua7-archive");
+			int module = _program.AddModule(page, "BulkEmail/CampaignArchivesList", "ContentPane", null, "BulkEmail/CampaignArchivesList", sorted: true);
 			int type = _program.Sql("INSERT INTO BulkEmailType (SiteId, Name) VALUES (@s, 'archive')", "@s", _siteId);
 			int campaignType = _program.Sql("INSERT INTO CampaignType (BulkEmailTypeId, Name, EmailProvider) VALUES (@t, 'Weekly', 3)", "@t", type);
 			Setting(module, "CampaignArchiveBulkEmailTypeIds", type.ToString());
@@ -152,8 +140,8 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void UnsubscribePageAsksTheEmailsUserForTheReasonItStoresOnce()
 		{
-			int page = AddPage("Unsubscribe", "/ua7-unsubscribe");
-			AddModule(page, "BulkEmail/UnsubscriptionReason");
+			int page = _program.AddPage(_siteId, "Unsubscribe", "/ua7-unsubscribe");
+			_program.AddModule(page, "BulkEmail/UnsubscriptionReason", "ContentPane", null, "BulkEmail/UnsubscriptionReason", sorted: true);
 			int user = _program.Sql("INSERT INTO PublicUser (SiteId, Email) VALUES (@s, 'olaf@ua7.example')", "@s", _siteId);
 
 			string body = new Browser(_program, Host).Body("/ua7-unsubscribe?email=olaf%40ua7.example");

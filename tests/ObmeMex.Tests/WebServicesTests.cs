@@ -26,15 +26,9 @@ namespace ObmeMex.Tests
 			_program = program;
 			if (_program.NewSite(Host, "ws12", out _siteId))
 			{
-				int home = AddPage(_siteId, "Home", "/", "Ws12 Home");
+				int home = _program.AddPage(_siteId, "Home", "/", "Ws12 Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
 			}
-		}
-
-		private int AddPage(int siteId, string name, string url, string title, int? parent = null)
-		{
-			return _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template, ParentPageId) VALUES (@s, @n, @t, @u, '~/Templates/Default.ascx', @pa)",
-				"@s", siteId, "@n", name, "@t", title, "@u", url, "@pa", parent);
 		}
 
 		/// <summary>Calls a SOAP web method with its parameters (name/value pairs); returns the method's result element.</summary>
@@ -120,7 +114,7 @@ namespace ObmeMex.Tests
 			const string moving = "ws12moving.local";
 			int other;
 			_program.NewSite("ws12other.local", "ws12o", out other);
-			_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", AddPage(other, "Home", "/", "Ws12 Other Home"), "@s", other);
+			_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(other, "Home", "/", "Ws12 Other Home"), "@s", other);
 			_program.Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName) VALUES (@s, @h)", "@s", _siteId, "@h", moving);
 			Assert.Contains("Ws12 Home", _program.Body("/", moving));
 			_program.Sql("UPDATE HttpAlias SET SiteId = @s WHERE HttpAliasName = @h", "@s", other, "@h", moving);
@@ -148,8 +142,8 @@ namespace ObmeMex.Tests
 			}
 
 			// A site's site map (the breadcrumb's trail) is built once, until its builder is removed.
-			int section = AddPage(_siteId, "Ws12Section", "/ws12-section", "Section One");
-			int leaf = AddPage(_siteId, "Ws12Leaf", "/ws12-section/leaf", "Leaf", section);
+			int section = _program.AddPage(_siteId, "Ws12Section", "/ws12-section", "Section One");
+			int leaf = _program.AddPage(_siteId, "Ws12Leaf", "/ws12-section/leaf", "Leaf", section);
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Breadcrumb', '~/Modules/Header/Breadcrumb.ascx')");
 			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'HeaderPane')", "@p", leaf, "@d", definition);
 			Assert.Contains("title=\"Section One\"", _program.Body("/ws12-section/leaf", Host));
