@@ -87,6 +87,19 @@ namespace ObmeMex.Tests
 			Assert.True(letter.IndexOf(first) >= 0 && letter.IndexOf(first) < letter.IndexOf(second), letter);
 			Assert.Contains("<a href=\"/pfu/" + fixedUrl + "/soids/" + mouse + "/gb-antibodies/mouse\" title=\"Mouse Gb Antibodies\" class=\"category_result\">", letter);
 			Assert.DoesNotContain("Moose", letter);
+			// That result link shows the category's matrix page, the page its fixed URL names.
+			int matrix = _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, 'Gb matrix', 'Gb matrix', '/gb8-matrix', '~/Templates/Default.ascx')", "@s", _siteId);
+			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", matrix,
+				"@d", _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Matrix', '~/Modules/Matrix/Matrix.ascx')"));
+			_program.Sql("UPDATE FixedUrl SET PageId = @p WHERE Id = @f", "@p", matrix, "@f", fixedUrl);
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @l, 'PrimaryLeadForm'), (@s, @l, 'CategoryLeadForm'), (@s, @c, 'FeaturedProductClickThrough')",
+				"@s", _siteId, "@l", (int)ActionType.LeadForm, "@c", (int)ActionType.ClickThrough);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Gb vendor')", "@s", _siteId);
+			foreach (int product in products)
+				_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", product, "@v", vendor);
+			string results = Body("/pfu/" + fixedUrl + "/soids/" + mouse + "/gb-antibodies/mouse");
+			Assert.Contains("<title>Gb Antibodies</title>", results);
+			Assert.Contains("Gb product 0", results);
 			Assert.Contains("<a href=\"" + browseUrl + "&amp;gbmis=M&amp;gbcgi=1&amp;gbspi=1&amp;soids=" + mono + "\" title=\"Monoclonal\" class=\"next_level_option\">", letter);
 			Assert.DoesNotContain("soids/" + mink, letter);
 

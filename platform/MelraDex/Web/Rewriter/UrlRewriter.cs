@@ -78,12 +78,18 @@ namespace MelraDex.Web.Rewriter
 			string contentKey;
 			if (page == null)
 			{
-				// A content item's fixed URL shows the page it names, with the item's id under the key its modules read.
-				fixedUrl = ServiceFactory.CreateService<FixedUrlService>().GetFixedUrl(path.TrimEnd('/'));
+				// A content item's fixed URL, or its parameterized form "/pfu/{fixed URL id}/soids/{option ids}/{names}",
+				// shows the page it names, with the item's id (and the options) under the keys its modules read.
+				string[] segments = path.Split('/');
+				int fixedUrlId;
+				bool parameterized = segments.Length > 4 && segments[1] == "pfu" && segments[3] == "soids" && int.TryParse(segments[2], out fixedUrlId);
+				var fixedUrlService = ServiceFactory.CreateService<FixedUrlService>();
+				fixedUrl = parameterized ? fixedUrlService.GetFixedUrl(int.Parse(segments[2])) : fixedUrlService.GetFixedUrl(path.TrimEnd('/'));
 				if (fixedUrl != null && fixedUrl.SiteId == site.Id && ContentQueryKeys.TryGetValue(fixedUrl.ContentType, out contentKey))
 				{
 					page = ServiceFactory.CreateService<PageService>().GetPage(fixedUrl.PageId);
-					siteContext.QueryString = contentKey + "=" + fixedUrl.ContentId + (siteContext.QueryString.Length == 0 ? string.Empty : "&" + siteContext.QueryString);
+					siteContext.QueryString = contentKey + "=" + fixedUrl.ContentId + (parameterized ? "&soids=" + segments[4] : string.Empty) +
+						(siteContext.QueryString.Length == 0 ? string.Empty : "&" + siteContext.QueryString);
 				}
 			}
 

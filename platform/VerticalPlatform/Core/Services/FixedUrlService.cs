@@ -27,6 +27,11 @@ namespace VerticalPlatform.Core.Services
 		}
 
 		/// <summary>The fixed URL of that path; null when none.</summary>
+		public FixedUrl GetFixedUrl(int fixedUrlId)
+		{
+			return Db.Single<FixedUrl>("SELECT * FROM FixedUrl WHERE Id = @id", "@id", fixedUrlId);
+		}
+
 		public FixedUrl GetFixedUrl(string url)
 		{
 			return Db.Single<FixedUrl>("SELECT * FROM FixedUrl WHERE Url = @url ORDER BY Id LIMIT 1", "@url", url);
