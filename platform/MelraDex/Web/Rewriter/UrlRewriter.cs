@@ -81,10 +81,10 @@ namespace MelraDex.Web.Rewriter
 				// A content item's fixed URL, or its parameterized form "/pfu/{fixed URL id}/soids/{option ids}/{names}",
 				// shows the page it names, with the item's id (and the options) under the keys its modules read.
 				string[] segments = path.Split('/');
-				int fixedUrlId;
+				int fixedUrlId = 0;
 				bool parameterized = segments.Length > 4 && segments[1] == "pfu" && segments[3] == "soids" && int.TryParse(segments[2], out fixedUrlId);
 				var fixedUrlService = ServiceFactory.CreateService<FixedUrlService>();
-				fixedUrl = parameterized ? fixedUrlService.GetFixedUrl(int.Parse(segments[2])) : fixedUrlService.GetFixedUrl(path.TrimEnd('/'));
+				fixedUrl = parameterized ? fixedUrlService.GetFixedUrl(fixedUrlId) : fixedUrlService.GetFixedUrl(path.TrimEnd('/'));
 				if (fixedUrl != null && fixedUrl.SiteId == site.Id && ContentQueryKeys.TryGetValue(fixedUrl.ContentType, out contentKey))
 				{
 					page = ServiceFactory.CreateService<PageService>().GetPage(fixedUrl.PageId);
