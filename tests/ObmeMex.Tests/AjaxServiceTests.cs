@@ -99,7 +99,7 @@ namespace ObmeMex.Tests
 			SiteParameter(ParameterType.SiteLoginLockedMessage, "Call us.");
 			Assert.Equal("Locked:False;", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Wrong-2", "siteId", _siteId)["CookieValue"]);
 			Assert.Equal("Locked:True;Call us.", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Wrong-3", "siteId", _siteId)["CookieValue"]);
-			Assert.StartsWith("Locked:", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Secret-12", "siteId", _siteId)["CookieValue"]);
+			Assert.Equal("Locked:True;Call us.", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Secret-12", "siteId", _siteId)["CookieValue"]);
 		}
 
 		[Fact]
@@ -357,7 +357,7 @@ namespace ObmeMex.Tests
 				return id;
 			};
 			int shown = product("Aj12mx Kinase", acme), more = product("Aj12mx Ligase", acme);
-			product("Aj12mx Other", zulu);
+			int other = product("Aj12mx Other", zulu);
 			int kit = product("Aj12mx Kit", acme), small = product("Aj12mx Kit 50", acme), large = product("Aj12mx Kit 100", acme);
 			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Aj12 sizes')", "@c", category);
 			foreach (int child in new[] { small, large })
@@ -377,6 +377,10 @@ namespace ObmeMex.Tests
 			Assert.Contains("Aj12mx Ligase", vendorRows);
 			Assert.DoesNotContain("Aj12mx Kinase", vendorRows);
 			Assert.DoesNotContain("Aj12mx Other", vendorRows);
+			// A vendor whose only product is already shown has nothing more to show.
+			string noRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", 1, "rowIndex", 0, "vendorId", zulu, "productId", other,
+				"rendered", other.ToString(), "info", info, "matrixVendorPosition", 1);
+			Assert.DoesNotContain("Aj12mx", noRows);
 
 			// A searched row's compression groups count only the child products the search text finds.
 			string groups = (string)Call("GetCompressedGroupsHtmlForSearch", "categoryId", category, "parentProductId", kit, "rowIndex", 1, "moduleInstanceId", module,

@@ -194,11 +194,19 @@ namespace ObmeMex.Tests
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
 
+			// An enabled action besides the default one is the secondary action; its URL is the product's own.
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, 'True')", "@c", category, "@t", (int)ParameterType.SecondaryLeadFormEnabled);
+			int demo = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'DemoPd10', 'Book a demo')", "@s", _siteId, "@t", (int)ActionType.ClickThrough);
+			_program.Sql("INSERT INTO ActionContent (ActionId, ContentType, ContentId, SortOrder) VALUES (@a, @t, @p, 1)", "@a", demo, "@t", (int)ContentType.Product, "@p", product);
+			_program.Sql("INSERT INTO ActionUrl (ActionId, ContentType, ContentId, Url) VALUES (@a, @t, @p, 'http://cell.example/demo')", "@a", demo, "@t", (int)ContentType.Product, "@p", product);
+
 			int specs = _program.AddPage(_siteId, "ProductSpecs", "/specs-pv10", "Specs", sorted: true);
 			_program.AddModule(specs, "ProductDetail/ProductDetailSpecification", "ContentPane", null, "ProductDetailSpecification", sorted: true);
 			_program.AddModule(specs, "ProductDetail/ProductDetail", "ContentPane", null, "ProductDetail", sorted: true);
 			string table = _program.Body("/specs-pv10?pid=" + product + "&catid=" + category, Host);
 			Match("<th>Item</th><td>Blue Stain Pd10</td>\\s*</tr><tr class=\"productDetailSpecRow alternatingRow\">\\s*<th>Company</th><td>Cell Pd10</td>[\\s\\S]*<th>description</th><td>Stains nuclei blue.</td>", table);
+			Assert.Contains("<span class=\"label_header\">More Info</span><span class=\"price\"><a href=\"http://cell.example/demo\" class=\"clickthrough action-1\" rel=\"nofollow\" id=\"ct_" + product + "_" + demo + "_", table);
+			Match("<th>Price</th><td>Cell Pd10 - [^<\\d]*120[.,]00[^<\\d]*<br /></td>", table);
 			HttpResponseMessage gone = _program.Get("/specs-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
 			Assert.Equal(HttpStatusCode.Found, gone.StatusCode);
 			Assert.Equal("/unavailable-pv10", gone.Headers.Location.OriginalString);
@@ -259,6 +267,13 @@ namespace ObmeMex.Tests
 			Match(">Old Tb10</a>\\s*</div><a class=\"vendorProductList\">Lab Tb10</a>[\\s\\S]*>Pipette Tb10</a>", body);
 			Assert.DoesNotContain(">Tips Tb10</a>", body);
 			Assert.Contains(">Tips Tb10</a>", _program.Body("/list-pv10?plpi" + listModule + "=2", Host));
+
+			// Automatic filtering lists the products of the category or vendor the page is opened with.
+			_program.AddModule(_program.AddPage(_siteId, "ProductListAuto", "/auto-list-pv10", "Auto list", sorted: true), "ProductDetail/ProductList", "ContentPane", null, "ProductList", sorted: true,
+				"ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListEnablePaging", "True", "ProductListFilteringMethod", "Automatic",
+				"ProductListAutomaticFilter", (int)ContentType.Category + "|" + (int)ContentType.Vendor);
+			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 3 products.</div>", _program.Body("/auto-list-pv10?catid=" + category, Host));
+			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 5 products.</div>", _program.Body("/auto-list-pv10?vendor=" + vendor, Host));
 		}
 
 		/// <summary>Posts the page's form back as multipart data (as a browser does with a file input): its hidden and text inputs,

@@ -94,15 +94,19 @@ namespace VerticalPlatform.Core.Services
 			return null;
 		}
 
-		/// <summary>Every action with a URL for one of the content items, in the dictionary's order.</summary>
+		/// <summary>The content items' action assignments (ActionContent) in the dictionary's order, each action once (its most
+		/// specific assignment), with the action and its URL.</summary>
 		public ActionInformationCollection GetActionInformationCollection(Dictionary<ContentType, int> contents, GeoLocation location)
 		{
 			var collection = new ActionInformationCollection();
 			foreach (KeyValuePair<ContentType, int> content in contents)
 			{
-				foreach (ActionUrl actionUrl in Db.Query<ActionUrl>("SELECT * FROM ActionUrl WHERE ContentType = @type AND ContentId = @id ORDER BY Id", "@type", content.Key, "@id", content.Value))
+				foreach (ActionContent actionContent in Db.Query<ActionContent>("SELECT * FROM ActionContent WHERE ContentType = @type AND ContentId = @id ORDER BY Id", "@type", content.Key, "@id", content.Value))
 				{
-					collection.Add(new ActionInformation { Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionUrl.ActionId), ActionUrl = actionUrl });
+					if (!collection.Any(a => a.ActionContent.ActionId == actionContent.ActionId))
+					{
+						collection.Add(new ActionInformation { ActionContent = actionContent, Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionContent.ActionId), ActionUrl = GetActionUrl(actionContent.ActionId, contents) });
+					}
 				}
 			}
 

@@ -112,11 +112,11 @@ namespace VerticalPlatform.Core.Services
 			return parameterValue != null && (DisplayStatus)Enum.Parse(typeof(DisplayStatus), parameterValue.ToString()) == DisplayStatus.On;
 		}
 
-		/// <summary>The product's enabled vendor links with their vendors (prices not loaded).</summary>
+		/// <summary>The product's enabled vendor links with their vendors and prices (all countries').</summary>
 		public ProductVendorInformationCollection GetProductVendorInformationByProductId(int productId)
 		{
 			var collection = new ProductVendorInformationCollection();
-			collection.AddRange(GetVendorInformation(productId.ToString(CultureInfo.InvariantCulture)));
+			collection.AddRange(GetProductVendorsInformation(productId.ToString(CultureInfo.InvariantCulture), GeoLocation.World)[0].VendorInformation);
 			return collection;
 		}
 
@@ -133,7 +133,7 @@ namespace VerticalPlatform.Core.Services
 		/// country (all prices for GeoLocation.World).</summary>
 		public ProductVendorsInformationCollection GetProductVendorsInformation(string productIds, GeoLocation location)
 		{
-			int[] ids = productIds.Split(',').Select(id => int.Parse(id, CultureInfo.InvariantCulture)).ToArray();
+			int[] ids = productIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => int.Parse(id, CultureInfo.InvariantCulture)).ToArray();
 			string idList = string.Join(",", ids);
 			List<ProductVendorInformation> vendorInformation = GetVendorInformation(idList);
 			List<ProductPrice> prices = Db.Query<ProductPrice>(
@@ -880,8 +880,14 @@ namespace VerticalPlatform.Core.Services
 
 		private static object[] Args(PublicProductListQueryParameter parameter)
 		{
-			return new object[] { "@site", parameter.SiteId, "@sub", parameter.SubHomeCategoryId, "@autoCats", parameter.AutoCategoryIds ?? string.Empty, "@cats", parameter.ManualCategoryIds ?? string.Empty,
-				"@vendors", parameter.AutoVendorIds ?? string.Empty, "@products", parameter.ManualProductIds ?? string.Empty, "@ranks", parameter.ManualRanks ?? string.Empty };
+			return new object[] { "@site", parameter.SiteId, "@sub", parameter.SubHomeCategoryId, "@autoCats", IdList(parameter.AutoCategoryIds), "@cats", IdList(parameter.ManualCategoryIds),
+				"@vendors", IdList(parameter.AutoVendorIds), "@products", IdList(parameter.ManualProductIds), "@ranks", IdList(parameter.ManualRanks) };
+		}
+
+		/// <summary>An id list as the product list writes it ("9403|" or "1,2"), comma-separated.</summary>
+		private static string IdList(string ids)
+		{
+			return (ids ?? string.Empty).Replace('|', ',');
 		}
 
 		/// <summary>The category's specification types (with the category's settings) and the content item's specification of each (null when it has none).</summary>
