@@ -53,6 +53,9 @@ namespace ObmeMex.Tests
 			HttpResponseMessage response = browser.PostBack(loginUrl, page, "btn_p_0_0_p_0_" + form[4],
 				"ctl_" + form[0] + "=" + email, "ctl_" + form[1] + "=" + password, "ctl_" + form[2] + "=" + password, "ctl_" + form[3] + "=" + firstName);
 			Assert.True(response.StatusCode == HttpStatusCode.Found, response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result);
+			System.Text.RegularExpressions.Match returnUrl = System.Text.RegularExpressions.Regex.Match(loginUrl, "[?&]ru=([^&]*)");
+			if (returnUrl.Success)
+				Assert.Equal(System.Uri.UnescapeDataString(returnUrl.Groups[1].Value), response.Headers.Location.OriginalString);
 			return browser;
 		}
 
@@ -71,9 +74,9 @@ namespace ObmeMex.Tests
 			Assert.Contains("Not a valid user.", Browser.Read(signedOut.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=ann@si7.example", "txtPassword=Secret-78")));
 			Assert.Contains(">Sign In</a>", signedOut.Body("/"));
 
-			HttpResponseMessage response = signedOut.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=ANN@si7.example", "txtPassword=Secret-77");
+			HttpResponseMessage response = signedOut.PostBack("/si7-login?ru=%2fsi7-subs", page, "btnLogin", "txtEmail=ANN@si7.example", "txtPassword=Secret-77");
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-			Assert.Equal("/", response.Headers.Location.OriginalString);
+			Assert.Equal("/si7-subs", response.Headers.Location.OriginalString);
 			Assert.Contains(">Sign Out</a>", signedOut.Body("/"));
 		}
 
@@ -114,7 +117,9 @@ namespace ObmeMex.Tests
 			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=wrong-1")));
 			Assert.Contains("Your account has been locked because of too many wrong attempts.  Please send an email to help@si7.example",
 				Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=wrong-2")));
-			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=Right-pass-1")));
+			// Once locked, every attempt (the right password too) is told so.
+			Assert.Contains("Your account has been locked because of too many wrong attempts.",
+				Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=Right-pass-1")));
 		}
 
 		[Fact]

@@ -274,8 +274,8 @@ namespace ObmeMex.Modules.Login
                 }
                 else
                 {
-                    // A failed attempt is recorded, and a true result means this attempt has
-                    // locked the account, so a lock message replaces the generic one.
+                    // A failed attempt is recorded, and a true result means the account is
+                    // locked, so a lock message replaces the generic one.
                     if (_userService.UpdateLastLoginAttempt(false, login.Email, SiteId, oldAttemptCount, attemptCount))
                     {
                         // The contact address comes from the site parameter, with the app setting
@@ -286,8 +286,7 @@ namespace ObmeMex.Modules.Login
                     }
                 }
             }
-            // An unknown email, a wrong password that does not lock, and an already locked account
-            // all end with the same message.
+            // An unknown email and a wrong password that does not lock end with the same message.
             if (!isAuthenticated && !isAccountLocked)
             {
                 lblMessage.Text = "Not a valid user.";

@@ -314,7 +314,7 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>
 		/// Records a sign-in attempt. A success clears the failed count; a failure counts, restarting the count
 		/// when the last attempt is older than resetAfterMinutes (when above 0), and locks the login once the count
-		/// reaches attemptsAllowed (when above 0). True when this attempt locked it.
+		/// reaches attemptsAllowed (when above 0). True when the login is locked.
 		/// </summary>
 		public bool UpdateLastLoginAttempt(bool isSuccess, string email, int siteId, int attemptsAllowed, int resetAfterMinutes)
 		{
@@ -324,7 +324,6 @@ namespace VerticalPlatform.Core.Services
 				return false;
 			}
 
-			bool locked = false;
 			if (isSuccess)
 			{
 				login.FailedAttemptCount = 0;
@@ -337,13 +336,12 @@ namespace VerticalPlatform.Core.Services
 				}
 
 				login.FailedAttemptCount++;
-				locked = !login.IsLocked && attemptsAllowed > 0 && login.FailedAttemptCount >= attemptsAllowed;
-				login.IsLocked = login.IsLocked || locked;
+				login.IsLocked = login.IsLocked || (attemptsAllowed > 0 && login.FailedAttemptCount >= attemptsAllowed);
 			}
 
 			login.LastLoginAttempt = DateTime.Now;
 			SavePublicUserLogin(login);
-			return locked;
+			return login.IsLocked;
 		}
 
 		/// <summary>Saves a new user with login, profile and field values; ServiceException when the e-mail is already registered on the site.</summary>

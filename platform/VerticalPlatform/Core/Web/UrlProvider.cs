@@ -120,15 +120,20 @@ namespace VerticalPlatform.Core.Web
 		/// <summary>Whether a URL stays on the site: a path on this host, or an absolute URL to one of the site's host names.</summary>
 		public static bool IsLocalUrl(this string url, int siteId)
 		{
-			System.Uri uri;
-			if (string.IsNullOrEmpty(url) || !System.Uri.TryCreate(url, System.UriKind.RelativeOrAbsolute, out uri))
+			if (string.IsNullOrEmpty(url))
 			{
 				return false;
 			}
 
-			return uri.IsAbsoluteUri
-				? System.Convert.ToInt32(VerticalPlatform.Core.Data.Db.Scalar("SELECT COUNT(*) FROM HttpAlias WHERE SiteId = @siteId AND lower(HttpAliasName) = lower(@host)", "@siteId", siteId, "@host", uri.Host)) > 0
-				: url.StartsWith("/") && !url.StartsWith("//");
+			// A path is judged before Uri reads it: Mono reads "/path" as an absolute file: URI.
+			if (url.StartsWith("/"))
+			{
+				return !url.StartsWith("//");
+			}
+
+			System.Uri uri;
+			return System.Uri.TryCreate(url, System.UriKind.Absolute, out uri)
+				&& System.Convert.ToInt32(VerticalPlatform.Core.Data.Db.Scalar("SELECT COUNT(*) FROM HttpAlias WHERE SiteId = @siteId AND lower(HttpAliasName) = lower(@host)", "@siteId", siteId, "@host", uri.Host)) > 0;
 		}
 
 		/// <summary>Appends the parameters as a query string (values URL-encoded), after "?" or "&amp;".</summary>
