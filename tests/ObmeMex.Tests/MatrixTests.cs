@@ -107,7 +107,7 @@ namespace ObmeMex.Tests
 
 			string compared = _program.Body("/mx8-search?catid=" + search, Host);
 			Assert.Contains("Showing 2 of 2 suppliers (3 products total)", compared);
-			Assert.Matches("(?s)class=\"vendorRow module standard\">\\s*<ul class=\"vendor\">\\s*<li><h6>\\s*Acme Es\\s*</h6>.*View All \\(2\\).*Es Kinase one.*Es Kinase two.*Es Ligase", compared);
+			Assert.Matches("(?s)class=\"vendorRow module standard\">\\s*<ul class=\"vendor\">\\s*<li><h6>\\s*Acme Es\\s*</h6>.*View All \\(2\\).*Es Kinase one.*Es Kinase two.*<h6>\\s*Zulu Es\\s*</h6>.*Es Ligase", compared);
 
 			string searched = _program.Body("/mx8-search?catid=" + plain + "&search=kinase", Host);
 			Assert.Contains("<table class=\"matrixTable\">", searched);

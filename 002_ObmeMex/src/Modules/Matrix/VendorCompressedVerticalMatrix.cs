@@ -203,7 +203,7 @@ namespace ObmeMex.Modules.Matrix
 
                     // A group starts at the first product, or when the parent vendor differs from
                     // the previous product's.
-                    if (i == 0 || nonFeaturedProductCollection[i - 1].Manufacturer.ParentVendorId != productModel.Manufacturer.ParentVendorId)
+                    if (i == 0 || (nonFeaturedProductCollection[i - 1].Manufacturer.ParentVendorId ?? nonFeaturedProductCollection[i - 1].Manufacturer.Id) != (productModel.Manufacturer.ParentVendorId ?? productModel.Manufacturer.Id))
                     {
                         parameters.RenderVendorStartRow = true;
                         // Example: parent vendors A, A, B give group positions 1, 2, 1.
@@ -219,7 +219,7 @@ namespace ObmeMex.Modules.Matrix
                     // A group ends at the last product, or when the next product's parent vendor
                     // differs. Shading and vendor position advance only here, so the next group
                     // picks up the new values.
-                    if (i == (nonFeaturedProductCollection.Count - 1) || nonFeaturedProductCollection[i + 1].Manufacturer.ParentVendorId != productModel.Manufacturer.ParentVendorId)
+                    if (i == (nonFeaturedProductCollection.Count - 1) || (nonFeaturedProductCollection[i + 1].Manufacturer.ParentVendorId ?? nonFeaturedProductCollection[i + 1].Manufacturer.Id) != (productModel.Manufacturer.ParentVendorId ?? productModel.Manufacturer.Id))
                     {
                         parameters.RenderVendorEndRow = true;
                         evenRow = !evenRow;
