@@ -54,6 +54,11 @@ namespace ObmeMex.Tests
 			int thanksContainer = Container(thanks);
 			_program.AddModule(thanks, "~/Modules/StaticHtml/StaticHtml.ascx", "ContentPane", thanksContainer, "StaticHtml", false, "Html", "<p>Lp12 thanks you</p>");
 			_program.AddModule(thanks, "~/Modules/SecondaryLeads/OtherRequestedProducts.ascx", "ContentPane", thanksContainer, "OtherRequestedProducts");
+			_program.AddModule(thanks, "~/Modules/Article/RelatedArticle.ascx", "ContentPane", thanksContainer, "RelatedArticle");
+			// The thank-you page's analytics code, filled with the events its related-article module reports.
+			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'True')", "@s", _siteId, "@t", (int)ParameterType.WebAnalyticsEnabled);
+			_program.Sql("INSERT INTO PageParameter (PageId, ParameterType, ParameterValue) VALUES (@p, @t, 'True')", "@p", thanks, "@t", (int)ParameterType.WebAnalyticsUsePageParameter);
+			_program.Sql("INSERT INTO PageParameter (PageId, ParameterType, ParameterValue) VALUES (@p, @t, @v)", "@p", thanks, "@t", (int)ParameterType.WebAnalyticsCode, "@v", "<script>var lp12='<events>';</script>");
 			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/lp12-more-thanks");
 
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
@@ -102,7 +107,8 @@ namespace ObmeMex.Tests
 				Assert.Contains(parameter, thanksQuery.Split('&'));
 
 			string signIn = saved.Item3;
-			var thanked = Call("GetThankYouPage", thanksQuery + "&catid=" + category, null, signIn);
+			var thanked = Call("GetThankYouPage", thanksQuery + "&catid=" + category + "&alsp=1&sto=1", null, signIn);
+			Assert.Contains("<script>var lp12='event2,event4';</script>", (string)thanked.Item2);
 			Assert.Contains("<p>Lp12 thanks you</p>", (string)thanked.Item2);
 			Assert.Contains("also requested information on", (string)thanked.Item2);
 			Assert.Contains("chk_pro_" + other, (string)thanked.Item2);

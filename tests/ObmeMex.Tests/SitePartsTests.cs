@@ -231,45 +231,6 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
-		public void DynamicPageRendersModuleWithScriptsAndMergedAnalytics()
-		{
-			SiteAnalytics();
-			int page = _program.AddPage(_siteId, "Sp4Dynamic", "/sp4-dynamic", "Dynamic Sp4", sorted: true);
-			Parameter("Page", page, ParameterType.WebAnalyticsUsePageParameter, "True");
-			Parameter("Page", page, ParameterType.WebAnalyticsCode, "<script>var dyn='<category>|<vendorID>|<ContentID>';</script>");
-			_program.AddModule(page, "Header/Search", "ContentPane", null, "Search", sorted: true);
-			// Calls DynamicPage the way WebServices/LeadPopup.asmx (not in the build) does, with two analytics-providing modules (none is in the build).
-			string handler = WebFile("sp4dynamic.ashx", @"<%@ WebHandler Language=""C#"" Class=""Sp4Dynamic"" %>
-using System.IO; using System.Web; using MelraDex.Web; using MelraDex.Web.UI; using VerticalPlatform.Core.Web.Providers;
-public class Sp4Dynamic : IHttpHandler {
-	class Provider : ModuleBase, IWebAnalyticsProvider { public WebAnalytics Data; public WebAnalytics GetWebAnalytics() { return Data; } }
-	public bool IsReusable { get { return false; } }
-	public void ProcessRequest(HttpContext context) {
-		SiteContext.Current.LoadPage(int.Parse(context.Request.QueryString[""pid""]));
-		var page = new ObmeMex.DynamicPage(); var form = new VPForm();
-		var info = SiteContext.Current.CurrentPageModuleInformation[0];
-		var module = (ModuleBase)page.LoadControl(info.Definition.Path); module.InjectModuleInfo(info);
-		form.Controls.Add(module);
-		form.Controls.Add(new Provider { Data = new WebAnalytics { CategoryName = ""Sp4 Category"", VendorId = ""1"" } });
-		form.Controls.Add(new Provider { Data = new WebAnalytics { VendorId = ""9"", ContentId = ""33"" } });
-		page.Controls.Add(form);
-		var writer = new StringWriter(); context.Server.Execute(page, writer, true); context.Response.Write(writer.ToString());
-	}
-}");
-			try
-			{
-				string body = Body("/sp4dynamic.ashx?pid=" + page);
-				Assert.Contains("id='hdnSearchResultsPageUrl' value='/sp4-search'", body);
-				Assert.Contains("<script type=\"text/javascript\">window.truncationLength =30;</script>", body);
-				Assert.Contains("var dyn='Sp4 Category|9|33';", body);
-			}
-			finally
-			{
-				File.Delete(handler);
-			}
-		}
-
-		[Fact]
 		public void MigrationPagesRender()
 		{
 			Assert.Matches("<title>\\s*migrate\\s*</title>", Body("/migrate.aspx"));
