@@ -96,6 +96,7 @@ namespace ObmeMex.Tests
 			int acme = Vendor("Acme Es"), zulu = Vendor("Zulu Es");
 			Product(search, acme, "Es Kinase one", "ES-1");
 			Product(search, acme, "Es Kinase two", "ES-2");
+			Product(search, acme, "Es Kinase three", "ES-4");
 			Product(search, zulu, "Es Ligase", "ES-3");
 			CategoryParameter(search, ParameterType.MatrixVendorComparisonEnabled, "True");
 			Page("Matrix", "/mx8-search", "MatrixEnableElasticSearch", "True");
@@ -106,8 +107,10 @@ namespace ObmeMex.Tests
 			CategoryParameter(plain, ParameterType.VerticalMatrixIsColumnBased, "True");
 
 			string compared = _program.Body("/mx8-search?catid=" + search, Host);
-			Assert.Contains("Showing 2 of 2 suppliers (3 products total)", compared);
-			Assert.Matches("(?s)class=\"vendorRow module standard\">\\s*<ul class=\"vendor\">\\s*<li><h6>\\s*Acme Es\\s*</h6>.*View All \\(2\\).*Es Kinase one.*Es Kinase two.*<h6>\\s*Zulu Es\\s*</h6>.*Es Ligase", compared);
+			Assert.Contains("Showing 2 of 2 suppliers (4 products total)", compared);
+			// Each supplier heads its own group: its first two products, then "+ See More" for the rest.
+			Assert.Matches("(?s)class=\"vendorRow module standard\">\\s*<ul class=\"vendor\">\\s*<li><h6>\\s*Acme Es\\s*</h6>.*View All \\(3\\).*Es Kinase one.*Es Kinase two.*\\+ See More \\(1\\).*<h6>\\s*Zulu Es\\s*</h6>.*Es Ligase", compared);
+			Assert.DoesNotContain("Es Kinase three", compared);
 
 			string searched = _program.Body("/mx8-search?catid=" + plain + "&search=kinase", Host);
 			Assert.Contains("<table class=\"matrixTable\">", searched);
