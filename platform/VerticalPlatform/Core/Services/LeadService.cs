@@ -47,7 +47,7 @@ namespace VerticalPlatform.Core.Services
 					"@action", actionId, "@type", content.Key, "@id", content.Value);
 				if (actionContent != null)
 				{
-					return new ActionInformation { ActionContent = actionContent, Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionId) };
+					return new ActionInformation { ActionContent = actionContent, Action = GetActionByActionId(actionId) };
 				}
 			}
 
@@ -105,7 +105,7 @@ namespace VerticalPlatform.Core.Services
 				{
 					if (!collection.Any(a => a.ActionContent.ActionId == actionContent.ActionId))
 					{
-						collection.Add(new ActionInformation { ActionContent = actionContent, Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionContent.ActionId), ActionUrl = GetActionUrl(actionContent.ActionId, contents) });
+						collection.Add(new ActionInformation { ActionContent = actionContent, Action = GetActionByActionId(actionContent.ActionId), ActionUrl = GetActionUrl(actionContent.ActionId, contents) });
 					}
 				}
 			}
@@ -125,7 +125,7 @@ namespace VerticalPlatform.Core.Services
 			return GetActionContentInformation(contents, "IsFeatured");
 		}
 
-		private static ActionInformation GetActionContentInformation(Dictionary<ContentType, int> contents, string flag)
+		private ActionInformation GetActionContentInformation(Dictionary<ContentType, int> contents, string flag)
 		{
 			foreach (KeyValuePair<ContentType, int> content in contents)
 			{
@@ -135,7 +135,7 @@ namespace VerticalPlatform.Core.Services
 					return new ActionInformation
 					{
 						ActionContent = actionContent,
-						Action = Db.Single<Action>("SELECT * FROM Action WHERE Id = @id", "@id", actionContent.ActionId),
+						Action = GetActionByActionId(actionContent.ActionId),
 						ActionUrl = GetActionUrl(actionContent.ActionId, contents),
 					};
 				}

@@ -272,7 +272,7 @@ namespace VerticalPlatform.Core.Services
 		{
 			Product product = GetProduct(productId);
 			return product != null && product.SiteId == siteId && !IsAllActionsDisableProduct(productId)
-				&& GetProductVendorInformationByProductId(productId).Any(pv => pv.ProductVendor.LeadEnabled && pv.Vendor.Enabled && !IsAllActionsDisable(pv.Vendor.Id));
+				&& GetVendorInformation(productId.ToString(CultureInfo.InvariantCulture)).Any(pv => pv.ProductVendor.LeadEnabled && pv.Vendor.Enabled && !IsAllActionsDisable(pv.Vendor.Id));
 		}
 
 		/// <summary>The ShowRequestInformationLink parameter of the product, else the vendor, else the category,
