@@ -365,7 +365,7 @@ namespace MelraDex.Web.Api.AntibodySearch
 
 			// A missing price leaves Price at its default; the "#.##" format drops trailing zeros,
 			// so 12.50 comes back as "12.5".
-			if (decimal.TryParse(strPrice, out price))
+			if (decimal.TryParse(strPrice, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out price))
 			{
 				doc.Price = price;
 			}
@@ -460,9 +460,14 @@ namespace MelraDex.Web.Api.AntibodySearch
 			var geo = new VerticalPlatform.Core.Data.Entities.GeoLocation(country.Flag1, country.Flag2, country.Flag3, country.Flag4, 0L);
 
 			ProductVendorsInformationCollection pvis = productService.GetProductVendorsInformation(productId.ToString(System.Globalization.CultureInfo.InvariantCulture), geo);
-			// Assumes at least one vendor information set with a manufacturer vendor; otherwise a
-			// null reference exception follows.
+			// Without an enabled manufacturer vendor in the product's vendor information, no price
+			// is returned.
 			ProductVendorInformation firstVendorFound = pvis.FirstOrDefault().VendorInformation.FirstOrDefault(p => p.ProductVendor.IsManufacturer);
+			if (firstVendorFound == null)
+			{
+				return null;
+			}
+
 			var paramManager = new MelraDex.Web.Api.AntibodySearch.SearchResult.ParameterManager(SiteContext.Current.Site.Id, productId.ToString(System.Globalization.CultureInfo.InvariantCulture), firstVendorFound.Vendor.Id.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
 			if (paramManager.GetHierarchicalProductDisplayStatusParameter(productId, firstVendorFound.Vendor.Id, ParameterType.ProductIsConsumable) == DisplayStatus.On)
