@@ -125,12 +125,10 @@ namespace MelraDex.Web.Api.AntibodySearch.V1
             }
 
             bool compressVendors;
-            // Any parseable value, even "false", turns compression on, because the parsed value is
-            // overwritten with true; an unparseable or missing value leaves it false.
-            if (bool.TryParse(Parameters["compressVendors"], out compressVendors))
+            // Only a parsed "true" turns compression on; "false", an unparseable or missing value
+            // leaves it false.
+            if (bool.TryParse(Parameters["compressVendors"], out compressVendors) && compressVendors)
             {
-                compressVendors = true;
-
                 string feature = Parameters["feature"];
                 if (!string.IsNullOrEmpty(feature))
                 {
