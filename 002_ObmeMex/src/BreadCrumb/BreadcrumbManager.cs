@@ -108,6 +108,12 @@ namespace ObmeMex.BreadCrumb
         public void PopulateBreadcrumbItemsUsingQueryString()
         {
             Category category = GetCategory(_request.QueryString["catid"]);
+
+            if (category == null)
+            {
+                return;
+            }
+
             Category parentCategory = GetCategory(_request.QueryString["pcatid"]);
             Category grandparentCategory = null;
 
