@@ -21,8 +21,7 @@ namespace ObmeMex.Containers.TabContainer
         private List<LiteralControl> _tabTitleControls = new List<LiteralControl>();
         private List<Panel> _tabContentControls = new List<Panel>();
         /// <summary>
-        /// Holds the client id of each tab content panel, and of placeholder panels too, so tab
-        /// links point at these anchors.
+        /// Holds the client id of each tab content panel, and of placeholder panels too.
         /// </summary>
         private List<string> _contentIds = new List<string>();
         private string _quoteText;
@@ -100,7 +99,7 @@ namespace ObmeMex.Containers.TabContainer
             int index = 0;
 
             // index follows ChildModules order and must advance for empty modules too, to stay
-            // aligned with the panel and id lists.
+            // aligned with the panel list.
             foreach (ModuleBase childModule in ChildModules)
             {
                 if (childModule.IsEmpty)
@@ -132,7 +131,7 @@ namespace ObmeMex.Containers.TabContainer
                             HtmlTextWriterAttribute.Id,
                             childModule.ModuleInstanceId.ToString(CultureInfo.InvariantCulture));
                         
-                        writer.AddAttribute(HtmlTextWriterAttribute.Href, "#" + _contentIds[index]);
+                        writer.AddAttribute(HtmlTextWriterAttribute.Href, "#" + _tabContentControls[index].ClientID);
 
                         if (!string.IsNullOrWhiteSpace(childModule.TitleLinkUrl))
                         {
