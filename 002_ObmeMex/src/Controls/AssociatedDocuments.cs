@@ -119,7 +119,7 @@ namespace ObmeMex.Controls
             if (documentDictionary.Count > 0)
             {
                 // The links are built as one HTML string and added as a single literal. File names
-                // are written unencoded as link text.
+                // are written HTML-encoded as link text.
                 using (var sw = new StringWriter(CultureInfo.CurrentCulture))
                 {
                     var writer = new HtmlTextWriter(sw);
@@ -129,7 +129,7 @@ namespace ObmeMex.Controls
                         writer.AddAttribute(HtmlTextWriterAttribute.Href, documentDictionary[key]);
                         writer.AddAttribute(HtmlTextWriterAttribute.Target, "_blank");
                         writer.RenderBeginTag(HtmlTextWriterTag.A);
-                        writer.Write(key);
+                        writer.WriteEncodedText(key);
                         writer.RenderEndTag();
                         writer.WriteBreak();
                     }
