@@ -404,7 +404,7 @@ namespace ObmeMex.Controls
         private static void WriteHyperLink(HtmlTextWriter writer, string href, string caption, StringDictionary attributes, string title)
         {
             writer.WriteBeginTag("a");
-            writer.WriteAttribute("href", href);
+            writer.WriteAttribute("href", href, true);
             if (attributes != null)
             {
                 foreach (string attributeName in attributes.Keys)
