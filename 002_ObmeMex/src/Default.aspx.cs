@@ -478,7 +478,7 @@ namespace ObmeMex
         private void SetCanonicalLink(string canonicalUrl)
         {
             Literal canonicalLink = new Literal();
-            canonicalLink.Text = "<link rel=\"canonical\" href=\"" + canonicalUrl + "\" />";
+            canonicalLink.Text = "<link rel=\"canonical\" href=\"" + HttpUtility.HtmlAttributeEncode(canonicalUrl) + "\" />";
             phCanonicalTag.Controls.Add(canonicalLink);
         }
 
@@ -935,7 +935,7 @@ namespace ObmeMex
             {
                 Response.Headers.Set("X-Frame-Options", "SAMEORIGIN");
             }
-            else if (!string.IsNullOrEmpty(allowIFrameParam.ParameterValue) && allowIFrameParam.ParameterValue.Equals("True"))
+            else if (string.IsNullOrEmpty(allowIFrameParam.ParameterValue) || !allowIFrameParam.ParameterValue.Equals("True"))
             {
                 Response.Headers.Set("X-Frame-Options", "SAMEORIGIN");
             }
