@@ -449,7 +449,11 @@ namespace ObmeMex.Modules.Article
                 int typeId;
                 if (int.TryParse(setting, out typeId))
                 {
-                    _articleTypes.Add(_articleService.GetArticleType(typeId));
+                    var articleType = _articleService.GetArticleType(typeId);
+                    if (articleType != null)
+                    {
+                        _articleTypes.Add(articleType);
+                    }
                 }
             });
         }
