@@ -203,8 +203,8 @@ namespace ObmeMex.Modules.Article
         }
 
         /// <summary>
-        /// Each lead-form section is stored under the article id. Dictionary.Add throws if a second
-        /// section of the same article also has a lead form.
+        /// Each lead-form section is stored under the article id. A later lead-form section of the
+        /// same article replaces an earlier one.
         /// </summary>
         private bool PopulateLeadData(VerticalPlatform.Core.Web.Dto.Articles.Article articleInfo)
         {
@@ -214,7 +214,7 @@ namespace ObmeMex.Modules.Article
                 var leadFormResource = section.Resources.FirstOrDefault(r => r.ResourceType == ResourceType.LeadForm) as LeadFormResource; 
                 if (leadFormResource != null)
                 {
-                    _leadFormResources.Add(articleInfo.Id, leadFormResource);
+                    _leadFormResources[articleInfo.Id] = leadFormResource;
                     hasLeadData = true;
                 }
             }
@@ -533,20 +533,23 @@ namespace ObmeMex.Modules.Article
                     var leadFormResource = section.Resources.FirstOrDefault(r => r.ResourceType == ResourceType.LeadForm) as LeadFormResource;
                     if (leadFormResource != null)
                     {
-                        var productId = 0;
-                        // The whole ContentIds string is parsed as one number. A list such as
-                        // "5,8" does not parse, so productId stays 0.
-                        int.TryParse(leadFormResource.ContentIds, out productId);
-                        leadFormResources.Add(selectedArticle.Id, leadFormResource);
+                        leadFormResources[selectedArticle.Id] = leadFormResource;
 
                         var ipAddress = IPAddressHelper.GetRequestIP(Request);
                         var ipAddressNum = IPAddressHelper.IPAddressToNumber(ipAddress);
 
-                        var vendors = GetProductVendors(productId, leadFormResource.CategoryId, leadFormResource.LeadTypeId);
-                        foreach (ProductVendor vendor in vendors)
+                        // Each comma-separated entry in ContentIds is one product id. An entry
+                        // that does not parse leaves productId at 0.
+                        foreach (var contentId in leadFormResource.ContentIds.Split(','))
                         {
-                            var lead = _leadService.GetProductLead(SiteId, productId, leadFormResource.LeadTypeId, ipAddress, ipAddressNum, _securityManager.UserId, vendor.VendorId);
-                            leads.Add(lead);
+                            var productId = 0;
+                            int.TryParse(contentId, out productId);
+                            var vendors = GetProductVendors(productId, leadFormResource.CategoryId, leadFormResource.LeadTypeId);
+                            foreach (ProductVendor vendor in vendors)
+                            {
+                                var lead = _leadService.GetProductLead(SiteId, productId, leadFormResource.LeadTypeId, ipAddress, ipAddressNum, _securityManager.UserId, vendor.VendorId);
+                                leads.Add(lead);
+                            }
                         }
                     }
                 }
