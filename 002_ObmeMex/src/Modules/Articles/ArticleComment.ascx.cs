@@ -133,9 +133,11 @@ namespace ObmeMex.Modules.Articles
                 {
                     string articleDetailsUrl = UrlBuilder.GetArticleDetailsUrl(Convert.ToInt32(Request.QueryString["aid"], CultureInfo.InvariantCulture), null, this.SiteId);
 
-                    if (this.IsEmbeddedInArticleDetail)
+                    Uri referrer = Request.UrlReferrer;
+                    if (this.IsEmbeddedInArticleDetail && referrer != null
+                        && string.Equals(referrer.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase))
                     {
-                        articleDetailsUrl = Request.UrlReferrer.AbsoluteUri;
+                        articleDetailsUrl = referrer.AbsoluteUri;
                     }
 
                     Response.Redirect(articleDetailsUrl);
