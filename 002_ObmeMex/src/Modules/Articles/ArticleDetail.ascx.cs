@@ -90,7 +90,8 @@ namespace ObmeMex.Modules.Articles
             {
                 ModuleInstanceSettingsCollection settings = moduleService.GetModuleInstanceSettings(moduleInstance.Id);
 
-                if (settings.Contains("IsPrimaryArticleDetailModule") && settings["IsPrimaryArticleDetailModule"].Value == "False")
+                if (settings.Contains("IsPrimaryArticleDetailModule") && settings["IsPrimaryArticleDetailModule"].Value == "False"
+                    && settings.Contains("ArticleDetailAssociatedSections") && settings["ArticleDetailAssociatedSections"].Value != null)
                 {
                     foreach (string i in settings["ArticleDetailAssociatedSections"].Value.Split(','))
                     {
@@ -559,6 +560,7 @@ namespace ObmeMex.Modules.Articles
                 }
                 else
                 {
+                    _isPrimaryModule = GetBooleanSetting("IsPrimaryArticleDetailModule", _isPrimaryModule);
                     if (!_isPrimaryModule)
                     {
                         _isEmpty = true;
@@ -905,7 +907,10 @@ namespace ObmeMex.Modules.Articles
                                         + string.Format("{0},'{1}','{2}',{3},'{4}');", leadFormResource.EnableOverlayPopupButton ? 1 : 0, leadFormResource.OverlayPopupButtonText, navigateUrl, sendConfirmationEmailStatus, redirectUrl);
 
                     string javascriptKey = "ArticleDetailLeadPopup";
-                    SiteContext.Current.PageScripts.Add(javascriptKey, jsScript);
+                    if (!SiteContext.Current.PageScripts.ContainsKey(javascriptKey))
+                    {
+                        SiteContext.Current.PageScripts.Add(javascriptKey, jsScript);
+                    }
                     Modules.LeadForm.LeadFormPopup.EnableLeadFormPopupScripts(Page);
                 }
                 else if(!leadFormResource.EnableOverlayForm || Request.Browser.IsMobileDevice)
@@ -1138,7 +1143,7 @@ namespace ObmeMex.Modules.Articles
 
                 if (moduleSettings.Count > 0)
                 {
-                    if (moduleSettings["IsPrimaryArticleDetailModule"].Value == "False")
+                    if (!moduleSettings.Contains("IsPrimaryArticleDetailModule") || moduleSettings["IsPrimaryArticleDetailModule"].Value == "False")
                     {
                         string[] templateSectionString = new string[] { };
                         ModuleInstanceSetting moduleInstanceSetting = moduleSettings["ArticleDetailAssociatedSections"];
