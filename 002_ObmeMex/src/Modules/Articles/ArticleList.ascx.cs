@@ -588,6 +588,9 @@ namespace ObmeMex.Modules.Articles
             if (this._isRSSFeed)
             {
                 this.divArticleFilter.Visible = false;
+                this._displayPaging = this.GetBooleanSetting("ArticleListPaging", this._displayPaging);
+                this._displayPagingOnTop = this.GetBooleanSetting("ArticleListPagingOnTop", this._displayPagingOnTop);
+                this.SetArticleListDisplaySettings();
                 // The pager must be set up before the feed is read, because the feed loop uses its
                 // start and end rows.
                 this.InitializePager();
@@ -1098,6 +1101,7 @@ namespace ObmeMex.Modules.Articles
             // articles follow in the order they arrived. Example: with manual ids [7, 3] and
             // results [3, 9, 7], the output is 7, 3, 9.
             ListArticleInformation[] temporaryArray = new ListArticleInformation[articleInformationCollection.Count];
+            manualArticleIds = manualArticleIds.Where(id => articleInformationCollection.Any(a => a.Article.Id == id)).Distinct().ToList();
             // Non-manual articles start filling the array right after the slots kept for manual
             // ids.
             int count = manualArticleIds.Count;
@@ -1197,6 +1201,11 @@ namespace ObmeMex.Modules.Articles
                     if (xmlContentNode != null)
                     {
                         articleUrl = xmlContentNode.InnerText;
+                        Uri articleUri;
+                        if (!Uri.TryCreate(articleUrl, UriKind.Absolute, out articleUri) || (articleUri.Scheme != Uri.UriSchemeHttp && articleUri.Scheme != Uri.UriSchemeHttps))
+                        {
+                            articleUrl = string.Empty;
+                        }
                     }
                     else
                     {
@@ -1249,7 +1258,9 @@ namespace ObmeMex.Modules.Articles
 
                     htmlWriter.RenderEndTag();
 
-                    if (this.IsDisplayItem(ArticleListDisplaySetting.CreatedDate))
+                    DateTime publishedDate;
+                    if (this.IsDisplayItem(ArticleListDisplaySetting.CreatedDate)
+                        && DateTime.TryParse(createdDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out publishedDate))
                     {
                         SiteParameter dateFormatSetting = this._siteService.GetSiteParameter(this.SiteId, ParameterType.DateFormat);
 
@@ -1257,15 +1268,15 @@ namespace ObmeMex.Modules.Articles
                         if (dateFormatSetting == null || dateFormatSetting.ParameterValue == "Default")
                         {
                             // pubDate is parsed with the invariant culture and then formatted in
-                            // the current culture. An empty or unparsable date throws a
-                            // FormatException, which the XmlException handler does not catch.
-                            createdDateForDisplay = DateTime.Parse(createdDate, CultureInfo.InvariantCulture).ToString(
+                            // the current culture. An item whose date is missing or does not
+                            // parse shows no date.
+                            createdDateForDisplay = publishedDate.ToString(
                                 "dddd, MMMM dd, yyyy",
                                 CultureInfo.CurrentCulture);
                         }
                         else
                         {
-                            createdDateForDisplay = DateTime.Parse(createdDate, CultureInfo.InvariantCulture).ToString(
+                            createdDateForDisplay = publishedDate.ToString(
                                 dateFormatSetting.ParameterValue,
                                 CultureInfo.CurrentCulture);
                         }
@@ -2251,7 +2262,7 @@ namespace ObmeMex.Modules.Articles
                             // Click-through tracking is limited to the configured number of
                             // articles. Once the dictionary is full, later articles get no
                             // tracking id.
-                            if (isClickThroughEnabled && this._clickThroughEnabledProductBasedArticles.Count < this._noOfAnalyticsEnabledArticles)
+                            if (isClickThroughEnabled && this._clickThroughEnabledProductBasedArticles.Count < this._noOfAnalyticsEnabledArticles && !this._clickThroughEnabledProductBasedArticles.ContainsKey(article.Id))
                             {
                                 this._clickThroughEnabledProductBasedArticles.Add(article.Id, relatedProduct.AssociatedContentId);
                             }
