@@ -903,8 +903,8 @@ namespace ObmeMex.Modules
 
                 Collection<RadioButton> fieldOptionCollection = new Collection<RadioButton>();
 
-                // Columns above 2 repeat the full option list in each column, because count is
-                // only halved for exactly 2 columns.
+                // Options are split across the columns in order, earlier columns taking the
+                // larger share.
                 for (int columnIndex = 1; columnIndex <= formField.Columns; columnIndex++)
                 {
                     if (formField.Columns > 1)
@@ -915,17 +915,13 @@ namespace ObmeMex.Modules
                     int startIndex = 1;
                     int count = fieldOptions.Count;
 
-                    if (formField.Columns == 2)
+                    if (formField.Columns > 1)
                     {
-                        // The first column gets the larger half. For example, 5 options give 3 in
-                        // column 1 and 2 in column 2.
-                        count = (fieldOptions.Count + 1) / 2;
-                    }
-
-                    if (columnIndex == 2)
-                    {
-                        startIndex = (count) + 1;
-                        count = fieldOptions.Count;
+                        // For example, 5 options in two columns give 3 in column 1 and 2 in
+                        // column 2.
+                        int perColumn = (fieldOptions.Count + formField.Columns - 1) / formField.Columns;
+                        startIndex = ((columnIndex - 1) * perColumn) + 1;
+                        count = Math.Min(columnIndex * perColumn, fieldOptions.Count);
                     }
 
                     for (int i = startIndex; i <= count; i++)
@@ -1361,10 +1357,9 @@ namespace ObmeMex.Modules
                 case FieldType.DropDownList:
                     if (isRequired == "true")
                     {
-                        // Messages are put inside single-quoted JS strings as they are, so a quote
-                        // in RequiredErrorMessage ends the string.
+                        // The message is encoded for use inside a single-quoted JS string.
                         _clientScripts.Append("isValid = VP.Forms.BaseForm.ValidateField(" + ((int)(field.FieldType)).ToString() + ",'" + targetControlId + "','" + listId
-                                    + "'," + isRequired + ",'" + formField.RequiredErrorMessage + "',false,'','','" + pageId + "') && isValid;");
+                                    + "'," + isRequired + ",'" + HttpUtility.JavaScriptStringEncode(formField.RequiredErrorMessage) + "',false,'','','" + pageId + "') && isValid;");
                     }
 
                     break;
@@ -2311,9 +2306,8 @@ namespace ObmeMex.Modules
             int maxSize;
             if (fileUpload.HasFile && int.TryParse(formField.MaxLength, out maxSize))
             {
-                // Every file in the request is checked, not only those posted to this control.
-                // Other upload fields add their files too.
-                HttpFileCollection hfc = this.Request.Files;
+                // Only the files posted to this control are checked.
+                IList<HttpPostedFile> hfc = new[] { fileUpload.PostedFile };
                 for (int i = 0; i < hfc.Count; i++)
                 {
                     HttpPostedFile hpf = hfc[i];
@@ -2333,9 +2327,19 @@ namespace ObmeMex.Modules
                         // stays in uploadedFiles.
                         BinaryReader reader = new BinaryReader(hpf.InputStream);
                         this.uploadedFiles.Add(hpf.FileName, reader.ReadBytes(hpf.ContentLength));
-                        // Bitmap throws on data that is not an image. The Bitmap and the stream
+                        // Data that is not an image is rejected. The Bitmap and the stream
                         // are not disposed.
-                        System.Drawing.Bitmap image = new System.Drawing.Bitmap(new MemoryStream(this.uploadedFiles[hpf.FileName]));
+                        System.Drawing.Bitmap image;
+                        try
+                        {
+                            image = new System.Drawing.Bitmap(new MemoryStream(this.uploadedFiles[hpf.FileName]));
+                        }
+                        catch (ArgumentException)
+                        {
+                            result = false;
+                            this.validationMessages.Append("The file you uploaded is not a valid image. ");
+                            break;
+                        }
                         // Any accepted image must be at least 400 by 300 pixels.
                         if (image.Width < 400 || image.Height < 300)
                         {
