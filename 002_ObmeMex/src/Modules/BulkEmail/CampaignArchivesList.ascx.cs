@@ -249,8 +249,8 @@ namespace ObmeMex.Modules.BulkEmail
                     break;
             }
 
-            // With no sort in the URL the column key is appended; if the URL already has a "?" and
-            // an "&", nothing is appended.
+            // With no sort in the URL the column key is appended, after "?" if the URL has no query
+            // string yet and after "&" otherwise.
             if (SortBy == Core.Data.Entities.CampaignArchiveListSortBy.None)
             {
                 if (urlWithoutParameters.IndexOf("?", StringComparison.Ordinal) < 0)
@@ -258,7 +258,7 @@ namespace ObmeMex.Modules.BulkEmail
                     urlWithParameters.Append("?");
                     urlWithParameters.Append(sortByNewLinkValue);
                 }
-                else if (urlWithoutParameters.IndexOf("&", StringComparison.Ordinal) < 0)
+                else
                 {
                     urlWithParameters.Append("&");
                     urlWithParameters.Append(sortByNewLinkValue);
