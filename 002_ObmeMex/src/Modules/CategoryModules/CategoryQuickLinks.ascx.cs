@@ -52,7 +52,7 @@ namespace ObmeMex.Modules.CategoryModules
         {
             get
             {
-                return _categoryQuickLinksParameter != null && string.IsNullOrWhiteSpace(_categoryQuickLinksParameter.ParameterValue);
+                return _categoryQuickLinksParameter == null || string.IsNullOrWhiteSpace(_categoryQuickLinksParameter.ParameterValue);
             }
         }
     }
