@@ -144,6 +144,7 @@ namespace ObmeMex.Modules.CategoryModules
                 htmlWriter.RenderEndTag(); // relatedCategories module
 
                 relatedCategoryLiteral.Text = stringWriter.ToString();
+                _isEmpty = false;
             }
             else
             {
