@@ -1061,6 +1061,8 @@ namespace ObmeMex.Modules.ContentSearch
                 {
                     resultVendors.Add(tabProfileEnabledVendor);
                 }
+
+                this._resultCount = resultVendors.Count();
             }
             else
             {
