@@ -712,9 +712,9 @@ namespace ObmeMex.Modules.ContentSearch
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.Li);
 
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.P);
-            // Names are HTML-decoded first because HtmlTextWriter.Write outputs text unencoded.
-            // Stored entities then show as characters.
-            htmlWriter.Write(HttpUtility.HtmlDecode(groupName) + ": ");
+            // Names are HTML-decoded and then encoded once, because HtmlTextWriter.Write outputs
+            // text unencoded. Stored entities then show as characters.
+            htmlWriter.Write(HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(groupName)) + ": ");
             htmlWriter.RenderEndTag();
 
             htmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, "filterGroupOptions");
@@ -729,7 +729,7 @@ namespace ObmeMex.Modules.ContentSearch
                 string key = keyPrefix + "_" + option.Key.ToString(CultureInfo.InvariantCulture);
                 var value = HttpUtility.HtmlDecode(option.Value);
 
-                RenderAnchorTag(htmlWriter, key, value, value, "#", optionCss);
+                RenderAnchorTag(htmlWriter, key, value, HttpUtility.HtmlEncode(value), "#", optionCss);
 
                 htmlWriter.RenderEndTag();
             }
