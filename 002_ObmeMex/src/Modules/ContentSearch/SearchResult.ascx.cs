@@ -87,7 +87,7 @@ namespace ObmeMex.Modules.ContentSearch
         {
             // Null when the query string has no "search" key; the title and headers then show
             // empty quotes.
-            _searchText = Server.UrlDecode(Request.QueryString["search"]);
+            _searchText = Request.QueryString["search"];
 
             // Left null when the setting is empty, so article searches then run against the
             // current site only and with no type filter.
@@ -154,10 +154,14 @@ namespace ObmeMex.Modules.ContentSearch
                         {
                             foreach (string articleTypeIdString in _articleTypeIds.Split(','))
                             {
-                                // Each entry in the setting must be an integer, otherwise
-                                // int.Parse throws here, although GetSelectedArticleTypes skips
-                                // bad entries.
-                                ArticleType articleType = _articleService.GetArticleType(int.Parse(articleTypeIdString));
+                                // Entries that are not integers are skipped, as in
+                                // GetSelectedArticleTypes.
+                                int articleTypeId;
+                                if (!int.TryParse(articleTypeIdString, out articleTypeId))
+                                {
+                                    continue;
+                                }
+                                ArticleType articleType = _articleService.GetArticleType(articleTypeId);
                                 if (articleType != null)
                                 {
                                     if (!siteList.Contains(articleType.SiteId))
