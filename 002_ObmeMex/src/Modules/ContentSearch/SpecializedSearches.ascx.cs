@@ -61,12 +61,11 @@ namespace ObmeMex.Modules.ContentSearch
                         var csSettings = specializedSearchCategorySettings.Split(Delimiter);
                         foreach (var csSetting in csSettings)
                         {
-                            // An entry with a numeric id but no colon leaves t with a single
-                            // element, and t[1] then throws. Entries whose id is not numeric are
+                            // Entries with no colon, and entries whose id is not numeric, are
                             // skipped.
                             var t = csSetting.Split(':');
                             int categoryId = 0;
-                            if (int.TryParse(t[0], out categoryId))
+                            if (t.Length > 1 && int.TryParse(t[0], out categoryId))
                             {
                                 Category category = _categoryService.GetById(categoryId);
                                 this.RenderCategoryItem(t[1], category, htmlWriter);
