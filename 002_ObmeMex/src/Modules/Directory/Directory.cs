@@ -221,7 +221,7 @@ namespace ObmeMex.Modules.Directory
 					if (queryString.Contains("pcatid"))
 					{
 						string[] splitQueryString = queryString.Split('=');
-						_parentCategory = GetCategory(splitQueryString[1]);
+						_parentCategory = queryString.Contains("gpcatid") ? _parentCategory : GetCategory(splitQueryString[1]);
 						parentHasBeenSet = true;
 					}
 
