@@ -54,7 +54,7 @@ namespace ObmeMex.Modules.Exhibition
                     var script = "VP.ExhibitionHeader.VendorPage = true;" + 
                         "VP.ExhibitionHeader.VendorName = '" + HttpUtility.JavaScriptStringEncode(vendorName) + "';" + 
                         "VP.ExhibitionHeader.ExhibitionId = '" + _exhibition.Id.ToString(CultureInfo.InvariantCulture) + "';" + 
-                        "VP.ExhibitionHeader.BoothId = '" + HttpUtility.JavaScriptStringEncode(_exhibitionVendor.Booth) + "';" +
+                        "VP.ExhibitionHeader.BoothId = '" + HttpUtility.JavaScriptStringEncode(_exhibitionVendor != null ? _exhibitionVendor.Booth : string.Empty) + "';" +
                         "VP.ExhibitionHeader.WebAnalyticsSupportOn = " + isWebAnalyticsSupportOn.ToString().ToLower(CultureInfo.InvariantCulture) + ";";
 
                     SiteContext.Current.PageScripts.Add(scriptKey, script);
@@ -87,6 +87,10 @@ namespace ObmeMex.Modules.Exhibition
             }
             // get the exhibition
             _exhibition = _exhibitionService.GetExhibition(exhibitionId);
+            if (_exhibition == null)
+            {
+                throw new HttpException(404, "Page not found.", 404);
+            }
             if (_exhibition != null)
             {
                 if (!_exhibition.Enabled)
