@@ -52,7 +52,12 @@ namespace ObmeMex.Modules.Exhibition
                     var validExhibitionVendorSpecialsString = string.Empty;
                     foreach (var exhibitionVendorSpecialIdString in exhibitionVendorSpecialIdList)
                     {
-                        var exhibitionVendorSpecial = _exhibitionService.GetExhibitionVendorSpecialById(int.Parse(exhibitionVendorSpecialIdString, CultureInfo.InvariantCulture));
+                        int exhibitionVendorSpecialId;
+                        if (!int.TryParse(exhibitionVendorSpecialIdString, NumberStyles.Integer, CultureInfo.InvariantCulture, out exhibitionVendorSpecialId))
+                        {
+                            continue;
+                        }
+                        var exhibitionVendorSpecial = _exhibitionService.GetExhibitionVendorSpecialById(exhibitionVendorSpecialId);
                         if (exhibitionVendorSpecial != null && exhibitionVendorSpecial.Enabled)
                         {
                             mySpecialsCount++;
