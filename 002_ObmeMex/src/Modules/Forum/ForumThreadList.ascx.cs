@@ -67,16 +67,18 @@ namespace ObmeMex.Modules.Forum
 
         /// <summary>
         /// The value has the form "&lt;sort property number&gt;|&lt;asc or desc&gt;". Callers split
-        /// on '|' and read both parts, so a query string value without '|' throws when index 1 is
-        /// read.
+        /// on '|' and read both parts, so a query string value without '|' or without a numeric
+        /// first part is ignored in favour of the setting or default.
         /// </summary>
         public string ModuleSortingProperty
         {
             get
             {
-                if (!string.IsNullOrEmpty(Request.QueryString[QueryStringSortingKey]))
+                string queryValue = Request.QueryString[QueryStringSortingKey];
+                int sortNumber;
+                if (!string.IsNullOrEmpty(queryValue) && queryValue.IndexOf('|') >= 0 && int.TryParse(queryValue.Split('|')[0], out sortNumber))
                 {
-                    return Request.QueryString[QueryStringSortingKey];
+                    return queryValue;
                 }
                 else
                 {
