@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -286,8 +287,9 @@ namespace ObmeMex.Modules.Forum
                         builder.Replace("&lt;br/&gt;", "<br/>");
                         builder.Replace("&lt;BR/&gt;", "<br/>");
 
-                        builder.Replace("&lt;a", "<a");
-                        builder.Replace("&lt;A", "<a");
+                        // An anchor comes back only with a single quoted http(s) href, so no
+                        // other attribute or tag starting with "a" becomes live markup.
+                        builder = new StringBuilder(Regex.Replace(builder.ToString(), "&lt;a href=\"(https?://[^\"<>]*)\"&gt;", "<a href=\"$1\">", RegexOptions.IgnoreCase));
                         builder.Replace("&lt;/a&gt;", "</a>");
                         builder.Replace("&lt;/A&gt;", "</a>");
 
