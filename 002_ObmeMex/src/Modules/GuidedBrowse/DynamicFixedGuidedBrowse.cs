@@ -53,7 +53,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             string searchOptionIdString = StringHelper.GetCommaSeparatedString(searchOptionIds) + ",";
             // A partial selection only matches when its ids appear in the same order as the
             // navigation levels.
-            List<string> _searchOptionPermutationsWithSearchOptionStrings = _searchOptionPermutations.Where(s => s.Contains(searchOptionIdString)).ToList();
+            List<string> _searchOptionPermutationsWithSearchOptionStrings = _searchOptionPermutations.Where(s => ("," + s).Contains("," + searchOptionIdString)).ToList();
 
             // Each permutation ends with a comma, so "3,7,9," splits into four parts and the empty
             // last part is dropped, giving 3 levels.
