@@ -424,9 +424,9 @@ namespace ObmeMex.Modules.GuidedBrowse
             foreach (var option in options)
             {
                 // Names are bucketed by their upper-cased first character. Anything that is not a
-                // letter goes to "#".
+                // letter from A to Z goes to "#".
                 var initialCharactor = option.Name.ToUpperInvariant()[0];
-                if (char.IsLetter(initialCharactor))
+                if (char.IsLetter(initialCharactor) && optionsByName.ContainsKey(initialCharactor))
                 {
                     optionsByName[initialCharactor].Add(option);
                 }
