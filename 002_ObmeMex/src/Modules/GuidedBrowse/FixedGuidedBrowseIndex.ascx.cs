@@ -68,6 +68,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         private void RenderFixedGuidedBrowseIndex()
         {
             _isEmpty = true;
+            ltlFixedGuidedBrowseIndex.Text = string.Empty;
 
             //render a FixedGuidedBrowse for each FixedGuidedBrowse in the FixedGuidedBrowseInformationCollection
             foreach (FixedGuidedBrowseInformation fixedGuidedBrowseInfo
@@ -76,7 +77,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                 //only render a FixedGuidedBrowse object if it exists and is 'Enabled' and has groups;
                 if (fixedGuidedBrowseInfo != null && fixedGuidedBrowseInfo.FixedGuidedBrowse.Enabled && fixedGuidedBrowseInfo.GuidedBrowseSearchGroups.Count > 0)
                 {
-                    _isEmpty = false;
+                    bool indexEmpty = false;
 
                     bool displayFixedGuidedBrowse = true;
 
@@ -94,15 +95,16 @@ namespace ObmeMex.Modules.GuidedBrowse
 
                         // The display object decides emptiness from its own data, so an enabled
                         // index with groups can still count as empty here.
-                        _isEmpty = _fixedGuidedBrowseDisplay.IsEmpty;
+                        indexEmpty = _fixedGuidedBrowseDisplay.IsEmpty;
                     }
                     else
                     {
-                        _isEmpty = true;
+                        indexEmpty = true;
                     }
 
-                    if (!_isEmpty)
+                    if (!indexEmpty)
                     {
+                        _isEmpty = false;
                         // The category is kept only for an index that actually renders, so
                         // GetContentMetadata returns no-index data only when something was shown.
                         _category = fixedGuidedBrowseInfo.Category;
@@ -127,9 +129,9 @@ namespace ObmeMex.Modules.GuidedBrowse
 
                                 RenderListFooter(tw);
 
-                                // The literal is assigned inside the loop, so each index that
-                                // renders replaces the text set by the previous one.
-                                ltlFixedGuidedBrowseIndex.Text = stringWriter.ToString();
+                                // The literal is appended inside the loop, so each index that
+                                // renders adds to the text set by the previous one.
+                                ltlFixedGuidedBrowseIndex.Text += stringWriter.ToString();
                             }
                         }
                     }
@@ -274,7 +276,6 @@ namespace ObmeMex.Modules.GuidedBrowse
                 }
 
 
-                htmlWriter.RenderBeginTag(HtmlTextWriterTag.Ul);
                 // An "All" entry is added only for non-option-list layouts, because the option
                 // list already lists every value.
                 if (gbsgInfo.GuidedBrowseSearchGroup.ListType != ListType.OptionList)
