@@ -25,6 +25,7 @@ namespace ObmeMex.Modules.GuidedBrowse
         private bool _isEmpty = false;
         private int _currentGuidedBrowseId;
         private string _searchOptionListSelection = null;
+        private bool _containerOpened = false;
 
         protected Literal ltlGuidedBrowseIndex;
 
@@ -176,6 +177,8 @@ namespace ObmeMex.Modules.GuidedBrowse
             // A guided browse with no enabled "Show" search groups writes nothing at all.
             if (searchGroups.Count > 0)
             {
+                _containerOpened = false;
+
                 switch (guidedBrowse.StartingMethod)
                 {
                     case GuidedBrowseStartingMethod.AlphabeticalIndex:
@@ -192,9 +195,10 @@ namespace ObmeMex.Modules.GuidedBrowse
                         break;
                 }
 
-                // Closes the outer div opened inside the chosen rendering method. Those methods
-                // close their own ul but leave the div open for this call.
-                htmlWriter.RenderEndTag();
+                // Closes the outer div opened inside the chosen rendering method, when one was
+                // opened. Those methods close their own ul but leave the div open for this call.
+                if (_containerOpened)
+                    htmlWriter.RenderEndTag();
             }
         }
 
@@ -212,6 +216,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             string containerCss = string.Format("guided_browse_index gb_{0}", guidedBrowse.Id);
             htmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, containerCss);
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.Div);
+            _containerOpened = true;
 
             //Header content outside of the UL.
             RenderHeading(guidedBrowse, htmlWriter);
@@ -280,6 +285,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                     string containerCss = string.Format("guided_browse_index gb_{0}", guidedBrowse.Id);
                     htmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, containerCss);
                     htmlWriter.RenderBeginTag(HtmlTextWriterTag.Div);
+                    _containerOpened = true;
                     RenderHeading(guidedBrowse, htmlWriter);
 
                     htmlWriter.RenderBeginTag(HtmlTextWriterTag.Ul);
