@@ -599,8 +599,12 @@ namespace ObmeMex.Modules.GuidedBrowse
 				selectedIndex = '#'.ToString();
 			}
 			PrebuiltGuidedBrowseEntity prebuiltGuidedBrowseInfo = this._searchCategoryService.GetPrebuiltGuidedBrowseSegment(GuidedBrowseType.Default, this._fixedGuidedBrowseInfo.FixedGuidedBrowse.Id, selectedIndex, selectedOptionsString, this._optionSegmentPageIndex);
-			// Unlike the option lists, this does not check for a null segment. When no prebuilt
-			// segment matches the selection, reading AllSearchOptionIds throws.
+			// As in the option lists, when no prebuilt segment matches the selection nothing is
+			// rendered and the results container is hidden as empty.
+			if (prebuiltGuidedBrowseInfo == null)
+			{
+				return;
+			}
 			SearchOptionCollection searchOptions = this._searchCategoryService.GetSearchOptions(prebuiltGuidedBrowseInfo.AllSearchOptionIds);
 			this.BuildResultsListHtml(searchOptions, htmlWriter);
 		}
@@ -690,7 +694,12 @@ namespace ObmeMex.Modules.GuidedBrowse
         private string GenerateNextOptionLink(SearchOption searchOption)
         {
             SearchOptionCollection currentSearchOptions = this.GetCurerntOptionsList(searchOption);
-            string selectedGroupIndex = (this._currentGroupIndex + 1).ToString();
+            int nextGroupIndex = this._currentGroupIndex + 1;
+            if (this._orderedGuidedBrowseSearchGroups.Count > nextGroupIndex && this._orderedGuidedBrowseSearchGroups[nextGroupIndex].GuidedBrowseSearchGroup.ListType == ListType.Indexed)
+            {
+                nextGroupIndex++;
+            }
+            string selectedGroupIndex = nextGroupIndex.ToString();
             string selectedSegmentIndex = this._optionSegmentPageIndex.ToString();
             return UrlHelper.GetFixedGuidedBrowseUrl(this._fixedGuidedBrowseInfo.FixedUrl, this._mainIndexSelection, selectedGroupIndex, selectedSegmentIndex, UrlHelper.GenerateSelectedOptionsString(currentSearchOptions));
         }
