@@ -100,7 +100,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                     // A non-search category is swapped for the search category named by its
                     // SearchCategoryId parameter; if the parameter is absent or not numeric, the
                     // original category is kept.
-                    if (!_category.IsSearchCategory)
+                    if (_category != null && !_category.IsSearchCategory)
                     {
                         var cp = _categoryService.GetCategoryParameter(_category.Id,
                             ParameterType.SearchCategoryId);
