@@ -69,8 +69,8 @@ namespace ObmeMex.Modules.GuidedBrowse
             // 5] searches for "3,5," and will not match a stored "3,56,".
             string searchOptionIdString = StringHelper.GetCommaSeparatedString(searchOptionIds) + ",";
 
-            if (_optionPermutations.Where(o => o.SearchOptionPermutation.Contains(
-                searchOptionIdString)).FirstOrDefault() != null)
+            if (_optionPermutations.Where(o => ("," + o.SearchOptionPermutation).Contains(
+                "," + searchOptionIdString)).FirstOrDefault() != null)
             {
                 productsExist = true;
             }
@@ -83,9 +83,9 @@ namespace ObmeMex.Modules.GuidedBrowse
             bool productsExist = false;
 
             // The trailing comma stops a prefix match at the end: option 5 searches "5," and does
-            // not match "56,". It can still match inside a longer id such as "15,".
-            if (_optionPermutations.Where(o => o.SearchOptionPermutation.Contains(
-                searchOptionId.ToString(CultureInfo.InvariantCulture) + ",")).FirstOrDefault() != null)
+            // not match "56,". A leading comma likewise stops a match inside a longer id such as "15,".
+            if (_optionPermutations.Where(o => ("," + o.SearchOptionPermutation).Contains(
+                "," + searchOptionId.ToString(CultureInfo.InvariantCulture) + ",")).FirstOrDefault() != null)
             {
                 productsExist = true;
             }
