@@ -106,9 +106,10 @@ namespace ObmeMex.Modules.Header
                         if (isExternalLink)
                         {
                             PageParameter openInNewTab = _pageService.GetPageParameter(node.PageId, ParameterType.OpenURLInNewTab);
-                            // Boolean.Parse throws on any value other than true or false, any
-                            // casing.
-                            if (openInNewTab != null && Boolean.Parse(openInNewTab.ParameterValue))
+                            // Only true or false, any casing, is read; any other value leaves the
+                            // target unset.
+                            bool openNewTab;
+                            if (openInNewTab != null && Boolean.TryParse(openInNewTab.ParameterValue, out openNewTab) && openNewTab)
                             {
                                 e.Item.Target = "_blank";
                             }
