@@ -547,7 +547,7 @@ namespace ObmeMex.Modules.LeadForm
                             string categoryIds = string.Empty;
                             if (!(string.IsNullOrEmpty(Request.QueryString["cids"])))
                             {
-                                categoryIds = Request.QueryString["cids"];
+                                categoryIds = HttpUtility.UrlEncode(Request.QueryString["cids"]);
                             }
                             phContent.Controls.Add(
                             new LiteralControl(string.Concat("<a href=" + "\"" + userProfileEditURL, "?ltid=",
@@ -2134,7 +2134,7 @@ namespace ObmeMex.Modules.LeadForm
                     SetWebAnalyticsVariables(model, LeadOriginType.Category);
 
                     var productVendors = _productService.GetProductVendorsByProductId(model.ProductId);
-                    var manufacturerIdEnumerable = productVendors.Where(item => item.IsManufacturer).Select(item => item.Id);
+                    var manufacturerIdEnumerable = productVendors.Where(item => item.IsManufacturer).Select(item => item.VendorId);
 
                     if (manufacturerIdEnumerable.Count() > 0)
                     {
@@ -2202,8 +2202,9 @@ namespace ObmeMex.Modules.LeadForm
 
             foreach (Product product in _selectedProducts)
             {
+                manufacturerId = 0;
                 var productVendors = _productService.GetProductVendorsByProductId(product.Id);
-                var manufacturerIdEnumerable = productVendors.Where(item => item.IsManufacturer).Select(item => item.Id);
+                var manufacturerIdEnumerable = productVendors.Where(item => item.IsManufacturer).Select(item => item.VendorId);
                 if (manufacturerIdEnumerable.Count() > 0)
                 {
                     manufacturerId = manufacturerIdEnumerable.ElementAt(0);
