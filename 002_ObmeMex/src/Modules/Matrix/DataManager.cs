@@ -193,7 +193,7 @@ namespace ObmeMex.Modules.Matrix
 
                 foreach (CategorySearchGroup categorySearchGroup in categorySearchGroupCollection)
                 {
-                    _cssColumnWidth.Add(string.Format("sg_{0}", categorySearchGroup.SearchGroupId), categorySearchGroup.CssWidth);
+                    _cssColumnWidth[string.Format("sg_{0}", categorySearchGroup.SearchGroupId)] = categorySearchGroup.CssWidth;
                 }
 
                 // Distinct drops repeated group ids before the lookup, and the groups are ordered
