@@ -398,7 +398,7 @@ namespace ObmeMex.Modules.Matrix
                 }
                 else if (actionInfo.Action.Name == "SecondaryLeadForm")
                 {
-                    bool vendorSendsLeads = parameters.DataManager.GetParameterManager().GetBooleanParameterValue(ContentType.Product, productVendorInformation.Vendor.Id, ParameterType.VendorSendsLeads);
+                    bool vendorSendsLeads = parameters.DataManager.GetParameterManager().GetBooleanParameterValue(ContentType.Vendor, productVendorInformation.Vendor.Id, ParameterType.VendorSendsLeads);
                     // For vendor-level content, the product-vendor ShowGetQuote flag replaces the
                     // VendorSendsLeads parameter.
                     if (actionInfo.ActionContent.ContentType == ContentType.Vendor)
