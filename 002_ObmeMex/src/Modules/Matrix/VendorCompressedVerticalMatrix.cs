@@ -39,7 +39,7 @@ namespace ObmeMex.Modules.Matrix
             get
             {
                 var renderRowsParam = Settings.CategoryParameters.FirstOrDefault(cp => cp.ParameterType == ParameterType.MatrixRowBasedDisplay);
-                return ((renderRowsParam != null) && (renderRowsParam.ParameterValue.Trim().ToLower() != bool.TrueString.ToLower()));
+                return ((renderRowsParam != null) && (renderRowsParam.ParameterValue.Trim().ToLower() == bool.TrueString.ToLower()));
             }
         }
 
@@ -173,6 +173,7 @@ namespace ObmeMex.Modules.Matrix
                     parameters.VendorGroupPosition = 1;
                     parameters.Alternate = evenRow;
                     parameters.MatrixVendorPosition = matrixVendorPosition;
+                    parameters.MatrixPosition = parameters.MatrixSettings.StartIndex + parameters.RowIndex - 1;
                     parameters.ProductUrl = UrlBuilder.GetProductDetailPageUrl(parameters.MatrixSettings.Category, eachProductModel.Product.Id, null, parameters.MatrixPosition, parameters.SearchOptionIds, parameters.VendorGroupPosition, parameters.ProductModel.IsFeaturedProductOutsideCappedFeatured, parameters.MatrixVendorPosition, parameters.MatrixSettings.SearchText);
                     RenderProductRow(htmlWriter, parameters);
 
@@ -199,8 +200,6 @@ namespace ObmeMex.Modules.Matrix
                     parameters.ModuleInstanceId = ModuleInstanceId;
                     parameters.Alternate = evenRow;
                     parameters.MatrixVendorPosition = matrixVendorPosition;
-                    parameters.ProductUrl = UrlBuilder.GetProductDetailPageUrl(parameters.MatrixSettings.Category, productModel.Product.Id, null, parameters.MatrixPosition, parameters.SearchOptionIds, parameters.VendorGroupPosition, parameters.ProductModel.IsFeaturedProductOutsideCappedFeatured, parameters.MatrixVendorPosition, parameters.MatrixSettings.SearchText);
-
                     // A group starts at the first product, or when the parent vendor differs from
                     // the previous product's.
                     if (i == 0 || (nonFeaturedProductCollection[i - 1].Manufacturer.ParentVendorId ?? nonFeaturedProductCollection[i - 1].Manufacturer.Id) != (productModel.Manufacturer.ParentVendorId ?? productModel.Manufacturer.Id))
@@ -215,6 +214,8 @@ namespace ObmeMex.Modules.Matrix
                     }
 
                     parameters.VendorGroupPosition = vendorGroupPosition;
+                    parameters.MatrixPosition = parameters.MatrixSettings.StartIndex + parameters.RowIndex - 1;
+                    parameters.ProductUrl = UrlBuilder.GetProductDetailPageUrl(parameters.MatrixSettings.Category, productModel.Product.Id, null, parameters.MatrixPosition, parameters.SearchOptionIds, parameters.VendorGroupPosition, parameters.ProductModel.IsFeaturedProductOutsideCappedFeatured, parameters.MatrixVendorPosition, parameters.MatrixSettings.SearchText);
 
                     // A group ends at the last product, or when the next product's parent vendor
                     // differs. Shading and vendor position advance only here, so the next group
@@ -638,7 +639,7 @@ namespace ObmeMex.Modules.Matrix
                 // found.
                 if (contentRating.RatingCount > 0)
                 {
-                    reviewLink = UrlBuilder.GetProductDetailPageUrl(product.Id, new StringDictionary()) + ".#reviewListModule";
+                    reviewLink = UrlBuilder.GetProductDetailPageUrl(product.Id, new StringDictionary()) + "#reviewListModule";
                 }
                 else
                 {
