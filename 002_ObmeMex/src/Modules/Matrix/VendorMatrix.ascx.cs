@@ -48,10 +48,13 @@ namespace ObmeMex.Modules.Matrix
                 // invariant culture, so digits are read the same on every server.
                 _categoryId = Convert.ToInt32(Request.QueryString["catid"], System.Globalization.CultureInfo.InvariantCulture);
                 Category currentCategory = _categoryService.GetById(_categoryId);
+                if (currentCategory == null)
+                {
+                    return;
+                }
                 StringBuilder title = new StringBuilder();
-                // A category id that matches no category reaches this line with a null result, so
-                // Name would throw; the title, description and grid below all assume a found
-                // category.
+                // A category id that matches no category returns above, leaving the page as without
+                // a catid; the title, description and grid below all assume a found category.
                 title.Append(string.Format(CultureInfo.CurrentCulture, "Vendors of {0}", currentCategory.Name));
                 Title = title.ToString();
                 SiteContext.Current.Description = currentCategory.Description;
