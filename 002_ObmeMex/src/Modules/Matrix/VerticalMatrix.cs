@@ -617,7 +617,7 @@ namespace ObmeMex.Modules.Matrix
             if (showImage)
             {
                 if (settings.ShowImagesForFeatured)
-                    if (product.Rank != (int)Rank.featured || product.Rank != (int)Rank.elitefeatured || manufacturer.Rank != (int)VendorRank.FeaturedVendor)
+                    if (product.Rank != (int)Rank.featured && product.Rank != (int)Rank.elitefeatured && manufacturer.Rank != (int)VendorRank.FeaturedVendor)
                         showImage = false;
             }
 
