@@ -810,6 +810,8 @@ namespace ObmeMex.Modules.ProductDetail
         private void RenderPrice(HtmlTextWriter htmlWriter, Product product, Category category)
         {
             ProductVendorInformation manufacturer = _productService.GetProductVendorsInformation(product.Id.ToString(CultureInfo.InvariantCulture), SiteContext.Current.CurrentUser.Location).FirstOrDefault().VendorInformation.FirstOrDefault(p => p.ProductVendor.IsManufacturer);
+            if (manufacturer == null)
+                return;
             ParameterManager parameterManager = new ParameterManager(SiteId, category.Id, product.Id.ToString(CultureInfo.InvariantCulture), manufacturer.Vendor.Id.ToString(CultureInfo.InvariantCulture));
             if (parameterManager.GetHierarchicalProductDisplayStatusParameter(product.Id, manufacturer.Vendor.Id, ParameterType.ProductDisplayPricing) == DisplayStatus.Enable &&
                 manufacturer.PriceInformations.Count > 0)
