@@ -443,6 +443,8 @@ namespace ObmeMex.Modules.ProductDetail
         /// <param name="categoryId">The category id of the component being rendered.</param>
         private void SetParameterValues(int productId, int vendorId, int categoryId)
         {
+            this._secondaryLeadEnabled = false;
+            this._directClickThrough = false;
             ProductVendor pv = this._productService.GetProductVendor(productId, vendorId);
             if (pv != null)
             {
@@ -598,7 +600,7 @@ namespace ObmeMex.Modules.ProductDetail
             bool spanPrinted = false;
 
             // These values must be set before any RenderLeadButton call, which reads
-            // _directClickThrough. The fields keep values from earlier rows when this row has no
+            // _directClickThrough. The fields fall back to false when this row has no
             // matching parameter.
             this.SetParameterValues(product.Id, vendor.Id, category.Id);
 
@@ -746,9 +748,9 @@ namespace ObmeMex.Modules.ProductDetail
                 VerticalPlatform.Core.Data.Entities.Product product = new VerticalPlatform.Core.Data.Entities.Product();
                 product = this._productService.GetProduct(productRelation.ProductId);
 
-                // The product returned here is dereferenced without a null check. A relation that
-                // points to a missing product fails here and never reaches the Enabled test.
-                if (product.Enabled)
+                // A relation that points to a missing product is skipped along with disabled
+                // products.
+                if (product != null && product.Enabled)
                 {
                     Vendor manufacturer = this._productService.GetManufacturer(productRelation.ProductId);
                     Category cat = null;
@@ -835,6 +837,10 @@ namespace ObmeMex.Modules.ProductDetail
             {
                 VerticalPlatform.Core.Data.Entities.Product product = new VerticalPlatform.Core.Data.Entities.Product();
                 product = this._productService.GetProduct(productRelation.ProductId);
+                if (product == null)
+                {
+                    continue;
+                }
 
                 VerticalPlatform.Core.Data.Entities.Url productUrl = this._productService.GetProductUrl(product.Id, MelraDex.Web.SiteContext.Current.CurrentUser.Location);
 
