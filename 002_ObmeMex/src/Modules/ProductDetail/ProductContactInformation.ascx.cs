@@ -240,11 +240,21 @@ namespace ObmeMex.Modules.ProductDetail
 			Vendor = _productService.GetManufacturer(ProductId);
 			// Must run after Vendor is loaded because it reads Vendor.ParentVendorId, and before
 			// rendering because name, logo, profile link and contacts all use ParentVendor.
-			GetParentVendor();
+			if (Vendor == null)
+			{
+				_isEmpty = true;
+			}
+			else
+			{
+				GetParentVendor();
+			}
 			Product = _productService.GetProduct(ProductId);
 			// Must run before rendering; it resets all four show flags to true and only a stored
 			// value of "0" turns one off.
-			LoadVendorContactInformationParameters();
+			if (Vendor != null)
+			{
+				LoadVendorContactInformationParameters();
+			}
 
 			// Check for css image size setting
 			string imageSize = GetSetting("VendorContactInformationThumbnailImageSize", string.Empty);
