@@ -320,6 +320,8 @@ namespace ObmeMex.Modules.ProductDetail
 
         private void AddPageViewEntry()
         {
+            if (_product == null)
+                return;
             MessagingService _messagingService = ServiceFactory.CreateService<MessagingService>();
             // The manufacturer is fetched again here rather than through the cached Manufacturer
             // property. When none is found, VendorId is left at its default.
@@ -499,6 +501,8 @@ namespace ObmeMex.Modules.ProductDetail
         {
             // This reads both _product and _category, which are loaded only when OnLoad found a
             // positive product id and both lookups returned an entity.
+            if (_product == null || _category == null)
+                return null;
             return _contentService.GetProductMetadata(_product.Id, _category.Id, SiteContext.Current.CurrentPage.Id);
         }
 
