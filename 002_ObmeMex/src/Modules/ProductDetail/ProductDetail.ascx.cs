@@ -208,6 +208,10 @@ namespace ObmeMex.Modules.ProductDetail
 			}
 
 			_category = _categoryService.GetById(categoryId);
+			if (_category == null)
+			{
+				throw new ModuleException(string.Concat("Invalid category"));
+			}
 
 			if (!string.IsNullOrEmpty(Request.QueryString["soids"]))
 			{
@@ -637,17 +641,17 @@ namespace ObmeMex.Modules.ProductDetail
 					if (!string.IsNullOrEmpty(address.City) || !string.IsNullOrEmpty(address.State) || !string.IsNullOrEmpty(address.PostalCode))
 					{
 						//output city, state and postal code separated by ", " and " "
-						writer.WriteEncodedText(address.City);
 						if (!string.IsNullOrEmpty(address.City))
 						{
+							writer.WriteEncodedText(address.City);
 							writer.WriteEncodedText(", ");
 						}
-						writer.WriteEncodedText(address.State);
 						if (!string.IsNullOrEmpty(address.State))
 						{
+							writer.WriteEncodedText(address.State);
 							writer.WriteEncodedText(" ");
 						}
-						writer.WriteEncodedText(address.PostalCode);
+						writer.WriteEncodedText(address.PostalCode ?? string.Empty);
 						writer.WriteBreak();
 					}
 
