@@ -1200,7 +1200,7 @@ namespace ObmeMex.Modules.ProductDetail
         private Vendor GetParentVendor(Vendor vendor)
         {
             Vendor parent = null;
-            if (!vendor.ParentVendorId.HasValue)
+            if (vendor == null || !vendor.ParentVendorId.HasValue)
             {
                 parent = vendor;
             }
