@@ -384,8 +384,8 @@ namespace ObmeMex.Modules.ProductDetail
                 // ImageXSmall, and a value that is not an integer throws.
                 imageSize = (ThumbImagesSize)Int32.Parse(_productImageSize, CultureInfo.InvariantCulture);
             }
-            // The manufacturer is looked up even when the product has its own image. It is
-            // dereferenced without a null check if the product has no image.
+            // The manufacturer is looked up even when the product has its own image. A product
+            // without a manufacturer falls through to the default image.
             Vendor manufacturer = _productService.GetManufacturer(product.Id);
             // The image is chosen in this order: the product image, then the manufacturer's image,
             // then the site's default product image. Nothing is rendered if the final URL is
@@ -394,7 +394,7 @@ namespace ObmeMex.Modules.ProductDetail
             {
                 productImageThumbnailUrl = _mediaService.GetContentImage(SiteContext.Current.Site, ContentType.Product, product.Id, imageSize);
             }
-            else if (manufacturer.HasImage)
+            else if (manufacturer != null && manufacturer.HasImage)
             {
                 productImageThumbnailUrl = _mediaService.GetContentImage(SiteContext.Current.Site, ContentType.Vendor, manufacturer.Id, imageSize);
             }
@@ -706,10 +706,10 @@ namespace ObmeMex.Modules.ProductDetail
             htmlTextWriter.RenderBeginTag(HtmlTextWriterTag.A);
 
             // The vendor shown is the manufacturer's parent if it has one and that parent exists;
-            // otherwise it is the manufacturer itself. The manufacturer must not be null here.
+            // otherwise it is the manufacturer itself. Without a manufacturer no name is written.
             Vendor manufacturer = _productService.GetManufacturer(product.Id);
             Vendor parentVendor;
-            if (manufacturer.ParentVendorId != null)
+            if (manufacturer != null && manufacturer.ParentVendorId != null)
             {
                 parentVendor = _productService.GetVendor(manufacturer.ParentVendorId.Value);
                 if(parentVendor==null)
@@ -721,7 +721,10 @@ namespace ObmeMex.Modules.ProductDetail
             {
                 parentVendor = manufacturer;
             }
-            htmlTextWriter.Write(parentVendor.Name);
+            if (parentVendor != null)
+            {
+                htmlTextWriter.Write(parentVendor.Name);
+            }
             htmlTextWriter.RenderEndTag();
 
         }
