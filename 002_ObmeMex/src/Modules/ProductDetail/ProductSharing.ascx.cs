@@ -104,7 +104,7 @@ namespace ObmeMex.Modules.ProductDetail
                 var distictProductIds =
                     _leadService.GetLeads(Request.QueryString["lids"])
                         .GetCommaSeparatedString<Lead>(x => x.ContentId)
-                        .Split(',')
+                        .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                         .Distinct().ToArray();
 
                 // Several distinct products, or none, leave _productId at 0, so the module renders
