@@ -98,7 +98,8 @@ namespace ObmeMex.Modules.ProductDetail
         {
             // Tracking script is added only when neither the manufacturer nor the product has all
             // actions disabled.
-            if (!_productService.IsAllActionsDisable(_productService.GetManufacturer(ProductId).Id) &&
+            var manufacturer = _productService.GetManufacturer(ProductId);
+            if (manufacturer != null && !_productService.IsAllActionsDisable(manufacturer.Id) &&
                 !_productService.IsAllActionsDisableProduct(ProductId))
             {
                 string productSearchTrackCode = clickThroughTracking.GetTrackingCode();
@@ -144,7 +145,7 @@ namespace ObmeMex.Modules.ProductDetail
                             // The lead link has to be rendered between the begin and end tracking
                             // calls, so that it is covered by the generated tracking code.
                             clickThroughTracking.BeginTrackingScript(ModuleInstanceId);
-                            if (_questionairTypeActions != null)
+                            if (_questionairTypeActions != null && _questionairTypeActions.Any())
                             {
                                 // Only the first questionnaire-type action is used for the link.
                                 RenderLeadLink(htmlWriter, manufacturer.Id, _questionairTypeActions.FirstOrDefault());
