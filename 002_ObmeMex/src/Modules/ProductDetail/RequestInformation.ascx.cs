@@ -196,7 +196,7 @@ namespace ObmeMex.Modules.ProductDetail
             var vendor = this._productService.GetManufacturer(ProductId);
             // Uses the same vendor-level and product-level disable checks as the rendering path,
             // so the tracking script is added only when actions can be rendered.
-            if (!this._productService.IsAllActionsDisable(vendor.Id) && !this._productService.IsAllActionsDisableProduct(ProductId))
+            if (vendor != null && !this._productService.IsAllActionsDisable(vendor.Id) && !this._productService.IsAllActionsDisableProduct(ProductId))
             {
                 string trackingCode = this.clickThroughTracking.GetTrackingCode();
                 if (!string.IsNullOrEmpty(trackingCode))
@@ -223,7 +223,7 @@ namespace ObmeMex.Modules.ProductDetail
             // The description names the parent vendor when one exists, while actions, images and
             // ids still use the manufacturer itself.
             Vendor manufacturerVendor = manufacturer;
-            if (manufacturer.ParentVendorId != null)
+            if (manufacturer != null && manufacturer.ParentVendorId != null)
             {
                 manufacturerVendor = this._productService.GetVendor(manufacturer.ParentVendorId.Value);
             }
@@ -322,7 +322,7 @@ namespace ObmeMex.Modules.ProductDetail
             }
 
             var rendered = false;
-            if (actionInfo != null)
+            if (actionInfo != null && actionInfo.Action != null)
             {
                 rendered = this.RenderAction(htmlWriter, actionInfo, category, product, manufacturer, true, true);
             }
@@ -475,6 +475,7 @@ namespace ObmeMex.Modules.ProductDetail
                     url = urlString;
                     caption = this.GetDirectClickThroughCaption();
                     builder.Append(" leadClickThrough");
+                    wroteSpan = true;
                 }
                 else
                 {
@@ -482,7 +483,7 @@ namespace ObmeMex.Modules.ProductDetail
                     if (actionInformation.Action.Name == "PrimaryLeadForm")
                     {
                         caption = this.GetPrimaryLeadCaption();
-                        // The result becomes true only in the lead-form branch, and only for
+                        // In the lead-form branch, the result becomes true only for
                         // actions whose caption is actually available.
                         wroteSpan = true;
                     }
