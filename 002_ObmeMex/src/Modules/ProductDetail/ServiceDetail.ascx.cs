@@ -302,8 +302,8 @@ namespace ObmeMex.Modules.ProductDetail
                 throw new HttpException(404, "Page not found", 404);
             }
 
-            // The category is not validated here; SetPageTitle tolerates null, but later steps
-            // such as RenderCategorySpecifications and SetLeadPageLinks dereference _category.
+            // The category is not validated here; SetPageTitle, RenderCategorySpecifications,
+            // SetLeadPageLinks and the web analytics tolerate null.
             _category = _categoryService.GetById(_categoryId);
         }
 
@@ -621,13 +621,15 @@ namespace ObmeMex.Modules.ProductDetail
 
                 // The current category's block is rendered first, then the remaining enabled
                 // categories, skipping the current one so it is not shown twice.
-                RenderCategorySpecification(_category, htmlWriter);
+                if (_category != null)
+                {
+                    RenderCategorySpecification(_category, htmlWriter);
+                }
 
                 foreach (Category category in categories)
                 {
-                    // Requires _category to be non-null; a product with categories but an
-                    // unresolved category id fails here.
-                    if (category.Enabled && category.Id != _category.Id)
+                    // When the category id is unresolved, every enabled category is rendered.
+                    if (category.Enabled && (_category == null || category.Id != _category.Id))
                     {
                         RenderCategorySpecification(category, htmlWriter);
                     }
@@ -1003,7 +1005,7 @@ namespace ObmeMex.Modules.ProductDetail
             if ((!hasThirdPartyWebUrl) || string.IsNullOrEmpty(leadPageUrl))
             {
                 // Url to proceed for lead generation
-                leadPageUrl = UrlBuilder.GetLeadFormUrl(base.SiteId, "PrimaryLeadForm", _product.Id.ToString(CultureInfo.InvariantCulture), _category.Id, null, _product.Id + "_" + MatrixPosition);
+                leadPageUrl = UrlBuilder.GetLeadFormUrl(base.SiteId, "PrimaryLeadForm", _product.Id.ToString(CultureInfo.InvariantCulture), _categoryId, null, _product.Id + "_" + MatrixPosition);
             }
 
             string leadPageTooltipText = string.Format(CultureInfo.CurrentCulture, "Contact {0}", _vendor.Name);
@@ -1096,10 +1098,13 @@ namespace ObmeMex.Modules.ProductDetail
                 }
             }
 
-            // _category comes from GetById on the query-string category id and is not null-checked
-            // here, so a missing or unknown category id fails at this point.
-            _webAnalytics.CategoryId = _category.Id.ToString(CultureInfo.InvariantCulture);
-            _webAnalytics.CategoryName = WebAnalytics.FormatWebAnalyticsVariable(_category.Name);
+            // _category comes from GetById on the query-string category id; a missing or unknown
+            // category id records no category.
+            if (_category != null)
+            {
+                _webAnalytics.CategoryId = _category.Id.ToString(CultureInfo.InvariantCulture);
+                _webAnalytics.CategoryName = WebAnalytics.FormatWebAnalyticsVariable(_category.Name);
+            }
 
             _webAnalytics.ProductId = _product.Id.ToString(CultureInfo.InvariantCulture);
             _webAnalytics.Products.Add(_product);
