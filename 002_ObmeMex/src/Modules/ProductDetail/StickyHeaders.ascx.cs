@@ -854,7 +854,7 @@ namespace ObmeMex.Modules.ProductDetail
                     // A price appears only when DisplayPriceDetails resolves to Enabled for this
                     // product and manufacturer and at least one price entry exists. Otherwise
                     // nothing is written and _priceRendered stays false.
-                    if (_parameterManager.GetHierarchicalProductDisplayStatusParameter(product.Id, manufacturerInfomation.Vendor.Id, ParameterType.DisplayPriceDetails) == DisplayStatus.Enabled && manufacturerInfomation.PriceInformations.Count > 0)
+                    if (manufacturerInfomation != null && _parameterManager.GetHierarchicalProductDisplayStatusParameter(product.Id, manufacturerInfomation.Vendor.Id, ParameterType.DisplayPriceDetails) == DisplayStatus.Enabled && manufacturerInfomation.PriceInformations.Count > 0)
                     {
                         bool isShowPrice = true;
                         // Only the exact string "True" hides prices from anonymous users. Those
