@@ -451,6 +451,10 @@ namespace ObmeMex.Modules.RelatedProduct
             // returned.
             Vendor manufacturer = _productService.GetManufacturer(ProductId);
             Product product = _productService.GetProduct(ProductId);
+            if (product == null)
+            {
+                return new ProductCollection();
+            }
             ActionCollection actionsForTargetSite = _leadService.GetActionsBySiteIdActionType(product.SiteId, ActionType.LeadForm);
             bool otherActionEnabled = OtherEnabledActionExist();
             ProductCollection products = new ProductCollection();
