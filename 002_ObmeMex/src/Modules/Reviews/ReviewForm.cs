@@ -276,10 +276,10 @@ namespace ObmeMex.Modules.Reviews
             }
             else
             {
-                // The validation messages are embedded directly inside a single-quoted script
+                // The validation messages are encoded and embedded inside a single-quoted script
                 // string.
                 string script = string.Format("VP.Forms.BaseForm.ShowPageError('{0}');",
-                                              "Validation Failed. " + validationMessages);
+                                              HttpUtility.JavaScriptStringEncode("Validation Failed. " + validationMessages));
                 SiteContext.Current.PageScripts.Add("ReviewForm", script);
             }
         }
@@ -293,6 +293,7 @@ namespace ObmeMex.Modules.Reviews
             {
                 int reviewId = this.GenerateReviewArticle(null, this.ContentId, submittedFormData);
                 contentIdField.Value = reviewId.ToString(CultureInfo.InvariantCulture);
+                ViewState["ReviewId"] = reviewId;
             }
         }
 
@@ -302,7 +303,8 @@ namespace ObmeMex.Modules.Reviews
             int reviewId;
             // Nothing is updated if page 0 never produced an id, for example when ContentId was
             // not positive.
-            if (Int32.TryParse(contentIdField.Value, out reviewId) && reviewId > 0 && this.ContentId > 0)
+            if (Int32.TryParse(contentIdField.Value, out reviewId) && reviewId > 0 && this.ContentId > 0
+                && ViewState["ReviewId"] is int && (int)ViewState["ReviewId"] == reviewId)
             {
                 this.GenerateReviewArticle(reviewId, ContentId, submittedFormData);
             }
@@ -331,9 +333,11 @@ namespace ObmeMex.Modules.Reviews
         private void UploadFiles()
         {
             int contentId;
-            // Uploads are skipped until an article id exists. Each file is sent under that content
-            // id using its uploadedFiles key as the name.
-            if (int.TryParse(contentIdField.Value, out contentId) && contentId > 0)
+            // Uploads are skipped until an article id exists, and for an id other than the one this
+            // form created. Each file is sent under that content id using its uploadedFiles key as
+            // the name.
+            if (int.TryParse(contentIdField.Value, out contentId) && contentId > 0
+                && ViewState["ReviewId"] is int && (int)ViewState["ReviewId"] == contentId)
             {
                 using (var client = new VPMedia.VpMediaService())
                 {
