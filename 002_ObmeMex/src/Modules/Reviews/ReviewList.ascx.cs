@@ -322,7 +322,7 @@ namespace ObmeMex.Modules.Reviews
                 
                 Product relatedProduct = GetRelatedProduct(review.Id);
                 Product product = relatedProduct ?? new Product();
-                Vendor vendor = relatedProduct != null ? _productService.GetManufacturer(product.Id) : new Vendor();
+                Vendor vendor = (relatedProduct != null ? _productService.GetManufacturer(product.Id) : null) ?? new Vendor();
                
 				string productImageUrl;
 				string vendorImageUrl;
@@ -811,7 +811,8 @@ namespace ObmeMex.Modules.Reviews
             if (productIdList.Count == 1)
             {
                 reviewProductId = productIdList[0];
-                reviewVendorId = _productService.GetManufacturer(reviewProductId.Value).Id;
+                Vendor manufacturer = _productService.GetManufacturer(reviewProductId.Value);
+                reviewVendorId = manufacturer != null ? (int?)manufacturer.Id : null;
             }
             else if (productIdList.Count > 1)
             {
