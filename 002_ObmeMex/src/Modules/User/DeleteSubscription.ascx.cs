@@ -106,10 +106,11 @@ namespace ObmeMex.Modules.User
             int tabContainerInstanceId = 0;
             try
             {
-                // Assumes the module sits directly inside a TabContainer; a different parent type
-                // throws InvalidCastException, which this catch does not handle.
-                TabContainer tabContainer = (TabContainer)Parent.NamingContainer;
-                tabContainerInstanceId = tabContainer.ModuleInstanceId;
+                // Expects the module to sit directly inside a TabContainer; a different parent type
+                // leaves the id at 0.
+                TabContainer tabContainer = Parent.NamingContainer as TabContainer;
+                if (tabContainer != null)
+                    tabContainerInstanceId = tabContainer.ModuleInstanceId;
             }
             catch (ModuleException ex)
             {
