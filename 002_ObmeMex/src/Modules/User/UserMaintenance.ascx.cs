@@ -77,10 +77,12 @@ namespace ObmeMex.Modules.User
             int tabContainerInstanceId = 0;
             try
             {
-                // Only ModuleException is caught; a parent that is not a TabContainer raises
-                // InvalidCastException to the caller.
-                TabContainer tabContainer = (TabContainer)Parent.NamingContainer;
-                tabContainerInstanceId = tabContainer.ModuleInstanceId;
+                // A parent that is not a TabContainer leaves the instance id at 0.
+                TabContainer tabContainer = Parent.NamingContainer as TabContainer;
+                if (tabContainer != null)
+                {
+                    tabContainerInstanceId = tabContainer.ModuleInstanceId;
+                }
             }
             catch (ModuleException ex)
             {
