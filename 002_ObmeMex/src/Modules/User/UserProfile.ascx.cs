@@ -798,9 +798,14 @@ namespace ObmeMex.Modules.User
                             string regEx = ConfigurationManager.AppSettings["UserCreateNewPasswordRegex"];
                             // A new password hash is stored only when an old password was entered
                             // and the new one matches the regex from the
-                            // UserCreateNewPasswordRegex app setting. Otherwise an error message
+                            // UserCreateNewPasswordRegex app setting. When both password boxes are
+                            // empty, the stored password is kept. Otherwise an error message
                             // is queued and the method returns.
-                            if (_userService.ValidatePasswordRegex(this.txtNewPassword.Text, regEx) && !string.IsNullOrEmpty(this.txtOldPassword.Text))
+                            if (string.IsNullOrEmpty(this.txtOldPassword.Text) && string.IsNullOrEmpty(this.txtNewPassword.Text))
+                            {
+                                // Only the email changes; the stored password is kept.
+                            }
+                            else if (_userService.ValidatePasswordRegex(this.txtNewPassword.Text, regEx) && !string.IsNullOrEmpty(this.txtOldPassword.Text))
                             {
                                 publicUserLogin.Password = this._userService.HashPassword(this.txtNewPassword.Text);
                             }
