@@ -206,7 +206,7 @@ namespace ObmeMex.Modules.VendorDetail
 
                     htmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, "osVendorNameCol");
                     htmlWriter.RenderBeginTag(HtmlTextWriterTag.Div);
-                    htmlWriter.Write(vendor.Name);
+                    htmlWriter.WriteEncodedText(vendor.Name);
                     htmlWriter.RenderEndTag(); // div
 
                     if (showDescription)
@@ -597,9 +597,9 @@ namespace ObmeMex.Modules.VendorDetail
                 this.divOfficeSetupModule.Attributes.Add("Class", moduleClassName);
 
                 // The lead URL and the element id are pasted between single quotes in the script
-                // text, so a configured URL containing a quote would end the string early. The
+                // text, with the lead URL encoded as a JavaScript string literal. The
                 // ContentType.VendorLogo number is passed as an integer, not as a name.
-                string scriptString = "var officeSetup = new VP.OfficeSetup('" + elementId + "', '" + leadURL + "', '" + "cids" + "', '" + "ctid" + "', '" + ((int)ContentType.VendorLogo).ToString() + "');officeSetup.Init();";
+                string scriptString = "var officeSetup = new VP.OfficeSetup('" + elementId + "', '" + System.Web.HttpUtility.JavaScriptStringEncode(leadURL) + "', '" + "cids" + "', '" + "ctid" + "', '" + ((int)ContentType.VendorLogo).ToString() + "');officeSetup.Init();";
                 SiteContext.Current.PageScripts.Add(key, scriptString);
             }
         }
