@@ -137,7 +137,7 @@ namespace ObmeMex.Modules.VendorDetail
                     }
 
                     htmlWriter.RenderBeginTag(HtmlTextWriterTag.Input);
-                    htmlWriter.Write(vendor.Name);
+                    htmlWriter.WriteEncodedText(vendor.Name);
                     htmlWriter.RenderEndTag();
 
                     htmlWriter.RenderEndTag();
