@@ -71,7 +71,7 @@ namespace ObmeMex.Modules.VendorDetail
                 VerticalPlatform.Core.Data.Entities.Vendor vendor = _productService.GetVendor(_vendorId);
                 // The placeholder is set only for an enabled vendor with a name; otherwise the
                 // input keeps its default.
-                if (!string.IsNullOrEmpty(vendor.Name) && vendor.Enabled)
+                if (vendor != null && !string.IsNullOrEmpty(vendor.Name) && vendor.Enabled)
                 {
                     searchText.Attributes.Add("placeholder",
                         string.Format(SearchBoxPlaceHolderText, HtmlHelper.GetPureText(vendor.Name)));
