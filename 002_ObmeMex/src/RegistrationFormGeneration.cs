@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using System.Web;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Data.Entities.Parameters;
 using VerticalPlatform.Core.Services;
@@ -1086,22 +1087,22 @@ namespace ObmeMex
                     {
                         // Backslashes are doubled so the pattern survives as a JavaScript
                         // single-quoted string literal.
-                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "'," + enableRequired + ",'" + f.RequiredErrorMessage + "'," + enableRegex + ",'" + f.RegularExpression.Replace(@"\", @"\\") + "','" + f.RegularExpressionMessage + "','" + pageId + "') && isValid;");
+                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "'," + enableRequired + ",'" + HttpUtility.JavaScriptStringEncode(f.RequiredErrorMessage) + "'," + enableRegex + ",'" + f.RegularExpression.Replace(@"\", @"\\") + "','" + HttpUtility.JavaScriptStringEncode(f.RegularExpressionMessage) + "','" + pageId + "') && isValid;");
                     }
                     else if (enableRequired == "true")
                     {
-                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "'," + enableRequired + ",'" + f.RequiredErrorMessage + "',false,'','','" + pageId + "') && isValid;");
+                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "'," + enableRequired + ",'" + HttpUtility.JavaScriptStringEncode(f.RequiredErrorMessage) + "',false,'','','" + pageId + "') && isValid;");
                     }
                     else if (enableRegex == "true")
                     {
-                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "',false,''," + enableRegex + ",'" + f.RegularExpression.Replace(@"\", @"\\") + "','" + f.RegularExpressionMessage + "','" + pageId + "') && isValid;");
+                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "',false,''," + enableRegex + ",'" + f.RegularExpression.Replace(@"\", @"\\") + "','" + HttpUtility.JavaScriptStringEncode(f.RegularExpressionMessage) + "','" + pageId + "') && isValid;");
                     }
                     break;
                 case VerticalPlatform.Core.Data.Entities.FieldType.DropDownList:
                 case VerticalPlatform.Core.Data.Entities.FieldType.CheckBoxList:
                     if (enableRequired == "true")
                     {
-                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "'," + enableRequired + ",'" + f.RequiredErrorMessage + "',false,'','','" + pageId + "') && isValid;");
+                        sbClientScript.Append("isValid = VP.Login.ValidateField(" + (int)field.FieldType + ",'" + targetControlId + "','" + listId + "'," + enableRequired + ",'" + HttpUtility.JavaScriptStringEncode(f.RequiredErrorMessage) + "',false,'','','" + pageId + "') && isValid;");
                     }
                     break;
             }
