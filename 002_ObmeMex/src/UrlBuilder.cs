@@ -38,7 +38,7 @@ namespace ObmeMex
             // single pass.
             for (int index = 0; index < nameValuePairs.Count; index++)
             {
-                queryStringPara.Add(nameValuePairs.Keys[index].ToString(), nameValuePairs.Get(index).ToString());
+                queryStringPara.Add(nameValuePairs.Keys[index].ToString(), nameValuePairs.Get(index));
             }
 
             return queryStringPara;
