@@ -203,7 +203,7 @@ namespace ObmeMex
 
                 if (usePageParameter != null && usePageParameter.ParameterValue == "True")
                 {
-                    sb.Append(webAnalyticsCodeParameter.ParameterValue);
+                    sb.Append(webAnalyticsCodeParameter != null ? webAnalyticsCodeParameter.ParameterValue : string.Empty);
                     PageParameter pageParameter = _pageService.GetPageParameter(SiteContext.Current.CurrentPage.Id, ParameterType.WebAnalyticsBottom);
                     if (pageParameter != null && pageParameter.ParameterValue == "True")
                     {
