@@ -459,6 +459,11 @@ namespace ObmeMex.WebServices
             }
             if (publicUserLogin != null)
             {
+                Uri resetUri;
+                if (!Uri.TryCreate(passwordResetUrl, UriKind.Absolute, out resetUri) || !string.Equals(resetUri.Host, HttpContext.Current.Request.Url.Host, StringComparison.OrdinalIgnoreCase))
+                {
+                    return "Invalid password reset URL.";
+                }
                 string passwordResetKey = userService.GenerateRandomPassword();
                 publicUserLogin.PasswordResetKey = passwordResetKey;
                 publicUserLogin.PasswordResetTimestamp = DateTime.Now;
@@ -804,8 +809,13 @@ namespace ObmeMex.WebServices
         [WebMethod]
         public string GetUserEmail(string userId)
         {
-            PublicUser user = ServiceFactory.CreateService<UserService>().GetPublicUser(int.Parse(userId, CultureInfo.InvariantCulture));
-            return user.Email;
+            int validUserId = int.Parse(userId, CultureInfo.InvariantCulture);
+            if (validUserId != new SecurityManager().UserId)
+            {
+                return string.Empty;
+            }
+            PublicUser user = ServiceFactory.CreateService<UserService>().GetPublicUser(validUserId);
+            return user != null ? user.Email : string.Empty;
         }
 
         /// <summary>
