@@ -307,7 +307,7 @@ namespace ObmeMex.WebServices
 
             var siteService = ServiceFactory.CreateService<SiteService>();
             var leadService = ServiceFactory.CreateService<LeadService>();
-            var pageId = 0;
+            var pageId = siteService.GetPage(SiteContext.Current.Site.Id, LeadformthankyouModuleName).Id;
             var leadTypeIdQuery = HttpContext.Current.Request.QueryString["ltid"];
             int leadTypeId = 0;
             if (!String.IsNullOrEmpty(leadTypeIdQuery))
