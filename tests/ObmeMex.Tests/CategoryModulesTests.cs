@@ -56,5 +56,15 @@ namespace ObmeMex.Tests
 			Assert.Matches("(?s)Related Product Categories.*Ct Alpha.*Ct Beta", body);
 			Assert.Contains("<a href=\"/ct-quick\">Ct quick link</a>", body);
 		}
+
+		[Fact]
+		public void CategoryGridWithABreadcrumbOpensWithoutACategory()
+		{
+			int page = _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, 'CategoryGrid', 'Grid', '/ct-grid', '~/Templates/Default.ascx')", "@s", _siteId);
+			Module(page, "Breadcrumb", "Header", "HeaderPane");
+			Module(page, "CategoryMatrix", "Matrix", "ContentPane");
+
+			_program.Body("/ct-grid", Host);
+		}
 	}
 }
