@@ -140,6 +140,7 @@ namespace ObmeMex.Tests
 			Assert.Equal(new[] { a + ":2", b + ":1" }, compressed["v"].Select(v => v["id"] + ":" + v["vpc"]));
 			Assert.Equal(p3, (int)compressed["b"][0]["pid"]);
 			Assert.Equal("3", (string)compressed["h"]["pc"]);
+			Assert.Null(Api("search?keyword=" + _token + "&compressVendors=false&feature=" + b)["v"]);
 		}
 
 		[Fact]
