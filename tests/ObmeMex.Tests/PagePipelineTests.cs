@@ -91,6 +91,18 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void AllowIFramePageParameterTrueLetsThePageBeFramed()
+		{
+			int framed = _program.AddPage(_siteId, "Framed", "/framed", "Framed");
+			int unframed = _program.AddPage(_siteId, "Unframed", "/unframed", "Unframed");
+			_program.Sql("INSERT INTO PageParameter (PageId, ParameterType, ParameterValue) VALUES (@p, @t, 'True'), (@q, @t, 'False')", "@p", framed, "@q", unframed, "@t", (int)ParameterType.AllowIFrame);
+
+			Assert.False(_program.Get("/framed", Host).Headers.Contains("X-Frame-Options"));
+			Assert.Equal(new[] { "SAMEORIGIN" }, _program.Get("/unframed", Host).Headers.GetValues("X-Frame-Options"));
+			Assert.Equal(new[] { "SAMEORIGIN" }, _program.Get("/", Host).Headers.GetValues("X-Frame-Options"));
+		}
+
+		[Fact]
 		public void LogIntoViewPageRedirectsToLoginRegister()
 		{
 			_program.AddPage(_siteId, "Members", "/members-only", "Members", logIntoView: true);
