@@ -1374,12 +1374,12 @@ namespace ObmeMex.Modules
                     {
                         // Backslashes are doubled so the pattern survives as a JS string literal.
                         _clientScripts.Append("isValid = VP.Forms.BaseForm.ValidateField(" + ((int)(field.FieldType)).ToString() + ",'" + targetControlId + "','" + listId
-                                    + "'," + isRequired + ",'" + formField.RequiredErrorMessage + "'," + isRegularExpression + ",'" + formField.RegularExpression.Replace(@"\", @"\\") + "','" + formField.RegularExpressionMessage + "','" + pageId + "') && isValid;");
+                                    + "'," + isRequired + ",'" + HttpUtility.JavaScriptStringEncode(formField.RequiredErrorMessage) + "'," + isRegularExpression + ",'" + formField.RegularExpression.Replace(@"\", @"\\") + "','" + formField.RegularExpressionMessage + "','" + pageId + "') && isValid;");
                     }
                     else if (isRequired == "true")
                     {
                         _clientScripts.Append("isValid = VP.Forms.BaseForm.ValidateField(" + ((int)(field.FieldType)).ToString() + ",'" + targetControlId + "','" + listId
-                                    + "'," + isRequired + ",'" + formField.RequiredErrorMessage + "',false,'','','" + pageId + "') && isValid;");
+                                    + "'," + isRequired + ",'" + HttpUtility.JavaScriptStringEncode(formField.RequiredErrorMessage) + "',false,'','','" + pageId + "') && isValid;");
                     }
                     else if (isRegularExpression == "true")
                     {
