@@ -730,18 +730,14 @@ namespace ObmeMex
                     }
                     int startindex = 1;
                     int endcount = fieldOptionCollection.Count;
-                    if (field.Columns == 2) {
-                        // With two columns the first column gets the larger half, rounded up. For
-                        // 5 options the first column shows 1 to 3 and the second shows 4 to 5.
+                    if (field.Columns > 1) {
+                        // Options are split across the columns in order, earlier columns taking
+                        // the larger share. For 5 options in two columns the first column shows
+                        // 1 to 3 and the second shows 4 to 5.
                         // With one column all options go in a single pass.
-                        endcount = (fieldOptionCollection.Count + 1)/2;
-                    }
-                    // The second pass starts right after the first column's end and runs to the
-                    // last option.
-                    if (count == 2)
-                    {
-                        startindex = endcount + 1;
-                        endcount = fieldOptionCollection.Count;
+                        int perColumn = (fieldOptionCollection.Count + field.Columns - 1) / field.Columns;
+                        startindex = ((count - 1) * perColumn) + 1;
+                        endcount = Math.Min(count * perColumn, fieldOptionCollection.Count);
                     }
                     // Option numbers are 1-based, so the collection is indexed with option - 1.
                     for (int option = startindex; option <= endcount; option++)
@@ -828,13 +824,10 @@ namespace ObmeMex
                     }
                     int startindex = 1;
                     int endcount = fieldOptionCollection.Count;
-                    if (field.Columns == 2) {
-                        endcount = (fieldOptionCollection.Count + 1)/2;
-                    }
-                    if (count == 2)
-                    {
-                        startindex = endcount + 1;
-                        endcount = fieldOptionCollection.Count;
+                    if (field.Columns > 1) {
+                        int perColumn = (fieldOptionCollection.Count + field.Columns - 1) / field.Columns;
+                        startindex = ((count - 1) * perColumn) + 1;
+                        endcount = Math.Min(count * perColumn, fieldOptionCollection.Count);
                     }
                     for (int option = startindex; option <= endcount; option++)
                     {
