@@ -230,6 +230,26 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void CommentAddedOnTheArticlePageGoesBackToTheArticleWithOrWithoutAReferrer()
+		{
+			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Talked a11')");
+			_program.Sql("INSERT INTO ArticleTypeParameter (ArticleTypeId, ParameterType, Value) VALUES (@t, @p, 'True')", "@t", type, "@p", (int)ParameterType.AddCommentToArticle);
+			AddModulePage("/a11-talk", "Article/ArticleDetail", "IsPrimaryArticleDetailModule", "True");
+			int article = Article("Talked a11", type);
+			Section(article, "Talk a11", null, 1, "<p>Talk text a11</p>");
+			FixedUrl(ContentType.Article, article, "/talked-a11");
+			string path = "/a11-talk?aid=" + article;
+			var browser = new Browser(_program, Host);
+
+			var response = browser.PostBack(path, browser.Body(path), "btnPostComment", "txtCmtUserName=Fay", "txtCmtComment=Unreferred a11");
+			Assert.Equal("/talked-a11", response.Headers.Location?.OriginalString);
+			browser.Referrer = new Uri("http://" + Host + path);
+			response = browser.PostBack(path, browser.Body(path), "btnPostComment", "txtCmtUserName=Fay", "txtCmtComment=Referred a11");
+			Assert.Equal(browser.Referrer.AbsoluteUri, response.Headers.Location?.OriginalString);
+			Assert.Equal(2L, _program.Scalar("SELECT COUNT(*) FROM ArticleComment WHERE ArticleId = @a AND Nickname = 'Fay'", "@a", article));
+		}
+
+		[Fact]
 		public void ContentSharingBarSharesTheContentsAddress()
 		{
 			int article = Article("Shared a11");

@@ -24,6 +24,9 @@ namespace ObmeMex.Tests
 
 		public CookieContainer Cookies { get; } = new CookieContainer();
 
+		/// <summary>The Referer header sent with each request; none when null.</summary>
+		public Uri Referrer { get; set; }
+
 		public HttpResponseMessage Get(string pathAndQuery)
 		{
 			return Send(new HttpRequestMessage(HttpMethod.Get, _program.BaseUrl + pathAndQuery));
@@ -106,6 +109,8 @@ namespace ObmeMex.Tests
 		private HttpResponseMessage Send(HttpRequestMessage request)
 		{
 			request.Headers.Host = _host;
+			if (Referrer != null)
+				request.Headers.Referrer = Referrer;
 			return _client.SendAsync(request).GetAwaiter().GetResult();
 		}
 	}
