@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Web.UI.Articles;
 using Xunit;
@@ -326,6 +329,31 @@ namespace ObmeMex.Tests
 			Assert.Contains("href=\"http://files.example/guide-a11.pdf\" target=\"_blank\"> Guide ebook a11 </a>", answer);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE SiteId = @s AND UserId > 0 AND ContentType = @ct AND ContentId = @p AND VendorId = @v AND LeadTypeId = @a",
 				"@s", _siteId, "@ct", (int)ContentType.Product, "@p", product, "@v", vendor, "@a", action));
+		}
+
+		[Fact]
+		public void EbookLeadPickerInThePopupSavesALeadForEachProductOfTheEbooksForm()
+		{
+			int thanks = _program.AddPage(_siteId, "LeadFormThankYou", "/a11-popup-thanks");
+			int container = _program.AddModule(thanks, "~/Containers/PrimaryContainer/PrimaryContainer.ascx", "ContentPane", null, "PrimaryContainer");
+			_program.AddModule(thanks, "Article/RelatedArticle", "ContentPane", container, "RelatedArticle", false, "RelatedArticleThumbnailSize", "0");
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Popup publisher a11')", "@s", _siteId);
+			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Popup ebook lead a11')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			var products = new[] { "Popup kit a11", "Popup reagent a11" }.Select(name =>
+			{
+				int id = _program.Sql("INSERT INTO Product (SiteId, Name, Enabled) VALUES (@s, @n, 1)", "@s", _siteId, "@n", name);
+				_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled, Enabled) VALUES (@p, @v, 1, 1, 1)", "@p", id, "@v", vendor);
+				return id;
+			}).ToArray();
+			int ebook = Article("Popup guide a11");
+			Section(ebook, null, null, 1, null, ResourceType.LeadForm, "ContentIds", string.Join(",", products), "LeadTypeId", action.ToString(), "DownloadContentUrl", "http://files.example/popup-a11.pdf");
+
+			var response = _program.Post("/WebServices/LeadPopup.asmx/SaveRelatedArticles?ltid=" + action,
+				new StringContent("{\"idList\":[" + ebook + "]}", Encoding.UTF8, "application/json"), Host);
+			Assert.Contains("href=\"http://files.example/popup-a11.pdf\" target=\"_blank\"> Popup guide a11 </a>", (string)JObject.Parse(Browser.Read(response))["d"]);
+			foreach (int product in products)
+				Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE SiteId = @s AND ContentType = @ct AND ContentId = @p AND VendorId = @v AND LeadTypeId = @a",
+					"@s", _siteId, "@ct", (int)ContentType.Product, "@p", product, "@v", vendor, "@a", action));
 		}
 
 		[Fact]
