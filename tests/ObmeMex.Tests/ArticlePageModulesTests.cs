@@ -357,6 +357,14 @@ namespace ObmeMex.Tests
 		}
 
 		[Fact]
+		public void ArticleDetailAnswersNotFoundForADisabledArticle()
+		{
+			AddModulePage("/a11-withdrawn", "Article/ArticleDetail", "IsPrimaryArticleDetailModule", "True");
+			var response = _program.Get("/a11-withdrawn?aid=" + Article("Withdrawn a11", enabled: false), Host);
+			Assert.Equal("/page-not-found", response.Headers.Location?.OriginalString);
+		}
+
+		[Fact]
 		public void ArticleDetailShowsThePagesSectionsWithTheirPartsAndASecondaryInstanceItsChosenSection()
 		{
 			int type = _program.Sql("INSERT INTO ArticleType (ArticleTypeName) VALUES ('Feature a11')");
