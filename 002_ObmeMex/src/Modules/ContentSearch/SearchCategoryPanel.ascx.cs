@@ -353,10 +353,10 @@ namespace ObmeMex.Modules.ContentSearch
 
                     txtWriter.RenderBeginTag(HtmlTextWriterTag.Li);
                     var anchorKey = "oid_" + option.Id.ToString(CultureInfo.InvariantCulture);
-                    // Names are decoded here because they are stored HTML-encoded; the helper is
-                    // given the plain text.
+                    // Names are decoded here because they are stored HTML-encoded; the helper
+                    // writes the label as it is, so the label is encoded once.
                     var name = Server.HtmlDecode(option.Name);
-                    this._helper.RenderAnchorTag(txtWriter, anchorKey, name, name, "#", liClasses);
+                    this._helper.RenderAnchorTag(txtWriter, anchorKey, name, Server.HtmlEncode(name), "#", liClasses);
                     if (searchOptionHasChildren.ContainsKey(option.Id))
                     {
                         var childListCtlStr = "option child-option";
@@ -367,7 +367,7 @@ namespace ObmeMex.Modules.ContentSearch
                             txtWriter.RenderBeginTag(HtmlTextWriterTag.Li);
                             var childAnchorKey = "oid_" + childOption.Id.ToString(CultureInfo.InvariantCulture);
                             var optionName = Server.HtmlDecode(childOption.Name);
-                            this._helper.RenderAnchorTag(txtWriter, childAnchorKey, optionName, optionName, "#", childListCtlStr);
+                            this._helper.RenderAnchorTag(txtWriter, childAnchorKey, optionName, Server.HtmlEncode(optionName), "#", childListCtlStr);
                             txtWriter.RenderEndTag();
                         }
 
