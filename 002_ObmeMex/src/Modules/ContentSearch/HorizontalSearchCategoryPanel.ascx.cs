@@ -365,9 +365,10 @@ namespace ObmeMex.Modules.ContentSearch
 
                 txtWriter.RenderBeginTag(HtmlTextWriterTag.Li);
                 var key = "oid_" + searchOption.Id.ToString(CultureInfo.InvariantCulture);
-                // Names are HTML-decoded before being handed to the anchor helper as plain text.
+                // Names are HTML-decoded, and the label is encoded once because the anchor helper
+                // writes it as it is.
                 var searchOptionTitle = Server.HtmlDecode(searchOption.Name);
-                _helper.RenderAnchorTag(txtWriter, key, searchOptionTitle, searchOptionTitle, "#", searchOptionStyle);
+                _helper.RenderAnchorTag(txtWriter, key, searchOptionTitle, Server.HtmlEncode(searchOptionTitle), "#", searchOptionStyle);
 
         
                 if(childrenDictionary.ContainsKey(searchOption.Id))
@@ -384,7 +385,7 @@ namespace ObmeMex.Modules.ContentSearch
                         
                         var childKey = "oid_" + childSearchOption.Id.ToString(CultureInfo.InvariantCulture);
                         var childSearchOptionTitle = Server.HtmlDecode(childSearchOption.Name);
-                        _helper.RenderAnchorTag(txtWriter, childKey, childSearchOptionTitle, childSearchOptionTitle, "#", childSearchOptionStyle);
+                        _helper.RenderAnchorTag(txtWriter, childKey, childSearchOptionTitle, Server.HtmlEncode(childSearchOptionTitle), "#", childSearchOptionStyle);
 
                         txtWriter.RenderEndTag();
                     }
