@@ -63,7 +63,8 @@ namespace MelraDex.Web.Rewriter
 			{
 				Site = site,
 				Url = request.Url.GetLeftPart(UriPartial.Authority) + request.RawUrl,
-				QueryString = request.QueryString.ToString(),
+				// The query as the browser sent it, still encoded: Mono's Request.QueryString.ToString() gives the decoded values.
+				QueryString = request.RawUrl.Contains("?") ? request.RawUrl.Substring(request.RawUrl.IndexOf('?') + 1) : string.Empty,
 			};
 			SiteContext.Current = siteContext;
 			if (!isPageUrl)
