@@ -135,7 +135,7 @@ namespace ObmeMex.Modules.ContentSearch
         /// </summary>
         private void PopulateModuleParameters()
         {
-            this._searchString = this.Server.UrlDecode(this.Request.QueryString["search"]);
+            this._searchString = this.Request.QueryString["search"];
             string contentTypeValue = this.GetSetting("ElasticSearchResultContentType");
             string numberOfResults = this.GetSetting("ElasticSearchNumberOfResults");
             string totalResults = this.GetSetting("ElasticSearchTotalResults");
