@@ -58,7 +58,7 @@ namespace ObmeMex.Modules.ContentSearch
 
         private void PopulateEntitiesFromQueryString()
         {
-            _searchText = this.Server.UrlDecode(this.Request.QueryString["search"]);
+            _searchText = this.Request.QueryString["search"];
 
             int count;
 
