@@ -111,7 +111,7 @@ namespace ObmeMex.Modules.ContentSearch
 
             if (!string.IsNullOrEmpty(HttpContext.Current.Request.QueryString["search"]))
             {
-                SearchText = HttpUtility.UrlDecode(HttpContext.Current.Request.QueryString["search"]);
+                SearchText = HttpContext.Current.Request.QueryString["search"];
             }
 
             if (!string.IsNullOrEmpty(HttpContext.Current.Request.QueryString["soids"]))
