@@ -400,7 +400,7 @@ namespace ObmeMex.Modules.Matrix
                 {
                     // SearchText is taken only from the query string, even when the trigger is the
                     // category's default search text. In that case SearchText may be null.
-                    SearchText = HttpContext.Current.Server.UrlDecode(HttpContext.Current.Request.QueryString["search"]);
+                    SearchText = HttpContext.Current.Request.QueryString["search"];
 
                     if (String.IsNullOrEmpty(SortBy))
                     {
