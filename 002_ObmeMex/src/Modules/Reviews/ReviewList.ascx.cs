@@ -150,7 +150,7 @@ namespace ObmeMex.Modules.Reviews
                         List<int> associatedProductIdList = _productService.GetProducts(StringHelper.GetCommaSeparatedString((_contentService.GetContentToContentCollection(ContentType.Product, ContentType.Article, _esReviewIdList).Select(ctc => ctc.AssociatedContentId)).ToList().Distinct().ToList())).Where(p => p.Enabled).Select(p => p.Id).ToList();
                         SetReviewProductAndVendor(ref reviewProductId, ref reviewVendorId, associatedProductIdList);
                     }
-                    else if (_parameter.ProductIdList.Any() || _categoryService.RenderCategoryRelatedModule(_navigatedCategory, HttpContext.Current.Request.QueryString["vids"], HttpContext.Current.Request.QueryString["soids"], HttpContext.Current.Server.UrlDecode(HttpContext.Current.Request.QueryString["search"])))
+                    else if (_parameter.ProductIdList.Any() || _categoryService.RenderCategoryRelatedModule(_navigatedCategory, HttpContext.Current.Request.QueryString["vids"], HttpContext.Current.Request.QueryString["soids"], HttpContext.Current.Request.QueryString["search"]))
                     {
                         _reviewIdList = _articleService.GetReviewIdList(_parameter);
                         this._reviewList = _articleService.GetArticlesByArticleIdList(_reviewIdList);
