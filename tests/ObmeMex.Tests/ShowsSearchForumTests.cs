@@ -24,6 +24,7 @@ namespace ObmeMex.Tests
 			if (_program.NewSite(Host, "sh9", out _siteId))
 			{
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Home Sh9", sorted: true), "@s", _siteId);
+				_program.AddPage(_siteId, "PageNotFoundError", "/not-found-sh9", "Not found", sorted: true);
 				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/login-sh9", "Sign in", sorted: true), "Login/LoginRegister", "ContentPane", null, "LoginRegister", sorted: true);
 				_registrationForm = SignInTests.RegistrationForm(_program, _siteId);
 				_program.AddModule(_program.AddPage(_siteId, "ForumTopic", "/forum-sh9", "Forum", sorted: true), "Forum/ForumTopic", "ContentPane", null, "ForumTopic", sorted: true);
@@ -105,6 +106,13 @@ namespace ObmeMex.Tests
 			HttpResponseMessage response = _program.Send(request, Host);
 			Match("<a[^>]*class=\"mySpecials\"[^>]*>My Show Specials \\(1\\)</a>", response.Content.ReadAsStringAsync().Result);
 			Assert.Contains("mySpecials=" + special + ";", string.Join(";", response.Headers.GetValues("Set-Cookie")) + ";");
+
+			// A cookie left with a trailing separator counts its special; a category page opened without its show is not found.
+			request = new HttpRequestMessage(HttpMethod.Get, _program.BaseUrl + "/shows-sh9");
+			request.Headers.Add("Cookie", "mySpecials=" + special + "|");
+			response = _program.Send(request, Host);
+			Match("<a[^>]*class=\"mySpecials\"[^>]*>My Show Specials \\(1\\)</a>", response.Content.ReadAsStringAsync().Result);
+			Assert.Equal("/not-found-sh9", _program.Get("/show-sh9?excatid=" + reagents, Host).Headers.Location?.OriginalString);
 		}
 
 		[Fact]
@@ -233,7 +241,7 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, UserId, Subject, Post, Created, Modified) VALUES (@h, 501, 'Old', 'Old post', '2020-01-01', '2020-01-01')", "@h", quiet);
 			FixedUrl(ContentType.ForumTopic, topic, "/threads-sh9?ftid=" + topic);
 			FixedUrl(ContentType.ForumThread, thread, "/posts-sh9?fthid=" + thread);
-			_program.AddModule(list, "Forum/ForumThreadList", "ContentPane", null, "ForumThreadList", sorted: true, "ForumThreadListForumTopics", topic.ToString(), "ForumThreadListDefaultSortingProperty", "1|asc", "ForumThreadListSortingProperties", "1,3", "FourmThreadListDisplaySettings", "1,2,4");
+			int listed = _program.AddModule(list, "Forum/ForumThreadList", "ContentPane", null, "ForumThreadList", sorted: true, "ForumThreadListForumTopics", topic.ToString(), "ForumThreadListDefaultSortingProperty", "1|asc", "ForumThreadListSortingProperties", "1,3", "FourmThreadListDisplaySettings", "1,2,4");
 
 			string body = Body("/forum-sh9");
 			Match("Most Recent Posts</a><div class=\"discussions\">\\s*<span>Discussions:</span>1", body);
@@ -251,6 +259,9 @@ namespace ObmeMex.Tests
 			Assert.Contains("Showing 1 - 1 results.", body);
 
 			body = Body("/list-sh9");
+			Match("(?s)Old question.*?Western blot bands", body);
+			// A sort value without its "|asc" part falls back to the default sort.
+			body = Body("/list-sh9?ftsb_" + listed + "=3");
 			Match("(?s)Old question.*?Western blot bands", body);
 
 			body = Body("/posts-sh9?fthid=" + thread);
