@@ -71,7 +71,7 @@ namespace ObmeMex.Modules.GuidedBrowse
                 // A non-search category may be swapped for the category named by its redirection
                 // parameter. Only one hop is followed, and an unparsable parameter leaves the
                 // original category in place.
-                if (!_category.IsSearchCategory)
+                if (_category != null && !_category.IsSearchCategory)
                 {
                     var redirectCategoryParam = _categoryService.GetCategoryParameter(_category.Id, ParameterType.RedirectionCriteriaGuidedBrowse);
                     var redirectCategoryId = 0;
