@@ -582,7 +582,7 @@ namespace ObmeMex.Modules.GuidedBrowse
             {
                 Category category = _categoryService.GetById(categoryId);
                 // Search categories get no fixed index.
-                if (!category.IsSearchCategory)
+                if (category != null && !category.IsSearchCategory)
                 {
                     //get Category Parameter for FixedGuidedBrowseIndex;
                     CategoryParameter cp = _categoryService.GetCategoryParameter(category.Id, ParameterType.FixedGuidedBrowseIndex);
