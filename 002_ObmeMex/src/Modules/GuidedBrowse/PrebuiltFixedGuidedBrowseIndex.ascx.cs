@@ -94,9 +94,9 @@ namespace ObmeMex.Modules.GuidedBrowse
             if (!string.IsNullOrEmpty(catId) && Int32.TryParse(catId, out catIdInt))
             {
                 Category category = _categoryService.GetById(catIdInt);
-                // GetById is dereferenced without a null check, so a numeric catid with no
-                // matching category throws here.
-                if (!category.IsSearchCategory)
+                // A numeric catid with no matching category leaves the collection empty, so the
+                // module renders as empty.
+                if (category != null && !category.IsSearchCategory)
                 {
 
                     CategoryParameter searchPages = _categoryService.GetCategoryParameter(category.Id, ParameterType.CategoryFixedGuidedBrowsePermutations);
