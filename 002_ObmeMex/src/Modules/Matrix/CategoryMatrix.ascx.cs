@@ -39,9 +39,13 @@ namespace ObmeMex.Modules.Matrix
                 // Throws FormatException on a non-numeric catid, or OverflowException if the value
                 // falls outside the Int32 range.
                 _categoryId = Convert.ToInt32(Request.QueryString["catid"], CultureInfo.InvariantCulture);
-                // Everything below assumes a category came back; any null result fails on the next
-                // line.
+                // A category id that matches no category returns here, leaving the page as without
+                // a catid; everything below assumes a found category.
                 Category currentCategory = _categoryService.GetById(_categoryId);
+                if (currentCategory == null)
+                {
+                    return;
+                }
                 Title = currentCategory.Name;
                 SiteContext.Current.Description = currentCategory.Description;
                 SiteContext.Current.CurrentPage.Title = currentCategory.Name;
