@@ -958,7 +958,7 @@ namespace ObmeMex.Modules.Matrix
                 // Without reviews, it goes to the review type list for the product's manufacturer.
                 if (contentRating.RatingCount > 0)
                 {
-                    rel = UrlBuilder.GetProductDetailPageUrl(product.Id, new System.Collections.Specialized.StringDictionary()) + ".#reviewListModule";
+                    rel = UrlBuilder.GetProductDetailPageUrl(product.Id, new System.Collections.Specialized.StringDictionary()) + "#reviewListModule";
                 }
                 else
                 {
