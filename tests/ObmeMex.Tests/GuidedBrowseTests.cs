@@ -201,6 +201,10 @@ namespace ObmeMex.Tests
 
 			HttpResponseMessage missing = _program.Get("/gb8-prebuilt?gbid=" + (browse + 1000), Host);
 			Assert.Equal("/gb8-not-found", missing.Headers.Location.OriginalString);
+
+			// A catid that matches no category leaves each index empty.
+			foreach (string page in new[] { "/gb8-index", "/gb8-fixed-index", "/gb8-prebuilt-index", "/gb8-prebuilt-fixed-index" })
+				Assert.DoesNotContain("index_letter", Body(page + "?catid=" + (category + 100000)));
 		}
 
 		[Fact]
@@ -235,6 +239,11 @@ namespace ObmeMex.Tests
 			Assert.Contains("<ul><li><a href=\"" + fixedPage + "&amp;gbmis=M&amp;gbcgi=0&amp;gbspi=0&amp;soids=" + rabbit + "\" class=\"index_letter active\">M</a></li></ul>", page);
 			Assert.Contains("<a href=\"/pfu/" + fixedUrl + "/soids/" + mono + "," + rabbit + "/pf-antibodies/monoclonal-pf-rabbit\" title=\"Pf Rabbit Monoclonal\" class=\"category_result\">Pf Rabbit Monoclonal</a>", page);
 			Assert.DoesNotContain("Polyclonal", page);
+
+			// Without a letter no segment matches: the page keeps its index and lists no results.
+			string noLetter = Body("/gb8-prebuilt-fixed?fgbid=" + browse + "&soids=" + rabbit);
+			Assert.Contains(">M</a></li></ul>", noLetter);
+			Assert.DoesNotContain("category_result", noLetter);
 		}
 	}
 }
