@@ -185,6 +185,9 @@ namespace ObmeMex.Tests
 			Assert.Contains("<p>1 Lab Way, Bern, 3000 </p>", byRank);
 			Assert.Contains("555-0108", byRank);
 			Assert.Matches("(?s)Able Mx.*Zed Mx", _program.Body("/mx8-vendors?catid=" + category + "&sortby=Name", Host));
+			// A catid that matches no category leaves both grids empty.
+			Assert.DoesNotContain("First Mx", _program.Body("/mx8-elements?catid=" + (category + 100000), Host));
+			Assert.DoesNotContain("Able Mx", _program.Body("/mx8-vendors?catid=" + (category + 100000), Host));
 		}
 	}
 }
