@@ -456,8 +456,8 @@ namespace ObmeMex.Modules.ProductDetail
             bool linkDisplayed = false;
 
             // Must run before any RenderLeadButton call, since it sets the _secondaryLeadEnabled
-            // and _directClickThrough fields those buttons read. The fields are not reset per row,
-            // so a row whose vendor or category has no value keeps the previous row's setting.
+            // and _directClickThrough fields those buttons read. A row whose category has no value
+            // falls back to no direct click-through.
             SetParameterValues(product.Id, vendor.Id, category.Id);
 
             if (!actionsDisableVendor && !actionsDisableProduct)
@@ -597,6 +597,7 @@ namespace ObmeMex.Modules.ProductDetail
         /// </summary>
         private void SetParameterValues(int productId, int vendorId, int categoryId)
         {
+            _directClickThrough = false;
             bool showGetQuoteEnabled = true;
             var vp = _productService.GetVendorParameter(vendorId, ParameterType.ShowGetQuote);
             if (vp.ParameterValue == 0.ToString(CultureInfo.InvariantCulture))
