@@ -193,6 +193,8 @@ namespace ObmeMex.Tests
 			Assert.Contains("/stains-pd10\">See More Stains Pd10</a>", body);
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
+			// A plain product link without a category id still shows the product's description.
+			Match("<h2>\\s*Description\\s*</h2><div class=\"description\">\\s*Stains nuclei blue.", _program.Body("/product-pv10?pid=" + product, Host));
 
 			// An enabled action besides the default one is the secondary action; its URL is the product's own.
 			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, 'True')", "@c", category, "@t", (int)ParameterType.SecondaryLeadFormEnabled);
@@ -259,6 +261,9 @@ namespace ObmeMex.Tests
 			Match("<td>P200</td><td>PT-200</td><td>200 ul</td><td>8</td><td><span>Inquire</span></td>\\s*</tr><tr id=\"[^\"]*\">\\s*<td>-</td><td>1000 ul</td><td>12</td>", body);
 			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
 			Match("<h5 class=\"fn org\">\\s*Lab Tb10\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Tb10\" href>Pipettes Tb10</a></li>", body);
+			// Without a category id the service detail still shows, its contact link leading to the lead form.
+			_program.AddModule(_program.AddPage(_siteId, "ServiceDetail", "/service-pv10", "Service", sorted: true), "ProductDetail/ServiceDetail", "ContentPane", null, "ServiceDetail", sorted: true);
+			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", _program.Body("/service-pv10?pid=" + product, Host));
 
 			int list = _program.AddPage(_siteId, "ProductList", "/list-pv10", "List", sorted: true);
 			int listModule = _program.AddModule(list, "ProductDetail/ProductList", "ContentPane", null, "ProductList", sorted: true, "ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListCategories", category.ToString(), "ProductListEnablePaging", "True", "ProductListSortingParameters", "1");
