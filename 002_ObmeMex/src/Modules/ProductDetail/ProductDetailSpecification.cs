@@ -1058,6 +1058,10 @@ namespace ObmeMex.Modules.ProductDetail
                 {
                     var productVendorsInformation = _productService.GetProductVendorsInformation(product.Id.ToString(CultureInfo.InvariantCulture), SiteContext.Current.CurrentUser.Location).FirstOrDefault();
                     var productVendorInformation = productVendorsInformation.VendorInformation.FirstOrDefault(p => p.ProductVendor.IsManufacturer);
+                    if (productVendorInformation == null)
+                    {
+                        return;
+                    }
                     var hidePrice = _parameterManager.GetHierarchicalProductDisplayStatusParameter(product.Id, productVendorInformation.Vendor.Id, ParameterType.DisplayPercentDiscount);
                     // The manufacturer's first price entry is shown, and only when the display
                     // status is ShowItem and at least one price exists.
