@@ -64,6 +64,11 @@ namespace ObmeMex.Tests
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 			Assert.Equal((long)monthly, _program.Scalar("SELECT group_concat(o.FieldOptionId) FROM PublicUserFieldOption o JOIN PublicUserField f ON f.Id = o.PublicUserFieldId WHERE f.PublicUserId = @u AND f.FieldId = @f", "@u", user, "@f", news) is string ids ? long.Parse(ids) : 0L);
 			Assert.Matches("<input id=\"[^\"]*sub_" + news + "_" + monthly + "\" type=\"checkbox\" name=\"[^\"]*\" checked=\"checked\" value=\"" + monthly + "\"", browser.Body("/ua7-subs"));
+
+			// The e-mail alone changes when both password boxes stay empty.
+			page = browser.Body("/ua7-profile");
+			browser.PostBack("/ua7-profile", page, "btnChangeLogin", "txtEmail=una.berg@ua7.example");
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUser WHERE Id = @u AND Email = 'una.berg@ua7.example'", "@u", user));
 		}
 
 		[Fact]
@@ -107,6 +112,14 @@ namespace ObmeMex.Tests
 			Assert.Contains("Delete my opt-in subscriptions", body);
 			Assert.DoesNotContain("Delete my newsletter subscriptions", body);
 			Assert.Matches("<input type=\"hidden\" id=\"[^\"]*\" name=\"[^\"]*hdnDeleteOptIn\" value=\"77\"", body);
+
+			// Placed straight in a pane, outside a tab container, both start with tab container 0.
+			int plain = _program.AddPage(_siteId, "Account plain", "/ua7-account-plain");
+			maintenance = _program.AddModule(plain, "User/UserMaintenance", "ContentPane", null, "User/UserMaintenance", sorted: true);
+			_program.AddModule(plain, "User/DeleteSubscription", "ContentPane", null, "User/DeleteSubscription", sorted: true);
+			body = new Browser(_program, Host).Body("/ua7-account-plain");
+			Assert.Matches("new VP.UserMaintenance\\('" + maintenance + "', '[^']*divUserMaintenance', '0'\\)", body);
+			Assert.Contains("new VP.DeleteSubscription('0');", body);
 		}
 
 		[Fact]
