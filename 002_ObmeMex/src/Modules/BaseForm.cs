@@ -1374,7 +1374,7 @@ namespace ObmeMex.Modules
                     {
                         // Backslashes are doubled so the pattern survives as a JS string literal.
                         _clientScripts.Append("isValid = VP.Forms.BaseForm.ValidateField(" + ((int)(field.FieldType)).ToString() + ",'" + targetControlId + "','" + listId
-                                    + "'," + isRequired + ",'" + HttpUtility.JavaScriptStringEncode(formField.RequiredErrorMessage) + "'," + isRegularExpression + ",'" + formField.RegularExpression.Replace(@"\", @"\\") + "','" + formField.RegularExpressionMessage + "','" + pageId + "') && isValid;");
+                                    + "'," + isRequired + ",'" + HttpUtility.JavaScriptStringEncode(formField.RequiredErrorMessage) + "'," + isRegularExpression + ",'" + formField.RegularExpression.Replace(@"\", @"\\") + "','" + HttpUtility.JavaScriptStringEncode(formField.RegularExpressionMessage) + "','" + pageId + "') && isValid;");
                     }
                     else if (isRequired == "true")
                     {
@@ -1384,7 +1384,7 @@ namespace ObmeMex.Modules
                     else if (isRegularExpression == "true")
                     {
                         _clientScripts.Append("isValid = VP.Forms.BaseForm.ValidateField(" + ((int)(field.FieldType)).ToString() + ",'" + targetControlId + "','" + listId
-                                    + "',false,''," + isRegularExpression + ",'" + formField.RegularExpression.Replace(@"\", @"\\") + "','" + formField.RegularExpressionMessage + "','" + pageId + "') && isValid;");
+                                    + "',false,''," + isRegularExpression + ",'" + formField.RegularExpression.Replace(@"\", @"\\") + "','" + HttpUtility.JavaScriptStringEncode(formField.RegularExpressionMessage) + "','" + pageId + "') && isValid;");
                     }
 
                     if (field.FieldType == FieldType.TextBox
