@@ -717,7 +717,7 @@ namespace ObmeMex.Modules.LeadForm
                     }
                     
                     phContent.Controls.Add(new LiteralControl("</div>"));
-                    _clientScripts.Append("isValid = VP.Forms.LeadForm.ValidateSelectedProductList('" + listId + "','" + parentId + "','" + formField.RequiredErrorMessage + "') && isValid;");
+                    _clientScripts.Append("isValid = VP.Forms.LeadForm.ValidateSelectedProductList('" + listId + "','" + parentId + "','" + HttpUtility.JavaScriptStringEncode(formField.RequiredErrorMessage) + "') && isValid;");
                     _isSelectedProductsRendered = true;
                 }
             }
