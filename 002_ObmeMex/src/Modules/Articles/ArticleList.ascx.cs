@@ -1696,7 +1696,7 @@ namespace ObmeMex.Modules.Articles
 
                 // With existing reviews the link goes to the product's review section. With none
                 // it goes to the review-writing page.
-                var productDetailLink = articleRating.RatingCount > 0 ? UrlBuilder.GetProductDetailPageUrl(articleRating.ContentId, new StringDictionary()) + ".#reviewListModule" : UrlBuilder.GetReviewTypeListUrl(articleRating.ContentId, manufacturerId);
+                var productDetailLink = articleRating.RatingCount > 0 ? UrlBuilder.GetProductDetailPageUrl(articleRating.ContentId, new StringDictionary()) + "#reviewListModule" : UrlBuilder.GetReviewTypeListUrl(articleRating.ContentId, manufacturerId);
 
                 htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, productDetailLink);
                 htmlWriter.RenderBeginTag(HtmlTextWriterTag.A);
