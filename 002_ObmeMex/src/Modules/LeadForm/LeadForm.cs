@@ -2650,6 +2650,7 @@ namespace ObmeMex.Modules.LeadForm
                 if (product.Enabled)
                 {
                     rendered = false;
+                    manufacturerId = 0;
                     if (!_productService.IsAllActionsDisableProduct(product.Id))
                     {
                         ProductVendorCollection productVendors = _productService.GetProductVendorsByProductId(product.Id);
