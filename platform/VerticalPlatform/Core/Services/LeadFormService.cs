@@ -69,12 +69,12 @@ namespace VerticalPlatform.Core.Services
 					case null:
 						leadInformation.Fields.Add(new LeadFieldInformation { LeadField = new LeadField { FieldId = field.Id, FieldValue = value, Enabled = true } });
 						break;
-					case 2: userProfile.FirstName = value; break;
-					case 3: userProfile.LastName = value; break;
-					case 6: userProfile.City = value; break;
-					case 13: user.Email = loggedIn ? user.Email : value; break;
-					case 15: userProfile.PhoneNumber = value; break;
-					case 16: userProfile.Company = value; break;
+					case (int)PredefinedFormFieldId.FirstName: userProfile.FirstName = value; break;
+					case (int)PredefinedFormFieldId.LastName: userProfile.LastName = value; break;
+					case (int)PredefinedFormFieldId.City: userProfile.City = value; break;
+					case (int)PredefinedFormFieldId.Email: user.Email = loggedIn ? user.Email : value; break;
+					case (int)PredefinedFormFieldId.PhoneNumber: userProfile.PhoneNumber = value; break;
+					case (int)PredefinedFormFieldId.Company: userProfile.Company = value; break;
 				}
 			}
 
