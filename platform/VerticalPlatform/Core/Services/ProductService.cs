@@ -526,7 +526,7 @@ namespace VerticalPlatform.Core.Services
 			string key;
 			if (sortBySpecificationTypeId > 0)
 			{
-				key = "(SELECT SpecificationValue FROM Specification WHERE ContentType = 4 AND ContentId = p.Id AND SpecificationTypeId = @spec)" + direction;
+				key = "(SELECT SpecificationValue FROM Specification WHERE ContentType = @product AND ContentId = p.Id AND SpecificationTypeId = @spec)" + direction;
 			}
 			else if (sortBy == "Product")
 			{
@@ -545,8 +545,8 @@ namespace VerticalPlatform.Core.Services
 				key = "p.Rank DESC, p.SearchRank DESC";
 			}
 
-			object[] args = { "@cat", categoryId, "@vendor", vendorId, "@vendors", filterVendorIds ?? string.Empty, "@text", string.IsNullOrEmpty(searchText) ? null : searchText, "@spec", sortBySpecificationTypeId, "@count", endIndex - startIndex + 1, "@offset", startIndex - 1 };
-			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + from + " ORDER BY p.Rank IN (3, 4) DESC, " + key + ", p.Name, p.Id LIMIT @count OFFSET @offset", args);
+			object[] args = { "@cat", categoryId, "@vendor", vendorId, "@vendors", filterVendorIds ?? string.Empty, "@text", string.IsNullOrEmpty(searchText) ? null : searchText, "@spec", sortBySpecificationTypeId, "@product", ContentType.Product, "@featured", ProductRank.Featured, "@premium", ProductRank.Premium, "@count", endIndex - startIndex + 1, "@offset", startIndex - 1 };
+			ProductCollection products = Db.QueryInto<ProductCollection, Product>("SELECT p.* " + from + " ORDER BY p.Rank IN (@featured, @premium) DESC, " + key + ", p.Name, p.Id LIMIT @count OFFSET @offset", args);
 			products.TotalCount = Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + from, args));
 			return products;
 		}
@@ -578,17 +578,17 @@ namespace VerticalPlatform.Core.Services
 		/// <summary>Vendors of the category's products with rank None (they pay for no listing), by name; one page from the 1-based start.</summary>
 		public VendorCollection GetNonpayingVendors(int categoryId, int startRowIndex, int count)
 		{
-			VendorCollection vendors = Db.QueryInto<VendorCollection, Vendor>("SELECT * " + NonpayingVendorsSql + " ORDER BY Name, Id LIMIT @count OFFSET @offset", "@cat", categoryId, "@count", count, "@offset", Math.Max(startRowIndex - 1, 0));
+			VendorCollection vendors = Db.QueryInto<VendorCollection, Vendor>("SELECT * " + NonpayingVendorsSql + " ORDER BY Name, Id LIMIT @count OFFSET @offset", "@cat", categoryId, "@none", VendorRank.None, "@count", count, "@offset", Math.Max(startRowIndex - 1, 0));
 			vendors.TotalCount = GetNonePayingVendorCount(categoryId);
 			return vendors;
 		}
 
 		public int GetNonePayingVendorCount(int categoryId)
 		{
-			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + NonpayingVendorsSql, "@cat", categoryId));
+			return Convert.ToInt32(Db.Scalar("SELECT COUNT(*) " + NonpayingVendorsSql, "@cat", categoryId, "@none", VendorRank.None));
 		}
 
-		private const string NonpayingVendorsSql = "FROM Vendor WHERE Enabled = 1 AND Rank = 0 AND Id IN (SELECT pv.VendorId FROM ProductVendor pv JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId JOIN Product p ON p.Id = pv.ProductId WHERE l.CategoryId = @cat AND pv.Enabled = 1 AND p.Enabled = 1)";
+		private const string NonpayingVendorsSql = "FROM Vendor WHERE Enabled = 1 AND Rank = @none AND Id IN (SELECT pv.VendorId FROM ProductVendor pv JOIN ProductCategoryLink l ON l.ProductId = pv.ProductId JOIN Product p ON p.Id = pv.ProductId WHERE l.CategoryId = @cat AND pv.Enabled = 1 AND p.Enabled = 1)";
 
 		/// <summary>The vendors of the category's products with their contacts, by name ("Name") or by rank then name (any other key).</summary>
 		public VendorInformationCollection GetVendorInformationByCategoryId(int categoryId, string sortBy)

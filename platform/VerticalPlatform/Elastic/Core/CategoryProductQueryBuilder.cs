@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services.Request;
 
 namespace VerticalPlatform.Elastic.Core
@@ -121,7 +122,7 @@ namespace VerticalPlatform.Elastic.Core
 
 			if (featured)
 			{
-				filters.Add(TermFilter("terms", "rank", new JArray(3, 4)));
+				filters.Add(TermFilter("terms", "rank", new JArray(ProductRank.Featured, ProductRank.Premium)));
 			}
 
 			JObject text = string.IsNullOrWhiteSpace(criteria.SearchText)
