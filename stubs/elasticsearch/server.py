@@ -33,7 +33,7 @@ def article_documents(db, code):
     for a in rows(db, "SELECT a.* FROM Article a JOIN Site s ON s.Id = a.SiteId WHERE lower(s.Code) = lower(?) AND a.Enabled = 1", code):
         doc = {"contentId": a["Id"], "siteId": a["SiteId"], "typeId": a["TypeId"], "title": a["Title"], "datePublished": a["DatePublished"],
                "authors": [r[0] for r in rows(db, "SELECT AuthorId FROM ArticleAuthor WHERE ArticleId = ?", a["Id"])]}
-        for field, content_type in (("categories", 3), ("products", PRODUCT), ("vendors", 5), ("articles", ARTICLE), ("searchOptions", 407)):
+        for field, content_type in (("categories", CATEGORY), ("products", PRODUCT), ("vendors", VENDOR), ("articles", ARTICLE), ("searchOptions", 407)):
             doc[field] = [r[0] for r in rows(db, "SELECT AssociatedContentId FROM ContentToContent WHERE ContentType = ? AND ContentId = ? "
                                                  "AND AssociatedContentType = ?", ARTICLE, a["Id"], content_type)]
         docs.append(doc)
