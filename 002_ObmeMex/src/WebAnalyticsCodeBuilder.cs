@@ -636,7 +636,7 @@ namespace ObmeMex
                         productAnalytics.Replace(FeaturedItemTag, featuredItemFormatted);
                         // Lead origin is the numeric value of the stored origin. It is "0" when
                         // the product has no entry.
-                        string leadOrigin = ((int)0).ToString(CultureInfo.InvariantCulture);
+                        string leadOrigin = 0.ToString(CultureInfo.InvariantCulture);
                         if (webAnalytics.LeadOrigins.ContainsKey(activeProduct.Id))
                         {
                             leadOrigin = ((int)webAnalytics.LeadOrigins[activeProduct.Id]).ToString(CultureInfo.InvariantCulture);
