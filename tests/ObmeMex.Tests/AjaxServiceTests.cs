@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 12: the script service AjaxService, called as the site's scripts call it (JSON POSTs to /WebServices/AjaxService.asmx/{method}).</summary>
+	/// <summary>The script service AjaxService, called as the site's scripts call it (JSON POSTs to /WebServices/AjaxService.asmx/{method}).</summary>
 	[Collection("program")]
 	public class AjaxServiceTests
 	{

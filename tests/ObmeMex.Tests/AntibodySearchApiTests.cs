@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 3: the antibody-search API over HTTP, searching through the Elasticsearch stand-in.</summary>
+	/// <summary>The antibody-search API over HTTP, searching through the Elasticsearch stand-in.</summary>
 	[Collection("program")]
 	public class AntibodySearchApiTests
 	{

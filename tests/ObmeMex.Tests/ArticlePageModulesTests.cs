@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 11: article, citation, tag search, page and advertisement modules.</summary>
+	/// <summary>Article, citation, tag search, page and advertisement modules.</summary>
 	[Collection("program")]
 	public class ArticlePageModulesTests
 	{

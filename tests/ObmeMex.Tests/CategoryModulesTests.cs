@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 8: the category detail (with its breadcrumb), related categories and quick links modules.</summary>
+	/// <summary>The category detail (with its breadcrumb), related categories and quick links modules.</summary>
 	[Collection("program")]
 	public class CategoryModulesTests
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 8: the live guided browse and its index, the fixed and the prebuilt guided browses and their indexes.</summary>
+	/// <summary>The live guided browse and its index, the fixed and the prebuilt guided browses and their indexes.</summary>
 	[Collection("program")]
 	public class GuidedBrowseTests
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 7: the stored lead form of an action, its validation, the stored lead and the thank-you page.</summary>
+	/// <summary>The stored lead form of an action, its validation, the stored lead and the thank-you page.</summary>
 	[Collection("program")]
 	public class LeadFormTests
 	{

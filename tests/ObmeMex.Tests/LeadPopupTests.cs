@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 12: the lead form popup's script service (LeadPopup.asmx), called as the popup's script calls it.</summary>
+	/// <summary>The lead form popup's script service (LeadPopup.asmx), called as the popup's script calls it.</summary>
 	[Collection("program")]
 	public class LeadPopupTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 8: the product matrix (vertical and horizontal), the category element grid and the vendor grid.</summary>
+	/// <summary>The product matrix (vertical and horizontal), the category element grid and the vendor grid.</summary>
 	[Collection("program")]
 	public class MatrixTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 2: the CMS page pipeline (rewriter, Default.aspx, template, containers, modules, errors).</summary>
+	/// <summary>The CMS page pipeline (rewriter, Default.aspx, template, containers, modules, errors).</summary>
 	[Collection("program")]
 	public class PagePipelineTests
 	{

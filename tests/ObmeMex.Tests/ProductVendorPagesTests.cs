@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 10: vendor profile, product detail, related products, reviews and secondary leads.</summary>
+	/// <summary>Vendor profile, product detail, related products, reviews and secondary leads.</summary>
 	[Collection("program")]
 	public class ProductVendorPagesTests
 	{

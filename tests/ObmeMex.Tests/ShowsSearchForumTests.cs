@@ -9,7 +9,7 @@ using static ObmeMex.Tests.ProgramFixture;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 9: site search, category directory, exhibitions, feedback and forum modules.</summary>
+	/// <summary>Site search, category directory, exhibitions, feedback and forum modules.</summary>
 	[Collection("program")]
 	public class ShowsSearchForumTests
 	{

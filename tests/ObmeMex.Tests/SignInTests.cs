@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 7: registration, sign-in and the forgotten password through LoginRegister.</summary>
+	/// <summary>Registration, sign-in and the forgotten password through LoginRegister.</summary>
 	[Collection("program")]
 	public class SignInTests
 	{

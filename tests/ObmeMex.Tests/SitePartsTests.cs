@@ -7,7 +7,7 @@ using static ObmeMex.Tests.ProgramFixture;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 4: handlers, site pages, header modules, breadcrumbs and shared controls.</summary>
+	/// <summary>Handlers, site pages, header modules, breadcrumbs and shared controls.</summary>
 	[Collection("program")]
 	public class SitePartsTests
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 7: the signed-in user's profile, subscriptions and account tabs; the campaign archive and the unsubscribe page.</summary>
+	/// <summary>The signed-in user's profile, subscriptions and account tabs; the campaign archive and the unsubscribe page.</summary>
 	[Collection("program")]
 	public class UserAccountTests
 	{

@@ -11,7 +11,7 @@ using static ObmeMex.Tests.ProgramFixture;
 
 namespace ObmeMex.Tests
 {
-	/// <summary>Issue 12: the web services (SOAP: VpFileService, CacheService).</summary>
+	/// <summary>The web services (SOAP: VpFileService, CacheService).</summary>
 	[Collection("program")]
 	public class WebServicesTests
 	{
