@@ -13,7 +13,7 @@ namespace ObmeMex.Tests
 	[Collection("program")]
 	public class AjaxServiceTests
 	{
-		private const string Host = "ajax12.local";
+		private const string Host = "ajax.local";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 		private readonly int _home;

@@ -13,7 +13,7 @@ namespace ObmeMex.Tests
 	[Collection("program")]
 	public class LeadPopupTests
 	{
-		private const string Host = "popup12.local";
+		private const string Host = "popup.local";
 		private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false });
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;

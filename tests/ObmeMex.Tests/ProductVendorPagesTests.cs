@@ -11,7 +11,7 @@ namespace ObmeMex.Tests
 	[Collection("program")]
 	public class ProductVendorPagesTests
 	{
-		private const string Host = "products10.local";
+		private const string Host = "products.local";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 		private static int[] _registration;

@@ -13,7 +13,7 @@ namespace ObmeMex.Tests
 	[Collection("program")]
 	public class ShowsSearchForumTests
 	{
-		private const string Host = "shows9.local";
+		private const string Host = "shows.local";
 		private readonly ProgramFixture _program;
 		private readonly int _siteId;
 		private static int[] _registrationForm;
