@@ -21,7 +21,7 @@ namespace ObmeMex.Tests
 		public AjaxServiceTests(ProgramFixture program)
 		{
 			_program = program;
-			if (_program.NewSite(Host, "aj12", out _siteId))
+			if (_program.NewSite(Host, "ajar", out _siteId))
 			{
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Ajax Home"), "@s", _siteId);
 			}
@@ -64,75 +64,75 @@ namespace ObmeMex.Tests
 			int email = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 13)");
 			int password = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 18)");
 			int firstName = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 2)");
-			int page = _program.AddPage(_siteId, "Aj12SignIn", "/aj12-signin", "Signed in?");
+			int page = _program.AddPage(_siteId, "AjarSignIn", "/ajar-signin", "Signed in?");
 			_program.AddModule(page, "~/Modules/Header/Login.ascx", "HeaderPane");
-			_program.AddPage(_siteId, "UserProfile", "/aj12-profile", "Profile");
-			SiteParameter(ParameterType.ContentZonePrivacyPolicy, "/aj12-privacy");
+			_program.AddPage(_siteId, "UserProfile", "/ajar-profile", "Profile");
+			SiteParameter(ParameterType.ContentZonePrivacyPolicy, "/ajar-privacy");
 
 			string popup = (string)Call("GetLoginHtml");
 			Assert.Contains("id='txtPassword' type='password'", popup);
-			Assert.Contains("href='/aj12-privacy'", popup);
+			Assert.Contains("href='/ajar-privacy'", popup);
 
-			JToken registered = Call("RegisterPublicUser", "args", _siteId + ";" + email + ":ann@aj12.example;" + password + ":Secret-12;" + firstName + ":Ann");
+			JToken registered = Call("RegisterPublicUser", "args", _siteId + ";" + email + ":ann@ajar.example;" + password + ":Secret-Ajar;" + firstName + ":Ann");
 			Assert.False(string.IsNullOrEmpty((string)registered["CookieValue"]));
-			Assert.Contains("Secret-12", SignInTests.Mail("ann@aj12.example"));
-			Assert.True((bool)Call("IsUserExist", "email", "ANN@aj12.example", "siteId", _siteId));
-			Assert.False((bool)Call("IsUserExist", "email", "bob@aj12.example", "siteId", _siteId));
-			Assert.Null((string)Call("RegisterPublicUser", "args", _siteId + ";" + email + ":ann@aj12.example;" + password + ":Other-1")["CookieValue"]);
+			Assert.Contains("Secret-Ajar", SignInTests.Mail("ann@ajar.example"));
+			Assert.True((bool)Call("IsUserExist", "email", "ANN@ajar.example", "siteId", _siteId));
+			Assert.False((bool)Call("IsUserExist", "email", "bob@ajar.example", "siteId", _siteId));
+			Assert.Null((string)Call("RegisterPublicUser", "args", _siteId + ";" + email + ":ann@ajar.example;" + password + ":Other-1")["CookieValue"]);
 
 			// A wrong password is refused; the right one gives the sign-in cookie the pages read.
-			Assert.Equal("Locked:False;", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Wrong-1", "siteId", _siteId)["CookieValue"]);
-			string cookie = (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Secret-12", "siteId", _siteId)["CookieValue"];
+			Assert.Equal("Locked:False;", (string)Call("Authenticate", "email", "ann@ajar.example", "password", "Wrong-1", "siteId", _siteId)["CookieValue"]);
+			string cookie = (string)Call("Authenticate", "email", "ann@ajar.example", "password", "Secret-Ajar", "siteId", _siteId)["CookieValue"];
 			var browser = new Browser(_program, Host);
-			Assert.DoesNotContain(">Sign Out</a>", browser.Body("/aj12-signin"));
+			Assert.DoesNotContain(">Sign Out</a>", browser.Body("/ajar-signin"));
 			browser.Cookies.Add(new Cookie(".VPAUTH", cookie, "/", "127.0.0.1"));
-			Assert.Contains(">Sign Out</a>", browser.Body("/aj12-signin"));
+			Assert.Contains(">Sign Out</a>", browser.Body("/ajar-signin"));
 
 			// The reset link's key is stored and mailed.
-			Assert.Equal("Your password reset details sent to ann@aj12.example.", (string)Call("ResetPassword", "email", "ann@aj12.example", "siteId", _siteId, "siteHomeUrl", "http://" + Host + "/", "passwordResetUrl", "http://" + Host + "/reset"));
-			string key = (string)_program.Scalar("SELECT PasswordResetKey FROM PublicUserLogin WHERE Email = 'ann@aj12.example'");
-			Assert.Contains("http://" + Host + "/reset?pwrk=" + key, SignInTests.Mail("ann@aj12.example"));
-			Assert.Equal("No account found with that email.", (string)Call("ResetPassword", "email", "bob@aj12.example", "siteId", _siteId, "siteHomeUrl", "/", "passwordResetUrl", "/reset"));
+			Assert.Equal("Your password reset details sent to ann@ajar.example.", (string)Call("ResetPassword", "email", "ann@ajar.example", "siteId", _siteId, "siteHomeUrl", "http://" + Host + "/", "passwordResetUrl", "http://" + Host + "/reset"));
+			string key = (string)_program.Scalar("SELECT PasswordResetKey FROM PublicUserLogin WHERE Email = 'ann@ajar.example'");
+			Assert.Contains("http://" + Host + "/reset?pwrk=" + key, SignInTests.Mail("ann@ajar.example"));
+			Assert.Equal("No account found with that email.", (string)Call("ResetPassword", "email", "bob@ajar.example", "siteId", _siteId, "siteHomeUrl", "/", "passwordResetUrl", "/reset"));
 
 			// Too many wrong passwords lock the login, with the site's message; then the right one is refused too.
 			SiteParameter(ParameterType.AdminFailedLoginAttemptsAllowed, "2");
 			SiteParameter(ParameterType.SiteLoginLockedMessage, "Call us.");
-			Assert.Equal("Locked:False;", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Wrong-2", "siteId", _siteId)["CookieValue"]);
-			Assert.Equal("Locked:True;Call us.", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Wrong-3", "siteId", _siteId)["CookieValue"]);
-			Assert.Equal("Locked:True;Call us.", (string)Call("Authenticate", "email", "ann@aj12.example", "password", "Secret-12", "siteId", _siteId)["CookieValue"]);
+			Assert.Equal("Locked:False;", (string)Call("Authenticate", "email", "ann@ajar.example", "password", "Wrong-2", "siteId", _siteId)["CookieValue"]);
+			Assert.Equal("Locked:True;Call us.", (string)Call("Authenticate", "email", "ann@ajar.example", "password", "Wrong-3", "siteId", _siteId)["CookieValue"]);
+			Assert.Equal("Locked:True;Call us.", (string)Call("Authenticate", "email", "ann@ajar.example", "password", "Secret-Ajar", "siteId", _siteId)["CookieValue"]);
 		}
 
 		[Fact]
 		public void ContentPickerFindsTheSitesProductsVendorsAndCategories()
 		{
-			_program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Aj12pick <b>Anti</b>-CD3', 'C-1')", "@s", _siteId);
+			_program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Ajarpick <b>Anti</b>-CD3', 'C-1')", "@s", _siteId);
 			_program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Other thing')", "@s", _siteId);
-			_program.Sql("INSERT INTO Vendor (SiteId, Name, InternalName) VALUES (@s, 'Aj12pick Labs', 'Boston')", "@s", _siteId);
-			_program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12pick Antibodies')", "@s", _siteId);
+			_program.Sql("INSERT INTO Vendor (SiteId, Name, InternalName) VALUES (@s, 'Ajarpick Labs', 'Boston')", "@s", _siteId);
+			_program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Ajarpick Antibodies')", "@s", _siteId);
 
-			Func<ContentType, string[]> find = type => Call("GetContentResult", "siteId", _siteId, "contentTypeId", (int)type, "searchText", "aj12pick")["Items"].Select(i => (string)i["Name"]).ToArray();
-			Assert.Equal(new[] { "Aj12pick Anti-CD3 (C-1)" }, find(ContentType.Product));
-			Assert.Equal(new[] { "Aj12pick Labs (Boston)" }, find(ContentType.Vendor));
-			Assert.Equal(new[] { "Aj12pick Antibodies" }, find(ContentType.ProductCategory));
+			Func<ContentType, string[]> find = type => Call("GetContentResult", "siteId", _siteId, "contentTypeId", (int)type, "searchText", "ajarpick")["Items"].Select(i => (string)i["Name"]).ToArray();
+			Assert.Equal(new[] { "Ajarpick Anti-CD3 (C-1)" }, find(ContentType.Product));
+			Assert.Equal(new[] { "Ajarpick Labs (Boston)" }, find(ContentType.Vendor));
+			Assert.Equal(new[] { "Ajarpick Antibodies" }, find(ContentType.ProductCategory));
 		}
 
 		[Fact]
 		public void CountryChooserAndFixedUrlPasswordGate()
 		{
-			int canada = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Aj12 Canada', 'XA')");
-			_program.Sql("INSERT INTO Country (Name, IsoCode, Enabled) VALUES ('Aj12 Hidden', 'XB', 0)");
+			int canada = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Ajar Canada', 'XA')");
+			_program.Sql("INSERT INTO Country (Name, IsoCode, Enabled) VALUES ('Ajar Hidden', 'XB', 0)");
 			string popup = (string)Call("GetChangeCountryPopup", "countryId", canada, "siteId", _siteId);
-			Assert.Contains("Your current country is Aj12 Canada", popup);
-			Assert.Matches("<option selected=\"true\" value=\"" + canada + "\">\\s*Aj12 Canada\\s*</option>", popup);
-			Assert.DoesNotContain("Aj12 Hidden", popup);
+			Assert.Contains("Your current country is Ajar Canada", popup);
+			Assert.Matches("<option selected=\"true\" value=\"" + canada + "\">\\s*Ajar Canada\\s*</option>", popup);
+			Assert.DoesNotContain("Ajar Hidden", popup);
 			Assert.Contains("Register for " + Host, popup);
 
-			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/aj12-locked', 1, @p)", "@s", _siteId, "@p", _home);
-			_program.Sql("INSERT INTO FixedUrlSetting (FixedUrlId, FixedUrlSettingKey, FixedUrlSettingValue) VALUES (@f, 'Password', 'open-12')", "@f", fixedUrl);
+			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/ajar-locked', 1, @p)", "@s", _siteId, "@p", _home);
+			_program.Sql("INSERT INTO FixedUrlSetting (FixedUrlId, FixedUrlSettingKey, FixedUrlSettingValue) VALUES (@f, 'Password', 'open-ajar')", "@f", fixedUrl);
 			Assert.Equal(string.Empty, (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "wrong", "siteId", _siteId));
-			string ticket = (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-12", "siteId", _siteId);
-			Assert.False(string.IsNullOrEmpty(ticket) || ticket.Contains("open-12"), ticket);
-			Assert.Equal(string.Empty, (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-12", "siteId", _siteId + 1000));
+			string ticket = (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-ajar", "siteId", _siteId);
+			Assert.False(string.IsNullOrEmpty(ticket) || ticket.Contains("open-ajar"), ticket);
+			Assert.Equal(string.Empty, (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-ajar", "siteId", _siteId + 1000));
 		}
 
 		/// <summary>Registers a user through the service (e-mail and password fields); returns the sign-in cookie's value.</summary>
@@ -140,7 +140,7 @@ namespace ObmeMex.Tests
 		{
 			int emailField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 13)");
 			int passwordField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 18)");
-			return (string)Call("RegisterPublicUser", "args", _siteId + ";" + emailField + ":" + email + ";" + passwordField + ":Pass-12")["CookieValue"];
+			return (string)Call("RegisterPublicUser", "args", _siteId + ";" + emailField + ":" + email + ";" + passwordField + ":Pass-Ajar")["CookieValue"];
 		}
 
 		[Fact]
@@ -149,8 +149,8 @@ namespace ObmeMex.Tests
 			Assert.Contains("Are you sure you want to unsubscribe from all email subscriptions?", (string)Call("GetConfirmUnsubscribeHtml"));
 			Assert.Contains("value=\"The emails are spam and should be reported\"", (string)Call("GetUnsubscribeReasonHtml"));
 
-			string signIn = SignedIn("sub@aj12.example");
-			long user = (long)_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'sub@aj12.example'");
+			string signIn = SignedIn("sub@ajar.example");
+			long user = (long)_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'sub@ajar.example'");
 			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (6, 'News')"), offers = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (6, 'Offers')");
 			foreach (int field in new[] { news, offers })
 				_program.Sql("INSERT INTO PublicUserField (PublicUserId, FieldId, FieldValue) VALUES (@u, @f, 'True')", "@u", user, "@f", field);
@@ -169,50 +169,50 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void EmailToFriendsLandsInThePickupFolder()
 		{
-			int article = _program.Sql("INSERT INTO Article (SiteId, Title) VALUES (@s, 'Aj12 Staining Guide')", "@s", _siteId);
-			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Aj12 Anti-Friend')", "@s", _siteId);
+			int article = _program.Sql("INSERT INTO Article (SiteId, Title) VALUES (@s, 'Ajar Staining Guide')", "@s", _siteId);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Ajar Anti-Friend')", "@s", _siteId);
 
-			Call("SendEmailToFriend", "fromEmail", "me@aj12.example", "toEmails", "f1@aj12.example", "message", "Look <here>\nline two", "name", "Meg",
+			Call("SendEmailToFriend", "fromEmail", "me@ajar.example", "toEmails", "f1@ajar.example", "message", "Look <here>\nline two", "name", "Meg",
 				"articleId", article.ToString(), "commentId", "0", "siteId", _siteId.ToString(), "url", "http://" + Host + "/guide");
-			string mail = SignInTests.Mail("f1@aj12.example");
-			Assert.Contains("Subject: Meg sent you Aj12 Staining Guide", mail);
+			string mail = SignInTests.Mail("f1@ajar.example");
+			Assert.Contains("Subject: Meg sent you Ajar Staining Guide", mail);
 			Assert.Contains("Look &lt;here&gt;<br />line two", mail);
 			Assert.Contains("<p>Meg thought you would find this interesting.</p>", mail);
-			Assert.Contains("<a href=\"http://" + Host + "/guide\">Aj12 Staining Guide</a>", mail);
+			Assert.Contains("<a href=\"http://" + Host + "/guide\">Ajar Staining Guide</a>", mail);
 
-			Call("SendProductToFriendViaEmail", "fromEmail", "me@aj12.example", "toEmails", "f2@aj12.example, f3@aj12.example", "message", "Try it", "name", "Meg",
+			Call("SendProductToFriendViaEmail", "fromEmail", "me@ajar.example", "toEmails", "f2@ajar.example, f3@ajar.example", "message", "Try it", "name", "Meg",
 				"productId", product.ToString(), "siteId", _siteId.ToString(), "url", "http://" + Host + "/p");
-			Assert.Contains("Subject: Meg sent you Aj12 Anti-Friend", SignInTests.Mail("f2@aj12.example, f3@aj12.example"));
+			Assert.Contains("Subject: Meg sent you Ajar Anti-Friend", SignInTests.Mail("f2@ajar.example, f3@ajar.example"));
 
-			Call("SendContentToFriendViaEmail", "fromEmail", "me@aj12.example", "toEmails", "f4@aj12.example", "message", "Hi", "name", "Meg",
+			Call("SendContentToFriendViaEmail", "fromEmail", "me@ajar.example", "toEmails", "f4@ajar.example", "message", "Hi", "name", "Meg",
 				"contentId", article.ToString(), "contentType", ((int)ContentType.Article).ToString(), "siteId", _siteId.ToString(), "url", "http://" + Host + "/guide");
-			Assert.Contains("Subject: Meg sent you Aj12 Staining Guide", SignInTests.Mail("f4@aj12.example"));
+			Assert.Contains("Subject: Meg sent you Ajar Staining Guide", SignInTests.Mail("f4@ajar.example"));
 		}
 
 		[Fact]
 		public void ForumPostReportedAsAbuseIsMailedWithItsLinks()
 		{
-			_program.AddPage(_siteId, "ForumThreadPostDetail", "/aj12-post", "Post");
-			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title) VALUES (@s, 'Aj12 Topic')", "@s", _siteId);
-			int thread = _program.Sql("INSERT INTO ForumThread (TopicId, Title) VALUES (@t, 'Aj12 Thread')", "@t", topic);
-			int post = _program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, Subject, Post) VALUES (@t, 's', 'Buy cheap aj12 pills')", "@t", thread);
+			_program.AddPage(_siteId, "ForumThreadPostDetail", "/ajar-post", "Post");
+			int topic = _program.Sql("INSERT INTO ForumTopic (SiteId, Title) VALUES (@s, 'Ajar Topic')", "@s", _siteId);
+			int thread = _program.Sql("INSERT INTO ForumThread (TopicId, Title) VALUES (@t, 'Ajar Thread')", "@t", topic);
+			int post = _program.Sql("INSERT INTO ForumThreadPost (ForumThreadId, Subject, Post) VALUES (@t, 's', 'Buy cheap ajar pills')", "@t", thread);
 
 			Call("ReportAbuseOrSpam", "postRef", topic + "_" + thread + "_" + post);
 			string mail = SignInTests.Mail("forum-abuse@" + Host + ".com").Replace("=\r\n", "").Replace("=\n", "").Replace("=3D", "=");
 			Assert.Contains("Subject: Forum Thread Post Abuse", mail);
-			Assert.Contains("<b>Topic Title: </b>Aj12 Topic<br><b>Thread Title : </b>Aj12 Thread<br><b>Post : </b> <br>Buy cheap aj12 pills", mail);
-			Assert.Contains("href=\"http://" + Host + "/aj12-post?fthid=" + thread + "&ftpid=" + post + "\"", mail);
+			Assert.Contains("<b>Topic Title: </b>Ajar Topic<br><b>Thread Title : </b>Ajar Thread<br><b>Post : </b> <br>Buy cheap ajar pills", mail);
+			Assert.Contains("href=\"http://" + Host + "/ajar-post?fthid=" + thread + "&ftpid=" + post + "\"", mail);
 		}
 
 		[Fact]
 		public void GuidedBrowseAndProgressiveFilterOffersTheOptionsThatStillFindProducts()
 		{
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Aj12 Filters', 1)", "@s", _siteId);
-			int hostGroup = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Aj12 Host')"), appGroup = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Aj12 Application')");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Ajar Filters', 1)", "@s", _siteId);
+			int hostGroup = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Ajar Host')"), appGroup = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Ajar Application')");
 			int mouse = Option(hostGroup, "Mouse"), rabbit = Option(hostGroup, "Rabbit"), goat = Option(hostGroup, "Goat"), wb = Option(appGroup, "WB"), ihc = Option(appGroup, "IHC");
 			int hostCsg = _program.Sql("INSERT INTO CategorySearchGroup (CategoryId, SearchGroupId, SearchSortOrder) VALUES (@c, @g, 1)", "@c", category, "@g", hostGroup);
 			int appCsg = _program.Sql("INSERT INTO CategorySearchGroup (CategoryId, SearchGroupId, SearchSortOrder, IncludeAllOptions) VALUES (@c, @g, 2, 0)", "@c", category, "@g", appGroup);
-			int acme = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Acme')", "@s", _siteId), beta = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Beta')", "@s", _siteId);
+			int acme = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Ajar Acme')", "@s", _siteId), beta = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Ajar Beta')", "@s", _siteId);
 			Product(category, acme, mouse, wb);
 			Product(category, acme, mouse, ihc);
 			Product(category, beta, rabbit, wb);
@@ -227,7 +227,7 @@ namespace ObmeMex.Tests
 			foreach (int[] link in new[] { new[] { wb, mouse }, new[] { wb, rabbit }, new[] { ihc, mouse } })
 				_program.Sql("INSERT INTO SearchOptionParent (SearchOptionId, ParentSearchOptionId) VALUES (@o, @p)", "@o", link[0], "@p", link[1]);
 			_program.Sql("INSERT INTO CategorySearchGroupSearchOption (CategorySearchGroupId, SearchOptionId) VALUES (@c, @o)", "@c", appCsg, "@o", wb);
-			Assert.Matches("Any Aj12 Application.*oid_" + wb, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", mouse.ToString()));
+			Assert.Matches("Any Ajar Application.*oid_" + wb, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", mouse.ToString()));
 			Assert.DoesNotContain("oid_" + ihc, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", mouse.ToString()));
 			Assert.Equal(string.Empty, (string)Call("GetDependentGroupOptions", "categorySearchGroupId", appCsg, "parentOptionIds", goat.ToString()));
 
@@ -243,12 +243,12 @@ namespace ObmeMex.Tests
 
 		private int Option(int group, string name)
 		{
-			return _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder) VALUES (@g, @n, 1)", "@g", group, "@n", "Aj12 " + name);
+			return _program.Sql("INSERT INTO SearchOption (SearchGroupId, Name, SortOrder) VALUES (@g, @n, 1)", "@g", group, "@n", "Ajar " + name);
 		}
 
 		private void Product(int category, int vendor, params int[] options)
 		{
-			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Aj12 filtered')", "@s", _siteId);
+			int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, 'Ajar filtered')", "@s", _siteId);
 			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
 			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", product, "@v", vendor);
 			foreach (int option in options)
@@ -258,21 +258,21 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void HeaderSearchSuggestsTheSitesCategoriesProductsAndArticles()
 		{
-			_program.AddPage(_siteId, "SearchResults", "/aj12-search", "Search");
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12auto Category')", "@s", _siteId);
-			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/aj12auto-category', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
+			_program.AddPage(_siteId, "SearchResults", "/ajar-search", "Search");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Ajarauto Category')", "@s", _siteId);
+			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/ajarauto-category', @t, @c)", "@s", _siteId, "@t", (int)ContentType.Category, "@c", category);
 			for (int i = 1; i <= 3; i++)
 			{
-				int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", "Aj12auto Antibody " + i);
-				_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @p)", "@s", _siteId, "@u", "/aj12auto-" + i, "@t", (int)ContentType.Product, "@p", product);
+				int product = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", "Ajarauto Antibody " + i);
+				_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @p)", "@s", _siteId, "@u", "/ajarauto-" + i, "@t", (int)ContentType.Product, "@p", product);
 			}
 
 			// The answer is the task the method returns (the HTML its result).
-			string html = (string)Call("GetSearchHeaderAutoCompletedResultsAsync", "siteId", _siteId, "searchText", "aj12auto", "size", 2, "maxLength", 15)["Result"];
+			string html = (string)Call("GetSearchHeaderAutoCompletedResultsAsync", "siteId", _siteId, "searchText", "ajarauto", "size", 2, "maxLength", 15)["Result"];
 			Assert.Contains("<li class=\"autoCompleteListItem\">Categories<ul class=\"autoCompleteSubList\">", html.Replace("\n", "").Replace("\t", "").Replace("\r", ""));
-			Assert.Contains("<a href=\"/aj12auto-category\">Aj12auto Catego...</a>", html);
-			Assert.Contains("<a href=\"/aj12-search?search=aj12auto&amp;srptab=Product\"> (see more)</a>", html);
-			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(html, "href=\"/aj12auto-\\d\">Aj12auto Antibo...</a>").Count);
+			Assert.Contains("<a href=\"/ajarauto-category\">Ajarauto Catego...</a>", html);
+			Assert.Contains("<a href=\"/ajar-search?search=ajarauto&amp;srptab=Product\"> (see more)</a>", html);
+			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(html, "href=\"/ajarauto-\\d\">Ajarauto Antibo...</a>").Count);
 			Assert.Contains("Articles", html);
 			Assert.Contains("No Results Found", html);
 		}
@@ -280,42 +280,42 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void MyShowSpecialsListAndMailTheChosenSpecials()
 		{
-			int exhibition = _program.Sql("INSERT INTO Exhibition (SiteId, Name, StartDate, EndDate) VALUES (@s, 'Aj12 Expo', '2026-01-01', '2026-01-03')", "@s", _siteId);
+			int exhibition = _program.Sql("INSERT INTO Exhibition (SiteId, Name, StartDate, EndDate) VALUES (@s, 'Ajar Expo', '2026-01-01', '2026-01-03')", "@s", _siteId);
 			int hall = _program.Sql("INSERT INTO ExhibitionCategory (ExhibitionId, Name) VALUES (@e, 'Hall')", "@e", exhibition);
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Show Vendor')", "@s", _siteId);
-			int exhibitor = _program.Sql("INSERT INTO ExhibitionVendor (VendorId, ExhibitionCategoryId, Booth) VALUES (@v, @h, 'B12')", "@v", vendor, "@h", hall);
-			int first = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, 'Aj12 Half price', 'All week')", "@x", exhibitor);
-			int second = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, 'Aj12 Free mug', 'While stocks last')", "@x", exhibitor);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Ajar Show Vendor')", "@s", _siteId);
+			int exhibitor = _program.Sql("INSERT INTO ExhibitionVendor (VendorId, ExhibitionCategoryId, Booth) VALUES (@v, @h, 'B-AJAR')", "@v", vendor, "@h", hall);
+			int first = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, 'Ajar Half price', 'All week')", "@x", exhibitor);
+			int second = _program.Sql("INSERT INTO ExhibitionVendorSpecial (ExhibitionVendorId, Title, Description) VALUES (@x, 'Ajar Free mug', 'While stocks last')", "@x", exhibitor);
 
 			string list = (string)Call("GetMySpecialsHtml", "specialsIdList", first + "|" + second, "exhibitionId", exhibition);
-			Assert.Contains("Booth #B12", list);
-			Assert.Contains(exhibition + "^B12^" + vendor + "^", list);
+			Assert.Contains("Booth #B-AJAR", list);
+			Assert.Contains(exhibition + "^B-AJAR^" + vendor + "^", list);
 			Assert.Contains("VP.ExhibitionShowSpecials.RemoveSpecial(" + second + ");", list);
-			Assert.True(list.IndexOf("Aj12 Half price") < list.IndexOf("Aj12 Free mug"), list);
+			Assert.True(list.IndexOf("Ajar Half price") < list.IndexOf("Ajar Free mug"), list);
 			string removed = (string)Call("GetMySpecialsHtml", "specialsIdList", second.ToString(), "exhibitionId", exhibition);
-			Assert.DoesNotContain("Aj12 Half price", removed);
+			Assert.DoesNotContain("Ajar Half price", removed);
 			Assert.Contains("You have not selected any show special.", (string)Call("GetMySpecialsHtml", "specialsIdList", "", "exhibitionId", exhibition));
 
-			Call("EmailVendorSpecialToFriend", "fromEmail", "me@aj12.example", "toEmails", "pal@aj12.example", "headerDiv", "<h1>My Aj12 specials</h1>", "subject", "Aj12 specials", "specialsIdList", first.ToString());
-			string mail = SignInTests.Mail("pal@aj12.example");
-			Assert.Contains("Subject: Aj12 specials", mail);
-			Assert.Contains("Aj12 Half price", mail);
+			Call("EmailVendorSpecialToFriend", "fromEmail", "me@ajar.example", "toEmails", "pal@ajar.example", "headerDiv", "<h1>My Ajar specials</h1>", "subject", "Ajar specials", "specialsIdList", first.ToString());
+			string mail = SignInTests.Mail("pal@ajar.example");
+			Assert.Contains("Subject: Ajar specials", mail);
+			Assert.Contains("Ajar Half price", mail);
 		}
 
 		[Fact]
 		public void ArticleToolsRateTagAndPrintTheArticle()
 		{
-			int article = _program.Sql("INSERT INTO Article (SiteId, Title, SubTitle, DatePublished) VALUES (@s, 'Aj12 Western Blots', 'Step by step', '2026-03-04')", "@s", _siteId);
-			int section = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title) VALUES (@a, 1, 'Aj12 Transfer')", "@a", article);
-			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType, Content) VALUES (@s, @t, '<p>Aj12 use PVDF.</p>')", "@s", section, "@t", (int)ResourceType.Text);
+			int article = _program.Sql("INSERT INTO Article (SiteId, Title, SubTitle, DatePublished) VALUES (@s, 'Ajar Western Blots', 'Step by step', '2026-03-04')", "@s", _siteId);
+			int section = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title) VALUES (@a, 1, 'Ajar Transfer')", "@a", article);
+			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType, Content) VALUES (@s, @t, '<p>Ajar use PVDF.</p>')", "@s", section, "@t", (int)ResourceType.Text);
 			_program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType) VALUES (@s, @t)", "@s", section, "@t", (int)ResourceType.ArticleToolbar);
-			int page = _program.AddPage(_siteId, "Aj12Article", "/aj12-article", "Aj12 Article Page");
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Aj12 Compared')", "@s", _siteId);
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Print Vendor')", "@s", _siteId);
-			int compared = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Aj12 Compared Kit', 'CK-12')", "@s", _siteId);
+			int page = _program.AddPage(_siteId, "AjarArticle", "/ajar-article", "Ajar Article Page");
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Ajar Compared')", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Ajar Print Vendor')", "@s", _siteId);
+			int compared = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, 'Ajar Compared Kit', 'CK-AJAR')", "@s", _siteId);
 			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", compared, "@c", category);
 			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", compared, "@v", vendor);
-			int compare = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title, SortOrder) VALUES (@a, 1, 'Aj12 Compare', 1)", "@a", article);
+			int compare = _program.Sql("INSERT INTO ArticleSection (ArticleId, PageNumber, Title, SortOrder) VALUES (@a, 1, 'Ajar Compare', 1)", "@a", article);
 			int matrix = _program.Sql("INSERT INTO ArticleResource (ArticleSectionId, ResourceType) VALUES (@s, @t)", "@s", compare, "@t", (int)ResourceType.HorizontalMatrix);
 			foreach (string[] attribute in new[] { new[] { "ProductIds", compared.ToString() }, new[] { "CategoryId", category.ToString() } })
 				_program.Sql("INSERT INTO ArticleResourceAttribute (ArticleResourceId, ArticleResourceAttributeName, ArticleResourceAttributeValue) VALUES (@r, @n, @v)", "@r", matrix, "@n", attribute[0], "@v", attribute[1]);
@@ -327,28 +327,28 @@ namespace ObmeMex.Tests
 			Assert.Equal(7L, _program.Scalar("SELECT UserId FROM ArticleRating WHERE ArticleId = @a AND Rating = 5", "@a", article));
 
 			// Tags a reader saves on the article, once each.
-			string tagId = (string)Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "aj12blot", "userId", "7", "siteId", _siteId);
-			Assert.Equal("01", (string)Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "aj12blot", "userId", "7", "siteId", _siteId));
-			Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "aj12gel", "userId", "7", "siteId", _siteId);
-			Assert.Equal("aj12blot,aj12gel", (string)Call("GetTags", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString()));
+			string tagId = (string)Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "ajarblot", "userId", "7", "siteId", _siteId);
+			Assert.Equal("01", (string)Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "ajarblot", "userId", "7", "siteId", _siteId));
+			Call("AddTag", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString(), "tagName", "ajargel", "userId", "7", "siteId", _siteId);
+			Assert.Equal("ajarblot,ajargel", (string)Call("GetTags", "contentType", ((int)ContentType.Article).ToString(), "contentId", article.ToString()));
 			Assert.Equal(1L, _program.Scalar("SELECT IsPublicUser FROM Tag WHERE Id = @t", "@t", int.Parse(tagId)));
 
 			// The printer-friendly article and its print style sheet.
 			JToken print = Call("GetPrinterFriendlyArticleHtml", "articleId", article, "siteId", _siteId, "pageId", page);
 			string html = (string)print[0];
-			Assert.Contains("<h1>Aj12 Western Blots</h1><h2 class=\"subTitle\">Step by step</h2><span class=\"datePublished\">March 4, 2026</span>", html);
-			Assert.Contains("<h2 class=\"sectionTitle\">Aj12 Transfer</h2>", html);
-			Assert.Contains("<p>Aj12 use PVDF.</p>", html);
+			Assert.Contains("<h1>Ajar Western Blots</h1><h2 class=\"subTitle\">Step by step</h2><span class=\"datePublished\">March 4, 2026</span>", html);
+			Assert.Contains("<h2 class=\"sectionTitle\">Ajar Transfer</h2>", html);
+			Assert.Contains("<p>Ajar use PVDF.</p>", html);
 			Assert.Contains("onclick=\"window.print();\"", html);
-			Assert.Matches("(?s)<h2 class=\"sectionTitle\">Aj12 Compare</h2>.*Aj12 Compared Kit", html);
+			Assert.Matches("(?s)<h2 class=\"sectionTitle\">Ajar Compare</h2>.*Ajar Compared Kit", html);
 			Assert.Matches("<link href=\"http://" + Host + "(:\\d+)?/Media/" + _siteId + "/Styles/g.Print.css\"", (string)print[1]);
 		}
 
 		[Fact]
 		public void MatrixHelpersExpandVendorAndSearchRowsAndLookUpProducts()
 		{
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Aj12 Matrix', 1)", "@s", _siteId);
-			int acme = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Acme Mx')", "@s", _siteId), zulu = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Aj12 Zulu Mx')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Ajar Matrix', 1)", "@s", _siteId);
+			int acme = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Ajar Acme Mx')", "@s", _siteId), zulu = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Ajar Zulu Mx')", "@s", _siteId);
 			Func<string, int, int> product = (name, vendor) =>
 			{
 				int id = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber) VALUES (@s, @n, @n)", "@s", _siteId, "@n", name);
@@ -356,40 +356,40 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", id, "@v", vendor);
 				return id;
 			};
-			int shown = product("Aj12mx Kinase", acme), more = product("Aj12mx Ligase", acme);
-			int other = product("Aj12mx Other", zulu);
-			int kit = product("Aj12mx Kit", acme), small = product("Aj12mx Kit 50", acme), large = product("Aj12mx Kit 100", acme);
-			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Aj12 sizes')", "@c", category);
+			int shown = product("Ajarmx Kinase", acme), more = product("Ajarmx Ligase", acme);
+			int other = product("Ajarmx Other", zulu);
+			int kit = product("Ajarmx Kit", acme), small = product("Ajarmx Kit 50", acme), large = product("Ajarmx Kit 100", acme);
+			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Ajar sizes')", "@c", category);
 			foreach (int child in new[] { small, large })
 			{
 				_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @c)", "@g", group, "@p", kit, "@c", child);
 				_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@p, @c)", "@p", kit, "@c", child);
 			}
 
-			int page = _program.AddPage(_siteId, "Aj12Matrix", "/aj12-matrix", "Matrix");
+			int page = _program.AddPage(_siteId, "AjarMatrix", "/ajar-matrix", "Matrix");
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Matrix', '~/Modules/Matrix/Matrix.ascx')");
 			int module = _program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'ContentPane')", "@p", page, "@d", definition);
 
 			// A vendor's row expanded: its other products of the search, without those already shown.
-			string info = new JObject { ["Index"] = "aj12", ["Size"] = 10, ["Category"] = new JObject { ["Id"] = category } }.ToString();
+			string info = new JObject { ["Index"] = "ajar", ["Size"] = 10, ["Category"] = new JObject { ["Id"] = category } }.ToString();
 			string vendorRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", 1, "rowIndex", 0, "vendorId", acme, "productId", shown,
 				"rendered", shown.ToString(), "info", info, "matrixVendorPosition", 1);
-			Assert.Contains("Aj12mx Ligase", vendorRows);
-			Assert.DoesNotContain("Aj12mx Kinase", vendorRows);
-			Assert.DoesNotContain("Aj12mx Other", vendorRows);
+			Assert.Contains("Ajarmx Ligase", vendorRows);
+			Assert.DoesNotContain("Ajarmx Kinase", vendorRows);
+			Assert.DoesNotContain("Ajarmx Other", vendorRows);
 			// A vendor whose only product is already shown has nothing more to show.
 			string noRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", 1, "rowIndex", 0, "vendorId", zulu, "productId", other,
 				"rendered", other.ToString(), "info", info, "matrixVendorPosition", 1);
-			Assert.DoesNotContain("Aj12mx", noRows);
+			Assert.DoesNotContain("Ajarmx", noRows);
 
 			// A searched row's compression groups count only the child products the search text finds.
 			string groups = (string)Call("GetCompressedGroupsHtmlForSearch", "categoryId", category, "parentProductId", kit, "rowIndex", 1, "moduleInstanceId", module,
 				"matrixType", (int)MatrixType.VerticalMatrix, "searchOptionIds", "", "searchText", "100");
 			Assert.Contains("id=\"" + category + "_" + kit + "_" + group + "_" + module + "_" + (int)MatrixType.VerticalMatrix + "_" + large + "\" class=\"expandGroup\"", groups);
-			Assert.Contains(">1 Aj12 sizes</a>", groups);
+			Assert.Contains(">1 Ajar sizes</a>", groups);
 
 			Assert.True((bool)Call("IsLeadEnabled", "productId", more.ToString()));
-			Assert.Equal("Aj12mx Kit 50", (string)Call("GetProductName", "productId", small.ToString()));
+			Assert.Equal("Ajarmx Kit 50", (string)Call("GetProductName", "productId", small.ToString()));
 		}
 	}
 }
