@@ -14,7 +14,7 @@ namespace ObmeMex.Tests
 		public CategoryModulesTests(ProgramFixture program)
 		{
 			_program = program;
-			if (_program.NewSite(Host, "ct8", out _siteId))
+			if (_program.NewSite(Host, "taxa", out _siteId))
 			{
 				int home = _program.Sql("INSERT INTO Page (SiteId, Name, Title, Url, Template) VALUES (@s, 'Home', 'Ct Home', '/', '~/Templates/Default.ascx')", "@s", _siteId);
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
