@@ -21,7 +21,7 @@ namespace ObmeMex.Tests
 		public LeadPopupTests(ProgramFixture program)
 		{
 			_program = program;
-			_program.NewSite(Host, "lp12", out _siteId);
+			_program.NewSite(Host, "lamp", out _siteId);
 		}
 
 		private int Container(int pageId)
@@ -48,22 +48,22 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void PopupRendersTheActionsFormSubmitsTheLeadThanksAndSendsTheOtherRequestedProducts()
 		{
-			int formPage = _program.AddPage(_siteId, "LeadForm", "/lp12-form");
+			int formPage = _program.AddPage(_siteId, "LeadForm", "/lamp-form");
 			_program.AddModule(formPage, "~/Modules/LeadForm/LeadForm.ascx", "ContentPane", Container(formPage), "LeadForm");
-			int thanks = _program.AddPage(_siteId, "LeadFormThankYou", "/lp12-thanks");
+			int thanks = _program.AddPage(_siteId, "LeadFormThankYou", "/lamp-thanks");
 			int thanksContainer = Container(thanks);
-			_program.AddModule(thanks, "~/Modules/StaticHtml/StaticHtml.ascx", "ContentPane", thanksContainer, "StaticHtml", false, "Html", "<p>Lp12 thanks you</p>");
+			_program.AddModule(thanks, "~/Modules/StaticHtml/StaticHtml.ascx", "ContentPane", thanksContainer, "StaticHtml", false, "Html", "<p>Lamp thanks you</p>");
 			_program.AddModule(thanks, "~/Modules/SecondaryLeads/OtherRequestedProducts.ascx", "ContentPane", thanksContainer, "OtherRequestedProducts");
 			_program.AddModule(thanks, "~/Modules/Article/RelatedArticle.ascx", "ContentPane", thanksContainer, "RelatedArticle");
 			// The thank-you page's analytics code, filled with the events its related-article module reports.
 			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'True')", "@s", _siteId, "@t", (int)ParameterType.WebAnalyticsEnabled);
 			_program.Sql("INSERT INTO PageParameter (PageId, ParameterType, ParameterValue) VALUES (@p, @t, 'True')", "@p", thanks, "@t", (int)ParameterType.WebAnalyticsUsePageParameter);
-			_program.Sql("INSERT INTO PageParameter (PageId, ParameterType, ParameterValue) VALUES (@p, @t, @v)", "@p", thanks, "@t", (int)ParameterType.WebAnalyticsCode, "@v", "<script>var lp12='<events>';</script>");
-			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/lp12-more-thanks");
+			_program.Sql("INSERT INTO PageParameter (PageId, ParameterType, ParameterValue) VALUES (@p, @t, @v)", "@p", thanks, "@t", (int)ParameterType.WebAnalyticsCode, "@v", "<script>var lamp='<events>';</script>");
+			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/lamp-more-thanks");
 
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lp12 Pumps')", "@s", _siteId);
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lp12 Maker')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Lamp Pumps')", "@s", _siteId);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lamp Maker')", "@s", _siteId);
 			Func<string, int> product = name =>
 			{
 				int id = _program.Sql("INSERT INTO Product (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", name);
@@ -71,14 +71,14 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", id, "@v", vendor);
 				return id;
 			};
-			int pump = product("Lp12 Syringe pump"), other = product("Lp12 Peristaltic pump");
+			int pump = product("Lamp Syringe pump"), other = product("Lamp Peristaltic pump");
 			foreach (int requested in new[] { pump, other })
 				_program.Sql("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadTypeId) VALUES (@s, 999999, @t, @p, @a)", "@s", _siteId, "@t", (int)ContentType.Product, "@p", requested, "@a", action);
 
 			int email = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (1, 'Email', 13)");
 			int comments = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (2, 'Comments', @c)", "@c", (int)ContentType.Leads);
 			int submit = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (11, 'Send', 17)");
-			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Lp12\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
+			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Lamp\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
 				+ "{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":2,\"IsRequired\":true},"
 				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}";
 			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, '<p>Thanks</p>')", "@s", _siteId, "@d", definition);
@@ -87,19 +87,19 @@ namespace ObmeMex.Tests
 
 			var rendered = Call("RenderLeadForm", query, null);
 			Assert.Equal(HttpStatusCode.OK, rendered.Item1);
-			Assert.Contains("<h1>Ask Lp12</h1>", (string)rendered.Item2);
+			Assert.Contains("<h1>Ask Lamp</h1>", (string)rendered.Item2);
 			Assert.Contains("ctl_" + comments, (string)rendered.Item2);
 
-			Func<string, JObject> fields = text => new JObject { ["leadformRequest"] = new JObject { ["FeildList"] = new JObject { [email.ToString()] = "pat@lp12.example", [comments.ToString()] = text }, ["FirstPage"] = true } };
+			Func<string, JObject> fields = text => new JObject { ["leadformRequest"] = new JObject { ["FeildList"] = new JObject { [email.ToString()] = "pat@lamp.example", [comments.ToString()] = text }, ["FirstPage"] = true } };
 			var refused = Call("SaveLeadInfo", query, fields(" "));
 			Assert.Equal(HttpStatusCode.InternalServerError, refused.Item1);
 			Assert.Contains("Validation Failed.", refused.Item2.ToString());
-			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead l JOIN PublicUser u ON u.Id = l.UserId WHERE u.Email = 'pat@lp12.example'"));
+			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead l JOIN PublicUser u ON u.Id = l.UserId WHERE u.Email = 'pat@lamp.example'"));
 
 			var saved = Call("SaveLeadInfo", query, fields("Price please"));
 			Assert.Equal(HttpStatusCode.OK, saved.Item1);
 			long lead = (long)_program.Scalar("SELECT l.Id FROM Lead l JOIN PublicUser u ON u.Id = l.UserId JOIN LeadField f ON f.LeadId = l.Id " +
-				"WHERE l.SiteId = @s AND l.ContentId = @p AND l.VendorId = @v AND l.LeadTypeId = @a AND u.Email = 'pat@lp12.example' AND f.FieldId = @c AND f.FieldValue = 'Price please'",
+				"WHERE l.SiteId = @s AND l.ContentId = @p AND l.VendorId = @v AND l.LeadTypeId = @a AND u.Email = 'pat@lamp.example' AND f.FieldId = @c AND f.FieldValue = 'Price please'",
 				"@s", _siteId, "@p", pump, "@v", vendor, "@a", action, "@c", comments);
 			Assert.False((bool)saved.Item2["IsRedirect"]);
 			string thanksQuery = (string)saved.Item2["RedirectUrl"];
@@ -108,14 +108,14 @@ namespace ObmeMex.Tests
 
 			string signIn = saved.Item3;
 			var thanked = Call("GetThankYouPage", thanksQuery + "&catid=" + category + "&alsp=1&sto=1", null, signIn);
-			Assert.Contains("<script>var lp12='event2,event4';</script>", (string)thanked.Item2);
-			Assert.Contains("<p>Lp12 thanks you</p>", (string)thanked.Item2);
+			Assert.Contains("<script>var lamp='event2,event4';</script>", (string)thanked.Item2);
+			Assert.Contains("<p>Lamp thanks you</p>", (string)thanked.Item2);
 			Assert.Contains("also requested information on", (string)thanked.Item2);
 			Assert.Contains("chk_pro_" + other, (string)thanked.Item2);
 
 			var more = Call("SaveRelatedProducts", thanksQuery, new JObject { ["idList"] = new JArray(other) }, signIn);
-			Assert.StartsWith("/lp12-more-thanks?", (string)more.Item2);
-			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead l JOIN PublicUser u ON u.Id = l.UserId WHERE u.Email = 'pat@lp12.example' AND l.ContentId = @p AND l.LeadTypeId = @a", "@p", other, "@a", action));
+			Assert.StartsWith("/lamp-more-thanks?", (string)more.Item2);
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead l JOIN PublicUser u ON u.Id = l.UserId WHERE u.Email = 'pat@lamp.example' AND l.ContentId = @p AND l.LeadTypeId = @a", "@p", other, "@a", action));
 		}
 	}
 }
