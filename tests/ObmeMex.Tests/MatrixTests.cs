@@ -20,7 +20,7 @@ namespace ObmeMex.Tests
 		public MatrixTests(ProgramFixture program)
 		{
 			_program = program;
-			if (_program.NewSite(Host, "mx8", out _siteId))
+			if (_program.NewSite(Host, "mesh", out _siteId))
 			{
 				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @l, 'PrimaryLeadForm'), (@s, @l, 'CategoryLeadForm'), (@s, @c, 'FeaturedProductClickThrough')",
 					"@s", _siteId, "@l", (int)ActionType.LeadForm, "@c", (int)ActionType.ClickThrough);
@@ -65,15 +65,15 @@ namespace ObmeMex.Tests
 		{
 			int category = Category("Mx Kits");
 			int aard = Vendor("Aard Mx"), zulu = Vendor("Zulu Mx");
-			Product(category, zulu, "Mx Gamma", "G-8", 3);
-			int alpha = Product(category, zulu, "Mx Alpha", "A-8");
-			Product(category, aard, "Mx Beta", "B-8");
+			Product(category, zulu, "Mx Gamma", "G-MESH", 3);
+			int alpha = Product(category, zulu, "Mx Alpha", "A-MESH");
+			Product(category, aard, "Mx Beta", "B-MESH");
 			int type = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Host Mx')");
 			_program.Sql("INSERT INTO CategorySpecificationType (CategoryId, SpecificationTypeId) VALUES (@c, @t)", "@c", category, "@t", type);
 			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@ct, @p, @t, 'Rabbit Mx', 1)",
 				"@ct", (int)ContentType.Product, "@p", alpha, "@t", type);
-			int module = Page("Matrix", "/mx8-kits", "PageSize", "2");
-			string path = "/mx8-kits?catid=" + category;
+			int module = Page("Matrix", "/mesh-kits", "PageSize", "2");
+			string path = "/mesh-kits?catid=" + category;
 
 			string body = _program.Body(path, Host);
 			Assert.Matches("(?s)featuredProductBar.*Mx Gamma.*Mx Alpha", body);
@@ -99,20 +99,20 @@ namespace ObmeMex.Tests
 			Product(search, acme, "Es Kinase three", "ES-4");
 			Product(search, zulu, "Es Ligase", "ES-3");
 			CategoryParameter(search, ParameterType.MatrixVendorComparisonEnabled, "True");
-			Page("Matrix", "/mx8-search", "MatrixEnableElasticSearch", "True");
+			Page("Matrix", "/mesh-search", "MatrixEnableElasticSearch", "True");
 			int plain = Category("Mx Plain");
 			Product(plain, acme, "Pl Kinase", "PL-1");
 			Product(plain, zulu, "Pl Ligase", "PL-2");
 			CategoryParameter(plain, ParameterType.MatrixDisplayMissingProducts, "False");
 			CategoryParameter(plain, ParameterType.VerticalMatrixIsColumnBased, "True");
 
-			string compared = _program.Body("/mx8-search?catid=" + search, Host);
+			string compared = _program.Body("/mesh-search?catid=" + search, Host);
 			Assert.Contains("Showing 2 of 2 suppliers (4 products total)", compared);
 			// Each supplier heads its own group: its first two products, then "+ See More" for the rest.
 			Assert.Matches("(?s)class=\"vendorRow module standard\">\\s*<ul class=\"vendor\">\\s*<li><h6>\\s*Acme Es\\s*</h6>.*View All \\(3\\).*Es Kinase one.*Es Kinase two.*\\+ See More \\(1\\).*<h6>\\s*Zulu Es\\s*</h6>.*Es Ligase", compared);
 			Assert.DoesNotContain("Es Kinase three", compared);
 
-			string searched = _program.Body("/mx8-search?catid=" + plain + "&search=kinase", Host);
+			string searched = _program.Body("/mesh-search?catid=" + plain + "&search=kinase", Host);
 			Assert.Contains("<table class=\"matrixTable\">", searched);
 			Assert.Contains("Pl Kinase", searched);
 			Assert.DoesNotContain("Pl Ligase", searched);
@@ -131,12 +131,12 @@ namespace ObmeMex.Tests
 		{
 			int category = Category("Mx Sizes");
 			int vendor = Vendor("Sizes Mx");
-			int parent = Product(category, vendor, "Mx Kit", "KIT-8");
+			int parent = Product(category, vendor, "Mx Kit", "KIT-MESH");
 			int small = Product(category, vendor, "Mx Kit 50", "KIT-50");
 			int large = Product(category, vendor, "Mx Kit 100", "KIT-100");
 			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Mx sizes')", "@c", category);
 			_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @s), (@g, @p, @l)", "@g", group, "@p", parent, "@s", small, "@l", large);
-			int module = Page("Matrix", "/mx8-sizes");
+			int module = Page("Matrix", "/mesh-sizes");
 			int rows = (int)MatrixTypes.ProductCompression;
 
 			string groups = Call("GetCompressedGroupsHtml", new { categoryId = category, parentProductId = parent, rowIndex = 1, moduleInstanceId = module, matrixType = rows, searchOptionIds = "" });
@@ -154,14 +154,14 @@ namespace ObmeMex.Tests
 		{
 			int category = Category("Mx Compare");
 			int vendor = Vendor("Cmp Mx");
-			int one = Product(category, vendor, "Mx One", "ONE-8");
-			int two = Product(category, vendor, "Mx Two", "TWO-8");
-			Product(category, vendor, "Mx Three", "THREE-8");
-			Page("HorizontalMatrix", "/mx8-compare");
+			int one = Product(category, vendor, "Mx One", "ONE-MESH");
+			int two = Product(category, vendor, "Mx Two", "TWO-MESH");
+			Product(category, vendor, "Mx Three", "THREE-MESH");
+			Page("HorizontalMatrix", "/mesh-compare");
 
-			string body = _program.Body("/mx8-compare?catid=" + category + "&compare=" + one + "," + two, Host);
+			string body = _program.Body("/mesh-compare?catid=" + category + "&compare=" + one + "," + two, Host);
 			Assert.Matches("<td class=\"productColumn\">Mx One</td><td class=\"productColumn\">Mx Two</td>", body);
-			Assert.Matches("<td class=\"productColumn\">ONE-8</td><td class=\"productColumn\">TWO-8</td>", body);
+			Assert.Matches("<td class=\"productColumn\">ONE-MESH</td><td class=\"productColumn\">TWO-MESH</td>", body);
 			Assert.DoesNotContain("Mx Three", body);
 		}
 
@@ -176,18 +176,18 @@ namespace ObmeMex.Tests
 			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", plain);
 			_program.Sql("INSERT INTO Address (ContactId, Address1, City, PostalCode) VALUES (@c, '1 Lab Way', 'Bern', '3000')", "@c", contact);
 			_program.Sql("INSERT INTO Phone (ContactId, Number) VALUES (@c, '555-0108')", "@c", contact);
-			Page("CategoryMatrix", "/mx8-elements");
-			Page("VendorMatrix", "/mx8-vendors");
+			Page("CategoryMatrix", "/mesh-elements");
+			Page("VendorMatrix", "/mesh-vendors");
 
-			Assert.Matches("(?s)<td>First Mx</td>.*<td>Second Mx</td>", _program.Body("/mx8-elements?catid=" + category, Host));
-			string byRank = _program.Body("/mx8-vendors?catid=" + category, Host);
+			Assert.Matches("(?s)<td>First Mx</td>.*<td>Second Mx</td>", _program.Body("/mesh-elements?catid=" + category, Host));
+			string byRank = _program.Body("/mesh-vendors?catid=" + category, Host);
 			Assert.Matches("(?s)Zed Mx.*Able Mx", byRank);
 			Assert.Contains("<p>1 Lab Way, Bern, 3000 </p>", byRank);
 			Assert.Contains("555-0108", byRank);
-			Assert.Matches("(?s)Able Mx.*Zed Mx", _program.Body("/mx8-vendors?catid=" + category + "&sortby=Name", Host));
+			Assert.Matches("(?s)Able Mx.*Zed Mx", _program.Body("/mesh-vendors?catid=" + category + "&sortby=Name", Host));
 			// A catid that matches no category leaves both grids empty.
-			Assert.DoesNotContain("First Mx", _program.Body("/mx8-elements?catid=" + (category + 100000), Host));
-			Assert.DoesNotContain("Able Mx", _program.Body("/mx8-vendors?catid=" + (category + 100000), Host));
+			Assert.DoesNotContain("First Mx", _program.Body("/mesh-elements?catid=" + (category + 100000), Host));
+			Assert.DoesNotContain("Able Mx", _program.Body("/mesh-vendors?catid=" + (category + 100000), Host));
 		}
 	}
 }
