@@ -19,13 +19,13 @@ namespace ObmeMex.Tests
 		public ProductVendorPagesTests(ProgramFixture program)
 		{
 			_program = program;
-			if (_program.NewSite(Host, "pv10", out _siteId))
+			if (_program.NewSite(Host, "shop", out _siteId))
 			{
-				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Home Pv10", sorted: true), "@s", _siteId);
-				_program.AddPage(_siteId, "LeadForm", "/lead-pv10", "Lead", sorted: true);
+				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(_siteId, "Home", "/", "Home Shop", sorted: true), "@s", _siteId);
+				_program.AddPage(_siteId, "LeadForm", "/lead-shop", "Lead", sorted: true);
 				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 				_registration = SignInTests.RegistrationForm(_program, _siteId);
-				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/login-pv10", "Sign in", sorted: true), "Login/LoginRegister", "ContentPane", null, "LoginRegister", sorted: true, "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
+				_program.AddModule(_program.AddPage(_siteId, "LoginRegister", "/login-shop", "Sign in", sorted: true), "Login/LoginRegister", "ContentPane", null, "LoginRegister", sorted: true, "DisplayLoginRegisterPasswordReset", "True", "LoginRegisterModuleIsShowRegisterLink", "True");
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void VendorProfileShowsDetailSummaryContentCategoriesSpecsSearchFilterFeaturedAndOfficeSetup()
 		{
-			int page = _program.AddPage(_siteId, "VendorProfile", "/vendor-pv10", "Vendor", sorted: true);
+			int page = _program.AddPage(_siteId, "VendorProfile", "/vendor-shop", "Vendor", sorted: true);
 			_program.AddModule(page, "VendorDetail/VendorDetail", "ContentPane", null, "VendorDetail", sorted: true, "DisplayProductCategories", "True");
 			_program.AddModule(page, "VendorDetail/VendorSummary", "ContentPane", null, "VendorSummary", sorted: true);
 			_program.AddModule(page, "VendorDetail/VendorTopContent", "ContentPane", null, "VendorTopContent", sorted: true);
@@ -66,8 +66,8 @@ namespace ObmeMex.Tests
 			_program.AddModule(page, "VendorDetail/FeaturedVendors", "ContentPane", null, "FeaturedVendors", sorted: true, "FeaturedVendorsToDisplay", "3");
 			_program.AddModule(page, "VendorDetail/OfficeSetup", "ContentPane", null, "OfficeSetup", sorted: true, "OfficeSetupLeadType", "Lab setup", "OfficeSetupShowVendorDescription", "True");
 
-			int parent = _program.Sql("INSERT INTO Vendor (SiteId, Name, Description) VALUES (@s, 'Acme Pv10', 'Antibodies since 1990##Read the rest')", "@s", _siteId);
-			int child = _program.Sql("INSERT INTO Vendor (SiteId, Name, ParentVendorId) VALUES (@s, 'Acme Europe Pv10', @p)", "@s", _siteId, "@p", parent);
+			int parent = _program.Sql("INSERT INTO Vendor (SiteId, Name, Description) VALUES (@s, 'Acme Shop', 'Antibodies since 1990##Read the rest')", "@s", _siteId);
+			int child = _program.Sql("INSERT INTO Vendor (SiteId, Name, ParentVendorId) VALUES (@s, 'Acme Europe Shop', @p)", "@s", _siteId, "@p", parent);
 			VendorParameter(parent, ParameterType.VendorProfileDisplaySettings, ((int)(VendorProfileDisplaySettings.VendorDetail | VendorProfileDisplaySettings.Summary | VendorProfileDisplaySettings.CustomVendorPage
 				| VendorProfileDisplaySettings.VendorProductCategory | VendorProfileDisplaySettings.ShowProductSpecifications | VendorProfileDisplaySettings.VendorSearchBox | VendorProfileDisplaySettings.TabbedProfile)).ToString());
 			VendorParameter(parent, ParameterType.VendorSummary, "<p>Summary of Acme</p>");
@@ -79,12 +79,12 @@ namespace ObmeMex.Tests
 			int site = _program.Sql("INSERT INTO Url (UrlText, UrlName) VALUES ('http://acme.example', 'acme.example')");
 			_program.Sql("INSERT INTO Website (ContactId, UrlId, ContactType) VALUES (@c, @u, @t)", "@c", contact, "@u", site, "@t", (int)ContactType.Website);
 
-			int antibodies = _program.Sql("INSERT INTO Category (SiteId, Name, MatrixType) VALUES (@s, 'Antibodies Pv10', @m)", "@s", _siteId, "@m", (int)MatrixType.Product);
-			int product = Product("Anti-CD4 Pv10", child, antibodies);
-			FixedUrl(ContentType.ProductDirectoryCategory, antibodies, "/directory-pv10/antibodies");
-			FixedUrl(ContentType.Category, antibodies, "/antibodies-pv10");
-			FixedUrl(ContentType.Product, product, "/anti-cd4-pv10");
-			FixedUrl(ContentType.Vendor, parent, "/acme-pv10");
+			int antibodies = _program.Sql("INSERT INTO Category (SiteId, Name, MatrixType) VALUES (@s, 'Antibodies Shop', @m)", "@s", _siteId, "@m", (int)MatrixType.Product);
+			int product = Product("Anti-CD4 Shop", child, antibodies);
+			FixedUrl(ContentType.ProductDirectoryCategory, antibodies, "/directory-shop/antibodies");
+			FixedUrl(ContentType.Category, antibodies, "/antibodies-shop");
+			FixedUrl(ContentType.Product, product, "/anti-cd4-shop");
+			FixedUrl(ContentType.Vendor, parent, "/acme-shop");
 			VendorParameter(parent, ParameterType.VendorTopContent, product + "," + (int)ContentType.Product + ",2|" + antibodies + "," + (int)ContentType.Category + ",1");
 			int founded = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Founded')");
 			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@t, @v, @s, '1990', @o)",
@@ -93,77 +93,77 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'Lab setup')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			_program.Sql("INSERT INTO VendorOfficeSetup (VendorId, ActionId, SiteId, Description) VALUES (@v, @a, @s, 'Benches and hoods')", "@v", parent, "@a", action, "@s", _siteId);
 
-			Product("Anti-CD8 Pv10", parent, antibodies);
+			Product("Anti-CD8 Shop", parent, antibodies);
 
-			string body = _program.Body("/vendor-pv10?vendor=" + parent + "&catid=" + antibodies + "&vids=" + parent, Host);
-			Match("<h5 class=\"fn org\">\\s*Acme Pv10\\s*</h5><div class=\"adr\">\\s*<div class=\"address1\">\\s*1 Main St\\s*</div><span class=\"locality\">Springfield</span>, <span class=\"region\" title=\"IL\">IL</span> <span class=\"postal-code\">62701</span>", body);
+			string body = _program.Body("/vendor-shop?vendor=" + parent + "&catid=" + antibodies + "&vids=" + parent, Host);
+			Match("<h5 class=\"fn org\">\\s*Acme Shop\\s*</h5><div class=\"adr\">\\s*<div class=\"address1\">\\s*1 Main St\\s*</div><span class=\"locality\">Springfield</span>, <span class=\"region\" title=\"IL\">IL</span> <span class=\"postal-code\">62701</span>", body);
 			Match("<span class=\"type\">Phone</span>: 555-0100<br />[^<]*</div><div class=\"email\">\\s*Email: sales@acme.example", body);
 			Match("<a target=\"_blank\" href=\"http://acme.example\" class=\"fn url external clickthrough\"[^>]*>acme.example</a>", body);
 			Assert.Contains("<p class=\"readmore-excerpt\">Antibodies since 1990</p><p class=\"readmore-desc\" style=\"display:none;\">Read the rest</p>", body);
-			Assert.Contains("<li><a href=\"/directory-pv10/antibodies?vendor=" + parent + "\" title=\"Antibodies Pv10\">Antibodies Pv10</a></li>", body);
+			Assert.Contains("<li><a href=\"/directory-shop/antibodies?vendor=" + parent + "\" title=\"Antibodies Shop\">Antibodies Shop</a></li>", body);
 			Assert.Contains("class=\"vendorSummary\"><p>Summary of Acme</p></div>", body);
-			Match("<a href=\"/antibodies-pv10\\?vids=" + parent + "\">Antibodies Pv10</a>\\s*</h6></li><li class=\"vendorTopContentType product\"><h6 class=\"vendorTopContentTitle\">\\s*<a href=\"/anti-cd4-pv10\\?vids=" + parent + "\">", body);
-			Match("Related Product Categories[\\s\\S]*<a href=\"/antibodies-pv10\\?vendor=" + parent + "\" title=\"Antibodies Pv10\">", body);
+			Match("<a href=\"/antibodies-shop\\?vids=" + parent + "\">Antibodies Shop</a>\\s*</h6></li><li class=\"vendorTopContentType product\"><h6 class=\"vendorTopContentTitle\">\\s*<a href=\"/anti-cd4-shop\\?vids=" + parent + "\">", body);
+			Match("Related Product Categories[\\s\\S]*<a href=\"/antibodies-shop\\?vendor=" + parent + "\" title=\"Antibodies Shop\">", body);
 			Assert.Contains("<span class=\"label_header\">Founded</span><span>1990</span>", body);
-			Assert.Contains("placeholder=\"Search for &quot;Acme Pv10&quot; products", body);
-			Assert.Contains("<li><input value=\"" + parent + "\" type=\"checkbox\" checked=\"True\" />Acme Pv10</li>", body);
-			Assert.Contains("<a href=\"/acme-pv10\" title=\"Acme Pv10\" rel=\"bookmark\">Acme Pv10</a>", body);
+			Assert.Contains("placeholder=\"Search for &quot;Acme Shop&quot; products", body);
+			Assert.Contains("<li><input value=\"" + parent + "\" type=\"checkbox\" checked=\"True\" />Acme Shop</li>", body);
+			Assert.Contains("<a href=\"/acme-shop\" title=\"Acme Shop\" rel=\"bookmark\">Acme Shop</a>", body);
 			Match("<input class=\"osVendor\" id=\"chkVendorList_" + parent + "\" value=\"" + parent + "\" type=\"checkbox\" />[\\s\\S]*Benches and hoods", body);
-			Assert.DoesNotContain("Acme Europe Pv10", body);
+			Assert.DoesNotContain("Acme Europe Shop", body);
 
 			// A vendor that is switched off (or whose parent is) is not found.
-			_program.AddPage(_siteId, "PageNotFoundError", "/not-found-pv10", "Not found", sorted: true);
+			_program.AddPage(_siteId, "PageNotFoundError", "/not-found-shop", "Not found", sorted: true);
 			_program.Sql("UPDATE Vendor SET Enabled = 0 WHERE Id = @v", "@v", parent);
-			HttpResponseMessage off = _program.Get("/vendor-pv10?vendor=" + child, Host);
+			HttpResponseMessage off = _program.Get("/vendor-shop?vendor=" + child, Host);
 			Assert.Equal(HttpStatusCode.Found, off.StatusCode);
-			Assert.Equal("/not-found-pv10", off.Headers.Location.OriginalString);
+			Assert.Equal("/not-found-shop", off.Headers.Location.OriginalString);
 		}
 
 		[Fact]
 		public void RelatedProductsGridPagesTheManufacturersOtherProducts()
 		{
-			int page = _program.AddPage(_siteId, "ProductRelated", "/related-pv10", "Related", sorted: true);
+			int page = _program.AddPage(_siteId, "ProductRelated", "/related-shop", "Related", sorted: true);
 			_program.AddModule(page, "RelatedProduct/RelatedProduct", "ContentPane", null, "RelatedProduct", sorted: true, "RelatedProductModulePageSize", "2");
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Bio Rel10')", "@s", _siteId);
-			int other = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Other Rel10')", "@s", _siteId);
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kits Rel10')", "@s", _siteId);
-			int product = Product("Kit A Rel10", vendor, category);
-			foreach (string name in new[] { "Kit B Rel10", "Kit C Rel10", "Kit D Rel10" })
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Bio Akin')", "@s", _siteId);
+			int other = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Other Akin')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Kits Akin')", "@s", _siteId);
+			int product = Product("Kit A Akin", vendor, category);
+			foreach (string name in new[] { "Kit B Akin", "Kit C Akin", "Kit D Akin" })
 				FixedUrl(ContentType.Product, Product(name, vendor, category), "/" + name.Replace(' ', '-'));
-			Product("Kit E Rel10", other, category);
+			Product("Kit E Akin", other, category);
 
-			string body = _program.Body("/related-pv10?pid=" + product + "&catid=" + category + "&vendor=" + vendor, Host);
-			Match("<a href=\"/Kit-B-Rel10\" class=\"url fn\">Kit B Rel10 from Bio Rel10</a>[\\s\\S]*<a href=\"/Kit-C-Rel10\" class=\"url fn\">Kit C Rel10 from Bio Rel10</a>", body);
-			Assert.DoesNotContain("Kit D Rel10", body);
-			Assert.DoesNotContain("Kit E Rel10", body);
+			string body = _program.Body("/related-shop?pid=" + product + "&catid=" + category + "&vendor=" + vendor, Host);
+			Match("<a href=\"/Kit-B-Akin\" class=\"url fn\">Kit B Akin from Bio Akin</a>[\\s\\S]*<a href=\"/Kit-C-Akin\" class=\"url fn\">Kit C Akin from Bio Akin</a>", body);
+			Assert.DoesNotContain("Kit D Akin", body);
+			Assert.DoesNotContain("Kit E Akin", body);
 			Assert.Contains("title=\"Next Page\"", body);
-			body = _program.Body("/related-pv10?pid=" + product + "&catid=" + category + "&vendor=" + vendor + "&ppi=2", Host);
-			Assert.Contains("Kit D Rel10 from Bio Rel10", body);
-			Assert.DoesNotContain("Kit B Rel10", body);
+			body = _program.Body("/related-shop?pid=" + product + "&catid=" + category + "&vendor=" + vendor + "&ppi=2", Host);
+			Assert.Contains("Kit D Akin from Bio Akin", body);
+			Assert.DoesNotContain("Kit B Akin", body);
 		}
 
 		[Fact]
 		public void ProductDetailPageShowsTheProductsModulesAndRecordsTheView()
 		{
-			int page = _program.AddPage(_siteId, "ProductDetail", "/product-pv10", "Product", sorted: true);
+			int page = _program.AddPage(_siteId, "ProductDetail", "/product-shop", "Product", sorted: true);
 			int container = _program.AddModule(page, "../Containers/AnchorLinkContainer/AnchorLinkContainer", "ContentPane", null, "AnchorLinkContainer", sorted: true);
 			foreach (string module in new[] { "ProductDetailSpecification", "ProductImageGallery", "ProductDescription", "ProductRating", "RequestInformation", "Questionnaire", "ProductContactInformation", "StickyHeaders", "ProductSharing", "ProductCategoryMatrixLink", "SelectedProducts" })
 				_program.Sql("UPDATE ModuleInstance SET ParentId = @c WHERE Id = @m", "@c", container,
 					"@m", _program.AddModule(page, "ProductDetail/" + module, "ContentPane", null, module, sorted: true, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
-			_program.AddPage(_siteId, "ReviewTypeList", "/review-types-pv10", "Review types", sorted: true);
-			int ask = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskPd10', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
-			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'AskPd10')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Cell Pd10')", "@s", _siteId);
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains Pd10')", "@s", _siteId);
-			FixedUrl(ContentType.Category, category, "/stains-pd10");
-			int product = Product("Blue Stain Pd10", vendor, category);
-			FixedUrl(ContentType.Product, product, "/blue-stain-pd10");
+			_program.AddPage(_siteId, "ReviewTypeList", "/review-types-shop", "Review types", sorted: true);
+			int ask = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskHue', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'AskHue')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Cell Hue')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains Hue')", "@s", _siteId);
+			FixedUrl(ContentType.Category, category, "/stains-hue");
+			int product = Product("Blue Stain Hue", vendor, category);
+			FixedUrl(ContentType.Product, product, "/blue-stain-hue");
 			int primary = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Action WHERE SiteId = @s AND Name = 'PrimaryLeadForm'", "@s", _siteId));
 			_program.Sql("INSERT INTO ActionContent (ActionId, ContentType, ContentId, IsDefault) VALUES (@a, @t, @p, 1)", "@a", primary, "@t", (int)ContentType.Product, "@p", product);
 			_program.Sql("INSERT INTO ProductParameter (ProductId, ParameterType, ParameterValue) VALUES (@p, @t, '1')", "@p", product, "@t", (int)ParameterType.DisplayPriceDetails);
 			VendorParameter(vendor, ParameterType.ProductGetQuote, "1");
 			int currency = _program.Sql("INSERT INTO Currency (Symbol) VALUES ('$')");
-			_program.Sql("INSERT INTO ProductPrice (ProductId, VendorId, CountryId, Price, CurrencyId) VALUES (@p, @v, @c, 120, @cu)", "@p", product, "@v", vendor, "@c", _program.Sql("INSERT INTO Country (Name) VALUES ('Pd10land')"), "@cu", currency);
+			_program.Sql("INSERT INTO ProductPrice (ProductId, VendorId, CountryId, Price, CurrencyId) VALUES (@p, @v, @c, 120, @cu)", "@p", product, "@v", vendor, "@c", _program.Sql("INSERT INTO Country (Name) VALUES ('Hueland')"), "@cu", currency);
 			_program.Sql("UPDATE ProductVendor SET QuestionnaireLeadEnabled = 1 WHERE ProductId = @p", "@p", product);
 			int description = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('description')");
 			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @p, @s, 'Stains nuclei blue.')",
@@ -175,49 +175,49 @@ namespace ObmeMex.Tests
 			int media = _program.Sql("INSERT INTO MultimediaEntry (Title, MediaItemName, MultimediaType) VALUES ('Stained cells', 'cells.jpg', 1)");
 			_program.Sql("INSERT INTO ProductMultimediaItem (ProductId, MultimediaEntryId) VALUES (@p, @m)", "@p", product, "@m", media);
 
-			_program.AddPage(_siteId, "ProductsUnavailable", "/unavailable-pv10", "Unavailable", sorted: true);
-			string body = _program.Body("/product-pv10?pid=" + product + "&catid=" + category, Host);
-			Assert.Contains("<li class=\"productDetailSpecRow clearfix\"><span class=\"label_header\">Item</span><span itemprop=\"name\">Blue Stain Pd10</span></li>", body);
-			Assert.Contains("<span class=\"label_header\">Price</span><span class=\"price\">$120.00<a href=\"/lead-pv10?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=" + primary + "&amp;catid=" + category + "\" class=\"button primary action-1\">Request Quote</a></span>", body);
-			Assert.Contains("title=\"Request Quote\" class=\"button primary actionButton\">Request Quote</a></span><p>Request Quote from <br/>Cell Pd10 for <br/>Blue Stain Pd10</p>", body);
-			Assert.Contains("<a class=\"twitter-share-button\" href=\"//twitter.com/share\" data-url=\"http://" + Host + "/blue-stain-pd10\"", body);
+			_program.AddPage(_siteId, "ProductsUnavailable", "/unavailable-shop", "Unavailable", sorted: true);
+			string body = _program.Body("/product-shop?pid=" + product + "&catid=" + category, Host);
+			Assert.Contains("<li class=\"productDetailSpecRow clearfix\"><span class=\"label_header\">Item</span><span itemprop=\"name\">Blue Stain Hue</span></li>", body);
+			Assert.Contains("<span class=\"label_header\">Price</span><span class=\"price\">$120.00<a href=\"/lead-shop?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=" + primary + "&amp;catid=" + category + "\" class=\"button primary action-1\">Request Quote</a></span>", body);
+			Assert.Contains("title=\"Request Quote\" class=\"button primary actionButton\">Request Quote</a></span><p>Request Quote from <br/>Cell Hue for <br/>Blue Stain Hue</p>", body);
+			Assert.Contains("<a class=\"twitter-share-button\" href=\"//twitter.com/share\" data-url=\"http://" + Host + "/blue-stain-hue\"", body);
 			Assert.Contains("<li><img itemprop=\"image\" alt=\"Stained cells\" width=\"400px\" height=\"300px\" src=\"/Media/" + _siteId + "/Images/cells.jpg\" /></li>", body);
 			Match("<h2>\\s*Description\\s*</h2><div class=\"description\">\\s*Stains nuclei blue.", body);
 			Assert.Contains("<meta itemprop=\"ratingValue\" content=\"4.5\" /><meta itemprop=\"reviewCount\" content=\"2\" />", body);
-			Assert.Contains("<a href=\"/review-types-pv10?", body);
-			Match("<a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=\\d+&amp;catid=" + category + "\" title=\"Ask a question\">Ask a question</a>", body);
-			Match("<h3 class=\"sticky-header-itemname\">\\s*Blue Stain Pd10 from Cell Pd10\\s*</h3>", body);
+			Assert.Contains("<a href=\"/review-types-shop?", body);
+			Match("<a href=\"/lead-shop\\?vendor=" + vendor + "&amp;cids=" + product + "&amp;ltid=\\d+&amp;catid=" + category + "\" title=\"Ask a question\">Ask a question</a>", body);
+			Match("<h3 class=\"sticky-header-itemname\">\\s*Blue Stain Hue from Cell Hue\\s*</h3>", body);
 			Match("<ul class=\"sticky-anchor-links\">[\\s\\S]*<li><a id=\"\\d+\" href=\"#[^\"]+\">ProductRating</a></li>", body);
 			Match("<span class=\"type\">Phone</span>: 555-0142", body);
 			Assert.Contains("<a href=\"http://" + Host, body);
-			Assert.Contains("/stains-pd10\">See More Stains Pd10</a>", body);
+			Assert.Contains("/stains-hue\">See More Stains Hue</a>", body);
 			Assert.Contains("Select products to compare by checking the boxes next to the items.", body);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM ContentPageView WHERE ContentId = @p", "@p", product));
 			// A plain product link without a category id still shows the product's description.
-			Match("<h2>\\s*Description\\s*</h2><div class=\"description\">\\s*Stains nuclei blue.", _program.Body("/product-pv10?pid=" + product, Host));
+			Match("<h2>\\s*Description\\s*</h2><div class=\"description\">\\s*Stains nuclei blue.", _program.Body("/product-shop?pid=" + product, Host));
 
 			// An enabled action besides the default one is the secondary action; its URL is the product's own.
 			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, 'True')", "@c", category, "@t", (int)ParameterType.SecondaryLeadFormEnabled);
-			int demo = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'DemoPd10', 'Book a demo')", "@s", _siteId, "@t", (int)ActionType.ClickThrough);
+			int demo = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'DemoHue', 'Book a demo')", "@s", _siteId, "@t", (int)ActionType.ClickThrough);
 			_program.Sql("INSERT INTO ActionContent (ActionId, ContentType, ContentId, SortOrder) VALUES (@a, @t, @p, 1)", "@a", demo, "@t", (int)ContentType.Product, "@p", product);
 			_program.Sql("INSERT INTO ActionUrl (ActionId, ContentType, ContentId, Url) VALUES (@a, @t, @p, 'http://cell.example/demo')", "@a", demo, "@t", (int)ContentType.Product, "@p", product);
 
-			int specs = _program.AddPage(_siteId, "ProductSpecs", "/specs-pv10", "Specs", sorted: true);
+			int specs = _program.AddPage(_siteId, "ProductSpecs", "/specs-shop", "Specs", sorted: true);
 			_program.AddModule(specs, "ProductDetail/ProductDetailSpecification", "ContentPane", null, "ProductDetailSpecification", sorted: true);
 			_program.AddModule(specs, "ProductDetail/ProductDetail", "ContentPane", null, "ProductDetail", sorted: true);
-			string table = _program.Body("/specs-pv10?pid=" + product + "&catid=" + category, Host);
-			Match("<th>Item</th><td>Blue Stain Pd10</td>\\s*</tr><tr class=\"productDetailSpecRow alternatingRow\">\\s*<th>Company</th><td>Cell Pd10</td>[\\s\\S]*<th>description</th><td>Stains nuclei blue.</td>", table);
+			string table = _program.Body("/specs-shop?pid=" + product + "&catid=" + category, Host);
+			Match("<th>Item</th><td>Blue Stain Hue</td>\\s*</tr><tr class=\"productDetailSpecRow alternatingRow\">\\s*<th>Company</th><td>Cell Hue</td>[\\s\\S]*<th>description</th><td>Stains nuclei blue.</td>", table);
 			Assert.Contains("<span class=\"label_header\">More Info</span><span class=\"price\"><a href=\"http://cell.example/demo\" class=\"clickthrough action-1\" rel=\"nofollow\" id=\"ct_" + product + "_" + demo + "_", table);
-			Match("<th>Price</th><td>Cell Pd10 - [^<\\d]*120[.,]00[^<\\d]*<br /></td>", table);
-			HttpResponseMessage gone = _program.Get("/specs-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
+			Match("<th>Price</th><td>Cell Hue - [^<\\d]*120[.,]00[^<\\d]*<br /></td>", table);
+			HttpResponseMessage gone = _program.Get("/specs-shop?pid=" + (product + 9000) + "&catid=" + category, Host);
 			Assert.Equal(HttpStatusCode.Found, gone.StatusCode);
-			Assert.Equal("/unavailable-pv10", gone.Headers.Location.OriginalString);
-			Assert.Equal(HttpStatusCode.NotFound, _program.Get("/unavailable-pv10", Host).StatusCode);
+			Assert.Equal("/unavailable-shop", gone.Headers.Location.OriginalString);
+			Assert.Equal(HttpStatusCode.NotFound, _program.Get("/unavailable-shop", Host).StatusCode);
 			// A product that is gone but archived shows its archived specs on the ProductDisabled page.
-			_program.Sql("INSERT INTO ArchivedProduct (ProductId, ProductName, CatalogNumber, VendorId, Modified) VALUES (@p, 'Old Stain Pd10', 'OS-1', @v, '2025-03-04 00:00:00')", "@p", product + 9000, "@v", vendor);
-			_program.AddModule(_program.AddPage(_siteId, "ProductDisabled", "/disabled-pv10", "Disabled", sorted: true), "ProductDetail/ProductDetailSpecification", "ContentPane", null, "ProductDetailSpecification", sorted: true);
-			string archived = _program.Body("/disabled-pv10?pid=" + (product + 9000) + "&catid=" + category, Host);
-			Assert.Contains("<span class=\"label_header\">Item</span><span itemprop=\"name\">Old Stain Pd10</span>", archived);
+			_program.Sql("INSERT INTO ArchivedProduct (ProductId, ProductName, CatalogNumber, VendorId, Modified) VALUES (@p, 'Old Stain Hue', 'OS-1', @v, '2025-03-04 00:00:00')", "@p", product + 9000, "@v", vendor);
+			_program.AddModule(_program.AddPage(_siteId, "ProductDisabled", "/disabled-shop", "Disabled", sorted: true), "ProductDetail/ProductDetailSpecification", "ContentPane", null, "ProductDetailSpecification", sorted: true);
+			string archived = _program.Body("/disabled-shop?pid=" + (product + 9000) + "&catid=" + category, Host);
+			Assert.Contains("<span class=\"label_header\">Item</span><span itemprop=\"name\">Old Stain Hue</span>", archived);
 			Assert.Contains("<span class=\"label_header\">Catalog Number</span><span itemprop=\"sku\">OS-1</span>", archived);
 			Assert.DoesNotContain("Request Quote", archived);
 		}
@@ -225,20 +225,20 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void LinkedAndModelProductTablesProductListAndServiceDetail()
 		{
-			int page = _program.AddPage(_siteId, "ProductTables", "/tables-pv10", "Tables", sorted: true);
+			int page = _program.AddPage(_siteId, "ProductTables", "/tables-shop", "Tables", sorted: true);
 			_program.AddModule(page, "ProductDetail/LinkedProducts", "ContentPane", null, "LinkedProducts", sorted: true);
 			_program.AddModule(page, "ProductDetail/ModelProduct", "ContentPane", null, "ModelProduct", sorted: true);
 			_program.AddModule(page, "ProductDetail/ServiceDetail", "ContentPane", null, "ServiceDetail", sorted: true);
 			_program.AddModule(page, "ProductDetail/GroupedProducts", "ContentPane", null, "GroupedProducts", sorted: true);
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Tb10')", "@s", _siteId);
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Tb10')", "@s", _siteId);
-			int product = Product("Pipette Tb10", vendor, category);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Lab Rack')", "@s", _siteId);
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pipettes Rack')", "@s", _siteId);
+			int product = Product("Pipette Rack", vendor, category);
 			_program.Sql("UPDATE Product SET HasRelated = 1, HasModel = 1 WHERE Id = @p", "@p", product);
-			int tips = Product("Tips Tb10", vendor, category);
+			int tips = Product("Tips Rack", vendor, category);
 			int site = _program.Sql("INSERT INTO Url (UrlText) VALUES ('http://lab.example/tips')");
 			_program.Sql("INSERT INTO Website (ContactId, UrlId) VALUES (@c, @u)", "@c", _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", vendor), "@u", site);
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@m, @p)", "@m", product, "@p", tips);
-			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId, Enabled) VALUES (@m, @p, 0)", "@m", product, "@p", Product("Old Tb10", vendor, category));
+			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId, Enabled) VALUES (@m, @p, 0)", "@m", product, "@p", Product("Old Rack", vendor, category));
 			int volume = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Volume')");
 			int channels = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Channels')");
 			// The retired P1000 is listed only through its specifications, in a row of its own.
@@ -251,34 +251,34 @@ namespace ObmeMex.Tests
 
 			VendorParameter(vendor, ParameterType.ShowGetQuote, "1");
 			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Tip sizes')", "@c", category);
-			foreach (string tip in new[] { "Tip 10 Tb10", "Tip 200 Tb10" })
-				_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @c)", "@g", group, "@p", product, "@c", Product(tip, vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Tips Tb10')", "@s", _siteId)));
-			string body = _program.Body("/tables-pv10?pid=" + product + "&catid=" + category, Host);
-			Match("<h3 class=\"compGroupTitle\">\\s*Tip sizes\\s*</h3>[\\s\\S]*<td class=\"name\">Tip 10 Tb10</td>[\\s\\S]*Request Quote</a>[\\s\\S]*<td class=\"name\">Tip 200 Tb10</td>", body);
-			Match("<td class=\"item\"><a href=\"\">Tips Tb10</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-pv10\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
-			Assert.DoesNotContain("Old Tb10", body);
+			foreach (string tip in new[] { "Tip 10 Rack", "Tip 200 Rack" })
+				_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @c)", "@g", group, "@p", product, "@c", Product(tip, vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Tips Rack')", "@s", _siteId)));
+			string body = _program.Body("/tables-shop?pid=" + product + "&catid=" + category, Host);
+			Match("<h3 class=\"compGroupTitle\">\\s*Tip sizes\\s*</h3>[\\s\\S]*<td class=\"name\">Tip 10 Rack</td>[\\s\\S]*Request Quote</a>[\\s\\S]*<td class=\"name\">Tip 200 Rack</td>", body);
+			Match("<td class=\"item\"><a href=\"\">Tips Rack</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-shop\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
+			Assert.DoesNotContain("Old Rack", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Channels</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td><td>1</td><td><span>Inquire</span></td>\\s*</tr>", body);
 			Match("<td>P200</td><td>PT-200</td><td>200 ul</td><td>8</td><td><span>Inquire</span></td>\\s*</tr><tr id=\"[^\"]*\">\\s*<td>-</td><td>1000 ul</td><td>12</td>", body);
-			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
-			Match("<h5 class=\"fn org\">\\s*Lab Tb10\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Tb10\" href>Pipettes Tb10</a></li>", body);
+			Match("title=\"Contact Lab Rack\" href=\"/lead-shop\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
+			Match("<h5 class=\"fn org\">\\s*Lab Rack\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Rack\" href>Pipettes Rack</a></li>", body);
 			// Without a category id the service detail still shows, its contact link leading to the lead form.
-			_program.AddModule(_program.AddPage(_siteId, "ServiceDetail", "/service-pv10", "Service", sorted: true), "ProductDetail/ServiceDetail", "ContentPane", null, "ServiceDetail", sorted: true);
-			Match("title=\"Contact Lab Tb10\" href=\"/lead-pv10\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", _program.Body("/service-pv10?pid=" + product, Host));
+			_program.AddModule(_program.AddPage(_siteId, "ServiceDetail", "/service-shop", "Service", sorted: true), "ProductDetail/ServiceDetail", "ContentPane", null, "ServiceDetail", sorted: true);
+			Match("title=\"Contact Lab Rack\" href=\"/lead-shop\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", _program.Body("/service-shop?pid=" + product, Host));
 
-			int list = _program.AddPage(_siteId, "ProductList", "/list-pv10", "List", sorted: true);
+			int list = _program.AddPage(_siteId, "ProductList", "/list-shop", "List", sorted: true);
 			int listModule = _program.AddModule(list, "ProductDetail/ProductList", "ContentPane", null, "ProductList", sorted: true, "ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListCategories", category.ToString(), "ProductListEnablePaging", "True", "ProductListSortingParameters", "1");
-			body = _program.Body("/list-pv10", Host);
+			body = _program.Body("/list-shop", Host);
 			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 3 products.</div>", body);
-			Match(">Old Tb10</a>\\s*</div><a class=\"vendorProductList\">Lab Tb10</a>[\\s\\S]*>Pipette Tb10</a>", body);
-			Assert.DoesNotContain(">Tips Tb10</a>", body);
-			Assert.Contains(">Tips Tb10</a>", _program.Body("/list-pv10?plpi" + listModule + "=2", Host));
+			Match(">Old Rack</a>\\s*</div><a class=\"vendorProductList\">Lab Rack</a>[\\s\\S]*>Pipette Rack</a>", body);
+			Assert.DoesNotContain(">Tips Rack</a>", body);
+			Assert.Contains(">Tips Rack</a>", _program.Body("/list-shop?plpi" + listModule + "=2", Host));
 
 			// Automatic filtering lists the products of the category or vendor the page is opened with.
-			_program.AddModule(_program.AddPage(_siteId, "ProductListAuto", "/auto-list-pv10", "Auto list", sorted: true), "ProductDetail/ProductList", "ContentPane", null, "ProductList", sorted: true,
+			_program.AddModule(_program.AddPage(_siteId, "ProductListAuto", "/auto-list-shop", "Auto list", sorted: true), "ProductDetail/ProductList", "ContentPane", null, "ProductList", sorted: true,
 				"ProductListPageSize", "2", "ProductListDisplaySettings", "1|6", "ProductListEnablePaging", "True", "ProductListFilteringMethod", "Automatic",
 				"ProductListAutomaticFilter", (int)ContentType.Category + "|" + (int)ContentType.Vendor);
-			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 3 products.</div>", _program.Body("/auto-list-pv10?catid=" + category, Host));
-			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 5 products.</div>", _program.Body("/auto-list-pv10?vendor=" + vendor, Host));
+			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 3 products.</div>", _program.Body("/auto-list-shop?catid=" + category, Host));
+			Assert.Contains("<div class=\"pageTitle\">1 - 2 of 5 products.</div>", _program.Body("/auto-list-shop?vendor=" + vendor, Host));
 		}
 
 		/// <summary>Posts the page's form back as multipart data (as a browser does with a file input): its hidden and text inputs,
@@ -309,14 +309,14 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void SignedInUserWritesAReviewWithAnImageThatTheListsShow()
 		{
-			_program.AddModule(_program.AddPage(_siteId, "ReviewTypeList", "/review-types-rv10", "Review types", sorted: true), "Reviews/ReviewTypeList", "ContentPane", null, "ReviewTypeList", sorted: true);
-			_program.AddModule(_program.AddPage(_siteId, "ReviewForm", "/review-rv10", "Review", sorted: true), "Reviews/ReviewForm", "ContentPane", null, "ReviewForm", sorted: true);
-			_program.AddPage(_siteId, "ReviewFormThankYou", "/review-thanks-rv10", "Thanks", sorted: true);
-			int listPage = _program.AddPage(_siteId, "ReviewList", "/reviews-rv10", "Reviews", sorted: true);
+			_program.AddModule(_program.AddPage(_siteId, "ReviewTypeList", "/review-types-kudo", "Review types", sorted: true), "Reviews/ReviewTypeList", "ContentPane", null, "ReviewTypeList", sorted: true);
+			_program.AddModule(_program.AddPage(_siteId, "ReviewForm", "/review-kudo", "Review", sorted: true), "Reviews/ReviewForm", "ContentPane", null, "ReviewForm", sorted: true);
+			_program.AddPage(_siteId, "ReviewFormThankYou", "/review-thanks-kudo", "Thanks", sorted: true);
+			int listPage = _program.AddPage(_siteId, "ReviewList", "/reviews-kudo", "Reviews", sorted: true);
 			_program.AddModule(listPage, "Reviews/ReviewList", "ContentPane", null, "ReviewList", sorted: true, "ReviewListDisplaySetting", "3,2,5,6,1", "WriteAReviewLinkLocation", "1", "ReviewListThumbnailSize", "1");
-			_program.AddModule(_program.AddPage(_siteId, "ReviewDetail", "/review-detail-rv10", "Review", sorted: true), "Reviews/ReviewImageGallery", "ContentPane", null, "ReviewImageGallery", sorted: true);
-			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Scope Rv10')", "@s", _siteId);
-			int product = Product("Microscope Rv10", vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Optics Rv10')", "@s", _siteId));
+			_program.AddModule(_program.AddPage(_siteId, "ReviewDetail", "/review-detail-kudo", "Review", sorted: true), "Reviews/ReviewImageGallery", "ContentPane", null, "ReviewImageGallery", sorted: true);
+			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Scope Kudo')", "@s", _siteId);
+			int product = Product("Microscope Kudo", vendor, _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Optics Kudo')", "@s", _siteId));
 			int type = _program.Sql("INSERT INTO ReviewType (SiteId, Title, Description) VALUES (@s, 'Product review', 'Tell us about a product')", "@s", _siteId);
 			_program.Sql("INSERT INTO ReviewType (SiteId, Title) VALUES (@s, 'Hidden type')", "@s", _siteId);
 			_program.Sql("UPDATE ReviewType SET Enabled = 0 WHERE Title = 'Hidden type'");
@@ -333,18 +333,18 @@ namespace ObmeMex.Tests
 				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Your review\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(0, 6) + "]}]}," +
 				"{\"Type\":\"Page\",\"Title\":\"Details\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[" + json(6, 9) + "]}]}]}");
 
-			string types = _program.Body("/review-types-rv10?pid=" + product, Host);
+			string types = _program.Body("/review-types-kudo?pid=" + product, Host);
 			Assert.Contains(">Product review</a>", types);
 			Assert.DoesNotContain("Hidden type", types);
-			string formUrl = Regex.Match(types, "href=\"(/review-rv10[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
+			string formUrl = Regex.Match(types, "href=\"(/review-kudo[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
 
-			Browser browser = SignInTests.Register(_program, Host, _registration, "/login-pv10", "ann@rv10.example", "Secret#123", "Ann");
+			Browser browser = SignInTests.Register(_program, Host, _registration, "/login-shop", "ann@kudo.example", "Secret#123", "Ann");
 			string page = browser.Body(formUrl);
 			HttpResponseMessage refused = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[5], null, "ctl_" + ids[1] + "=4");
 			Assert.Contains("Validation Failed.", Browser.Read(refused));
 			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Article WHERE ReviewTypeId = @t", "@t", type));
 			page = Browser.Read(PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[5], null, "ctl_" + ids[0] + "=Sharp optics", "ctl_" + ids[1] + "=4",
-				"ctl_" + ids[2] + "=" + product, "ctl_" + ids[3] + "=ann@rv10.example", "ctl_" + ids[4] + "=Ann"));
+				"ctl_" + ids[2] + "=" + product, "ctl_" + ids[3] + "=ann@kudo.example", "ctl_" + ids[4] + "=Ann"));
 			Assert.Contains("<h1>Details</h1>", page);
 			// The image goes up with the last page, through the form's upload field, to the media server (folder 4 of the site's reviews).
 			var png = new System.IO.MemoryStream();
@@ -352,33 +352,33 @@ namespace ObmeMex.Tests
 				bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
 			HttpResponseMessage sent = PostMultipart(browser, _program, Host, formUrl, page, "_" + ids[8], png.ToArray(), "ctl_" + ids[6] + "=Crisp at every magnification.");
 			Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
-			Assert.StartsWith("/review-thanks-rv10", sent.Headers.Location.OriginalString);
+			Assert.StartsWith("/review-thanks-kudo", sent.Headers.Location.OriginalString);
 			int review = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Article WHERE Title = 'Sharp optics'"));
 
-			string list = _program.Body("/reviews-rv10?pid=" + product, Host);
-			string image = _program.MediaUrl + "pv10/4/" + review + "/cells.png";
+			string list = _program.Body("/reviews-kudo?pid=" + product, Host);
+			string image = _program.MediaUrl + "shop/4/" + review + "/cells.png";
 			Assert.Contains("<span itemprop=\"name\" class=\"reviewTitle\"><a id=\"" + review + "\" href title=\"Sharp optics\">Sharp optics</a></span>", list);
 			Assert.Contains("<meta itemprop=\"ratingValue\" content=\"4\" /><meta itemprop=\"reviewCount\" content=\"1\" />", list);
 			Assert.Contains("<span itemprop=\"author\" class=\"reviewAuthor\">Ann </span><span itemprop=\"description\" class=\"reviewSynopsis\">Crisp at every magnification.</span>", list);
 			Assert.Contains("<img alt=\"Sharp optics\" title=\"Sharp optics\" src=\"" + image + "\" class=\"reviewImage\" />", list);
-			string gallery = _program.Body("/review-detail-rv10?aid=" + review, Host);
+			string gallery = _program.Body("/review-detail-kudo?aid=" + review, Host);
 			Assert.Contains("<img itemprop=\"image\" src=\"" + image + "\" class=\"oneImage\" />", gallery);
 		}
 
 		[Fact]
 		public void SignedInUserSendsLeadsForProductsOthersAlsoRequested()
 		{
-			_program.AddModule(_program.AddPage(_siteId, "LeadFormThankYou", "/thanks-ol10", "Thanks", sorted: true), "SecondaryLeads/OtherRequestedProducts", "ContentPane", null, "OtherRequestedProducts", sorted: true);
-			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/more-thanks-ol10", "More thanks", sorted: true);
+			_program.AddModule(_program.AddPage(_siteId, "LeadFormThankYou", "/thanks-peer", "Thanks", sorted: true), "SecondaryLeads/OtherRequestedProducts", "ContentPane", null, "OtherRequestedProducts", sorted: true);
+			_program.AddPage(_siteId, "LeadFormSecondaryThankYou", "/more-thanks-peer", "More thanks", sorted: true);
 			int action = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM Action WHERE SiteId = @s AND Name = 'PrimaryLeadForm'", "@s", _siteId));
-			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pumps Ol10')", "@s", _siteId);
-			int[] vendors = new[] { "Flow Ol10", "Pump Ol10", "Valve Ol10" }.Select(n => _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", n)).ToArray();
-			int requested = Product("Syringe pump Ol10", vendors[0], category);
-			int alsoRequested = Product("Peristaltic pump Ol10", vendors[1], category);
-			int other = Product("Pinch valve Ol10", vendors[2], category);
-			Product("Unrequested pump Ol10", vendors[2], category);
-			Browser browser = SignInTests.Register(_program, Host, _registration, "/login-pv10", "bob@ol10.example", "Secret#123", "Bob");
-			int user = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'bob@ol10.example'"));
+			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Pumps Peer')", "@s", _siteId);
+			int[] vendors = new[] { "Flow Peer", "Pump Peer", "Valve Peer" }.Select(n => _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", n)).ToArray();
+			int requested = Product("Syringe pump Peer", vendors[0], category);
+			int alsoRequested = Product("Peristaltic pump Peer", vendors[1], category);
+			int other = Product("Pinch valve Peer", vendors[2], category);
+			Product("Unrequested pump Peer", vendors[2], category);
+			Browser browser = SignInTests.Register(_program, Host, _registration, "/login-shop", "bob@peer.example", "Secret#123", "Bob");
+			int user = System.Convert.ToInt32(_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'bob@peer.example'"));
 			System.Func<int, int, int> lead = (userId, productId) => _program.Sql("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadTypeId) VALUES (@s, @u, @t, @p, @a)",
 				"@s", _siteId, "@u", userId, "@t", (int)ContentType.Product, "@p", productId, "@a", action);
 			int mine = lead(user, requested);
@@ -386,14 +386,14 @@ namespace ObmeMex.Tests
 			lead(user + 1000, alsoRequested);
 			lead(user + 1001, other);
 
-			string url = "/thanks-ol10?lids=" + mine + "&catid=" + category;
+			string url = "/thanks-peer?lids=" + mine + "&catid=" + category;
 			string page = browser.Body(url);
-			Assert.Contains("Users who requested information on Syringe pump Ol10 also requested information on:", page);
+			Assert.Contains("Users who requested information on Syringe pump Peer also requested information on:", page);
 			Match("chk_pro_" + alsoRequested + "[\\s\\S]*chk_pro_" + other, page);
-			Assert.DoesNotContain("Unrequested pump Ol10", page);
+			Assert.DoesNotContain("Unrequested pump Peer", page);
 			HttpResponseMessage sent = browser.PostBack(url, page, null, "chk_pro_" + alsoRequested + "=on", "__EVENTTARGET=" + Regex.Match(page, "__doPostBack\\(&#39;([^&]*lbtnRequestOther)&#39;").Groups[1].Value);
 			Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
-			Assert.StartsWith("/more-thanks-ol10?", sent.Headers.Location.OriginalString);
+			Assert.StartsWith("/more-thanks-peer?", sent.Headers.Location.OriginalString);
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE UserId = @u AND ContentId = @p AND LeadTypeId = @a", "@u", user, "@p", alsoRequested, "@a", action));
 			Assert.Equal(0L, _program.Scalar("SELECT COUNT(*) FROM Lead WHERE UserId = @u AND ContentId = @p", "@u", user, "@p", other));
 		}
