@@ -20,17 +20,17 @@ namespace ObmeMex.Tests
 		public SignInTests(ProgramFixture program)
 		{
 			_program = program;
-			if (_program.NewSite(Host, "si7", out _siteId))
+			if (_program.NewSite(Host, "inn", out _siteId))
 			{
 				int home = _program.AddPage(_siteId, "Home", "/", "Sign-in Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
 				_program.AddModule(home, "Header/Login");
-				int login = _program.AddPage(_siteId, "LoginRegister", "/si7-login", "Sign in");
+				int login = _program.AddPage(_siteId, "LoginRegister", "/inn-login", "Sign in");
 				int module = _program.AddModule(login, "Login/LoginRegister");
 				foreach (string setting in new[] { "DisplayLoginRegisterPasswordReset", "LoginRegisterModuleIsShowRegisterLink" })
 					_program.Sql("INSERT INTO ModuleInstanceSetting (ModuleInstanceId, Name, Value) VALUES (@m, @n, 'True')", "@m", module, "@n", setting);
 				_form = RegistrationForm(_program, _siteId);
-				_program.AddModule(_program.AddPage(_siteId, "PasswordReset", "/si7-reset", "Reset"), "User/PasswordReset");
+				_program.AddModule(_program.AddPage(_siteId, "PasswordReset", "/inn-reset", "Reset"), "User/PasswordReset");
 			}
 		}
 
@@ -62,88 +62,88 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void RegisteredUserSignsOutAndInAgainAndAWrongPasswordIsRefused()
 		{
-			var browser = Register(_program, Host, _form, "/si7-login?ru=%2fsi7-login%3fx%3d1", "ann@si7.example", "Secret-77", "Ann");
+			var browser = Register(_program, Host, _form, "/inn-login?ru=%2finn-login%3fx%3d1", "ann@inn.example", "Secret-Inn", "Ann");
 			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM PublicUserLogin l JOIN PublicUser u ON u.Id = l.PublicUserId JOIN PublicUserProfile p ON p.PublicUserId = u.Id " +
-				"WHERE l.Email = 'ann@si7.example' AND u.SiteId = @s AND p.FirstName = 'Ann' AND l.Password NOT LIKE '%Secret-77%'", "@s", _siteId));
+				"WHERE l.Email = 'ann@inn.example' AND u.SiteId = @s AND p.FirstName = 'Ann' AND l.Password NOT LIKE '%Secret-Inn%'", "@s", _siteId));
 			Assert.Contains(">Sign Out</a>", browser.Body("/"));
-			Assert.Contains("Thank you for registering", Mail("ann@si7.example"));
+			Assert.Contains("Thank you for registering", Mail("ann@inn.example"));
 
 			var signedOut = new Browser(_program, Host);
 			Assert.Contains(">Sign In</a>", signedOut.Body("/"));
-			string page = signedOut.Body("/si7-login?ru=%2f");
-			Assert.Contains("Not a valid user.", Browser.Read(signedOut.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=ann@si7.example", "txtPassword=Secret-78")));
+			string page = signedOut.Body("/inn-login?ru=%2f");
+			Assert.Contains("Not a valid user.", Browser.Read(signedOut.PostBack("/inn-login?ru=%2f", page, "btnLogin", "txtEmail=ann@inn.example", "txtPassword=Secret-Ink")));
 			Assert.Contains(">Sign In</a>", signedOut.Body("/"));
 
-			HttpResponseMessage response = signedOut.PostBack("/si7-login?ru=%2fsi7-subs", page, "btnLogin", "txtEmail=ANN@si7.example", "txtPassword=Secret-77");
+			HttpResponseMessage response = signedOut.PostBack("/inn-login?ru=%2finn-subs", page, "btnLogin", "txtEmail=ANN@inn.example", "txtPassword=Secret-Inn");
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-			Assert.Equal("/si7-subs", response.Headers.Location.OriginalString);
+			Assert.Equal("/inn-subs", response.Headers.Location.OriginalString);
 			Assert.Contains(">Sign Out</a>", signedOut.Body("/"));
 		}
 
 		[Fact]
 		public void ForgottenPasswordMailsAResetLinkWhoseKeySetsANewPasswordOnce()
 		{
-			Register(_program, Host, _form, "/si7-login", "bob@si7.example", "Old-pass-1", "Bob");
+			Register(_program, Host, _form, "/inn-login", "bob@inn.example", "Old-pass-1", "Bob");
 			var browser = new Browser(_program, Host);
-			string page = browser.Body("/si7-login");
-			Assert.Contains("No matching user found.", Browser.Read(browser.PostBack("/si7-login", page, "btnForgotPassword", "txtForgotPasswordEmail=nobody@si7.example")));
-			Assert.Contains("Your password reset details sent to bob@si7.example.", Browser.Read(browser.PostBack("/si7-login", page, "btnForgotPassword", "txtForgotPasswordEmail=bob@si7.example")));
-			string key = System.Text.RegularExpressions.Regex.Match(Mail("bob@si7.example"), "/si7-reset\\?pwrk=(\\w+)").Groups[1].Value;
+			string page = browser.Body("/inn-login");
+			Assert.Contains("No matching user found.", Browser.Read(browser.PostBack("/inn-login", page, "btnForgotPassword", "txtForgotPasswordEmail=nobody@inn.example")));
+			Assert.Contains("Your password reset details sent to bob@inn.example.", Browser.Read(browser.PostBack("/inn-login", page, "btnForgotPassword", "txtForgotPasswordEmail=bob@inn.example")));
+			string key = System.Text.RegularExpressions.Regex.Match(Mail("bob@inn.example"), "/inn-reset\\?pwrk=(\\w+)").Groups[1].Value;
 			Assert.NotEqual(string.Empty, key);
 
-			string reset = "/si7-reset?pwrk=" + key;
+			string reset = "/inn-reset?pwrk=" + key;
 			string form = browser.Body(reset);
-			Assert.Contains("Invalid password reset key.", Browser.Read(browser.PostBack("/si7-reset?pwrk=x" + key, browser.Body("/si7-reset?pwrk=x" + key), "btnOk",
-				"txtEmail=bob@si7.example", "txtPassword=New-pass-2", "txtConfirmPass=New-pass-2")));
-			HttpResponseMessage response = browser.PostBack(reset, form, "btnOk", "txtEmail=bob@si7.example", "txtPassword=New-pass-2", "txtConfirmPass=New-pass-2");
+			Assert.Contains("Invalid password reset key.", Browser.Read(browser.PostBack("/inn-reset?pwrk=x" + key, browser.Body("/inn-reset?pwrk=x" + key), "btnOk",
+				"txtEmail=bob@inn.example", "txtPassword=New-pass-2", "txtConfirmPass=New-pass-2")));
+			HttpResponseMessage response = browser.PostBack(reset, form, "btnOk", "txtEmail=bob@inn.example", "txtPassword=New-pass-2", "txtConfirmPass=New-pass-2");
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-			Assert.Contains("Password reset key has expired.", Browser.Read(browser.PostBack(reset, form, "btnOk", "txtEmail=bob@si7.example", "txtPassword=New-pass-3", "txtConfirmPass=New-pass-3")));
+			Assert.Contains("Password reset key has expired.", Browser.Read(browser.PostBack(reset, form, "btnOk", "txtEmail=bob@inn.example", "txtPassword=New-pass-3", "txtConfirmPass=New-pass-3")));
 
-			page = browser.Body("/si7-login?ru=%2f");
-			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=bob@si7.example", "txtPassword=Old-pass-1")));
-			Assert.Equal(HttpStatusCode.Found, browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=bob@si7.example", "txtPassword=New-pass-2").StatusCode);
+			page = browser.Body("/inn-login?ru=%2f");
+			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/inn-login?ru=%2f", page, "btnLogin", "txtEmail=bob@inn.example", "txtPassword=Old-pass-1")));
+			Assert.Equal(HttpStatusCode.Found, browser.PostBack("/inn-login?ru=%2f", page, "btnLogin", "txtEmail=bob@inn.example", "txtPassword=New-pass-2").StatusCode);
 			Assert.Contains(">Sign Out</a>", browser.Body("/"));
 		}
 
 		[Fact]
 		public void TooManyWrongPasswordsLockTheLoginWithTheSitesContactAddress()
 		{
-			Register(_program, Host, _form, "/si7-login", "lea@si7.example", "Right-pass-1", "Lea");
+			Register(_program, Host, _form, "/inn-login", "lea@inn.example", "Right-pass-1", "Lea");
 			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, '2')", "@s", _siteId, "@t", (int)ParameterType.OldAttemptCount);
-			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'help@si7.example')", "@s", _siteId, "@t", (int)ParameterType.AccountLockEMail);
+			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'help@inn.example')", "@s", _siteId, "@t", (int)ParameterType.AccountLockEMail);
 			var browser = new Browser(_program, Host);
-			string page = browser.Body("/si7-login?ru=%2f");
+			string page = browser.Body("/inn-login?ru=%2f");
 
-			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=wrong-1")));
-			Assert.Contains("Your account has been locked because of too many wrong attempts.  Please send an email to help@si7.example",
-				Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=wrong-2")));
+			Assert.Contains("Not a valid user.", Browser.Read(browser.PostBack("/inn-login?ru=%2f", page, "btnLogin", "txtEmail=lea@inn.example", "txtPassword=wrong-1")));
+			Assert.Contains("Your account has been locked because of too many wrong attempts.  Please send an email to help@inn.example",
+				Browser.Read(browser.PostBack("/inn-login?ru=%2f", page, "btnLogin", "txtEmail=lea@inn.example", "txtPassword=wrong-2")));
 			// Once locked, every attempt (the right password too) is told so.
 			Assert.Contains("Your account has been locked because of too many wrong attempts.",
-				Browser.Read(browser.PostBack("/si7-login?ru=%2f", page, "btnLogin", "txtEmail=lea@si7.example", "txtPassword=Right-pass-1")));
+				Browser.Read(browser.PostBack("/inn-login?ru=%2f", page, "btnLogin", "txtEmail=lea@inn.example", "txtPassword=Right-pass-1")));
 		}
 
 		[Fact]
 		public void PasswordProtectedPageAsksForItsPasswordUntilTheRightOneIsHeld()
 		{
-			int secret = _program.AddPage(_siteId, "Si7Secret", "/si7-secret", "Secret Si7");
-			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/si7-secret', @t, @p)", "@s", _siteId, "@t", (int)ContentType.Page, "@p", secret);
+			int secret = _program.AddPage(_siteId, "InnSecret", "/inn-secret", "Secret Inn");
+			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/inn-secret', @t, @p)", "@s", _siteId, "@t", (int)ContentType.Page, "@p", secret);
 			_program.Sql("INSERT INTO FixedUrlSetting (FixedUrlId, FixedUrlSettingKey, FixedUrlSettingValue) VALUES (@f, 'Password', 'open sesame')", "@f", fixedUrl);
-			_program.AddModule(_program.AddPage(_siteId, "PasswordProtected", "/si7-password", "Password"), "Login/PasswordProtected");
+			_program.AddModule(_program.AddPage(_siteId, "PasswordProtected", "/inn-password", "Password"), "Login/PasswordProtected");
 			var browser = new Browser(_program, Host);
 
-			string body = browser.Body("/si7-secret");
+			string body = browser.Body("/inn-secret");
 			Assert.Contains("Please enter the password to view this content", body);
 			Assert.Matches("<input type=\"hidden\" id=\"[^\"]*\" name=\"[^\"]*hdnFixedUrlId\" value=\"" + fixedUrl + "\"", body);
 			Assert.Equal(string.Empty, Authenticate(fixedUrl, "open says me"));
 			browser.Cookies.Add(new System.Uri(_program.BaseUrl), new Cookie("fuid_" + fixedUrl, System.Uri.EscapeDataString("forged")));
-			Assert.Contains("Please enter the password to view this content", browser.Body("/si7-secret"));
+			Assert.Contains("Please enter the password to view this content", browser.Body("/inn-secret"));
 
 			string held = Authenticate(fixedUrl, "open sesame");
 			Assert.NotEqual(string.Empty, held);
 			browser.Cookies.Add(new System.Uri(_program.BaseUrl), new Cookie("fuid_" + fixedUrl, held));
-			body = browser.Body("/si7-secret");
+			body = browser.Body("/inn-secret");
 			Assert.DoesNotContain("Please enter the password", body);
-			Assert.Contains("Secret Si7", body);
+			Assert.Contains("Secret Inn", body);
 		}
 
 		/// <summary>Checks the fixed URL's password as the prompt's script does (AjaxService); the value to keep, empty when refused.</summary>
