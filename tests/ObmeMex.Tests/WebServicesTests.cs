@@ -24,9 +24,9 @@ namespace ObmeMex.Tests
 		public WebServicesTests(ProgramFixture program)
 		{
 			_program = program;
-			if (_program.NewSite(Host, "ws12", out _siteId))
+			if (_program.NewSite(Host, "wisp", out _siteId))
 			{
-				int home = _program.AddPage(_siteId, "Home", "/", "Ws12 Home");
+				int home = _program.AddPage(_siteId, "Home", "/", "Wisp Home");
 				_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", home, "@s", _siteId);
 			}
 		}
@@ -54,19 +54,19 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void FileServiceManagesTheMediaFolders()
 		{
-			string site = Path.Combine(Web, "Media", "ws12files");
+			string site = Path.Combine(Web, "Media", "wispfiles");
 			string docs = Path.Combine(site, "Docs");
 			try
 			{
-				Soap("VpFileService", FileNs, "CreateMediaFolder", "siteCode", "ws12files");
+				Soap("VpFileService", FileNs, "CreateMediaFolder", "siteCode", "wispfiles");
 				Assert.Equal(File.ReadAllText(Path.Combine(Web, "Media/Default/Article.css")), File.ReadAllText(Path.Combine(site, "Article.css")));
-				Assert.Equal(new[] { "ArticleNote", "ArticleQuote" }, Soap("VpFileService", FileNs, "GetArticleCssClasses", "siteCode", "ws12files").Elements().Select(e => e.Value));
+				Assert.Equal(new[] { "ArticleNote", "ArticleQuote" }, Soap("VpFileService", FileNs, "GetArticleCssClasses", "siteCode", "wispfiles").Elements().Select(e => e.Value));
 
 				Soap("VpFileService", FileNs, "CreateDirectory", "path", docs);
 				Soap("VpFileService", FileNs, "CreateDirectory", "path", Path.Combine(site, "Styles"));
 				Assert.Equal(new[] { "Docs", "Styles" }, Names(Soap("VpFileService", FileNs, "GetDirectories", "path", site)));
 				Soap("VpFileService", FileNs, "UploadFile", "fileContent", Encoding.UTF8.GetBytes(".WsBox{ color: red; }"), "fileName", "Article.css", "physicalPath", Path.Combine(site, "Styles"));
-				Assert.Equal("WsBox", Soap("VpFileService", FileNs, "GetArticleCssClasses", "siteCode", "ws12files").Elements().Single().Value);
+				Assert.Equal("WsBox", Soap("VpFileService", FileNs, "GetArticleCssClasses", "siteCode", "wispfiles").Elements().Single().Value);
 
 				foreach (string name in new[] { "a.txt", "b.txt", "c.log" })
 					Soap("VpFileService", FileNs, "UploadFile", "fileContent", Encoding.UTF8.GetBytes("text " + name), "fileName", name, "physicalPath", docs);
@@ -89,8 +89,8 @@ namespace ObmeMex.Tests
 
 				// Nothing outside the media folder is written or read.
 				string outside = Path.Combine(Web, "App_Data");
-				Soap("VpFileService", FileNs, "UploadFile", "fileContent", Encoding.UTF8.GetBytes("x"), "fileName", "ws12.txt", "physicalPath", outside);
-				Assert.False(File.Exists(Path.Combine(outside, "ws12.txt")));
+				Soap("VpFileService", FileNs, "UploadFile", "fileContent", Encoding.UTF8.GetBytes("x"), "fileName", "wisp.txt", "physicalPath", outside);
+				Assert.False(File.Exists(Path.Combine(outside, "wisp.txt")));
 				Assert.Null(Soap("VpFileService", FileNs, "GetFile", "path", Path.Combine(Web, "web.config")));
 
 				Soap("VpFileService", FileNs, "DeleteDirectory", "path", docs);
@@ -111,29 +111,29 @@ namespace ObmeMex.Tests
 		public void CacheServiceDropsCachedSitesScriptsAndSiteMaps()
 		{
 			// A host's site binding is cached: moving the alias shows only after its key is removed, or the cache cleared.
-			const string moving = "ws12moving.local";
+			const string moving = "wispmoving.local";
 			int other;
-			_program.NewSite("ws12other.local", "ws12o", out other);
-			_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(other, "Home", "/", "Ws12 Other Home"), "@s", other);
+			_program.NewSite("wispother.local", "wispo", out other);
+			_program.Sql("UPDATE Site SET HomepageId = @p WHERE Id = @s", "@p", _program.AddPage(other, "Home", "/", "Wisp Other Home"), "@s", other);
 			_program.Sql("INSERT INTO HttpAlias (SiteId, HttpAliasName) VALUES (@s, @h)", "@s", _siteId, "@h", moving);
-			Assert.Contains("Ws12 Home", _program.Body("/", moving));
+			Assert.Contains("Wisp Home", _program.Body("/", moving));
 			_program.Sql("UPDATE HttpAlias SET SiteId = @s WHERE HttpAliasName = @h", "@s", other, "@h", moving);
-			Assert.Contains("Ws12 Home", _program.Body("/", moving));
+			Assert.Contains("Wisp Home", _program.Body("/", moving));
 			Soap("CacheService", CacheNs, "Remove", "key", "HttpAlias:" + moving);
-			Assert.Contains("Ws12 Other Home", _program.Body("/", moving));
+			Assert.Contains("Wisp Other Home", _program.Body("/", moving));
 			_program.Sql("UPDATE HttpAlias SET SiteId = @s WHERE HttpAliasName = @h", "@s", _siteId, "@h", moving);
 			Soap("CacheService", CacheNs, "ClearCache");
-			Assert.Contains("Ws12 Home", _program.Body("/", moving));
+			Assert.Contains("Wisp Home", _program.Body("/", moving));
 
 			// The combined scripts and styles are kept until their output cache is cleared.
-			string script = WebFile("Scripts/ws12.js", "var ws12 = 1;");
+			string script = WebFile("Scripts/wisp.js", "var wisp = 1;");
 			try
 			{
-				Assert.Contains("var ws12 = 1;", _program.Body("/Handlers/CommonJavaScript.ashx", Host, "application/javascript"));
-				File.WriteAllText(script, "var ws12 = 2;");
-				Assert.Contains("var ws12 = 1;", _program.Body("/Handlers/CommonJavaScript.ashx", Host, "application/javascript"));
+				Assert.Contains("var wisp = 1;", _program.Body("/Handlers/CommonJavaScript.ashx", Host, "application/javascript"));
+				File.WriteAllText(script, "var wisp = 2;");
+				Assert.Contains("var wisp = 1;", _program.Body("/Handlers/CommonJavaScript.ashx", Host, "application/javascript"));
 				Soap("CacheService", CacheNs, "ClearMinifierOutputCache");
-				Assert.Contains("var ws12 = 2;", _program.Body("/Handlers/CommonJavaScript.ashx", Host, "application/javascript"));
+				Assert.Contains("var wisp = 2;", _program.Body("/Handlers/CommonJavaScript.ashx", Host, "application/javascript"));
 			}
 			finally
 			{
@@ -142,18 +142,18 @@ namespace ObmeMex.Tests
 			}
 
 			// A site's site map (the breadcrumb's trail) is built once, until its builder is removed.
-			int section = _program.AddPage(_siteId, "Ws12Section", "/ws12-section", "Section One");
-			int leaf = _program.AddPage(_siteId, "Ws12Leaf", "/ws12-section/leaf", "Leaf", section);
+			int section = _program.AddPage(_siteId, "WispSection", "/wisp-section", "Section One");
+			int leaf = _program.AddPage(_siteId, "WispLeaf", "/wisp-section/leaf", "Leaf", section);
 			int definition = _program.Sql("INSERT INTO ModuleDefinition (Name, Path) VALUES ('Breadcrumb', '~/Modules/Header/Breadcrumb.ascx')");
 			_program.Sql("INSERT INTO ModuleInstance (PageId, ModuleDefinitionId, Pane) VALUES (@p, @d, 'HeaderPane')", "@p", leaf, "@d", definition);
-			Assert.Contains("title=\"Section One\"", _program.Body("/ws12-section/leaf", Host));
+			Assert.Contains("title=\"Section One\"", _program.Body("/wisp-section/leaf", Host));
 			_program.Sql("UPDATE Page SET Title = 'Section Two' WHERE Id = @p", "@p", section);
-			Assert.Contains("title=\"Section One\"", _program.Body("/ws12-section/leaf", Host));
+			Assert.Contains("title=\"Section One\"", _program.Body("/wisp-section/leaf", Host));
 			Soap("CacheService", CacheNs, "RemoveSiteMapBuilder", "siteId", _siteId);
-			Assert.Contains("title=\"Section Two\"", _program.Body("/ws12-section/leaf", Host));
+			Assert.Contains("title=\"Section Two\"", _program.Body("/wisp-section/leaf", Host));
 			_program.Sql("UPDATE Page SET Title = 'Section Three' WHERE Id = @p", "@p", section);
 			Soap("CacheService", CacheNs, "ClearSiteMapBuilders");
-			Assert.Contains("title=\"Section Three\"", _program.Body("/ws12-section/leaf", Host));
+			Assert.Contains("title=\"Section Three\"", _program.Body("/wisp-section/leaf", Host));
 		}
 	}
 }
