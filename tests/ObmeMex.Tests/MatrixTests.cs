@@ -137,14 +137,14 @@ namespace ObmeMex.Tests
 			int group = _program.Sql("INSERT INTO CompressionGroup (CategoryId, GroupTitle) VALUES (@c, 'Mx sizes')", "@c", category);
 			_program.Sql("INSERT INTO ProductCompressionGroup (CompressionGroupId, ParentProductId, ChildProductId) VALUES (@g, @p, @s), (@g, @p, @l)", "@g", group, "@p", parent, "@s", small, "@l", large);
 			int module = Page("Matrix", "/mesh-sizes");
-			int rows = (int)MatrixTypes.ProductCompression;
+			int matrixType = (int)MatrixTypes.ProductCompression;
 
-			string groups = Call("GetCompressedGroupsHtml", new { categoryId = category, parentProductId = parent, rowIndex = 1, moduleInstanceId = module, matrixType = rows, searchOptionIds = "" });
+			string groups = Call("GetCompressedGroupsHtml", new { categoryId = category, parentProductId = parent, rowIndex = 1, moduleInstanceId = module, matrixType, searchOptionIds = "" });
 			Assert.Contains("Mx sizes", groups);
 			Assert.Matches("(?s)2 .*Mx sizes", groups);
-			Assert.Contains(category + "_" + parent + "_" + group + "_" + module + "_" + rows, groups);
+			Assert.Contains(category + "_" + parent + "_" + group + "_" + module + "_" + matrixType, groups);
 
-			string children = Call("GetCompressedProductHtml", new { categoryId = category, productId = parent, groupId = group, moduleInstanceId = module, matrixType = rows, childProductIds = "" });
+			string children = Call("GetCompressedProductHtml", new { categoryId = category, productId = parent, groupId = group, moduleInstanceId = module, matrixType, childProductIds = "" });
 			Assert.Matches("(?s)class=\"url fn\">Mx Kit 50</a>.*class=\"url fn\">Mx Kit 100</a>", children);
 			Assert.DoesNotContain(">Mx Kit</a>", children);
 		}
