@@ -151,7 +151,7 @@ namespace ObmeMex.Tests
 				_program.Sql("UPDATE ModuleInstance SET ParentId = @c WHERE Id = @m", "@c", container,
 					"@m", _program.AddModule(page, "ProductDetail/" + module, "ContentPane", null, module, sorted: true, "ProductRatingDisplayStatus", "True", "StickyHeaderContentType", ((int)ContentType.Product).ToString()));
 			_program.AddPage(_siteId, "ReviewTypeList", "/review-types-shop", "Review types", sorted: true);
-			int ask = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskHue', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
+			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name, Title) VALUES (@s, @t, 'AskHue', 'Ask a question')", "@s", _siteId, "@t", (int)ActionType.Questionnaire);
 			_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'AskHue')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Cell Hue')", "@s", _siteId);
 			int category = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Stains Hue')", "@s", _siteId);

@@ -42,7 +42,7 @@ namespace ObmeMex.Tests
 			_program.AddModule(subscriptionPage, "User/UserSubscription", "ContentPane", null, "User/UserSubscription", sorted: true);
 			int norway = _program.Sql("INSERT INTO Country (Name, IsoCode) VALUES ('Norway Acct', 'NO')");
 			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Newsletters Acct', @c)", "@t", (int)FieldType.CheckBoxList, "@c", (int)ContentType.Users);
-			int weekly = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Weekly Acct')", "@f", news);
+			_program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Weekly Acct')", "@f", news);
 			int monthly = _program.Sql("INSERT INTO FieldOption (FieldId, FieldOptionValue) VALUES (@f, 'Monthly Acct')", "@f", news);
 			int type = _program.Sql("INSERT INTO BulkEmailType (SiteId, Name) VALUES (@s, 'news')", "@s", _siteId);
 			_program.Sql("INSERT INTO BulkEmailTypeField (BulkEmailTypeId, FieldId) VALUES (@t, @f)", "@t", type, "@f", news);
