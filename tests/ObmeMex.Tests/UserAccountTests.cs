@@ -62,7 +62,7 @@ namespace ObmeMex.Tests
 			Assert.Matches("<input id=\"[^\"]*sub_" + news + "_" + monthly + "\" type=\"checkbox\" name=\"[^\"]*\" value=\"" + monthly + "\"", page);
 			response = browser.PostBack("/acct-subs", page, "btnSave", "sub_" + news + "_" + monthly + "=on");
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-			Assert.Equal((long)monthly, _program.Scalar("SELECT group_concat(o.FieldOptionId) FROM PublicUserFieldOption o JOIN PublicUserField f ON f.Id = o.PublicUserFieldId WHERE f.PublicUserId = @u AND f.FieldId = @f", "@u", user, "@f", news) is string ids ? long.Parse(ids) : 0L);
+			Assert.Equal(monthly, _program.Scalar("SELECT group_concat(o.FieldOptionId) FROM PublicUserFieldOption o JOIN PublicUserField f ON f.Id = o.PublicUserFieldId WHERE f.PublicUserId = @u AND f.FieldId = @f", "@u", user, "@f", news) is string ids ? long.Parse(ids) : 0L);
 			Assert.Matches("<input id=\"[^\"]*sub_" + news + "_" + monthly + "\" type=\"checkbox\" name=\"[^\"]*\" checked=\"checked\" value=\"" + monthly + "\"", browser.Body("/acct-subs"));
 
 			// The e-mail alone changes when both password boxes stay empty.
