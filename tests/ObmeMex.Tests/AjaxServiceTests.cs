@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Constants;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
 
@@ -61,9 +62,9 @@ namespace ObmeMex.Tests
 		[Fact]
 		public void SignInRegistrationAndPasswordPopups()
 		{
-			int email = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 13)");
-			int password = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 18)");
-			int firstName = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 2)");
+			int email = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (@t, @p)", "@t", (int)FieldType.TextBox, "@p", (int)PredefinedFieldType.Email);
+			int password = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (@t, @p)", "@t", (int)FieldType.TextBox, "@p", (int)PredefinedFieldType.Password);
+			int firstName = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (@t, @p)", "@t", (int)FieldType.TextBox, "@p", (int)PredefinedFieldType.FirstName);
 			int page = _program.AddPage(_siteId, "AjarSignIn", "/ajar-signin", "Signed in?");
 			_program.AddModule(page, "~/Modules/Header/Login.ascx", "HeaderPane");
 			_program.AddPage(_siteId, "UserProfile", "/ajar-profile", "Profile");
@@ -127,7 +128,7 @@ namespace ObmeMex.Tests
 			Assert.DoesNotContain("Ajar Hidden", popup);
 			Assert.Contains("Register for " + Host, popup);
 
-			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/ajar-locked', 1, @p)", "@s", _siteId, "@p", _home);
+			int fixedUrl = _program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/ajar-locked', @t, @p)", "@s", _siteId, "@t", (int)ContentType.Page, "@p", _home);
 			_program.Sql("INSERT INTO FixedUrlSetting (FixedUrlId, FixedUrlSettingKey, FixedUrlSettingValue) VALUES (@f, 'Password', 'open-ajar')", "@f", fixedUrl);
 			Assert.Equal(string.Empty, (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "wrong", "siteId", _siteId));
 			string ticket = (string)Call("AuthenticateFixedUrlPassword", "fixedUrlId", fixedUrl, "password", "open-ajar", "siteId", _siteId);
@@ -138,8 +139,8 @@ namespace ObmeMex.Tests
 		/// <summary>Registers a user through the service (e-mail and password fields); returns the sign-in cookie's value.</summary>
 		private string SignedIn(string email)
 		{
-			int emailField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 13)");
-			int passwordField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (1, 18)");
+			int emailField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (@t, @p)", "@t", (int)FieldType.TextBox, "@p", (int)PredefinedFieldType.Email);
+			int passwordField = _program.Sql("INSERT INTO Field (FieldType, PredefinedFieldId) VALUES (@t, @p)", "@t", (int)FieldType.TextBox, "@p", (int)PredefinedFieldType.Password);
 			return (string)Call("RegisterPublicUser", "args", _siteId + ";" + emailField + ":" + email + ";" + passwordField + ":Pass-Ajar")["CookieValue"];
 		}
 
@@ -151,7 +152,7 @@ namespace ObmeMex.Tests
 
 			string signIn = SignedIn("sub@ajar.example");
 			long user = (long)_program.Scalar("SELECT Id FROM PublicUser WHERE Email = 'sub@ajar.example'");
-			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (6, 'News')"), offers = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (6, 'Offers')");
+			int news = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (@t, 'News')", "@t", (int)FieldType.CheckBox), offers = _program.Sql("INSERT INTO Field (FieldType, FieldText) VALUES (@t, 'Offers')", "@t", (int)FieldType.CheckBox);
 			foreach (int field in new[] { news, offers })
 				_program.Sql("INSERT INTO PublicUserField (PublicUserId, FieldId, FieldValue) VALUES (@u, @f, 'True')", "@u", user, "@f", field);
 
@@ -233,8 +234,8 @@ namespace ObmeMex.Tests
 
 			// Fixed guided browses named by the category: the options of their primary, enabled groups that the category searches by.
 			int browse = _program.Sql("INSERT INTO FixedGuidedBrowse (CategoryId) VALUES (@c)", "@c", category);
-			int primary = _program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, IncludeAllOptions) VALUES (@b, @t, @g, 1, 0)",
-				"@b", browse, "@t", (int)GuidedBrowseType.Fixed, "@g", hostGroup);
+			int primary = _program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, IncludeAllOptions) VALUES (@b, @t, @g, @l, 0)",
+				"@b", browse, "@t", (int)GuidedBrowseType.Fixed, "@g", hostGroup, "@l", (int)NavigationLevel.First);
 			foreach (int option in new[] { rabbit, goat })
 				_program.Sql("INSERT INTO GuidedBrowseSearchGroupSearchOption (GuidedBrowseSearchGroupId, SearchOptionId) VALUES (@g, @o)", "@g", primary, "@o", option);
 			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, @v)", "@c", category, "@t", (int)ParameterType.GuidedBrowsesSelectOption, "@v", browse + ",999999");
@@ -372,13 +373,13 @@ namespace ObmeMex.Tests
 
 			// A vendor's row expanded: its other products of the search, without those already shown.
 			string info = new JObject { ["Index"] = "ajar", ["Size"] = 10, ["Category"] = new JObject { ["Id"] = category } }.ToString();
-			string vendorRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", 1, "rowIndex", 0, "vendorId", acme, "productId", shown,
+			string vendorRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", (int)MatrixType.VerticalMatrix, "rowIndex", 0, "vendorId", acme, "productId", shown,
 				"rendered", shown.ToString(), "info", info, "matrixVendorPosition", 1);
 			Assert.Contains("Ajarmx Ligase", vendorRows);
 			Assert.DoesNotContain("Ajarmx Kinase", vendorRows);
 			Assert.DoesNotContain("Ajarmx Other", vendorRows);
 			// A vendor whose only product is already shown has nothing more to show.
-			string noRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", 1, "rowIndex", 0, "vendorId", zulu, "productId", other,
+			string noRows = (string)Call("GetVendorCompressedProductsHtml", "moduleInstanceId", module, "matrixType", (int)MatrixType.VerticalMatrix, "rowIndex", 0, "vendorId", zulu, "productId", other,
 				"rendered", other.ToString(), "info", info, "matrixVendorPosition", 1);
 			Assert.DoesNotContain("Ajarmx", noRows);
 
