@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Data.Entities;
 using Xunit;
 
 namespace ObmeMex.Tests
@@ -26,7 +27,7 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO SpecificationType (Id, SpecType) VALUES (10194, 'Product Name')");
 				int host = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Host')");
 				_program.Sql("INSERT INTO CategorySpecificationType (CategoryId, SpecificationTypeId) VALUES (@c, @t)", "@c", CategoryId, "@t", host);
-				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, 1, 'SupplierPage')", "@s", _siteId);
+				_program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'SupplierPage')", "@s", _siteId, "@t", (int)ActionType.Referral);
 				_program.Sql("INSERT INTO CategorySearchAspect (CategoryId, AspectName) VALUES (@c, 'Primary')", "@c", CategoryId);
 			}
 		}
@@ -43,7 +44,7 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", id, "@c", CategoryId);
 			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer) VALUES (@p, @v, 1)", "@p", id, "@v", vendorId);
 			if (host != null)
-				_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (4, @p, (SELECT Id FROM SpecificationType WHERE SpecType = 'Host'), @v, 2)", "@p", id, "@v", host);
+				_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@t, @p, (SELECT Id FROM SpecificationType WHERE SpecType = 'Host'), @v, @o)", "@t", (int)ContentType.Product, "@p", id, "@v", host, "@o", (int)SpecificationDisplayMode.ProductDetail);
 			foreach (int option in optionIds)
 				_program.Sql("INSERT INTO ProductSearchOption (ProductId, SearchOptionId) VALUES (@p, @o)", "@p", id, "@o", option);
 			return id;
@@ -116,9 +117,9 @@ namespace ObmeMex.Tests
 			int p2 = Product("Anti " + _token + " two", a, "Goat", Option(group, "Poly"));
 			int p3 = Product("Anti " + _token + " three", b, "Mouse", Option(group, "Mono"));
 			Product("Other product", b, "Mouse", Option(group, "Mono"));
-			_program.Sql("INSERT INTO ActionUrl (ActionId, ContentType, ContentId, Url) VALUES ((SELECT Id FROM Action WHERE SiteId = @s), 4, @p, 'http://supplier.example/p1')", "@s", _siteId, "@p", p1);
-			_program.Sql("UPDATE Product SET Rank = 3 WHERE Id = @p", "@p", p2); // featured rank; the category shows 1 featured item (303)
-			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, 303, '1')", "@c", CategoryId);
+			_program.Sql("INSERT INTO ActionUrl (ActionId, ContentType, ContentId, Url) VALUES ((SELECT Id FROM Action WHERE SiteId = @s), @t, @p, 'http://supplier.example/p1')", "@s", _siteId, "@t", (int)ContentType.Product, "@p", p1);
+			_program.Sql("UPDATE Product SET Rank = @r WHERE Id = @p", "@r", ProductRank.Featured, "@p", p2); // featured rank; the category shows 1 featured item
+			_program.Sql("INSERT INTO CategoryParameter (CategoryId, ParameterType, ParameterValue) VALUES (@c, @t, '1')", "@c", CategoryId, "@t", (int)ParameterType.FeaturedItemCount);
 
 			JObject all = Api("search?keyword=anti%20" + _token);
 			Assert.Equal("3", (string)all["h"]["pc"]);
@@ -151,9 +152,9 @@ namespace ObmeMex.Tests
 			int p = Product(_token + " detail", v, "Rabbit", Option(group, "Human"));
 			int us = Convert.ToInt32(_program.Scalar("SELECT Id FROM Country WHERE IsoCode = 'US'"));
 			_program.Sql("INSERT INTO ProductPrice (ProductId, VendorId, CountryId, Price) VALUES (@p, @v, @c, 12.5)", "@p", p, "@v", v, "@c", us);
-			_program.Sql("INSERT INTO ProductParameter (ProductId, ParameterType, ParameterValue) VALUES (@p, 301, 'On')", "@p", p);
+			_program.Sql("INSERT INTO ProductParameter (ProductId, ParameterType, ParameterValue) VALUES (@p, @t, 'On')", "@p", p, "@t", (int)ParameterType.ProductIsConsumable);
 			int url = _program.Sql("INSERT INTO Url (UrlText) VALUES ('http://vendor.example')");
-			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", v);
+			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", v);
 			_program.Sql("INSERT INTO Website (ContactId, UrlId) VALUES (@c, @u)", "@c", contact, "@u", url);
 			string image = "/Media/" + _siteId + "/" + VerticalPlatform.Core.Data.Entities.ContentType.Manufacturer + "s/" + v + "_Medium.jpg";
 			string file = ProgramFixture.WebFile(image.Substring(1), "jpg");
@@ -192,7 +193,7 @@ namespace ObmeMex.Tests
 			int clonality = Group("Clonality " + _token, "Mono", "Poly"), host = Group("Host " + _token, "Rabbit", "Goat");
 			int own = Vendor("Own " + _token), rival = Vendor("Rival " + _token);
 			int catalog = Product("Anti " + _token + " original", own, null, Option(clonality, "Mono"), Option(host, "Rabbit"));
-			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (4, @p, 10194, @n)", "@p", catalog, "@n", "Anti " + _token);
+			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue) VALUES (@t, @p, 10194, @n)", "@t", (int)ContentType.Product, "@p", catalog, "@n", "Anti " + _token);
 			int match = Product("Anti " + _token + " rival", rival, null, Option(clonality, "Mono"), Option(host, "Goat"));
 			Product("Anti " + _token + " poly", rival, null, Option(clonality, "Poly"), Option(host, "Rabbit"));
 
@@ -206,7 +207,7 @@ namespace ObmeMex.Tests
 		public void UnknownOperationIsEmptyAndOtherPathsAnswer501()
 		{
 			Assert.Equal("{}", _program.Get("/api/antibodysearch/v1/nothing", Host).Content.ReadAsStringAsync().Result);
-			Assert.Equal((HttpStatusCode)501, _program.Get("/api/antibodysearch/v1/", Host).StatusCode);
+			Assert.Equal(HttpStatusCode.NotImplemented, _program.Get("/api/antibodysearch/v1/", Host).StatusCode);
 		}
 	}
 }
