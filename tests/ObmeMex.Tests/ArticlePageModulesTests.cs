@@ -524,7 +524,7 @@ namespace ObmeMex.Tests
 		{
 			AddModulePage("/art-author", "Article/AuthorProfile", "AuthorProfileAuthorDisplaySettings", "AuthorImage,AuthorDegree,AuthorPosition,AuthorDescription,AuthorType",
 				"AuthorProfileDescriptionMaxWords", "2");
-			int author = _program.Sql("INSERT INTO Author (SiteId, FirstName, LastName, Degree, Position, ProfileHtml, AuthorType) VALUES (@s, 'Ada', 'Art', 'PhD', 'Chief', 'one two three four', 2)", "@s", _siteId);
+			int author = _program.Sql("INSERT INTO Author (SiteId, FirstName, LastName, Degree, Position, ProfileHtml, AuthorType) VALUES (@s, 'Ada', 'Art', 'PhD', 'Chief', 'one two three four', @t)", "@s", _siteId, "@t", (int)AuthorType.Critic);
 
 			string body = Body("/art-author?auid=" + author);
 			Assert.Matches("<title>\\s*Ada Art\\s*</title>", body);
