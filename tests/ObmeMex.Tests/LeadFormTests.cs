@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http;
 using VerticalPlatform.Core.Data.Entities;
+using VerticalPlatform.Messaging.Models;
 using Xunit;
 
 namespace ObmeMex.Tests
@@ -62,7 +63,7 @@ namespace ObmeMex.Tests
 			long lead = (long)_program.Scalar("SELECT l.Id FROM Lead l JOIN PublicUser u ON u.Id = l.UserId JOIN LeadField f ON f.LeadId = l.Id " +
 				"WHERE l.SiteId = @s AND l.VendorId = @v AND l.ContentType = @t AND l.LeadTypeId = @a AND u.Email = 'eve@elf.example' AND f.FieldId = @c AND f.FieldValue = 'Price please'",
 				"@s", _siteId, "@v", vendor, "@t", (int)ContentType.Vendor, "@a", action, "@f", form, "@c", comments);
-			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM RealTimeLeadApiMessage WHERE LeadId = @l AND VendorId = @v AND SiteId = @s AND VendorApiType = 2", "@l", lead, "@v", vendor, "@s", _siteId));
+			Assert.Equal(1L, _program.Scalar("SELECT COUNT(*) FROM RealTimeLeadApiMessage WHERE LeadId = @l AND VendorId = @v AND SiteId = @s AND VendorApiType = @a", "@l", lead, "@v", vendor, "@s", _siteId, "@a", (int)VendorApiType.ClientApi));
 			string thanks = response.Headers.Location.OriginalString;
 			Assert.StartsWith("/elf-thanks?", thanks);
 			foreach (string parameter in new[] { "lids=" + lead, "s=1", "fid=" + form, "ctid=5", "ltid=" + action })
