@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using VerticalPlatform.Core.Constants;
 using VerticalPlatform.Core.Data.Entities;
 using Xunit;
 
@@ -75,12 +76,12 @@ namespace ObmeMex.Tests
 			foreach (int requested in new[] { pump, other })
 				_program.Sql("INSERT INTO Lead (SiteId, UserId, ContentType, ContentId, LeadTypeId) VALUES (@s, 999999, @t, @p, @a)", "@s", _siteId, "@t", (int)ContentType.Product, "@p", requested, "@a", action);
 
-			int email = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (1, 'Email', 13)");
-			int comments = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (2, 'Comments', @c)", "@c", (int)ContentType.Leads);
-			int submit = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (11, 'Send', 17)");
+			int email = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (@t, 'Email', @p)", "@t", (int)FieldType.TextBox, "@p", (int)PredefinedFieldType.Email);
+			int comments = _program.Sql("INSERT INTO Field (FieldType, FieldText, FieldContentType) VALUES (@t, 'Comments', @c)", "@t", (int)FieldType.TextArea, "@c", (int)ContentType.Leads);
+			int submit = _program.Sql("INSERT INTO Field (FieldType, FieldText, PredefinedFieldId) VALUES (@t, 'Send', 17)", "@t", (int)FieldType.Button);
 			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Lamp\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
-				+ "{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":2,\"IsRequired\":true},"
-				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}";
+				+ "{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":" + (int)FieldType.TextBox + ",\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":" + (int)FieldType.TextArea + ",\"IsRequired\":true},"
+				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":" + (int)FieldType.Button + "}]}]}]}";
 			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, '<p>Thanks</p>')", "@s", _siteId, "@d", definition);
 			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @p, @f)", "@a", action, "@t", (int)ContentType.Product, "@p", pump, "@f", form);
 			string query = "ltid=" + action + "&ctid=" + (int)ContentType.Product + "&cids=" + pump + "&catid=" + category;
