@@ -42,12 +42,12 @@ namespace ObmeMex.Tests
 			return _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, @n)", "@s", _siteId, "@n", name);
 		}
 
-		private int Vendor(string name, int rank = 2)
+		private int Vendor(string name, int rank = (int)VendorRank.Standard)
 		{
 			return _program.Sql("INSERT INTO Vendor (SiteId, Name, Rank) VALUES (@s, @n, @r)", "@s", _siteId, "@n", name, "@r", rank);
 		}
 
-		private int Product(int category, int vendor, string name, string catalog, int rank = 2)
+		private int Product(int category, int vendor, string name, string catalog, int rank = (int)Rank.standard)
 		{
 			int product = _program.Sql("INSERT INTO Product (SiteId, Name, CatalogNumber, Rank) VALUES (@s, @n, @c, @r)", "@s", _siteId, "@n", name, "@c", catalog, "@r", rank);
 			_program.Sql("INSERT INTO ProductCategoryLink (ProductId, CategoryId) VALUES (@p, @c)", "@p", product, "@c", category);
@@ -65,13 +65,13 @@ namespace ObmeMex.Tests
 		{
 			int category = Category("Mx Kits");
 			int aard = Vendor("Aard Mx"), zulu = Vendor("Zulu Mx");
-			Product(category, zulu, "Mx Gamma", "G-MESH", 3);
+			Product(category, zulu, "Mx Gamma", "G-MESH", ProductRank.Featured);
 			int alpha = Product(category, zulu, "Mx Alpha", "A-MESH");
 			Product(category, aard, "Mx Beta", "B-MESH");
 			int type = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Host Mx')");
 			_program.Sql("INSERT INTO CategorySpecificationType (CategoryId, SpecificationTypeId) VALUES (@c, @t)", "@c", category, "@t", type);
-			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@ct, @p, @t, 'Rabbit Mx', 1)",
-				"@ct", (int)ContentType.Product, "@p", alpha, "@t", type);
+			_program.Sql("INSERT INTO Specification (ContentType, ContentId, SpecificationTypeId, SpecificationValue, DisplayOptions) VALUES (@ct, @p, @t, 'Rabbit Mx', @o)",
+				"@ct", (int)ContentType.Product, "@p", alpha, "@t", type, "@o", DisplayOption.Matrix);
 			int module = Page("Matrix", "/mesh-kits", "PageSize", "2");
 			string path = "/mesh-kits?catid=" + category;
 
@@ -170,7 +170,7 @@ namespace ObmeMex.Tests
 		{
 			int category = Category("Mx Grid");
 			_program.Sql("INSERT INTO CategoryMatrixElement (CategoryId, Information, SortOrder) VALUES (@c, 'Second Mx', 2), (@c, 'First Mx', 1)", "@c", category);
-			int plain = Vendor("Able Mx", 0), featured = Vendor("Zed Mx", 3);
+			int plain = Vendor("Able Mx", (int)VendorRank.None), featured = Vendor("Zed Mx", (int)VendorRank.Featured);
 			Product(category, plain, "Mx Grid One", "GR-1");
 			Product(category, featured, "Mx Grid Two", "GR-2");
 			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", plain);
