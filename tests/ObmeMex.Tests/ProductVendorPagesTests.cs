@@ -72,7 +72,7 @@ namespace ObmeMex.Tests
 				| VendorProfileDisplaySettings.VendorProductCategory | VendorProfileDisplaySettings.ShowProductSpecifications | VendorProfileDisplaySettings.VendorSearchBox | VendorProfileDisplaySettings.TabbedProfile)).ToString());
 			VendorParameter(parent, ParameterType.VendorSummary, "<p>Summary of Acme</p>");
 			VendorParameter(parent, ParameterType.ProfileBlurb, "Blurb of Acme");
-			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", parent);
+			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", parent);
 			_program.Sql("INSERT INTO Address (ContactId, Address1, City, State, PostalCode) VALUES (@c, '1 Main St', 'Springfield', 'IL', '62701')", "@c", contact);
 			_program.Sql("INSERT INTO Phone (ContactId, Number) VALUES (@c, '555-0100')", "@c", contact);
 			_program.Sql("INSERT INTO Email (ContactId, EmailAddress) VALUES (@c, 'sales@acme.example')", "@c", contact);
@@ -170,9 +170,9 @@ namespace ObmeMex.Tests
 				"@t", (int)ContentType.Product, "@p", product, "@s", description);
 			foreach (int vote in new[] { 4, 5 })
 				_program.Sql("INSERT INTO ContentRatingVote (SiteId, ContentType, ContentId, Rating) VALUES (@s, @t, @p, @r)", "@s", _siteId, "@t", (int)ContentType.Product, "@p", product, "@r", vote);
-			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", vendor);
+			int contact = _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", vendor);
 			_program.Sql("INSERT INTO Phone (ContactId, Number) VALUES (@c, '555-0142')", "@c", contact);
-			int media = _program.Sql("INSERT INTO MultimediaEntry (Title, MediaItemName, MultimediaType) VALUES ('Stained cells', 'cells.jpg', 1)");
+			int media = _program.Sql("INSERT INTO MultimediaEntry (Title, MediaItemName, MultimediaType) VALUES ('Stained cells', 'cells.jpg', @t)", "@t", (int)MultimediaType.Image);
 			_program.Sql("INSERT INTO ProductMultimediaItem (ProductId, MultimediaEntryId) VALUES (@p, @m)", "@p", product, "@m", media);
 
 			_program.AddPage(_siteId, "ProductsUnavailable", "/unavailable-shop", "Unavailable", sorted: true);
@@ -236,7 +236,7 @@ namespace ObmeMex.Tests
 			_program.Sql("UPDATE Product SET HasRelated = 1, HasModel = 1 WHERE Id = @p", "@p", product);
 			int tips = Product("Tips Rack", vendor, category);
 			int site = _program.Sql("INSERT INTO Url (UrlText) VALUES ('http://lab.example/tips')");
-			_program.Sql("INSERT INTO Website (ContactId, UrlId) VALUES (@c, @u)", "@c", _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (1, @v)", "@v", vendor), "@u", site);
+			_program.Sql("INSERT INTO Website (ContactId, UrlId) VALUES (@c, @u)", "@c", _program.Sql("INSERT INTO Contact (ContactEntityType, EntityId) VALUES (@t, @v)", "@t", (int)ContactEntityType.Vendor, "@v", vendor), "@u", site);
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId) VALUES (@m, @p)", "@m", product, "@p", tips);
 			_program.Sql("INSERT INTO ProductToProduct (MainProductId, ProductId, Enabled) VALUES (@m, @p, 0)", "@m", product, "@p", Product("Old Rack", vendor, category));
 			int volume = _program.Sql("INSERT INTO SpecificationType (SpecType) VALUES ('Volume')");
