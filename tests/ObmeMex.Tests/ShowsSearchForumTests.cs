@@ -168,7 +168,7 @@ namespace ObmeMex.Tests
 			_program.AddModule(page, "Header/Breadcrumb", "ContentPane", null, "Breadcrumb", sorted: true);
 			_program.AddModule(page, "Directory/Directory", "ContentPane", null, "Directory", sorted: true, "DirectoryEnableProductCount", "True", "DirectoryDigestLength", "2", "DirectoryHomeDescription", "All categories");
 			_program.Sql("INSERT INTO SiteParameter (SiteId, ParameterType, ParameterValue) VALUES (@s, @t, 'On')", "@s", _siteId, "@t", (int)ParameterType.DisplayProductCount);
-			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type, Description) VALUES (@s, 'Antibodies Gala', 1, 'All antibodies')", "@s", _siteId);
+			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type, Description) VALUES (@s, 'Antibodies Gala', @t, 'All antibodies')", "@s", _siteId, "@t", (int)CategoryType.Trunk);
 			int primary = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Primary Gala')", "@s", _siteId);
 			int secondary = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Secondary Gala')", "@s", _siteId);
 			int empty = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Empty Gala')", "@s", _siteId);

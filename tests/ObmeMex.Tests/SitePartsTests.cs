@@ -121,7 +121,7 @@ namespace ObmeMex.Tests
 			_program.Sql("UPDATE Page SET NavigationTitle = 'Sections', SortOrder = -1 WHERE Id = @p", "@p", section);
 			int cells = _program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName) VALUES (@s, 'cells', 'Cells Spy')", "@s", _siteId);
 			_program.Sql("INSERT INTO SubHome (SiteId, Name, DisplayName, Enabled) VALUES (@s, 'off', 'Off Spy', 0)", "@s", _siteId);
-			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type) VALUES (@s, 'Trunk Spy', 1)", "@s", _siteId);
+			int trunk = _program.Sql("INSERT INTO Category (SiteId, Name, Type) VALUES (@s, 'Trunk Spy', @t)", "@s", _siteId, "@t", (int)CategoryType.Trunk);
 			int child = _program.Sql("INSERT INTO Category (SiteId, Name) VALUES (@s, 'Child Spy')", "@s", _siteId);
 			_program.Sql("INSERT INTO CategoryParent (CategoryId, SubcategoryId) VALUES (@t, @c)", "@t", trunk, "@c", child);
 			_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, '/trunk-spy', @ct, @t)", "@s", _siteId, "@ct", (int)ContentType.Category, "@t", trunk);
