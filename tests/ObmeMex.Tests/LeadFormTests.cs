@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http;
+using VerticalPlatform.Core.Constants;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Messaging.Models;
 using Xunit;
@@ -37,11 +38,11 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '8')", "@v", vendor, "@t", (int)ParameterType.VendorProfileDisplaySettings);
 			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '1')", "@v", vendor, "@t", (int)ParameterType.RealTimeLeads);
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'PrimaryLeadForm')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
-			int email = Field(FieldType.TextBox, 13, "Email"), comments = Field(FieldType.TextArea, null, "Comments"), submit = Field(FieldType.Button, 17, "Send");
+			int email = Field(FieldType.TextBox, (int)PredefinedFieldType.Email, "Email"), comments = Field(FieldType.TextArea, null, "Comments"), submit = Field(FieldType.Button, 17, "Send");
 			string definition = "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask Acme\",\"Children\":[{\"Type\":\"Panel\",\"Children\":["
-				+ "{\"Type\":\"Field\",\"FieldType\":8,\"FieldText\":\"Your email\"},{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":1,\"IsRequired\":true},"
-				+ "{\"Type\":\"Field\",\"FieldType\":8,\"FieldText\":\"Comments\"},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":2,\"IsRequired\":true,\"RequiredErrorMessage\":\"Say something\"},"
-				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}";
+				+ "{\"Type\":\"Field\",\"FieldType\":" + (int)FieldType.Label + ",\"FieldText\":\"Your email\"},{\"Type\":\"Field\",\"Id\":" + email + ",\"FieldType\":" + (int)FieldType.TextBox + ",\"IsRequired\":true},"
+				+ "{\"Type\":\"Field\",\"FieldType\":" + (int)FieldType.Label + ",\"FieldText\":\"Comments\"},{\"Type\":\"Field\",\"Id\":" + comments + ",\"FieldType\":" + (int)FieldType.TextArea + ",\"IsRequired\":true,\"RequiredErrorMessage\":\"Say something\"},"
+				+ "{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":" + (int)FieldType.Button + "}]}]}]}";
 			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, '<p>Thanks from Elf</p>')", "@s", _siteId, "@d", definition);
 			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @v, @f)", "@a", action, "@t", (int)ContentType.Vendor, "@v", vendor, "@f", form);
 
@@ -83,10 +84,10 @@ namespace ObmeMex.Tests
 			int vendor = _program.Sql("INSERT INTO Vendor (SiteId, Name) VALUES (@s, 'Join Elf')", "@s", _siteId);
 			_program.Sql("INSERT INTO VendorParameter (VendorId, ParameterType, ParameterValue) VALUES (@v, @t, '8')", "@v", vendor, "@t", (int)ParameterType.VendorProfileDisplaySettings);
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'ElfJoin')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
-			int email = Field(FieldType.TextBox, 13, "Email"), submit = Field(FieldType.Button, 17, "Join");
+			int email = Field(FieldType.TextBox, (int)PredefinedFieldType.Email, "Email"), submit = Field(FieldType.Button, 17, "Join");
 			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Join', @d, 'Welcome Elf')", "@s", _siteId,
 				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Join us\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[{\"Type\":\"Field\",\"Id\":" + email
-				+ ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}");
+				+ ",\"FieldType\":" + (int)FieldType.TextBox + ",\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":" + (int)FieldType.Button + "}]}]}]}");
 			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @s, @f)", "@a", action, "@t", (int)ContentType.Site, "@s", _siteId, "@f", form);
 
 			string url = "/elf-join?ltid=" + action + "&ctid=" + (int)ContentType.Vendor + "&cids=" + vendor;
@@ -115,10 +116,10 @@ namespace ObmeMex.Tests
 			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, IsManufacturer, LeadEnabled) VALUES (@p, @v, 1, 1)", "@p", product, "@v", maker);
 			_program.Sql("INSERT INTO ProductVendor (ProductId, VendorId, LeadEnabled) VALUES (@p, @v, 0)", "@p", product, "@v", seller);
 			int action = _program.Sql("INSERT INTO Action (SiteId, ActionType, Name) VALUES (@s, @t, 'ElfProduct')", "@s", _siteId, "@t", (int)ActionType.LeadForm);
-			int email = Field(FieldType.TextBox, 13, "Email"), submit = Field(FieldType.Button, 17, "Ask");
+			int email = Field(FieldType.TextBox, (int)PredefinedFieldType.Email, "Email"), submit = Field(FieldType.Button, 17, "Ask");
 			int form = _program.Sql("INSERT INTO LeadForm (SiteId, Title, Definition, ThankMsg) VALUES (@s, 'Ask', @d, 'Thanks Elf product')", "@s", _siteId,
 				"@d", "{\"Children\":[{\"Type\":\"Page\",\"Title\":\"Ask about it\",\"Children\":[{\"Type\":\"Panel\",\"Children\":[{\"Type\":\"Field\",\"Id\":" + email
-				+ ",\"FieldType\":1,\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":11}]}]}]}");
+				+ ",\"FieldType\":" + (int)FieldType.TextBox + ",\"IsRequired\":true},{\"Type\":\"Field\",\"Id\":" + submit + ",\"FieldType\":" + (int)FieldType.Button + "}]}]}]}");
 			_program.Sql("INSERT INTO LeadFormContent (ActionId, ContentType, ContentId, LeadFormId) VALUES (@a, @t, @p, @f)", "@a", action, "@t", (int)ContentType.Product, "@p", product, "@f", form);
 
 			string url = "/elf-form?ltid=" + action + "&cids=" + product + "&catid=" + category;
