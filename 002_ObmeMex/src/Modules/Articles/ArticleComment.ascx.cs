@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Web.UI.WebControls;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
+using VerticalPlatform.Core.Web;
 using MelraDex.Web;
 using MelraDex.Web.UI;
 
@@ -134,8 +135,7 @@ namespace ObmeMex.Modules.Articles
                     string articleDetailsUrl = UrlBuilder.GetArticleDetailsUrl(Convert.ToInt32(Request.QueryString["aid"], CultureInfo.InvariantCulture), null, this.SiteId);
 
                     Uri referrer = Request.UrlReferrer;
-                    if (this.IsEmbeddedInArticleDetail && referrer != null
-                        && string.Equals(referrer.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase))
+                    if (this.IsEmbeddedInArticleDetail && referrer != null && referrer.AbsoluteUri.IsLocalUrl(this.SiteId))
                     {
                         articleDetailsUrl = referrer.AbsoluteUri;
                     }
