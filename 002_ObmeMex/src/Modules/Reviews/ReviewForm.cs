@@ -304,7 +304,7 @@ namespace ObmeMex.Modules.Reviews
             // Nothing is updated if page 0 never produced an id, for example when ContentId was
             // not positive.
             if (Int32.TryParse(contentIdField.Value, out reviewId) && reviewId > 0 && this.ContentId > 0
-                && ViewState["ReviewId"] is int && (int)ViewState["ReviewId"] == reviewId)
+                && ViewState["ReviewId"] as int? == reviewId)
             {
                 this.GenerateReviewArticle(reviewId, ContentId, submittedFormData);
             }
@@ -337,7 +337,7 @@ namespace ObmeMex.Modules.Reviews
             // form created. Each file is sent under that content id using its uploadedFiles key as
             // the name.
             if (int.TryParse(contentIdField.Value, out contentId) && contentId > 0
-                && ViewState["ReviewId"] is int && (int)ViewState["ReviewId"] == contentId)
+                && ViewState["ReviewId"] as int? == contentId)
             {
                 using (var client = new VPMedia.VpMediaService())
                 {
