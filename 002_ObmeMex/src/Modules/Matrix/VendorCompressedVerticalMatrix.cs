@@ -173,6 +173,8 @@ namespace ObmeMex.Modules.Matrix
                     parameters.VendorGroupPosition = 1;
                     parameters.Alternate = evenRow;
                     parameters.MatrixVendorPosition = matrixVendorPosition;
+                    // One-based row index turned into an absolute position across pages. For example,
+                    // StartIndex 21 and RowIndex 1 give position 21.
                     parameters.MatrixPosition = parameters.MatrixSettings.StartIndex + parameters.RowIndex - 1;
                     parameters.ProductUrl = UrlBuilder.GetProductDetailPageUrl(parameters.MatrixSettings.Category, eachProductModel.Product.Id, null, parameters.MatrixPosition, parameters.SearchOptionIds, parameters.VendorGroupPosition, parameters.ProductModel.IsFeaturedProductOutsideCappedFeatured, parameters.MatrixVendorPosition, parameters.MatrixSettings.SearchText);
                     RenderProductRow(htmlWriter, parameters);
@@ -364,9 +366,6 @@ namespace ObmeMex.Modules.Matrix
         private void RenderProductRow(HtmlTextWriter htmlWriter, MatrixRenderingParameter parameters)
         {
             Product product = parameters.ProductModel.Product;
-            // One-based row index turned into an absolute position across pages. For example,
-            // StartIndex 21 and RowIndex 1 give position 21.
-            parameters.MatrixPosition = parameters.MatrixSettings.StartIndex + parameters.RowIndex - 1;
 
             // Featured-ranked products that fall inside the capped featured set are tracked with
             // their vendor, position and group position. Featured products outside the cap, and
