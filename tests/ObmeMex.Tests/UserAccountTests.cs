@@ -64,6 +64,8 @@ namespace ObmeMex.Tests
 			Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 			Assert.Equal(monthly, _program.Scalar("SELECT group_concat(o.FieldOptionId) FROM PublicUserFieldOption o JOIN PublicUserField f ON f.Id = o.PublicUserFieldId WHERE f.PublicUserId = @u AND f.FieldId = @f", "@u", user, "@f", news) is string ids ? long.Parse(ids) : 0L);
 			Assert.Matches("<input id=\"[^\"]*sub_" + news + "_" + monthly + "\" type=\"checkbox\" name=\"[^\"]*\" checked=\"checked\" value=\"" + monthly + "\"", browser.Body("/acct-subs"));
+			// Another visitor naming the user in the query string gets no form of theirs.
+			Assert.DoesNotContain("Newsletters Acct", new Browser(_program, Host).Body("/acct-subs?userid=" + user));
 
 			// The e-mail alone changes when both password boxes stay empty.
 			page = browser.Body("/acct-profile");

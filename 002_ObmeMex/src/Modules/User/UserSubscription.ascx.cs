@@ -51,13 +51,7 @@ namespace ObmeMex.Modules.User
                     if (securityManager.UserId > 0)
                         _userId = securityManager.UserId;
                     else
-                    {
-                        int userId;
-                        if (int.TryParse(Request.QueryString["userid"], out userId))
-                            _userId = userId;
-                        else
-                            _userId = 0;
-                    }
+                        _userId = 0;
                 }
                 return _userId.Value;
             }
