@@ -177,6 +177,7 @@ namespace ObmeMex.Tests
 				"articleId", article.ToString(), "commentId", "0", "siteId", _siteId.ToString(), "url", "http://" + Host + "/guide");
 			string mail = SignInTests.Mail("f1@ajar.example");
 			Assert.Contains("Subject: Meg sent you Ajar Staining Guide", mail);
+			Assert.Contains("From: \"Meg\" <noreply@localhost>", mail);
 			Assert.Contains("Look &lt;here&gt;<br />line two", mail);
 			Assert.Contains("<p>Meg thought you would find this interesting.</p>", mail);
 			Assert.Contains("<a href=\"http://" + Host + "/guide\">Ajar Staining Guide</a>", mail);
@@ -300,6 +301,7 @@ namespace ObmeMex.Tests
 			Call("EmailVendorSpecialToFriend", "fromEmail", "me@ajar.example", "toEmails", "pal@ajar.example", "headerDiv", "<h1>My Ajar specials</h1>", "subject", "Ajar specials", "specialsIdList", first.ToString());
 			string mail = SignInTests.Mail("pal@ajar.example");
 			Assert.Contains("Subject: Ajar specials", mail);
+			Assert.Contains("From: \"me@ajar.example\" <noreply@localhost>", mail);
 			Assert.Contains("Ajar Half price", mail);
 		}
 

@@ -1191,7 +1191,8 @@ namespace ObmeMex.WebServices
         [WebMethod]
         public void EmailVendorSpecialToFriend(string fromEmail, string toEmails, string headerDiv, string subject, string specialsIdList)
         {
-            MailAddress from = new MailAddress(fromEmail);
+            // The site's own address sends it; the visitor's address shows as the sender's name.
+            MailAddress from = new MailAddress(((System.Net.Configuration.SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).From, fromEmail);
             MailAddressCollection to = new MailAddressCollection();
             MailAddress toIds = new MailAddress(toEmails);
             to.Add(toIds);

@@ -43,8 +43,8 @@ namespace VerticalPlatform.Core.Services
 		}
 
 		/// <summary>
-		/// Sends a reader's note and a link to a page of the site's content to friends ("a@x.com, b@y.com"), from the reader:
-		/// the reader's name, the site's invitation (message), the note (HTML) and the link named by the content's title.
+		/// Sends a reader's note and a link to a page of the site's content to friends ("a@x.com, b@y.com"), from the site's
+		/// configured sender under the reader's name. It holds the reader's name, the site's invitation (message), the note (HTML) and the link named by the content's title.
 		/// </summary>
 		public void SendEmailToFriend(string fromEmail, string toEmails, string content, string name, ContentType contentType, string contentId, string siteId, string message, string url)
 		{
@@ -76,7 +76,8 @@ namespace VerticalPlatform.Core.Services
 
 			string body = "<p>" + HttpUtility.HtmlEncode(name) + " " + HttpUtility.HtmlEncode(message ?? string.Empty) + "</p><p>" + content + "</p><p><a href=\"" + HttpUtility.HtmlAttributeEncode(url) + "\">"
 				+ HttpUtility.HtmlEncode(title) + "</a></p>";
-			SendMail(new MailAddress(fromEmail, name), recipients, name + " sent you " + title, body, true, false, null);
+			var smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+			SendMail(new MailAddress(smtp.From, name), recipients, name + " sent you " + title, body, true, false, null);
 		}
 
 		/// <summary>Welcomes a newly registered user with the sign-in e-mail, the password and the profile page's URL.</summary>
