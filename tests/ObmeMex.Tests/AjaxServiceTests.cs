@@ -269,8 +269,7 @@ namespace ObmeMex.Tests
 				_program.Sql("INSERT INTO FixedUrl (SiteId, Url, ContentType, ContentId) VALUES (@s, @u, @t, @p)", "@s", _siteId, "@u", "/ajarauto-" + i, "@t", (int)ContentType.Product, "@p", product);
 			}
 
-			// The answer is the task the method returns (the HTML its result).
-			string html = (string)Call("GetSearchHeaderAutoCompletedResultsAsync", "siteId", _siteId, "searchText", "ajarauto", "size", 2, "maxLength", 15)["Result"];
+			string html = (string)Call("GetSearchHeaderAutoCompletedResultsAsync", "siteId", _siteId, "searchText", "ajarauto", "size", 2, "maxLength", 15);
 			Assert.Contains("<li class=\"autoCompleteListItem\">Categories<ul class=\"autoCompleteSubList\">", html.Replace("\n", "").Replace("\t", "").Replace("\r", ""));
 			Assert.Contains("<a href=\"/ajarauto-category\">Ajarauto Catego...</a>", html);
 			Assert.Contains("<a href=\"/ajar-search?search=ajarauto&amp;srptab=Product\"> (see more)</a>", html);

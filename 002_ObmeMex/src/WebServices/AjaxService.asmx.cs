@@ -2231,7 +2231,7 @@ namespace ObmeMex.WebServices
         /// <param name="maxLength">The maximum length.</param>
         /// <returns>Returns the Search HTML</returns>
         [WebMethod]
-        public async Task<string> GetSearchHeaderAutoCompletedResultsAsync(int siteId, string searchText, int size, int maxLength)
+        public string GetSearchHeaderAutoCompletedResultsAsync(int siteId, string searchText, int size, int maxLength)
         {
             var info = new SiteSearchInformation();
             info.Index = ServiceFactory.CreateService<SiteService>().GetSite(siteId).Code;
@@ -2245,12 +2245,12 @@ namespace ObmeMex.WebServices
             var productTask = Task<List<SiteSearchCommonResultDocument>>.Factory.StartNew(() => GetElasticResults(VerticalPlatform.Core.Data.Entities.ContentType.Product, info));
             var articlesTask = Task<List<SiteSearchCommonResultDocument>>.Factory.StartNew(() => GetElasticResults(VerticalPlatform.Core.Data.Entities.ContentType.Article, info));
 
-            await Task.WhenAll(categoryTask, productTask, articlesTask);
+            Task.WaitAll(categoryTask, productTask, articlesTask);
 
             Dictionary<string, List<SiteSearchCommonResultDocument>> allResults = new Dictionary<string, List<SiteSearchCommonResultDocument>>();
-            allResults.Add(VerticalPlatform.Core.Data.Entities.ContentType.Category.ToString(), await categoryTask);
-            allResults.Add(VerticalPlatform.Core.Data.Entities.ContentType.Product.ToString(), await productTask);
-            allResults.Add(VerticalPlatform.Core.Data.Entities.ContentType.Article.ToString(), await articlesTask);
+            allResults.Add(VerticalPlatform.Core.Data.Entities.ContentType.Category.ToString(), categoryTask.Result);
+            allResults.Add(VerticalPlatform.Core.Data.Entities.ContentType.Product.ToString(), productTask.Result);
+            allResults.Add(VerticalPlatform.Core.Data.Entities.ContentType.Article.ToString(), articlesTask.Result);
 
             StringWriter stringWiter = new StringWriter(CultureInfo.InvariantCulture);
             HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWiter);
