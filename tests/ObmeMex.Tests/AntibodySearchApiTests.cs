@@ -142,6 +142,11 @@ namespace ObmeMex.Tests
 			Assert.Equal(p3, (int)compressed["b"][0]["pid"]);
 			Assert.Equal("3", (string)compressed["h"]["pc"]);
 			Assert.Null(Api("search?keyword=" + _token + "&compressVendors=false&feature=" + b)["v"]);
+
+			// Eleven vendors at ten a page, both A and B featured: page two shows the one vendor page one had no room for.
+			var more = Enumerable.Range(1, 9).Select(i => Product("Anti " + _token + " more " + i, Vendor("More " + i + " " + _token))).ToList();
+			var shown = new[] { 1, 2 }.SelectMany(page => Api("search?keyword=" + _token + "&compressVendors=true&feature=" + a + "," + b + "&page=" + page)["b"]).Select(p => (int)p["pid"]);
+			Assert.Equal(new[] { p1, p2, p3 }.Concat(more).OrderBy(i => i), shown.OrderBy(i => i));
 		}
 
 		[Fact]

@@ -438,7 +438,8 @@ namespace MelraDex.Web.Api.AntibodySearch.SearchResult
                     }
                     else
                     {
-                        _pagedVendors.AddRange(vendorIds.Where(x => !Settings.FeaturedVendors.Contains(x)).Skip(searchRequest.From - 1).Take(searchRequest.Size).ToList());
+                        // Later pages go on after the others that page one showed beside the featured vendors.
+                        _pagedVendors.AddRange(vendorIds.Where(x => !Settings.FeaturedVendors.Contains(x)).Skip(searchRequest.From - Settings.FeaturedVendors.Count).Take(searchRequest.Size).ToList());
                     }
                 }
                 else
