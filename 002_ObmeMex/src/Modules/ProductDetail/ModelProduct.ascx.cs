@@ -326,12 +326,12 @@ namespace ObmeMex.Modules.ProductDetail
                         {
                             tableRow = tblModelProducts.Rows[CheckModelIsExists(_modelHashtable, modelId)];
                         }
-                        // When the row has fewer cells than the type's number, the shortfall is
-                        // filled with "-". When the difference is zero or negative, nothing is
-                        // padded. For example, a model row holds name and catalog number (2
-                        // cells), so a type numbered 1 gives -1 and the value is appended as the
-                        // third cell.
-                        int difference = FindSpecificationTypeCellNumber(_specTypeHashtable, specType.Id) - tableRow.Cells.Count;
+                        // The type numbered n has its column after the two fixed ones, at cell
+                        // n + 1. When the row has fewer cells before it, the shortfall is filled
+                        // with "-". For example, a model row holds name and catalog number (2
+                        // cells), so a type numbered 1 gives 0 and the value is appended as the
+                        // third cell, and a type numbered 2 gives 1 "-" under the first type.
+                        int difference = FindSpecificationTypeCellNumber(_specTypeHashtable, specType.Id) + 1 - tableRow.Cells.Count;
 
                         for (int i = 0; i < difference; i++)
                         {
