@@ -133,6 +133,14 @@ namespace ObmeMex.Tests
 			string second = Body("/tour-fixed?fgbid=" + browse + "&gbcgi=1&gbspi=0&soids=" + rabbit);
 			Assert.Contains("<h5>Fx Clonality</h5><ul><li><a href=\"/tour-fixed?fgbid=" + browse + "&amp;gbcgi=1&amp;gbspi=0&amp;soids=" + rabbit + "%2c" + mono + "\" title=\"Fx Monoclonal\" class=\"search_option\">Fx Monoclonal</a></li></ul>", second);
 			Assert.DoesNotContain("Fx Polyclonal", second);
+
+			// With three levels, the next level after the first is the second.
+			int format = _program.Sql("INSERT INTO SearchGroup (Name) VALUES ('Fx Format')");
+			Option(format, "Fx Liquid", rabbitMono);
+			int deeper = _program.Sql("INSERT INTO FixedGuidedBrowse (CategoryId, Name, IsDynamic) VALUES (@c, 'Fx deeper browse', 1)", "@c", category);
+			_program.Sql("INSERT INTO GuidedBrowseSearchGroup (GuidedBrowseId, GuidedBrowseType, SearchGroupId, NavigationLevel, ListType, Name) VALUES (@b, @t, @h, @first, @list, 'Fx Host'), (@b, @t, @cl, @second, @list, 'Fx Clonality'), (@b, @t, @f, @third, @list, 'Fx Format')",
+				"@b", deeper, "@t", (int)GuidedBrowseType.Fixed, "@h", host, "@cl", clonality, "@f", format, "@first", (int)NavigationLevel.First, "@second", (int)NavigationLevel.Second, "@third", (int)NavigationLevel.Third, "@list", (int)ListType.Dropdown);
+			Assert.Contains("nextLevelOptions\"><h5>Fx Clonality</h5>", Body("/tour-fixed?fgbid=" + deeper));
 		}
 
 		[Fact]

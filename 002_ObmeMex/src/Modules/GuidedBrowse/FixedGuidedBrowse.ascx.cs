@@ -938,13 +938,13 @@ namespace ObmeMex.Modules.GuidedBrowse
             GuidedBrowseSearchGroup searchGroup = GetInitialIndexGuidedBrowseSearchGroup();
             var isMatch = false;
 
-            // nextSearchGroup is reassigned for every group after the match. The result is
-            // therefore the last group following the match, or null when the match is last.
+            // The result is the group right after the match, or null when the match is last.
             foreach (var guidedBrowseSearchGroup in _orderedGuidedBrowseSearchGroups)
             {
                 if (isMatch)
                 {
                     nextSearchGroup = guidedBrowseSearchGroup;
+                    break;
                 }
                 if (guidedBrowseSearchGroup.Id == searchGroup.Id)
                 {
