@@ -322,6 +322,11 @@ namespace ObmeMex.Tests
 			Assert.Contains("Pick ebooks art", page);
 			Assert.Contains("chk_pro_" + ebook, page);
 			Assert.DoesNotContain("chk_pro_" + plain, page);
+			// Without a thumbnail size setting the picker lists its ebooks without thumbnails.
+			AddModulePage("/art-ebooks-plain", "Article/RelatedArticle", "RelatedArticleModuleArticleTypes", type.ToString());
+			string unsized = browser.Body("/art-ebooks-plain");
+			Assert.Contains("chk_pro_" + ebook, unsized);
+			Assert.DoesNotContain("relatedArticleThumbnail", unsized);
 			string target = Regex.Match(page, "__doPostBack\\(&#39;([^&]*btnRequestInfo)&#39;").Groups[1].Value;
 			string answer = Browser.Read(browser.PostBack("/art-ebooks", page, null, "__EVENTTARGET=" + target, "chk_pro_" + ebook + "=on"));
 

@@ -128,7 +128,7 @@ namespace ObmeMex.Modules.Article
         {
             _articleTypeIds = GetSettingValue("RelatedArticleModuleArticleTypes", string.Empty);
             _allArticles = GetBooleanSetting("RelatedShowPublishedOnly", false);
-            _thumbNailImageSize = GetSettingValue("RelatedArticleThumbnailSize", string.Empty);
+            _thumbNailImageSize = GetSettingValue("RelatedArticleThumbnailSize", ((int)ThumbImagesSize.NoThumbMediaImage).ToString());
             _searchOptionsIds = GetSettingValue("RelatedArticleModuleSearchOptions", string.Empty);
             // If the setting does not parse, the count is left at 0.
             int.TryParse(GetSettingValue("RelatedArticleNumberOfArticles", "5"), out _numberOfArticles);
