@@ -116,6 +116,16 @@ namespace ObmeMex.Tests
 			Assert.Contains("<table class=\"matrixTable\">", searched);
 			Assert.Contains("Pl Kinase", searched);
 			Assert.DoesNotContain("Pl Ligase", searched);
+
+			// Featured vendors are chosen among the products that the category's default search text finds.
+			int featured = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Mx Featured', 1)", "@s", _siteId);
+			Product(featured, acme, "Fx Ligase one", "FX-1", ProductRank.Featured);
+			Product(featured, acme, "Fx Ligase two", "FX-2", ProductRank.Featured);
+			Product(featured, zulu, "Fx Kinase", "FX-3", ProductRank.Featured);
+			CategoryParameter(featured, ParameterType.MatrixVendorComparisonEnabled, "True");
+			CategoryParameter(featured, ParameterType.CategoryNumberOfFeaturedProducts, "1");
+			CategoryParameter(featured, ParameterType.SearchText, "kinase");
+			Assert.Matches("(?s)featuredProductBar.*Fx Kinase", _program.Body("/mesh-search?catid=" + featured, Host));
 		}
 
 		private string Call(string method, object arguments)

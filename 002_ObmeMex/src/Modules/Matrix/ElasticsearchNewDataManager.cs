@@ -703,6 +703,7 @@ namespace ObmeMex.Modules.Matrix
 
         private CategoryProductResultDocument GetVendorCompressedFeaturedProductSearchResults(CategorySearchFeaturedProductInformation info)
         {
+            LoadDefaultCategorySearchParameters(info);
             List<AggregationBucketDocument> vendorCompressedResultList = _elasticSearchService.SearchFeaturedCompressedVendors(info, Settings.FeaturedItemCount);
             List<int> productVendorList = new List<int>();
             foreach (AggregationBucketDocument aggregationBucketDocument in vendorCompressedResultList)
@@ -710,7 +711,6 @@ namespace ObmeMex.Modules.Matrix
                 productVendorList.Add(aggregationBucketDocument.Term);
             }
 
-            LoadDefaultCategorySearchParameters(info);
             CategoryProductResultDocument productHits = null;
             if (productVendorList.Count > 0)
             {
