@@ -4,6 +4,7 @@ using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Text;
+using System.Web;
 using VerticalPlatform.Core;
 using VerticalPlatform.Core.Data.Entities;
 using VerticalPlatform.Core.Services;
@@ -716,8 +717,8 @@ namespace ObmeMex
 
             // These are five positional slots joined by '|'. Slot 0 is the category, 1 is
             // "product_matrix_vendorGroup", 2 is the search options, 3 is the matrix vendor
-            // position and 4 is the search text. A slot left null joins as an empty string, so the
-            // reading side depends on the positions and not on the count.
+            // position and 4 is the URL-encoded search text. A slot left null joins as an empty
+            // string, so the reading side depends on the positions and not on the count.
             string[] parameters = new string[5];
 
             if (category.MatrixType == MatrixType.VendorMatrix)
@@ -740,7 +741,7 @@ namespace ObmeMex
             parameters[0] = category.Id.ToString(CultureInfo.InvariantCulture);
             parameters[1] = positions;
             parameters[2] = searchOptionIds;
-            parameters[4] = searchText;
+            parameters[4] = HttpUtility.UrlEncode(searchText);
             // Slot 3 stays null, and so empty in the joined value, when the position is zero or
             // negative.
             if (matrixVendorPosition > 0)
@@ -750,8 +751,8 @@ namespace ObmeMex
 
 
             // For example, category 12, positions "345_2_1", options "7,9", no vendor position and
-            // empty search text give "12|345_2_1|7,9||". A '|' inside the search options or the
-            // search text would shift every later slot.
+            // empty search text give "12|345_2_1|7,9||". A '|' inside the search options would
+            // shift every later slot.
             queryStringParameters.Add("pda", string.Join('|'.ToString(CultureInfo.InvariantCulture), parameters));
             return GetProductDetailPageUrl(productId, queryStringParameters);
         }

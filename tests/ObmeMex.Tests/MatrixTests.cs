@@ -116,6 +116,9 @@ namespace ObmeMex.Tests
 			Assert.Contains("<table class=\"matrixTable\">", searched);
 			Assert.Contains("Pl Kinase", searched);
 			Assert.DoesNotContain("Pl Ligase", searched);
+			// Search text with an '&' is passed to the product page encoded in the one "pda" value.
+			Product(plain, zulu, "Pl Salt & Buffer", "PL-3");
+			Assert.Contains("|salt+%26+buffer\"", _program.Body("/mesh-search?catid=" + plain + "&search=salt+%26+buffer", Host));
 
 			// Featured vendors are chosen among the products that the category's default search text finds.
 			int featured = _program.Sql("INSERT INTO Category (SiteId, Name, IsSearchCategory) VALUES (@s, 'Mx Featured', 1)", "@s", _siteId);
