@@ -261,9 +261,8 @@ namespace ObmeMex.Tests
 			Match("<td class=\"item\"><a href=\"\">Tips Rack</a></td><td class=\"catalogNumber\"></td><td class=\"getQuote\"><span[^>]*><a href=\"/lead-shop\\?vendor=" + vendor + "&amp;cids=" + tips + "&amp;ltid=\\d+&amp;catid=" + category + "\" class=\"button primary\" rel=\"nofollow\">Request Quote</a></span></td><td class=\"moreInfo\"><a href=\"http://lab.example/tips\"", body);
 			Assert.DoesNotContain("Old Rack", body);
 			Match("<td>Model Name</td><td>Catalog Number</td><td>Volume</td><td>Channels</td><td>Get&nbsp;Quote</td>\\s*</tr><tr class=\"modelProductRow\">\\s*<td>P10</td><td>PT-10</td><td>10 ul</td><td>1</td><td><span>Inquire</span></td>\\s*</tr>", body);
-			Match("<td>P200</td><td>PT-200</td><td>200 ul</td><td>8</td><td><span>Inquire</span></td>\\s*</tr>", body);
-			Match("<td>P20</td><td>PT-20</td><td>-</td><td>2</td><td><span>Inquire</span></td>", body);
-			Match("<tr id=\"[^\"]*\">\\s*<td>-</td><td>-</td><td>1000 ul</td><td>12</td>", body);
+			Match("<td>P200</td><td>PT-200</td><td>200 ul</td><td>8</td><td><span>Inquire</span></td>\\s*</tr><tr class=\"[^\"]*\">\\s*<td>P20</td><td>PT-20</td><td>-</td><td>2</td><td><span>Inquire</span></td>\\s*</tr>"
+				+ "<tr id=\"[^\"]*\">\\s*<td>-</td><td>-</td><td>1000 ul</td><td>12</td>", body);
 			Match("title=\"Contact Lab Rack\" href=\"/lead-shop\\?ppim=\\d+_0&amp;cids=" + product + "&amp;ltid=", body);
 			Match("<h5 class=\"fn org\">\\s*Lab Rack\\s*</h5>[\\s\\S]*Related Product Categories[\\s\\S]*<li><a title=\"Pipettes Rack\" href>Pipettes Rack</a></li>", body);
 			// Without a category id the service detail still shows, its contact link leading to the lead form.
